@@ -1,0 +1,12 @@
+namespace Shell
+{
+	/// <summary>
+	/// Filled is 0, so default(SlotStatus) is Filled.
+	/// </summary>
+	public enum SlotStatus
+	{
+		Filled,
+		NotFilled,
+		Invalid,
+	}
+}
