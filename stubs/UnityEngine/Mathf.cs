@@ -41,6 +41,7 @@ namespace UnityEngine
 		public static float Clamp01(float value) => value < 0f ? 0f : value > 1f ? 1f : value;
 		public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 		public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
+		public static float PingPong(float t, float length) => length - Abs(Repeat(t, length * 2f) - length);
 
 		public static float DeltaAngle(float current, float target)
 		{
