@@ -77,7 +77,7 @@ namespace UnityEngine
 					{
 						_invokes.Remove(entry);
 					}
-					Invoke(entry.owner, entry.method, null, false, out bool found);
+					Invoke(entry.owner, entry.method, null, out bool found);
 				}
 			}
 			SendToStarted("LateUpdate");
@@ -202,9 +202,9 @@ namespace UnityEngine
 		}
 
 		/// <summary>Calls a message by name, as Unity does; a message that returns IEnumerator runs as a coroutine.</summary>
-		internal static bool Call(Object target, string name, object arg = null, bool hasArg = false)
+		internal static bool Call(Object target, string name, object arg = null)
 		{
-			object result = Invoke(target, name, arg, hasArg, out bool found);
+			object result = Invoke(target, name, arg, out bool found);
 			if (result is IEnumerator routine && target is MonoBehaviour mb && mb.isActiveAndEnabled)
 			{
 				mb.StartCoroutine(routine);
@@ -212,7 +212,7 @@ namespace UnityEngine
 			return found;
 		}
 
-		internal static object Invoke(Object target, string name, object arg, bool hasArg, out bool found)
+		internal static object Invoke(Object target, string name, object arg, out bool found)
 		{
 			MethodInfo m = FindMethod(target.GetType(), name);
 			found = m != null;
@@ -241,14 +241,14 @@ namespace UnityEngine
 			Debug.LogException(e);
 		}
 
-		/// <summary>Sends a message with no argument to every live MonoBehaviour in the scene.</summary>
-		internal static void SendToAll(string message, object arg = null, bool hasArg = false)
+		/// <summary>Sends a message to every MonoBehaviour of the active objects.</summary>
+		internal static void SendToAll(string message)
 		{
 			foreach (MonoBehaviour mb in _behaviours.ToArray())
 			{
 				if (!mb._destroyed && mb.gameObject.activeInHierarchy)
 				{
-					Call(mb, message, arg, hasArg);
+					Call(mb, message);
 				}
 			}
 		}

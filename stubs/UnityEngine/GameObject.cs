@@ -358,7 +358,7 @@ namespace UnityEngine
 			}
 			foreach (Component c in _components)
 			{
-				if (type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled))
+				if (type.IsInstanceOfType(c))
 				{
 					found.Add(c);
 				}
@@ -377,11 +377,15 @@ namespace UnityEngine
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
 			bool received = false;
+			if (!activeInHierarchy)
+			{
+				return;
+			}
 			foreach (Component c in _components.ToArray())
 			{
 				if (c is MonoBehaviour mb && !mb._destroyed)
 				{
-					received |= EngineLoop.Call(mb, methodName, value, true);
+					received |= EngineLoop.Call(mb, methodName, value);
 				}
 			}
 			if (!received && options == SendMessageOptions.RequireReceiver)
@@ -396,10 +400,6 @@ namespace UnityEngine
 
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
 		{
-			if (!activeInHierarchy)
-			{
-				return;
-			}
 			SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
 			foreach (Transform child in transform._children.ToArray())
 			{

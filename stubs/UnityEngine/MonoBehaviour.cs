@@ -49,7 +49,7 @@ namespace UnityEngine
 
 		public Coroutine StartCoroutine(string methodName, object value)
 		{
-			object routine = EngineLoop.Invoke(this, methodName, value, true, out bool found);
+			object routine = EngineLoop.Invoke(this, methodName, value, out bool found);
 			if (!found)
 			{
 				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
