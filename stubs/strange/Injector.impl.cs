@@ -202,7 +202,7 @@ namespace strange.extensions.injector.impl
 	/// </summary>
 	public class Injector : IInjector
 	{
-		static readonly Dictionary<Type, List<(PropertyInfo, object)>> _setters = new Dictionary<Type, List<(PropertyInfo, object)>>();
+		static readonly Dictionary<Type, InjectionPoints> _points = new Dictionary<Type, InjectionPoints>();
 		readonly InjectionBinder _binder;
 
 		public Injector(InjectionBinder binder)
@@ -221,37 +221,52 @@ namespace strange.extensions.injector.impl
 		/// </summary>
 		public object Inject(object target, Type extraType, object extraValue)
 		{
-			Type type = target.GetType();
-			List<(PropertyInfo, object)> setters;
-			lock (_setters)
+			InjectionPoints points = GetPoints(target.GetType());
+			foreach ((PropertyInfo property, object name) in points.setters)
 			{
-				if (!_setters.TryGetValue(type, out setters))
+				object value = extraType != null && name == null && property.PropertyType.IsAssignableFrom(extraType) ? extraValue : GetInstance(property.PropertyType, name, target);
+				property.SetValue(target, value);
+			}
+			foreach (MethodInfo method in points.postConstructors)
+			{
+				method.Invoke(target, null);
+			}
+			return target;
+		}
+
+		static InjectionPoints GetPoints(Type type)
+		{
+			lock (_points)
+			{
+				InjectionPoints points;
+				if (!_points.TryGetValue(type, out points))
 				{
-					setters = new List<(PropertyInfo, object)>();
+					points = new InjectionPoints();
 					foreach (PropertyInfo property in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
 					{
 						Inject attribute = (Inject)Attribute.GetCustomAttribute(property, typeof(Inject), true);
 						if (attribute != null && property.CanWrite)
 						{
-							setters.Add((property, attribute.name));
+							points.setters.Add((property, attribute.name));
 						}
 					}
-					_setters[type] = setters;
+					foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.Instance))
+					{
+						if (Attribute.IsDefined(method, typeof(PostConstruct), true))
+						{
+							points.postConstructors.Add(method);
+						}
+					}
+					_points[type] = points;
 				}
+				return points;
 			}
-			foreach ((PropertyInfo property, object name) in setters)
-			{
-				object value = extraType != null && name == null && property.PropertyType.IsAssignableFrom(extraType) ? extraValue : GetInstance(property.PropertyType, name, target);
-				property.SetValue(target, value);
-			}
-			foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.Instance))
-			{
-				if (Attribute.IsDefined(method, typeof(PostConstruct), true))
-				{
-					method.Invoke(target, null);
-				}
-			}
-			return target;
+		}
+
+		class InjectionPoints
+		{
+			public readonly List<(PropertyInfo, object)> setters = new List<(PropertyInfo, object)>();
+			public readonly List<MethodInfo> postConstructors = new List<MethodInfo>();
 		}
 
 		object GetInstance(Type type, object name, object target)
