@@ -1,0 +1,6 @@
+namespace Shell
+{
+	public class AuthenticationService : BaseService, IAuthenticationService
+	{
+	}
+}

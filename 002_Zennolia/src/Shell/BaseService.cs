@@ -1,0 +1,21 @@
+using System.Collections;
+
+namespace Shell
+{
+	/// <summary>
+	/// A service with nothing of its own to start: StartService reports full progress at once.
+	/// Services with start-up work override StartService and raise serviceStartProgress to 1 when
+	/// done.
+	/// </summary>
+	public abstract class BaseService : IService
+	{
+		public int serviceTier { get; set; }
+		public float serviceStartProgress { get; protected set; }
+
+		public virtual IEnumerator StartService()
+		{
+			serviceStartProgress = 1f;
+			yield break;
+		}
+	}
+}

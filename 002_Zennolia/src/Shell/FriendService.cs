@@ -1,0 +1,6 @@
+namespace Shell
+{
+	public class FriendService : BaseService, IFriendService
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace Shell
+{
+	public class HudFpsService : BaseService, IHudFpsService
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace Shell
+{
+	public interface IGameCameraService : IService
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace Shell
+{
+	public interface IGameDataService : IService
+	{
+	}
+}

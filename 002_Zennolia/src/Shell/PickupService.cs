@@ -1,0 +1,6 @@
+namespace Shell
+{
+	public class PickupService : BaseService, IPickupService
+	{
+	}
+}

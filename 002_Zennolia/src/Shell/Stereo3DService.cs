@@ -1,0 +1,6 @@
+namespace Shell
+{
+	public class Stereo3DService : BaseService, IStereo3DService
+	{
+	}
+}
