@@ -3,9 +3,9 @@ using System.Collections;
 namespace Shell
 {
 	/// <summary>
-	/// A service with nothing of its own to start: StartService reports full progress at once.
-	/// Services with start-up work override StartService and raise serviceStartProgress to 1 when
-	/// done.
+	/// A service with nothing of its own to start: it reports full progress one frame after
+	/// ServicesManager starts it. Services with start-up work override StartService and raise
+	/// serviceStartProgress to 1 when done.
 	/// </summary>
 	public abstract class BaseService : IService
 	{
@@ -14,8 +14,8 @@ namespace Shell
 
 		public virtual IEnumerator StartService()
 		{
+			yield return null;
 			serviceStartProgress = 1f;
-			yield break;
 		}
 	}
 }
