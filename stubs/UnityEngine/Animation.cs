@@ -10,7 +10,8 @@ namespace UnityEngine
 
 	public class AnimationClip : Object
 	{
-		public float length { get; set; } = 1f;
+		/// <summary>The clip's length in seconds: 0 for a blank clip.</summary>
+		public float length { get; set; }
 		public WrapMode wrapMode { get; set; }
 
 		/// <summary>Samples the clip onto the object; a clip here holds no curves, so nothing moves.</summary>
@@ -47,11 +48,11 @@ namespace UnityEngine
 			set { time = value * length; }
 		}
 
-		/// <summary>Whether the state still plays: a state that does not loop or clamp stops at its end.</summary>
+		/// <summary>Whether the state still plays: a state that does not loop or clamp stops once past its end.</summary>
 		internal bool Playing(WrapMode defaultMode)
 		{
 			WrapMode mode = wrapMode != WrapMode.Default ? wrapMode : defaultMode;
-			if (_enabled && mode != WrapMode.Loop && mode != WrapMode.PingPong && mode != WrapMode.ClampForever && time >= length)
+			if (_enabled && mode != WrapMode.Loop && mode != WrapMode.PingPong && mode != WrapMode.ClampForever && time > length)
 			{
 				_enabled = false;
 			}
@@ -134,7 +135,7 @@ namespace UnityEngine
 			AnimationState state = this[animation];
 			if (state == null)
 			{
-				Debug.LogError("The animation state " + animation + " could not be played because it couldn't be found!");
+				Debug.LogWarning("The animation state " + animation + " could not be played because it couldn't be found!");
 				return false;
 			}
 			foreach (AnimationState other in States())

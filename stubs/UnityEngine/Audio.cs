@@ -1,5 +1,5 @@
-// Stands in for the Unity engine's audio types. Plays no sound; a source holds its values and plays for
-// the length of its clip (at its pitch) against Time.time, unless it loops.
+// Stands in for the Unity engine's audio types. Plays no sound; a source holds its values and plays until
+// the length of its clip (at its pitch) has passed by Time.time, unless it loops.
 using System;
 using System.Diagnostics;
 
@@ -7,7 +7,8 @@ namespace UnityEngine
 {
 	public class AudioClip : Object
 	{
-		public float length { get; set; } = 1f;
+		/// <summary>The clip's length in seconds: 0 for a blank clip.</summary>
+		public float length { get; set; }
 	}
 
 	public class AudioSource : Behaviour
@@ -24,7 +25,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (_playing && !loop && (clip == null || (Time.time - _startTime) * Mathf.Abs(pitch) >= clip.length))
+				if (_playing && !loop && (clip == null || (Time.time - _startTime) * Mathf.Abs(pitch) > clip.length))
 				{
 					_playing = false;
 				}
