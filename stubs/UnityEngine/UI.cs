@@ -80,6 +80,7 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.UI
 {
+	[RequireComponent(typeof(RectTransform))]
 	public class Graphic : UIBehaviour
 	{
 		public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
@@ -122,6 +123,7 @@ namespace UnityEngine.UI
 
 	public class Scrollbar : Selectable { }
 
+	[RequireComponent(typeof(RectTransform))]
 	public class ScrollRect : UIBehaviour
 	{
 		public class ScrollRectEvent : UnityEvent<Vector2> { }
@@ -147,6 +149,7 @@ namespace UnityEngine.UI
 		}
 	}
 
+	[RequireComponent(typeof(RectTransform))]
 	public class LayoutGroup : UIBehaviour { }
 	public class VerticalLayoutGroup : LayoutGroup { }
 	public class GridLayoutGroup : LayoutGroup { }
