@@ -1,12 +1,13 @@
 // Stands in for the WyrmTale JSON library: a JSON object kept as a dictionary of fields, parsed and
 // written by System.Text.Json. Parsed objects become JSON, arrays object[], integers long, other
-// numbers double.
+// numbers double. Colours are written as 0-255 "r", "g", "b", "a" fields.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
 using System.Text.Json.Nodes;
+using UnityEngine;
 
 namespace WyrmTale
 {
@@ -105,9 +106,14 @@ namespace WyrmTale
 			return value == null ? defaultValue : Convert.ToBoolean(value, CultureInfo.InvariantCulture);
 		}
 
+		/// <summary>
+		/// The field as a JSON object; a value set in code (a colour, a record) reads as it would
+		/// once written and parsed.
+		/// </summary>
 		public JSON ToJSON(string fieldName, JSON defaultValue = null)
 		{
-			return this[fieldName] as JSON ?? defaultValue;
+			object value = this[fieldName];
+			return value as JSON ?? (value == null ? null : Read(Write(value)) as JSON) ?? defaultValue;
 		}
 
 		/// <summary>
@@ -145,11 +151,20 @@ namespace WyrmTale
 			return array == null ? defaultValue ?? new List<T>() : new List<T>(array);
 		}
 
+		public static explicit operator Color32(JSON value)
+		{
+			return new Color32((byte)value.ToInt("r"), (byte)value.ToInt("g"), (byte)value.ToInt("b"), (byte)value.ToInt("a", 255));
+		}
+
 		static object ConvertTo(object value, Type type)
 		{
 			if (value == null || type.IsInstanceOfType(value))
 			{
 				return value;
+			}
+			if (type == typeof(JSON))
+			{
+				return Read(Write(value));
 			}
 			if (type.IsEnum)
 			{
@@ -220,6 +235,15 @@ namespace WyrmTale
 					obj[field.Key] = Write(field.Value);
 				}
 				return obj;
+			}
+			if (value is Color)
+			{
+				value = (Color32)(Color)value;
+			}
+			if (value is Color32)
+			{
+				Color32 color = (Color32)value;
+				return Write(new JSON { { "r", color.r }, { "g", color.g }, { "b", color.b }, { "a", color.a } });
 			}
 			if (value is string || value is Enum)
 			{
