@@ -24,7 +24,7 @@ namespace UnityEngine
 		internal static readonly List<InvokeEntry> _invokes = new List<InvokeEntry>();
 		static readonly List<Object> _pendingDestroy = new List<Object>();
 		static readonly List<KeyValuePair<Object, float>> _timedDestroy = new List<KeyValuePair<Object, float>>();
-		static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
+		static readonly Dictionary<(Type, string, bool), MethodInfo> _methods = new Dictionary<(Type, string, bool), MethodInfo>();
 
 		/// <summary>Set by Application.Quit.</summary>
 		public static bool quitRequested;
@@ -77,7 +77,7 @@ namespace UnityEngine
 					{
 						_invokes.Remove(entry);
 					}
-					Invoke(entry.owner, entry.method, null, out bool found);
+					Invoke(entry.owner, entry.method, false, null, out bool found);
 				}
 			}
 			SendToStarted("LateUpdate");
@@ -181,30 +181,28 @@ namespace UnityEngine
 		}
 
 		//	Messages
-		static MethodInfo FindMethod(Type type, string name)
+		/// <summary>The message method: with no parameter, or (withArg) preferably with one.</summary>
+		static MethodInfo FindMethod(Type type, string name, bool withArg)
 		{
-			if (!_methods.TryGetValue((type, name), out MethodInfo found))
+			if (!_methods.TryGetValue((type, name, withArg), out MethodInfo found))
 			{
-				for (Type t = type; found == null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject); t = t.BaseType)
+				for (int count = withArg ? 1 : 0; found == null && count >= 0; count--)
 				{
-					foreach (MethodInfo m in t.GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+					for (Type t = type; found == null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject); t = t.BaseType)
 					{
-						if (m.Name == name && !m.IsGenericMethodDefinition && m.GetParameters().Length <= 1)
-						{
-							found = m;
-							break;
-						}
+						found = Array.Find(t.GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic),
+							m => m.Name == name && !m.IsGenericMethodDefinition && m.GetParameters().Length == count);
 					}
 				}
-				_methods[(type, name)] = found;
+				_methods[(type, name, withArg)] = found;
 			}
 			return found;
 		}
 
 		/// <summary>Calls a message by name, as Unity does; a message that returns IEnumerator runs as a coroutine.</summary>
-		internal static bool Call(Object target, string name, object arg = null)
+		internal static bool Call(Object target, string name, bool withArg = false, object arg = null)
 		{
-			object result = Invoke(target, name, arg, out bool found);
+			object result = Invoke(target, name, withArg, arg, out bool found);
 			if (result is IEnumerator routine && target is MonoBehaviour mb && mb.isActiveAndEnabled)
 			{
 				mb.StartCoroutine(routine);
@@ -212,9 +210,9 @@ namespace UnityEngine
 			return found;
 		}
 
-		internal static object Invoke(Object target, string name, object arg, out bool found)
+		internal static object Invoke(Object target, string name, bool withArg, object arg, out bool found)
 		{
-			MethodInfo m = FindMethod(target.GetType(), name);
+			MethodInfo m = FindMethod(target.GetType(), name, withArg);
 			found = m != null;
 			if (m == null)
 			{

@@ -385,7 +385,7 @@ namespace UnityEngine
 			{
 				if (c is MonoBehaviour mb && !mb._destroyed)
 				{
-					received |= EngineLoop.Call(mb, methodName, value);
+					received |= EngineLoop.Call(mb, methodName, true, value);
 				}
 			}
 			if (!received && options == SendMessageOptions.RequireReceiver)

@@ -45,11 +45,13 @@ namespace UnityEngine
 		//	Coroutines
 		public Coroutine StartCoroutine(IEnumerator routine) { return StartCoroutine(routine, null); }
 
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
+		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, false, null); }
 
-		public Coroutine StartCoroutine(string methodName, object value)
+		public Coroutine StartCoroutine(string methodName, object value) { return StartCoroutine(methodName, true, value); }
+
+		Coroutine StartCoroutine(string methodName, bool withArg, object value)
 		{
-			object routine = EngineLoop.Invoke(this, methodName, value, out bool found);
+			object routine = EngineLoop.Invoke(this, methodName, withArg, value, out bool found);
 			if (!found)
 			{
 				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
