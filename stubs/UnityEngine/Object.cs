@@ -137,7 +137,7 @@ namespace UnityEngine
 				bool engine = t.Assembly == typeof(Object).Assembly;
 				foreach (FieldInfo f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 				{
-					if (engine ? !f.IsNotSerialized : IsSerialized(f))
+					if (engine ? !f.IsDefined(typeof(NonSerializedAttribute), false) : IsSerialized(f))
 					{
 						f.SetValue(to, CloneValue(f.GetValue(from), map, 0));
 					}
@@ -206,7 +206,7 @@ namespace UnityEngine
 		/// <summary>The fields Unity serializes: public or [SerializeField], not static, readonly or [NonSerialized], of a serializable type.</summary>
 		internal static bool IsSerialized(FieldInfo f)
 		{
-			return !f.IsStatic && !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true))
+			return !f.IsStatic && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField), true))
 				&& IsSerializableType(f.FieldType);
 		}
 
