@@ -130,18 +130,35 @@ namespace UnityEngine
 			return go;
 		}
 
-		static void CopyFields(object from, object to, Dictionary<object, object> map)
+		static readonly Dictionary<Type, FieldInfo[]> _copiedFields = new Dictionary<Type, FieldInfo[]>();
+
+		/// <summary>The fields a clone copies: all of an engine type's but [NonSerialized] ones, the serialized ones of the rest.</summary>
+		static FieldInfo[] CopiedFields(Type type)
 		{
-			for (Type t = to.GetType(); t != typeof(Object); t = t.BaseType)
+			if (!_copiedFields.TryGetValue(type, out FieldInfo[] fields))
 			{
-				bool engine = t.Assembly == typeof(Object).Assembly;
-				foreach (FieldInfo f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+				var list = new List<FieldInfo>();
+				for (Type t = type; t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
 				{
-					if (engine ? !f.IsDefined(typeof(NonSerializedAttribute), false) : IsSerialized(f))
+					bool engine = t.Assembly == typeof(Object).Assembly;
+					foreach (FieldInfo f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 					{
-						f.SetValue(to, CloneValue(f.GetValue(from), map, 0));
+						if (engine ? !f.IsDefined(typeof(NonSerializedAttribute), false) : IsSerialized(f))
+						{
+							list.Add(f);
+						}
 					}
 				}
+				_copiedFields[type] = fields = list.ToArray();
+			}
+			return fields;
+		}
+
+		static void CopyFields(object from, object to, Dictionary<object, object> map)
+		{
+			foreach (FieldInfo f in CopiedFields(to.GetType()))
+			{
+				f.SetValue(to, CloneValue(f.GetValue(from), map, 0));
 			}
 		}
 
@@ -182,15 +199,9 @@ namespace UnityEngine
 			if (IsSerializableClass(t))
 			{
 				object n = Activator.CreateInstance(t, true);
-				for (Type bt = t; bt != null && bt != typeof(object); bt = bt.BaseType)
+				foreach (FieldInfo f in CopiedFields(t))
 				{
-					foreach (FieldInfo f in bt.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-					{
-						if (IsSerialized(f))
-						{
-							f.SetValue(n, CloneValue(f.GetValue(v), map, depth + 1));
-						}
-					}
+					f.SetValue(n, CloneValue(f.GetValue(v), map, depth + 1));
 				}
 				return n;
 			}
