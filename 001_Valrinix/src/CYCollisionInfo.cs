@@ -506,7 +506,10 @@ public class CYCollisionInfo : MonoBehaviour
 	public enum AreaEnum : byte
 	{
 		radius,
-		extents
+		extents,
+		Surface,
+		Circle = radius,
+		Ellipse = extents
 	}
 
 	public enum ContainEnum : byte

@@ -611,6 +611,19 @@ public class CYTagsManager
 					}
 				}
 			}
+			else if (reader.Tokens[0] == "mask")
+			{
+				// mask | one of the LayerMask fields above | the layers it holds
+				System.Reflection.FieldInfo mask = reader.NumTokens < 2 ? null : typeof(CYTagsManager).GetField(reader.Token1);
+				if (mask == null || mask.FieldType != typeof(LayerMask))
+				{
+					Debug.LogError(string.Format("CYTagsManager.Setup: cannot find mask '{0}'", reader.Token1));
+				}
+				else
+				{
+					mask.SetValue(null, (LayerMask)LayerMask.GetMask(new List<string>(reader.Tokens).GetRange(2, reader.NumTokens - 2).ToArray()));
+				}
+			}
 			else if (reader.NumTokens == 1)
 			{
 				simpleTags.Add(reader.Token0);

@@ -4,7 +4,7 @@ public class CYThreatInfo : CYCollisionInfo
 {
 	private bool _fixed = true;
 	
-	public enum TriggerEnum : byte { DoesNothing, CausesDamage, NegatesThreat }
+	public enum TriggerEnum : byte { DoesNothing, CausesDamage, NegatesThreat, True = CausesDamage }
 	public TriggerEnum CanTrigger;
 	public bool ShootGameObject = true;
 	public Transform ShootThisObject;

@@ -7,5 +7,9 @@ public enum VisibilityStates : byte
     UNAWARE,
     CURIOUS,
     AWARE,
-    IDENTIFIED
+    IDENTIFIED,
+    CuriosityTriggered = CURIOUS,
+    AwareTriggered = AWARE,
+    VisibleTriggered = IDENTIFIED,
+    Visible = IDENTIFIED
 }
