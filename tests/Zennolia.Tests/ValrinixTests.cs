@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
 using UnityEngine;
 using Xunit;
@@ -178,10 +180,10 @@ namespace Zennolia.Tests
 			CYTagsManager.SetTag(first, "ReportToMe");
 			CYTagsManager.SetTag(second, "ReportToMe");
 
-			Object.Destroy(first);
+			UnityEngine.Object.Destroy(first);
 			EngineLoop.Step();
 			Assert.Equal(new List<GameObject> { second }, CYTagsManager.FindByTag("ReportToMe"));
-			Object.Destroy(second);
+			UnityEngine.Object.Destroy(second);
 			EngineLoop.Step();
 			Assert.Null(CYTagsManager.FindByTag("ReportToMe"));
 		}
@@ -212,8 +214,21 @@ namespace Zennolia.Tests
 		public void SetupSkipsRedefinedTagsAndMismatchedComplexConstituents()
 		{
 			EngineLoop.Reset();
-			CYTagsManager.Setup(new TextAsset("a\nb\na\nc\nboth | all | a | b\neither | any | both | c\n"));
+			StringWriter log = new StringWriter();
+			TextWriter console = Console.Out;
+			Console.SetOut(log);
+			try
+			{
+				CYTagsManager.Setup(new TextAsset("a\nb\na\nc\nboth | all | a | b\neither | any | both | c\n"));
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
 			GameObject go = new GameObject("go");
+
+			Assert.Contains("Attempt to redefine tag a", log.ToString());
+			Assert.Contains("cannot have type 'all' constituent both", log.ToString());
 
 			// The 'all' tag cannot stand in an 'any' tag, so 'either' holds c alone.
 			CYTagsManager.SetTags(go, new[] { "a", "b" });
