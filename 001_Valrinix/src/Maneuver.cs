@@ -10,6 +10,7 @@ public class Maneuver
 {
     public enum TimingEnum : byte { seconds, frames, subframes };
     public enum SpecialEnum : byte { none, SentinelTest };
+    public static class DirIndexedEnum { public const int yes = 0, pos_neg = 2; }	// yes: the one direction given; pos_neg: indexed over it and its opposite
     protected static Valrinix.TypeLibrary<Maneuver> Library = new Valrinix.TypeLibrary<Maneuver>();
 
 	private readonly ManeuverCommon _common;		// maneuver info read from data

@@ -7,7 +7,7 @@ using System;
 public class ProtectAssignment
 {
     public enum ShipDataEnum : byte { never, always, transfer };
-    public enum RangeFromEnum : byte { split, subject, target };
+    public enum RangeFromEnum : byte { split, subject, target, none = split };
 
     public Transform Subject;
     public Vector3 Offset = Vector3.zero;

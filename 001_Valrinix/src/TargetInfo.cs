@@ -8,7 +8,7 @@ using UnityEngine;
 public class TargetInfo
 {
     public delegate bool RecyclePred(TargetInfo s);
-    public enum TargetEnum : byte { none, player, decoy, enemy, missile, bug };
+    public enum TargetEnum : byte { none, player, decoy, enemy, missile, bug, LocomotionTarget, Player = player };
 
     private List<Transform> _targets = new List<Transform>();
     private List<object> _entities = new List<object>();

@@ -1,0 +1,244 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The ship's body, engines and weapons as the AI sees them. The AI sets control inputs (thrust,
+/// strafe, boost, brakes, rotation), which move the ship in the physics step; it fires weapons
+/// along a ray and reads the state of its own and other ships.
+/// </summary>
+public class CYGameInterface : MonoBehaviour
+{
+	public int Faction;
+	public float MaxSpeed = 20f, Acceleration = 30f, BoostFactor = 2f, TurnRate = 180f;
+	public float Health = 100f, MaxHealth = 100f, Shields, MaxShields;
+	public float BoostEnergy = 1f;
+	public int MissileCount;
+	public float WeaponRange = 60f, WeaponDamage = 5f, WeaponInterval = 0.5f, MuzzleVelocity;
+	/// <summary>
+	/// Whether the ship is on screen; ships off screen do not shoot.
+	/// </summary>
+	public bool IsVisible = true;
+
+	private float _thrust, _strafe, _brake;
+	private bool _boost;
+	private Vector3 _rotate;
+	private Vector3 _velocity;
+	private readonly bool[] _abilities = new bool[8];
+	private readonly float[] _weaponTimers = new float[4];
+	private readonly float[] _lastShot = new float[4] { -1f, -1f, -1f, -1f };
+	internal float PivotShift, Roll;
+	internal ShipAIBase.ActionEnum Action;
+	internal ShipAIBase.TargetStatusEnum Status;
+
+	public Vector3 MyVelocity { get { return _velocity; } }
+	public bool NoShields { get { return Shields <= 0f; } }
+	public bool FullShields { get { return Shields >= MaxShields; } }
+	public float HealthPercentage { get { return MaxHealth > 0f ? 100f * Health / MaxHealth : 0f; } }
+	public bool Missiles { get { return MissileCount > 0; } }
+	public bool BoostAvailable { get { return BoostEnergy > 0.2f; } }
+
+	public void Reset()
+	{
+		_thrust = _strafe = _brake = 0f;
+		_boost = false;
+		_rotate = Vector3.zero;
+	}
+
+	public void Thrust(float value) { _thrust = Mathf.Clamp(value, -1f, 1f); }
+	public void ThrustFixed(float value) { Thrust(value); }
+	public void Strafe(float value) { _strafe = Mathf.Clamp(value, -1f, 1f); }
+	public void StrafeFixed(float value) { Strafe(value); }
+	public void Boost(bool on) { _boost = on; }
+	public void BoostFixed(bool on) { Boost(on); }
+	public void Brake(float value) { _brake = Mathf.Clamp01(value); }
+	public void BrakeFixed(float value) { Brake(value); }
+	/// <summary>
+	/// Turns toward the direction, at a rate scaled by its length.
+	/// </summary>
+	public void Rotate(Vector3 direction) { _rotate = direction; }
+	public void RotateFixed(Vector3 direction) { Rotate(direction); }
+	public void SetPivotShift(float value) { PivotShift = value; }
+	public void SetShipRoll(float value) { Roll = value; }
+
+	public bool AbilityActive(int i) { return i >= 0 && i < _abilities.Length && _abilities[i]; }
+	public void ActivateAbility(int i) { if (i >= 0 && i < _abilities.Length) _abilities[i] = true; }
+	public void DeactivateAbility(int i) { if (i >= 0 && i < _abilities.Length) _abilities[i] = false; }
+
+	void FixedUpdate()
+	{
+		float dt = Time.deltaTime;
+		Transform t = transform;
+		if (_rotate.sqrMagnitude > 0.0001f)
+		{
+			Vector3 flat = new Vector3(_rotate.x, 0f, _rotate.z);
+			float angle = Vector3.Angle(t.forward, flat);
+			if (flat.sqrMagnitude > 0.0001f && angle > 0.01f)
+				t.rotation = Quaternion.Slerp(t.rotation, Quaternion.LookRotation(flat), Mathf.Min(1f, TurnRate * Mathf.Min(_rotate.magnitude, 1f) * dt / angle));
+		}
+		bool boosting = _boost && BoostAvailable;
+		BoostEnergy = Mathf.Clamp01(BoostEnergy + (boosting ? -0.5f : 0.1f) * dt);
+		float max = MaxSpeed * (boosting ? BoostFactor : 1f);
+		if (boosting && _thrust == 0f && _strafe == 0f)
+			_thrust = 1f;
+		_velocity += (t.forward * _thrust + t.right * _strafe) * Acceleration * (boosting ? BoostFactor : 1f) * dt;
+		_velocity *= 1f - Mathf.Clamp01(_brake * 4f * dt + ((_thrust == 0f && _strafe == 0f) ? dt : 0f));
+		if (_velocity.magnitude > max)
+			_velocity = _velocity.normalized * max;
+		t.position += _velocity * dt;
+	}
+
+	public void DestroySelf()
+	{
+		Destroy(gameObject);
+	}
+
+	/// <summary>
+	/// The AI's new action and target status, for the ship's display.
+	/// </summary>
+	public void SendNewStatus(ShipAIBase.ActionEnum action, ShipAIBase.TargetStatusEnum status)
+	{
+		Action = action;
+		Status = status;
+	}
+
+	/// <summary>
+	/// The object that owns a collider: the nearest ancestor with a game interface or collision
+	/// info, or the transform itself.
+	/// </summary>
+	public Transform GetRootTransform(Transform t)
+	{
+		for (Transform p = t; p != null; p = p.parent)
+			if (p.GetComponent<CYGameInterface>() != null || p.GetComponent<CYCollisionInfo>() != null)
+				return p;
+		return t;
+	}
+
+	/// <summary>
+	/// The faction of an object's owner, or -1 when it has none.
+	/// </summary>
+	public int GetFaction(GameObject obj) { return obj == null ? -1 : GetFaction(obj.transform); }
+	public int GetFaction(Transform t)
+	{
+		CYGameInterface cy = t == null ? null : GetRootTransform(t).GetComponent<CYGameInterface>();
+		return cy == null ? -1 : cy.Faction;
+	}
+
+	public ShipAIBase GetShipAI(Transform t) { return t == null ? null : t.GetComponent<ShipAIBase>(); }
+
+	private static CYGameInterface Of(Transform t) { return t == null ? null : t.GetComponent<CYGameInterface>(); }
+
+	/// <summary>
+	/// The nearest ship of my faction tagged ReportToMe, not of my own squad.
+	/// </summary>
+	public Transform GetReportTarget()
+	{
+		List<GameObject> found = CYTagsManager.FindByTag("ReportToMe");
+		ShipAIBase me = GetComponent<ShipAIBase>();
+		Transform best = null;
+		float bestDist = float.MaxValue;
+		if (found != null)
+			foreach (GameObject go in found)
+			{
+				ShipAIBase ship = go.GetComponent<ShipAIBase>();
+				if (go == gameObject || GetFaction(go) != Faction || (ship != null && me != null && ship.Squad == me.Squad))
+					continue;
+				float d = Vector3.Distance(transform.position, go.transform.position);
+				if (d < bestDist)
+				{
+					bestDist = d;
+					best = go.transform;
+				}
+			}
+		return best;
+	}
+
+	public float TargetHealthPercentage(Transform t, object entity)
+	{
+		CYGameInterface cy = Of(t);
+		return cy == null ? (t == null ? 0f : 100f) : cy.HealthPercentage;
+	}
+
+	public Vector3 GetVelocity(Transform t, object entity)
+	{
+		CYGameInterface cy = Of(t);
+		if (cy != null)
+			return cy._velocity;
+		Rigidbody rb = t == null ? null : t.GetComponent<Rigidbody>();
+		return rb == null ? Vector3.zero : rb.velocity;
+	}
+
+	/// <summary>
+	/// Whether the target fired the weapon within the last second.
+	/// </summary>
+	public bool TargetShooting(Transform t, int weapon, object entity)
+	{
+		CYGameInterface cy = Of(t);
+		return cy != null && weapon >= 0 && weapon < cy._lastShot.Length && cy._lastShot[weapon] >= 0f && Time.time - cy._lastShot[weapon] < 1f;
+	}
+
+	public bool TargetShootingAny(Transform t, object entity)
+	{
+		for (int i = 0; i < _lastShot.Length; i++)
+			if (TargetShooting(t, i, entity))
+				return true;
+		return false;
+	}
+
+	/// <summary>
+	/// Fires a weapon slot along the direction when it is ready; the first thing the shot meets
+	/// within range takes the damage.
+	/// </summary>
+	public void FireWeapon(int weapon, Vector3 direction)
+	{
+		if (weapon < 0 || weapon >= _weaponTimers.Length || CYTimer.Running(_weaponTimers[weapon]))
+			return;
+		CYTimer.Set(ref _weaponTimers[weapon], WeaponInterval);
+		_lastShot[weapon] = Time.time;
+		RaycastHit best = default(RaycastHit);
+		foreach (RaycastHit hit in Physics.RaycastAll(transform.position, direction, WeaponRange))
+			if (!hit.collider.transform.IsChildOf(transform) && (best.collider == null || hit.distance < best.distance))
+				best = hit;
+		CYGameInterface victim = best.collider == null ? null : Of(GetRootTransform(best.collider.transform));
+		if (victim != null)
+			victim.TakeDamage(WeaponDamage, gameObject, best.point);
+	}
+
+	public void FirePrimaryWeapon(Vector3 direction) { FireWeapon(0, direction); }
+
+	public void FireMissiles(Vector3 direction)
+	{
+		if (!Missiles)
+			return;
+		MissileCount--;
+		FireWeapon(1, direction);
+	}
+
+	public float GetMuzzleVelocity(int weapon) { return MuzzleVelocity; }
+
+	/// <summary>
+	/// Shields take damage first; the ship tells its AI who hurt it and is destroyed at no health.
+	/// </summary>
+	public void TakeDamage(float amount, GameObject attacker, Vector3 position)
+	{
+		float absorbed = Mathf.Min(Shields, amount);
+		Shields -= absorbed;
+		Health -= amount - absorbed;
+		CYEventManager.Send(new CYEvent("TakingDamage", position, attacker, gameObject), null);
+		if (Health <= 0f)
+			DestroySelf();
+	}
+
+	public void SendCommEvent(string comm, GameObject g0, GameObject g1, GameObject g2)
+	{
+		if (CYTraceManager.TraceEvents(1, gameObject))
+			CYTraceManager.TraceLine(gameObject, "COMM {0} {1} {2} {3}", comm, CYTraceManager.FormatObject(g0), CYTraceManager.FormatObject(g1), CYTraceManager.FormatObject(g2));
+	}
+
+	/// <summary>
+	/// Drops points that lie inside obstacles.
+	/// </summary>
+	public void ValidateTargetPoints(Vector3 hub, List<Vector3> points, int radius)
+	{
+		points.RemoveAll(p => Physics.OverlapSphere(p, radius, CYTagsManager.LOSSimpleMask.value).Length > 0);
+	}
+}

@@ -1,0 +1,529 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+namespace Zennolia.Tests
+{
+	/// <summary>
+	/// Stands in for the ship's sensors module (the Zennolia entity code): what it senses is put in
+	/// InRangeList, as its sensor cones would.
+	/// </summary>
+	public class TestSensors : MonoBehaviour, IShipSensors
+	{
+		public Dictionary<int, SightReference> InRangeList { get; } = new Dictionary<int, SightReference>();
+		public bool Active;
+		public Vector3 Heading;
+		public void ToggleSensorsManager(bool state) { Active = state; }
+		public void SetSensorsHeading(Vector3 heading, bool snapToHeading = true) { Heading = heading; }
+		public void ClearSensors() { InRangeList.Clear(); }
+	}
+
+	public class ShipAITests
+	{
+		private static GameObject _prefabs;
+
+		private static void Setup()
+		{
+			EngineLoop.Reset();
+			CYSoldierSquad.LevelOver();
+			CYTagsManager.Setup(Resources.Load<TextAsset>("CYTags"));
+			CYTraceManager.Lines.Clear();
+			CYTraceManager.Tracing = true;
+			CYTraceManager.TraceLevel = 1;
+			_prefabs = new GameObject("Prefabs");
+			_prefabs.SetActive(false);
+		}
+
+		private static CYSoldierSquad Squad(string name, Vector3 position)
+		{
+			GameObject prefab = new GameObject(name + "Prefab");
+			prefab.transform.parent = _prefabs.transform;
+			prefab.AddComponent<CYSoldierSquad>();
+			prefab.AddComponent<CYPathFinder>();
+			GameObject go = new GameObject(name);
+			go.transform.position = position;
+			CYSoldierSquad squad = go.AddComponent<CYSoldierSquad>();
+			squad.SquadPrefab = prefab;
+			go.AddComponent<CYPathFinder>();
+			return squad;
+		}
+
+		private static ShipAIBase Ship(CYSoldierSquad squad, string name, Vector3 position, int rank = 0, int faction = 0)
+		{
+			GameObject go = new GameObject(name);
+			go.transform.parent = squad.transform;
+			go.transform.position = position;
+			go.layer = LayerMask.NameToLayer("Enemies");
+			go.AddComponent<BoxCollider>();
+			go.AddComponent<CYGameInterface>().Faction = faction;
+			go.AddComponent<CYMover>();
+			go.AddComponent<CYLineOfSight>();
+			go.AddComponent<TestSensors>();
+			ShipAIBase ship = go.AddComponent<ShipAIBase>();
+			ship.Rank = rank;
+			return ship;
+		}
+
+		private static GameObject Player(Vector3 position)
+		{
+			GameObject player = new GameObject("Player1");
+			player.transform.position = position;
+			player.AddComponent<BoxCollider>();
+			CYGameInterface cy = player.AddComponent<CYGameInterface>();
+			cy.Faction = 1;
+			cy.Health = cy.MaxHealth = 1000f;
+			CYTagsManager.SetTag(player, "player");
+			return player;
+		}
+
+		private static CYWayPoint WayPoint(string name, Vector3 position)
+		{
+			GameObject go = new GameObject(name);
+			go.transform.position = position;
+			return go.AddComponent<CYWayPoint>();
+		}
+
+		private static string State(ShipAIBase s)
+		{
+			return s.name + " " + s.transform.position + " " + s.transform.forward + " " + s.CurrentAction + " " + s.TargetStatus + " v" + s.GetComponent<CYGameInterface>().MyVelocity;
+		}
+
+		private static bool Comm(string comm)
+		{
+			return CYTraceManager.Lines.Exists(l => l.Contains("COMM " + comm + " "));
+		}
+
+		[Fact]
+		public void SquadPatrolsFindsAttacksAndReports()
+		{
+			Setup();
+			CYWayPoint a = WayPoint("A", new Vector3(0f, 0f, 0f)), b = WayPoint("B", new Vector3(0f, 0f, 30f));
+			a.Forward = new[] { b };
+			b.Backward = new[] { a };
+			CYSoldierSquad home = Squad("Home", new Vector3(0f, 0f, -200f));
+			ShipAIBase commander = Ship(home, "Commander", new Vector3(0f, 0f, -200f));
+			CYTagsManager.SetTag(commander.gameObject, "ReportToMe");
+			CYSoldierSquad alpha = Squad("Alpha", new Vector3(0f, 0f, -10f));
+			alpha.PatrolWayPoint = a;
+			ShipAIBase leader = Ship(alpha, "Leader", new Vector3(-3f, 0f, -10f));
+			ShipAIBase scout = Ship(alpha, "Scout", new Vector3(3f, 0f, -10f), 1);
+			scout.ReportsTarget = true;
+			GameObject player = Player(new Vector3(0f, 0f, 120f));
+
+			EngineLoop.Run(120);
+			Assert.Empty(EngineLoop.exceptions);
+			Assert.Equal(ShipAIBase.ActionEnum.patrol, leader.CurrentAction);
+			Assert.Equal(ShipAIBase.ActionEnum.patrol, scout.CurrentAction);
+			Assert.True(leader.transform.position.z > -9f, leader.transform.position + " " + leader.GetComponent<CYGameInterface>().MyVelocity + " " + string.Join("|", CYTraceManager.Lines));
+
+			alpha.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.known);
+			Assert.True(EngineLoop.RunUntil(() => leader.CurrentAction == ShipAIBase.ActionEnum.search, 60));
+			Assert.True(EngineLoop.RunUntil(() => leader.TargetStatus == ShipAIBase.TargetStatusEnum.clear, 1200));
+			Assert.True(EngineLoop.RunUntil(() => scout.Squad != alpha, 30));
+			Assert.True(scout.Squad.SquadIsReporting);
+			Assert.True(EngineLoop.RunUntil(() => leader.CurrentAction == ShipAIBase.ActionEnum.attack, 60));
+			Assert.True(EngineLoop.RunUntil(() => player.GetComponent<CYGameInterface>().Health < 1000f, 1200), State(leader) + State(scout) + string.Join("|", EngineLoop.exceptions));
+			Assert.True(EngineLoop.RunUntil(() => scout.Squad == home, 3000), State(leader) + State(scout) + State(commander) + string.Join("|", EngineLoop.exceptions));
+			Assert.Equal(player.transform, home.Target);
+			Assert.True(Comm("ReportingTarget"));
+			Assert.True(Comm("AcknowledgeNewTargetReport"));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+			[Fact]
+		public void ShipDataLoadsManeuversAndDodgesWhenAShipJoins()
+		{
+			Setup();
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			Ship(squad, "Fighter", Vector3.zero).ShipData = "fighter";
+			EngineLoop.Step();
+			Maneuver dodge = Maneuver.Find("dodge");
+			Assert.Equal(2, dodge.Steps);
+			Assert.Equal(new[] { 1f, 0f }, dodge.Strafe);
+			Assert.Equal(new[] { true, false }, dodge.Boost);
+			Assert.Null(dodge.Thrust);
+			Assert.Equal(2f, dodge.WaitInterval);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void SquadOrdersMembersByRankAndDropsTheDead()
+		{
+			Setup();
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase a = Ship(squad, "A", new Vector3(0f, 0f, 0f), 1), b = Ship(squad, "B", new Vector3(10f, 0f, 0f), 0), c = Ship(squad, "C", new Vector3(20f, 0f, 0f), 1);
+			a.Points = 2f;
+			b.Points = 3f;
+			c.Points = 1f;
+			EngineLoop.Step();
+			Assert.Same(b, squad.Leader);
+			Assert.Same(b, squad.Ships[0]);
+			Assert.Equal(2, squad.GetShipCount(1));
+			Assert.Equal(6f, squad.Points);
+			Assert.Equal(new Vector3(10f, 0f, 0f), squad.CenterPoint);
+			Object.Destroy(c.gameObject);
+			EngineLoop.Run(2);
+			Assert.Equal(2, squad.TotalCount);
+			Assert.Equal(5f, squad.Points);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void LostTargetDecaysToUnsureThenKnown()
+		{
+			Setup();
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			Ship(squad, "A", Vector3.zero);
+			GameObject player = Player(new Vector3(0f, 0f, 2000f));
+			EngineLoop.Run(10);
+			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
+			Assert.Equal(ShipAIBase.TargetStatusEnum.clear, squad.TargetStatus);
+			Assert.True(EngineLoop.RunUntil(() => squad.TargetStatus == ShipAIBase.TargetStatusEnum.unsure, 600));
+			Assert.True(EngineLoop.RunUntil(() => squad.TargetStatus == ShipAIBase.TargetStatusEnum.known, 900));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void SearchSplitsOffASearchSquad()
+		{
+			Setup();
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase a = Ship(squad, "A", new Vector3(-5f, 0f, 0f)), b = Ship(squad, "B", Vector3.zero), c = Ship(squad, "C", new Vector3(5f, 0f, 0f));
+			GameObject player = Player(new Vector3(0f, 0f, 2000f));
+			EngineLoop.Run(10);
+			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.known);
+			Assert.True(EngineLoop.RunUntil(() => squad.TotalCount == 2, 60));
+			Assert.NotSame(squad, c.Squad);
+			Assert.Equal(ShipAIBase.TargetStatusEnum.lost, c.Squad.TargetStatus);
+			Assert.True(Comm("SearchHere"));
+			Assert.True(Comm("SearchingHere"));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void IdentifiedEnemyOnTheSensorsBecomesTheSquadTarget()
+		{
+			Setup();
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase a = Ship(squad, "A", Vector3.zero);
+			GameObject player = Player(new Vector3(0f, 0f, 30f));
+			EngineLoop.Run(10);
+			a.GetComponent<TestSensors>().InRangeList[player.GetInstanceID()] = new SightReference(ReferenceTypeEnum.DirectSight, player) { visibilityState = VisibilityStates.IDENTIFIED };
+			EngineLoop.Run(10);
+			Assert.Equal(player.transform, squad.Target);
+			Assert.Equal(ShipAIBase.TargetStatusEnum.clear, a.TargetStatus);
+			Assert.True(Comm("NewTarget"));
+			Assert.True(EngineLoop.RunUntil(() => a.CurrentAction == ShipAIBase.ActionEnum.attack, 30));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void DamageFromAnEnemyWhileCalmIsReportedAndTakenOn()
+		{
+			Setup();
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase a = Ship(squad, "A", Vector3.zero);
+			GameObject player = Player(new Vector3(0f, 0f, 30f));
+			CYTagsManager.SetTag(player, "validTarget");
+			EngineLoop.Run(10);
+			player.GetComponent<CYGameInterface>().FireWeapon(0, -Vector3.forward);
+			Assert.True(EngineLoop.RunUntil(() => squad.Target == player.transform, 120));
+			Assert.True(EngineLoop.RunUntil(() => a.CurrentAction == ShipAIBase.ActionEnum.attack, 120));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void FailSafeResetsACombatActionButNotAPatrol()
+		{
+			Setup();
+			CYWayPoint a = WayPoint("A", new Vector3(0f, 0f, 50f));
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase ship = Ship(squad, "A", Vector3.zero);
+			squad.PatrolWayPoint = a;
+			GameObject player = Player(new Vector3(0f, 0f, 40f));
+			EngineLoop.Run(10);
+			Assert.Equal(ShipAIBase.ActionEnum.patrol, ship.CurrentAction);
+			ship.TripFailSafe();
+			Assert.Equal(ShipAIBase.ActionEnum.patrol, ship.CurrentAction);
+			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
+			Assert.True(EngineLoop.RunUntil(() => ship.CurrentAction == ShipAIBase.ActionEnum.attack, 30));
+			ship.TripFailSafe();
+			Assert.Equal(ShipAIBase.ActionEnum.none, ship.CurrentAction);
+			Assert.True(Comm("FailSafeReset"));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void PathFailureWhileReportingLeavesTheTargetUnsure()
+		{
+			Setup();
+			CYSoldierSquad home = Squad("Home", new Vector3(0f, 0f, -300f));
+			CYTagsManager.SetTag(Ship(home, "Commander", new Vector3(0f, 0f, -300f)).gameObject, "ReportToMe");
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase ship = Ship(squad, "A", Vector3.zero);
+			ship.ReportsTarget = true;
+			ship.ShipAttacks = false;
+			GameObject player = Player(new Vector3(0f, 0f, 2000f));
+			EngineLoop.Run(10);
+			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.known);
+			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
+			Assert.True(EngineLoop.RunUntil(() => ship.CurrentAction == ShipAIBase.ActionEnum.report, 60));
+			ship.PathFailure();
+			Assert.Equal(ShipAIBase.TargetStatusEnum.unsure, squad.TargetStatus);
+			Assert.Equal(ShipAIBase.ActionEnum.none, ship.CurrentAction);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void PatrolSplitsOverBranchesAndMeetsAtTheRendezvous()
+		{
+			Setup();
+			CYWayPoint a = WayPoint("A", new Vector3(0f, 0f, 10f)), b = WayPoint("B", new Vector3(-20f, 0f, 30f)), c = WayPoint("C", new Vector3(20f, 0f, 30f)), d = WayPoint("D", new Vector3(0f, 0f, 50f));
+			a.Mode = CYWayPoint.ModeEnum.split;
+			a.Forward = new[] { b, c };
+			b.Forward = c.Forward = new[] { d };
+			b.Backward = c.Backward = new[] { a };
+			d.Backward = new[] { b, c };
+			a.SetRendezvousPoints();
+			Assert.Same(d, a.RendezvousForward);
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase left = Ship(squad, "L", new Vector3(-4f, 0f, 0f)), right = Ship(squad, "R", new Vector3(4f, 0f, 0f));
+			squad.PatrolWayPoint = a;
+			Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(left.transform.position, b.transform.position) < 4f, 1200));
+			Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(right.transform.position, c.transform.position) < 4f, 600));
+			Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(left.transform.position, d.transform.position) < 5f && Vector3.Distance(right.transform.position, d.transform.position) < 5f, 1200));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void SearchHandsOutHidingPointsAndMovesOn()
+		{
+			Setup();
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			Ship(squad, "A", new Vector3(-3f, 0f, 0f));
+			Ship(squad, "B", new Vector3(3f, 0f, 0f));
+			GameObject player = Player(new Vector3(0f, 0f, 2000f));
+			EngineLoop.Run(10);
+			CYEventManager.Send(new CYEvent("MajorSound", new Vector3(0f, 0f, 20f), player, null, null, 0f, 100f), null);
+			Assert.True(EngineLoop.RunUntil(() => Comm("AssignHidingPoints"), 900));
+			Assert.True(Comm("LeaderTakesHidingPoint"));
+			Assert.True(EngineLoop.RunUntil(() => Comm("NextSearch"), 1800));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void StingraysSurroundTheTargetAtCombatRange()
+		{
+			Setup();
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase a = Ship(squad, "A", new Vector3(-5f, 0f, 0f)), b = Ship(squad, "B", new Vector3(5f, 0f, 0f));
+			GameObject player = Player(new Vector3(0f, 0f, 50f));
+			player.GetComponent<CYGameInterface>().Health = 1e6f;
+			EngineLoop.Run(10);
+			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
+			EngineLoop.Run(900);
+			Vector3 p = player.transform.position;
+			Assert.InRange(Vector3.Distance(a.transform.position, p), 14f, 26f);
+			Assert.InRange(Vector3.Distance(b.transform.position, p), 14f, 26f);
+			Assert.True(Vector3.Angle(a.transform.position - p, b.transform.position - p) > 40f);
+			Assert.True(player.GetComponent<CYGameInterface>().Health < 1e6f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void BarracudasMakeAttackPasses()
+		{
+			Setup();
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase a = Ship(squad, "A", Vector3.zero);
+			a.TacticalTypes = new[] { ShipAIBase.ShipTypeEnum.barracuda };
+			GameObject player = Player(new Vector3(0f, 0f, 60f));
+			player.GetComponent<CYGameInterface>().Health = 1e6f;
+			EngineLoop.Run(10);
+			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
+			Assert.True(EngineLoop.RunUntil(() => CYTraceManager.Lines.FindAll(l => l.Contains("COMM NewAttackPass ")).Count >= 2, 3000));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ANegatingThreatNearTheSquadIsTriggered()
+		{
+			Setup();
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			Ship(squad, "A", Vector3.zero);
+			GameObject mine = new GameObject("Mine");
+			mine.transform.position = new Vector3(0f, 0f, 10f);
+			mine.layer = LayerMask.NameToLayer("Threats");
+			mine.AddComponent<SphereCollider>();
+			CYThreatInfo threat = mine.AddComponent<CYThreatInfo>();
+			threat.CanTrigger = CYThreatInfo.TriggerEnum.NegatesThreat;
+			threat.ThreatLevel = 1f;
+			threat.EffectRadius = 3f;
+			threat.SetRadius(1f, 0f, 0f);
+			Assert.True(EngineLoop.RunUntil(() => Comm("NegateThreat"), 120));
+			Assert.True(Comm("AcknowledgeNegateThreat"));
+			Assert.True(EngineLoop.RunUntil(() => Comm("ThreatTriggered"), 300));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AShipWithShieldsDownDisengagesUnderCoverAndReengages()
+		{
+			Setup();
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase a = Ship(squad, "A", new Vector3(-5f, 0f, 0f)), b = Ship(squad, "B", new Vector3(5f, 0f, 0f));
+			CYGameInterface body = a.GetComponent<CYGameInterface>();
+			a.DisengageWhenDown = true;
+			body.MaxShields = 10f;
+			body.Health = 20f;
+			GameObject player = Player(new Vector3(0f, 0f, 40f));
+			player.GetComponent<CYGameInterface>().Health = 1e6f;
+			EngineLoop.Run(10);
+			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
+			Assert.True(EngineLoop.RunUntil(() => squad.ShipsAreDisengaged, 120));
+			Assert.True(Comm("ProvidingCover"));
+			Assert.True(EngineLoop.RunUntil(() => a.CurrentAction == ShipAIBase.ActionEnum.disengage, 60));
+			body.Shields = 10f;
+			Assert.True(EngineLoop.RunUntil(() => !squad.ShipsAreDisengaged, 120));
+			Assert.True(Comm("Reengage"));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ATargetFacingTheShipMakesItDodge()
+		{
+			Setup();
+			CYShipData.Setup(Resources.Load<TextAsset>("CYManeuvers"), new TextAsset("ship dodger\ndodge dodge\nchance Facing 100 100 100\nweight 0 1 1 1\n"));
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase a = Ship(squad, "A", Vector3.zero);
+			a.ShipData = "dodger";
+			GameObject player = Player(new Vector3(0f, 0f, 30f));
+			player.transform.rotation = Quaternion.LookRotation(-Vector3.forward);
+			player.GetComponent<CYGameInterface>().Health = 1e6f;
+			EngineLoop.Run(10);
+			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
+			Assert.True(EngineLoop.RunUntil(() => Comm("Dodging"), 120));
+			Vector3 side = a.transform.InverseTransformDirection(a.GetComponent<CYGameInterface>().MyVelocity);
+			EngineLoop.Run(20);
+			side = a.transform.InverseTransformDirection(a.GetComponent<CYGameInterface>().MyVelocity);
+			Assert.True(Mathf.Abs(side.x) > 5f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void TacticsFollowTheirConditions()
+		{
+			Setup();
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase a = Ship(squad, "A", Vector3.zero);
+			a.TacticalTypes = new[] { ShipAIBase.ShipTypeEnum.stingray, ShipAIBase.ShipTypeEnum.sniper };
+			a.TacticalConditions1 = new[] { ShipAIBase.TacticsEnum.DistanceLT, ShipAIBase.TacticsEnum.None };
+			a.TacticalTriggerValues1 = new[] { 10f, 0f };
+			a.TacticalMinTimes = new[] { 1f, 1f };
+			GameObject player = Player(new Vector3(0f, 0f, 50f));
+			player.GetComponent<CYGameInterface>().Health = 1e6f;
+			EngineLoop.Run(10);
+			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
+			EngineLoop.Run(600);
+			Assert.InRange(Vector3.Distance(a.transform.position, player.transform.position), 28f, 36f);
+			Assert.True(player.GetComponent<CYGameInterface>().Health < 1e6f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ACoveringSquadTakesItsPointAndFacesApart()
+		{
+			Setup();
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase[] ships = { Ship(squad, "A", new Vector3(-5f, 0f, 0f)), Ship(squad, "B", new Vector3(0f, 0f, 5f)), Ship(squad, "C", new Vector3(5f, 0f, 0f)) };
+			GameObject point = new GameObject("Cover");
+			point.transform.position = new Vector3(0f, 0f, 40f);
+			squad.CoverPoint = point.AddComponent<CYCoverPoint>();
+			EngineLoop.Run(10);
+			squad.AssignCoverPoint();
+			EngineLoop.Run(900);
+			foreach (ShipAIBase s in ships)
+			{
+				Assert.Equal(ShipAIBase.ActionEnum.cover, s.CurrentAction);
+				Assert.InRange(Vector3.Distance(s.transform.position, point.transform.position), 0f, 12f);
+			}
+			Assert.InRange(Vector3.Angle(ships[0].transform.forward, ships[1].transform.forward), 100f, 140f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void IdleSquadsNearByMerge()
+		{
+			Setup();
+			CYSoldierSquad alpha = Squad("Alpha", Vector3.zero), beta = Squad("Beta", new Vector3(10f, 0f, 0f));
+			Ship(alpha, "A", Vector3.zero);
+			Ship(beta, "B", new Vector3(10f, 0f, 0f));
+			Assert.True(EngineLoop.RunUntil(() => alpha.TotalCount == 2 || beta.TotalCount == 2, 300));
+			Assert.Equal(0, alpha.TotalCount + beta.TotalCount - 2);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ACalmShipDyingPutsItsSquadOnAlert()
+		{
+			Setup();
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase a = Ship(squad, "A", new Vector3(-5f, 0f, 0f)), b = Ship(squad, "B", Vector3.zero), c = Ship(squad, "C", new Vector3(5f, 0f, 0f));
+			EngineLoop.Run(10);
+			Object.Destroy(b.gameObject);
+			EngineLoop.Step();
+			Assert.Equal(2, squad.TotalCount);
+			Assert.Equal(ShipAIBase.TargetStatusEnum.known, a.TargetStatus);
+			Assert.True(Comm("UnexpectedDeath"));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AShipToldToDestroyItselfLeavesCleanly()
+		{
+			Setup();
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase a = Ship(squad, "A", Vector3.zero), b = Ship(squad, "B", new Vector3(5f, 0f, 0f));
+			EngineLoop.Run(10);
+			b.DestroyYourself = true;
+			EngineLoop.Run(3);
+			Assert.True(b == null);
+			Assert.Equal(1, squad.TotalCount);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ShipsOffScreenSwitchTheSquadToSimpleAI()
+		{
+			Setup();
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase a = Ship(squad, "A", Vector3.zero), b = Ship(squad, "B", new Vector3(5f, 0f, 0f));
+			EngineLoop.Run(10);
+			Assert.False(squad.SimpleAI);
+			a.GetComponent<CYGameInterface>().IsVisible = false;
+			b.GetComponent<CYGameInterface>().IsVisible = false;
+			Assert.True(EngineLoop.RunUntil(() => squad.SimpleAI && a.SimpleAI && b.SimpleAI, 60));
+			a.GetComponent<CYGameInterface>().IsVisible = true;
+			Assert.True(EngineLoop.RunUntil(() => !squad.SimpleAI, 60));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void TheLeashHoldsAPursuitAtItsLimit()
+		{
+			Setup();
+			GameObject anchor = new GameObject("Leash");
+			CYLeash leash = anchor.AddComponent<CYLeash>();
+			leash.Range = 30f;
+			leash.Buffer = 5f;
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			squad.Leash = leash;
+			ShipAIBase a = Ship(squad, "A", Vector3.zero);
+			GameObject player = Player(new Vector3(0f, 0f, 200f));
+			EngineLoop.Run(10);
+			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.intel);
+			EngineLoop.Run(600);
+			Assert.InRange(a.transform.position.magnitude, 25f, 45f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+	}
+}
