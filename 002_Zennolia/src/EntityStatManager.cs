@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using UnityEngine;
+using WyrmTale;
+
+/// <summary>
+/// Holds the base stat table of every entity, keyed by the lower-case entity stat key, and hands
+/// out modifiable copies.
+/// </summary>
+public class EntityStatManager : Singleton<EntityStatManager>
+{
+	public Dictionary<string, IStatTable> BaseStatTables = new Dictionary<string, IStatTable>();
+	protected Dictionary<string, Dictionary<string, float>> _baseValues = new Dictionary<string, Dictionary<string, float>>();
+
+	/// <summary>
+	/// Reads the game data "entityStatTables": one object per entity stat key, each mapping stat
+	/// keys to numbers (true/false read as 1/0).
+	/// </summary>
+	public void LoadStatTables(JSON tables)
+	{
+		BaseStatTables.Clear();
+		_baseValues.Clear();
+		foreach (var entry in tables.fields)
+		{
+			var table = tables.ToJSON(entry.Key);
+			var values = new Dictionary<string, float>();
+			foreach (var stat in table.fields)
+			{
+				values[stat.Key] = stat.Value is bool ? ((bool)stat.Value ? 1f : 0f) : table.ToFloat(stat.Key);
+			}
+			_baseValues[entry.Key.ToLower()] = values;
+			BaseStatTables[entry.Key.ToLower()] = new ModifiedStatTable(values);
+		}
+	}
+
+	/// <summary>
+	/// An unknown key logs an error and gives a table whose stats are all 0.
+	/// </summary>
+	public ModifiedStatTable CreateModifiableStatTable(string entityStatKey)
+	{
+		Dictionary<string, float> values;
+		if (entityStatKey == null || !_baseValues.TryGetValue(entityStatKey.ToLower(), out values))
+		{
+			Debug.LogErrorFormat("[EntityStatManager] No stat table for '{0}'", entityStatKey);
+			values = new Dictionary<string, float>();
+		}
+		return new ModifiedStatTable(values);
+	}
+}

@@ -1,0 +1,8 @@
+namespace Shell
+{
+	public enum ConsumableType
+	{
+		Boost,
+		BoltOn,
+	}
+}
