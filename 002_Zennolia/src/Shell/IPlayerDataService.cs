@@ -20,6 +20,9 @@ namespace Shell
 		event Action onAffordableDidChange;
 		
 		PlayerData playerData { get; }
+		PlayerData GetPlayerData();
+		long GetAchievementStat(string statKey);
+		void SetAchievementStat(string statKey, long value);
 		/// <summary>
 		/// This is a plain Action property, not an event. Any caller can invoke it, and assigning
 		/// it replaces every earlier handler, so use += to keep the others.
@@ -95,6 +98,7 @@ namespace Shell
 		List<EntityStatModifier> GetShipStatModifiers(ShipData shipData);
 		ConsumableData GetConsumable(long consumableId);
 		List<EntityStatModifier> GetConsumableModifiers( List<long> consumableIds );
+		List<EntityStatModifier> GetConsumableModifiers( long[] consumableIds );
 		void GetDogfightData(Action<DogfightMatchData> callback, bool payRefresh = false);
 		DogfightMatchData GetDogfightMatchData();
 		PlayerChange UpdatePlayerData(JSON val);
@@ -231,6 +235,7 @@ namespace Shell
 		VerificationServerError,
 		NoPurchaseMade,
 		NintendoEshopUnavailable,
+		Success = Successful,
 	}
 
 	/// <summary>
