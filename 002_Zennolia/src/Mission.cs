@@ -1,0 +1,39 @@
+using UnityEngine;
+using WyrmTale;
+
+/// <summary>
+/// A running mission: the objectives the player has to complete in the level.
+/// </summary>
+public class Mission : MonoBehaviour
+{
+	public enum ObjectiveActionType
+	{
+		Kill,
+		Warp,
+	}
+
+	/// <summary>
+	/// How enemies appear in open space during the mission. The settings are kept as the mission
+	/// data gives them and handed to the space enemy spawner, which reads its own keys.
+	/// </summary>
+	public class SpaceEnemySettings
+	{
+		public JSON values = new JSON();
+
+		/// <summary>
+		/// A null settings object gives null.
+		/// </summary>
+		public static explicit operator JSON(SpaceEnemySettings settings)
+		{
+			return settings == null ? null : settings.values;
+		}
+
+		/// <summary>
+		/// A null JSON gives default settings.
+		/// </summary>
+		public static explicit operator SpaceEnemySettings(JSON json)
+		{
+			return new SpaceEnemySettings { values = json ?? new JSON() };
+		}
+	}
+}
