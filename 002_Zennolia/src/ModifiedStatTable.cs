@@ -28,8 +28,7 @@ public class ModifiedStatTable : IStatTable
 	}
 
 	/// <summary>
-	/// Base value plus every Add modifier, times every Multiply modifier, in that order. A stat whose
-	/// last modifier is an Int is rounded.
+	/// Base value plus every Add modifier, times every Multiply modifier.
 	/// </summary>
 	public float GetFloat(string statKey)
 	{
@@ -37,7 +36,6 @@ public class ModifiedStatTable : IStatTable
 		_baseValues.TryGetValue(statKey, out baseValue);
 		float sum = baseValue;
 		float scale = 1f;
-		bool isInt = false;
 		for (int i = 0; i < _modifiers.Count; i++)
 		{
 			var modifier = _modifiers[i];
@@ -51,11 +49,9 @@ public class ModifiedStatTable : IStatTable
 				{
 					sum += modifier.value;
 				}
-				isInt = modifier.valueType == StatType.Int;
 			}
 		}
-		float result = sum * scale;
-		return isInt ? Mathf.Round(result) : result;
+		return sum * scale;
 	}
 
 	public int GetInt(string statKey)

@@ -1,9 +1,8 @@
 /// <summary>
-/// How a stat value is read: Int values are rounded after modifiers are applied.
+/// The kind of value a stat modifier carries.
 /// </summary>
 public enum StatType
 {
 	Float,
 	Int,
-	Bool,
 }
