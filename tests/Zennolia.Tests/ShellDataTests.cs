@@ -140,6 +140,29 @@ namespace Zennolia.Tests
 			Assert.False(purchased);
 		}
 
+		[Fact]
+		public void ProfileRequestsCheckOwnershipAndCost()
+		{
+			var service = Boot();
+			ServerUpdate(service, "{\"freeSalvage\":0,\"paidSalvage\":10,\"offensiveShipId\":1,\"inventory\":[" + kShip.Replace("\"health\":200", "\"health\":100")
+				+ ",{\"id\":5,\"type\":\"Droid\",\"gameData\":\"d\"}]}");
+			var statuses = new List<ResponseStatus>();
+			service.SetActiveShip(99, null, statuses.Add);
+			service.SetLoadout(new ShipLoadout { shipId = 1, droidIds = new long[] { 42, 0, 0 } }, null, statuses.Add);
+			service.RepairShipRequest(1, true, null, statuses.Add);
+			Assert.Equal(new[] { ResponseStatus.InvalidShip, ResponseStatus.InvalidLoadout, ResponseStatus.NotEnoughSalvage }, statuses);
+			bool? full = null;
+			service.RepairShipRequest(1, false, (isFull, change) => full = isFull, statuses.Add);
+			Assert.False(full);
+			Assert.Equal(105, service.GetShip(1).Health);
+			Assert.Equal(0, service.GetTotalSalvage());
+			PlayerChange loadoutChange = null;
+			service.SetLoadout(new ShipLoadout { shipId = 1, droidIds = new long[] { 0, 5, 0 } }, change => loadoutChange = change, statuses.Add);
+			Assert.Equal(PlayerChangeMask.Ships, loadoutChange.Changes);
+			Assert.Equal(new long[] { 0, 5, 0 }, service.GetLoadout().droidIds);
+			Assert.Equal(3, statuses.Count);
+		}
+
 		// J12
 		[Fact]
 		public void ShipDeltaSubtractsAndKeepsIds()
