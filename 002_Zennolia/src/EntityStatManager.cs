@@ -4,12 +4,18 @@ using WyrmTale;
 
 /// <summary>
 /// Holds the base stat table of every entity, keyed by the lower-case entity stat key, and hands
-/// out modifiable copies.
+/// out modifiable copies. The tables are loaded once at start and kept when the manager is
+/// destroyed with a scene and built again.
 /// </summary>
 public class EntityStatManager : Singleton<EntityStatManager>
 {
-	public Dictionary<string, IStatTable> BaseStatTables = new Dictionary<string, IStatTable>();
-	protected Dictionary<string, Dictionary<string, float>> _baseValues = new Dictionary<string, Dictionary<string, float>>();
+	protected static Dictionary<string, IStatTable> _baseStatTables = new Dictionary<string, IStatTable>();
+	protected static Dictionary<string, Dictionary<string, float>> _baseValues = new Dictionary<string, Dictionary<string, float>>();
+
+	public Dictionary<string, IStatTable> BaseStatTables
+	{
+		get { return _baseStatTables; }
+	}
 
 	/// <summary>
 	/// Reads the game data "entityStatTables": one object per entity stat key, each mapping stat
@@ -17,7 +23,7 @@ public class EntityStatManager : Singleton<EntityStatManager>
 	/// </summary>
 	public void LoadStatTables(JSON tables)
 	{
-		BaseStatTables.Clear();
+		_baseStatTables.Clear();
 		_baseValues.Clear();
 		foreach (var entry in tables.fields)
 		{
@@ -28,7 +34,7 @@ public class EntityStatManager : Singleton<EntityStatManager>
 				values[stat.Key] = stat.Value is bool ? ((bool)stat.Value ? 1f : 0f) : table.ToFloat(stat.Key);
 			}
 			_baseValues[entry.Key.ToLower()] = values;
-			BaseStatTables[entry.Key.ToLower()] = new ModifiedStatTable(values);
+			_baseStatTables[entry.Key.ToLower()] = new ModifiedStatTable(values);
 		}
 	}
 
