@@ -1,0 +1,123 @@
+using strange.extensions.context.api;
+using strange.extensions.context.impl;
+using UnityEngine;
+
+namespace Shell
+{
+	/// <summary>
+	/// The program's one context: every [Inject] and every dispatcher of the game resolves against
+	/// it. It binds the root view and the services, and starts the services on ContextEvent.START.
+	/// </summary>
+	public class RootContext : MVCSContext
+	{
+		/// <summary>
+		/// While set, ServicesManager logs each service's start and finish.
+		/// </summary>
+		public static bool servicesLog = true;
+
+		/// <summary>
+		/// Launched by RootContextView once the first scene has woken.
+		/// </summary>
+		public RootContext(MonoBehaviour view) : base(view, ContextStartupFlags.MANUAL_LAUNCH)
+		{
+		}
+
+		/// <summary>
+		/// Loads a settings asset from Resources. A missing asset gives null with a warning, or a
+		/// new blank asset when createIfMissing is set.
+		/// </summary>
+		public static T LoadSettings<T>(string resourcePath, bool createIfMissing) where T : ScriptableObject
+		{
+			T settings = Resources.Load<T>(resourcePath);
+			if (settings == null)
+			{
+				if (createIfMissing)
+				{
+					settings = ScriptableObject.CreateInstance<T>();
+				}
+				else
+				{
+					Debug.LogWarning(string.Format("[RootContext]Settings not found; '{0}'.", resourcePath));
+				}
+			}
+			return settings;
+		}
+
+		protected override void mapBindings()
+		{
+			injectionBinder.Bind<RootContextView>().ToValue((contextView as GameObject).GetComponent<RootContextView>());
+
+			injectionBinder.Bind<ILogVerbosityService>().To<LogVerbosityService>().ToSingleton();
+			injectionBinder.Bind<ICoroutineService>().To<CoroutineService>().ToSingleton();
+			injectionBinder.Bind<IBuildRulesService>().To<BuildRulesService>().ToSingleton();
+			injectionBinder.Bind<IDebugMenuService>().To<DebugMenuService>().ToSingleton();
+			injectionBinder.Bind<IRemoteAssetService>().To<RemoteAssetService>().ToSingleton();
+			injectionBinder.Bind<ILocalizationService>().To<LocalizationService>().ToSingleton();
+			injectionBinder.Bind<IAnalyticsService>().To<AnalyticsService>().ToSingleton();
+			injectionBinder.Bind<IEventSchedulerService>().To<EventSchedulerService>().ToSingleton();
+			injectionBinder.Bind<IInputService>().To<InputService>().ToSingleton();
+			injectionBinder.Bind<IAssetBundleService>().To<AssetBundleService>().ToSingleton();
+			injectionBinder.Bind<ISystemMessageService>().To<SystemMessageService>().ToSingleton();
+			injectionBinder.Bind<IInboxService>().To<InboxService>().ToSingleton();
+			injectionBinder.Bind<IRankService>().To<RankService>().ToSingleton();
+			injectionBinder.Bind<ISocialService>().To<SocialService>().ToSingleton();
+			injectionBinder.Bind<IAuthenticationService>().To<AuthenticationService>().ToSingleton();
+			injectionBinder.Bind<IGameDataService>().To<GameDataService>().ToSingleton();
+			injectionBinder.Bind<IDungeonAssetService>().To<DungeonAssetService>().ToSingleton();
+			injectionBinder.Bind<IAudioListenerService>().To<AudioListenerService>().ToSingleton();
+			injectionBinder.Bind<IApplicationStatusService>().To<ApplicationStatusService>().ToSingleton();
+			injectionBinder.Bind<IGameplayEventService>().To<GameplayEventService>().ToSingleton();
+			injectionBinder.Bind<IFeatService>().To<FeatService>().ToSingleton();
+			injectionBinder.Bind<IColorService>().To<ColorService>().ToSingleton();
+			injectionBinder.Bind<IMaterialService>().To<MaterialService>().ToSingleton();
+			injectionBinder.Bind<ILayerMaskService>().To<LayerMaskService>().ToSingleton();
+			injectionBinder.Bind<IEntityStatService>().To<EntityStatService>().ToSingleton();
+			injectionBinder.Bind<IAudioClipsService>().To<AudioClipsService>().ToSingleton();
+			injectionBinder.Bind<IParallaxService>().To<ParallaxService>().ToSingleton();
+			injectionBinder.Bind<ITimeScaleService>().To<TimeScaleService>().ToSingleton();
+			injectionBinder.Bind<IMonoBehaviourUpdateService>().To<MonoBehaviourUpdateService>().ToSingleton();
+			injectionBinder.Bind<IObjectInfoService>().To<ObjectInfoService>().ToSingleton();
+			injectionBinder.Bind<IStaticClassHelperService>().To<StaticClassHelperService>().ToSingleton();
+			injectionBinder.Bind<IStereo3DService>().To<Stereo3DService>().ToSingleton();
+			injectionBinder.Bind<ISoundEventService>().To<SoundEventService>().ToSingleton();
+			injectionBinder.Bind<IDialogueService>().To<DialogueService>().ToSingleton();
+			injectionBinder.Bind<IAudioSourcesService>().To<AudioSourcesService>().ToSingleton();
+			injectionBinder.Bind<IGameplayService>().To<GameplayService>().ToSingleton();
+			injectionBinder.Bind<IPerformanceDebugService>().To<PerformanceDebugService>().ToSingleton();
+			injectionBinder.Bind<IPerformanceService>().To<PerformanceService>().ToSingleton();
+			injectionBinder.Bind<IMoodService>().To<MoodService>().ToSingleton();
+			injectionBinder.Bind<IObjectPoolService>().To<ObjectPoolService>().ToSingleton();
+			injectionBinder.Bind<IPauseService>().To<PauseService>().ToSingleton();
+			injectionBinder.Bind<IValrinixService>().To<ValrinixService>().ToSingleton();
+			injectionBinder.Bind<ICurvesService>().To<CurvesService>().ToSingleton();
+			injectionBinder.Bind<IGameCameraService>().To<GameCameraService>().ToSingleton();
+			injectionBinder.Bind<IMainCameraService>().To<MainCameraService>().ToSingleton();
+			injectionBinder.Bind<IDifficultyService>().To<DifficultyService>().ToSingleton();
+			injectionBinder.Bind<IMissionService>().To<MissionService>().ToSingleton();
+			injectionBinder.Bind<ICameraShakeService>().To<CameraShakeService>().ToSingleton();
+			injectionBinder.Bind<IMissileExplosionService>().To<MissileExplosionService>().ToSingleton();
+			injectionBinder.Bind<IDamageNumbersService>().To<DamageNumbersService>().ToSingleton();
+			injectionBinder.Bind<IHudFpsService>().To<HudFpsService>().ToSingleton();
+			injectionBinder.Bind<ISquadProfileService>().To<SquadProfileService>().ToSingleton();
+			injectionBinder.Bind<IPickupService>().To<PickupService>().ToSingleton();
+			injectionBinder.Bind<ITrackableObjectService>().To<TrackableObjectService>().ToSingleton();
+			injectionBinder.Bind<IVoiceService>().To<VoiceService>().ToSingleton();
+			injectionBinder.Bind<ILevelDirectorService>().To<LevelDirectorService>().ToSingleton();
+			injectionBinder.Bind<IDogfightDirectorService>().To<DogfightDirectorService>().ToSingleton();
+			injectionBinder.Bind<IExclusiveInterpolateService>().To<ExclusiveInterpolateService>().ToSingleton();
+			injectionBinder.Bind<ILevelDataService>().To<LevelDataService>().ToSingleton();
+			injectionBinder.Bind<IPlayerDataService>().To<PlayerDataService>().ToSingleton();
+			injectionBinder.Bind<ISupportService>().To<SupportService>().ToSingleton();
+			injectionBinder.Bind<IAchievementDataService>().To<AchievementDataService>().ToSingleton();
+			injectionBinder.Bind<IMusicService>().To<MusicService>().ToSingleton();
+			injectionBinder.Bind<INotificationsService>().To<NotificationsService>().ToSingleton();
+			injectionBinder.Bind<IShopDataService>().To<ShopDataService>().ToSingleton();
+			injectionBinder.Bind<IDroidService>().To<DroidService>().ToSingleton();
+			injectionBinder.Bind<IFriendService>().To<FriendService>().ToSingleton();
+			injectionBinder.Bind<IIAPService>().To<IAPService>().ToSingleton();
+			injectionBinder.Bind<ITutorialService>().To<TutorialService>().ToSingleton();
+
+			commandBinder.Bind(ContextEvent.START).To<StartServicesCommand>().Once();
+		}
+	}
+}
