@@ -23,29 +23,22 @@ namespace Shell
 		}
 
 		/// <summary>
-		/// Loads a settings asset from Resources. A missing asset gives null with a warning, or a
-		/// new blank asset when createIfMissing is set.
+		/// Loads a settings asset from Resources; when it is missing, a new blank asset if
+		/// createIfMissing is set, otherwise null.
 		/// </summary>
 		public static T LoadSettings<T>(string resourcePath, bool createIfMissing) where T : ScriptableObject
 		{
 			T settings = Resources.Load<T>(resourcePath);
-			if (settings == null)
+			if (settings == null && createIfMissing)
 			{
-				if (createIfMissing)
-				{
-					settings = ScriptableObject.CreateInstance<T>();
-				}
-				else
-				{
-					Debug.LogWarning(string.Format("[RootContext]Settings not found; '{0}'.", resourcePath));
-				}
+				settings = ScriptableObject.CreateInstance<T>();
 			}
 			return settings;
 		}
 
 		protected override void mapBindings()
 		{
-			injectionBinder.Bind<RootContextView>().ToValue((contextView as GameObject).GetComponent<RootContextView>());
+			injectionBinder.Bind<RootContextView>().ToValue(contextView.GetComponent<RootContextView>());
 
 			injectionBinder.Bind<ILogVerbosityService>().To<LogVerbosityService>().ToSingleton();
 			injectionBinder.Bind<ICoroutineService>().To<CoroutineService>().ToSingleton();
