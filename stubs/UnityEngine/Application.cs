@@ -1,4 +1,5 @@
-// Stands in for the Unity engine: Application (a player that is always playing; Quit sets EngineLoop.quitRequested).
+// Stands in for the Unity engine: Application (a player that is always playing; Quit sets EngineLoop.quitRequested)
+// and Cursor (its visibility is held, nothing is drawn).
 namespace UnityEngine
 {
 	public static class Application
@@ -10,5 +11,10 @@ namespace UnityEngine
 			EngineLoop.SendToAll("OnApplicationQuit");
 			EngineLoop.quitRequested = true;
 		}
+	}
+
+	public static class Cursor
+	{
+		public static bool visible { get; set; } = true;
 	}
 }

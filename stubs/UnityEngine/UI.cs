@@ -76,6 +76,8 @@ namespace UnityEngine.EventSystems
 	{
 		void OnPointerClick(PointerEventData eventData);
 	}
+
+	public enum MoveDirection { Left, Up, Right, Down, None }
 }
 
 namespace UnityEngine.UI

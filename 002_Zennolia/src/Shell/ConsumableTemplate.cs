@@ -14,8 +14,14 @@ namespace Shell
 		public string Id { get; set; }
 		public string Name { get; set; }
 		public string Description { get; set; }
+		public string IconName { get; set; }
 		public ConsumableType Type { get; set; }
 		public EntityStatModifier[] Modifiers { get; set; }
+
+		public UnityEngine.Sprite Icon
+		{
+			get { return ServicesManager.remoteAssetService.GetIcon(IconName); }
+		}
 
 		/// <summary>
 		/// "category" is "boost" or "bolton", ignoring case.
@@ -26,6 +32,7 @@ namespace Shell
 			{
 				Name = json.ToString("name", string.Empty),
 				Description = json.ToString("description", string.Empty),
+				IconName = json.ToString("icon", string.Empty),
 				Type = (ConsumableType)Enum.Parse(typeof(ConsumableType), json.ToString("category", "boost"), true),
 				Modifiers = EntityStatModifier.Array(json.ToArray<string>(PlayerDataConstants.Modifiers, new string[0]))
 			};

@@ -19,6 +19,8 @@ namespace Shell
 		protected PlayerLevelExpTemplate[] _playerLevelExp = new PlayerLevelExpTemplate[0];
 		protected ShipLevelExpTemplate[] _shipLevelExp = new ShipLevelExpTemplate[0];
 		protected List<LevelData> _levels = new List<LevelData>();
+		protected Dictionary<string, DroidTemplate> _droids = new Dictionary<string, DroidTemplate>();
+		protected Dictionary<string, CrystalTemplate> _crystals = new Dictionary<string, CrystalTemplate>();
 
 		public override IEnumerator StartService()
 		{
@@ -55,6 +57,20 @@ namespace Shell
 				var consumable = (ConsumableTemplate)consumables.ToJSON(key);
 				consumable.Id = key;
 				ConsumableTemplate.Templates[key] = consumable;
+			}
+			var droids = data.ToJSON(PlayerDataConstants.DroidTemplates, new JSON());
+			foreach (var key in droids.fields.Keys)
+			{
+				var droid = (DroidTemplate)droids.ToJSON(key);
+				droid.Id = key;
+				_droids[key] = droid;
+			}
+			var crystals = data.ToJSON(PlayerDataConstants.CrsystalData, new JSON());
+			foreach (var key in crystals.fields.Keys)
+			{
+				var crystal = (CrystalTemplate)crystals.ToJSON(key);
+				crystal.Id = key;
+				_crystals[key] = crystal;
 			}
 			var quests = data.ToJSON(PlayerDataConstants.QuestData, new JSON());
 			foreach (var key in quests.fields.Keys)
@@ -126,6 +142,77 @@ namespace Shell
 		public List<LevelData> GetLevels()
 		{
 			return _levels;
+		}
+
+		/// <summary>
+		/// GameConfig "maxShipLevel".
+		/// </summary>
+		public long GetMaxShipLevel()
+		{
+			return GetConfigInt(PlayerDataConstants.MaxShipLevel);
+		}
+
+		/// <summary>
+		/// The bonuses of reaching level, from the player level table (the last entry past it).
+		/// </summary>
+		public PlayerLevelExpTemplate GetPlayerLevelRewards(long level)
+		{
+			return _playerLevelExp.Length == 0 ? new PlayerLevelExpTemplate() : _playerLevelExp[(int)System.Math.Min(System.Math.Max(level, 1), _playerLevelExp.Length) - 1];
+		}
+
+		public IDictionary<string, UpgradeTemplate> GetUpgradeTemplates()
+		{
+			return UpgradeTemplate.Templates;
+		}
+
+		public bool HasUpgradeTemplate(string templateId)
+		{
+			return templateId != null && UpgradeTemplate.Templates.ContainsKey(templateId);
+		}
+
+		public UpgradeTemplate GetUpgradeTemplate(string templateId)
+		{
+			return HasUpgradeTemplate(templateId) ? UpgradeTemplate.Templates[templateId] : null;
+		}
+
+		public bool HasShipTemplate(string templateId)
+		{
+			return templateId != null && ShipTemplate.Templates.ContainsKey(templateId);
+		}
+
+		public ShipTemplate GetShipTemplate(string templateId)
+		{
+			return HasShipTemplate(templateId) ? ShipTemplate.Templates[templateId] : null;
+		}
+
+		public bool HasConsumableTemplate(string templateId)
+		{
+			return templateId != null && ConsumableTemplate.Templates.ContainsKey(templateId);
+		}
+
+		public ConsumableTemplate GetConsumableTemplate(string templateId)
+		{
+			return HasConsumableTemplate(templateId) ? ConsumableTemplate.Templates[templateId] : null;
+		}
+
+		public bool HasDroidTemplate(string templateId)
+		{
+			return templateId != null && _droids.ContainsKey(templateId);
+		}
+
+		public DroidTemplate GetDroidTemplate(string templateId)
+		{
+			return HasDroidTemplate(templateId) ? _droids[templateId] : null;
+		}
+
+		public bool HasCrystalTemplate(string templateId)
+		{
+			return templateId != null && _crystals.ContainsKey(templateId);
+		}
+
+		public CrystalTemplate GetCrystalTemplate(string templateId)
+		{
+			return HasCrystalTemplate(templateId) ? _crystals[templateId] : null;
 		}
 	}
 }

@@ -11,5 +11,18 @@ namespace Shell
 		long GetExpForPlayerLevel(long level);
 		long GetExpForShipLevel(long level);
 		List<LevelData> GetLevels();
+		long GetMaxShipLevel();
+		PlayerLevelExpTemplate GetPlayerLevelRewards(long level);
+		IDictionary<string, UpgradeTemplate> GetUpgradeTemplates();
+		bool HasUpgradeTemplate(string templateId);
+		UpgradeTemplate GetUpgradeTemplate(string templateId);
+		bool HasShipTemplate(string templateId);
+		ShipTemplate GetShipTemplate(string templateId);
+		bool HasConsumableTemplate(string templateId);
+		ConsumableTemplate GetConsumableTemplate(string templateId);
+		bool HasDroidTemplate(string templateId);
+		DroidTemplate GetDroidTemplate(string templateId);
+		bool HasCrystalTemplate(string templateId);
+		CrystalTemplate GetCrystalTemplate(string templateId);
 	}
 }

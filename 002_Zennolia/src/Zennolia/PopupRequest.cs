@@ -7,6 +7,7 @@ namespace Zennolia
 	{
 		Show,
 		Dismiss,
-		DismissCanceled
+		DismissCanceled,
+		Wait
 	}
 }

@@ -1,5 +1,6 @@
 using System.Collections;
 using Shell;
+using strange.extensions.dispatcher.eventdispatcher.api;
 using strange.extensions.mediation.impl;
 using UnityEngine;
 

@@ -1,9 +1,14 @@
+using System.Collections;
+using strange.extensions.context.api;
+using strange.extensions.dispatcher.eventdispatcher.api;
 using UnityEngine;
 
 namespace Zennolia
 {
 	/// <summary>
-	/// Root of the Zennolia menus. Holds the common icons, one sprite per CommonIcon member.
+	/// Root of the Zennolia menus, on the root GameObject. Holds the common icons and the shared
+	/// widget prefabs and settings, moves between sites on ZennoliaRequest.Transition and runs the
+	/// curtains on the ZennoliaViewRequest curtain requests.
 	/// </summary>
 	public class ZennoliaController : MonoBehaviour
 	{
@@ -11,10 +16,63 @@ namespace Zennolia
 
 		[SerializeField]
 		protected Sprite[] _commonIcons = new Sprite[0];
+		[SerializeField]
+		protected AlertArrow _alertPrefab;
+		[SerializeField]
+		protected CountdownTimer _countdownTimerPrefab;
+		[SerializeField]
+		protected CountdownTimerDisplaySettings[] _countdownTimerDisplaySettings = new CountdownTimerDisplaySettings[0];
+		[SerializeField]
+		protected AnimationCurve _alertBounceCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
+		[SerializeField]
+		protected float _alertBounceDuration = 1f;
+		[SerializeField]
+		protected float _alertBounceHeight = 10f;
+		[SerializeField]
+		protected float _curtainDuration = 0.5f;
+
+		[Inject(ContextKeys.CONTEXT_DISPATCHER)]
+		public IEventDispatcher dispatcher { get; set; }
+
+		public SiteType currentSite { get; protected set; }
+		public CurtainState curtainState { get; protected set; }
+		public CurtainDoorsState curtainDoorsState { get; protected set; }
+
+		public static AlertArrow alertPrefab { get { return _instance != null ? _instance._alertPrefab : null; } }
+		public static CountdownTimer countdownTimerPrefab { get { return _instance != null ? _instance._countdownTimerPrefab : null; } }
+		public static AnimationCurve alertBounceCurve { get { return _instance != null ? _instance._alertBounceCurve : null; } }
+		public static float alertBounceDuration { get { return _instance != null ? _instance._alertBounceDuration : 1f; } }
+		public static float alertBounceHeight { get { return _instance != null ? _instance._alertBounceHeight : 0f; } }
 
 		protected virtual void Awake()
 		{
 			_instance = this;
+		}
+
+		protected virtual void OnDestroy()
+		{
+			if (_instance == this)
+			{
+				_instance = null;
+			}
+			if (dispatcher != null)
+			{
+				dispatcher.RemoveListener(ZennoliaRequest.Transition, OnTransition);
+				dispatcher.RemoveListener(ZennoliaViewRequest.CurtainOpen, OnCurtainOpen);
+				dispatcher.RemoveListener(ZennoliaViewRequest.CurtainClose, OnCurtainClose);
+				dispatcher.RemoveListener(ZennoliaViewRequest.CurtainDoorsOpen, OnCurtainDoorsOpen);
+				dispatcher.RemoveListener(ZennoliaViewRequest.CurtainDoorsClose, OnCurtainDoorsClose);
+			}
+		}
+
+		[PostConstruct]
+		public void PostConstruct()
+		{
+			dispatcher.AddListener(ZennoliaRequest.Transition, OnTransition);
+			dispatcher.AddListener(ZennoliaViewRequest.CurtainOpen, OnCurtainOpen);
+			dispatcher.AddListener(ZennoliaViewRequest.CurtainClose, OnCurtainClose);
+			dispatcher.AddListener(ZennoliaViewRequest.CurtainDoorsOpen, OnCurtainDoorsOpen);
+			dispatcher.AddListener(ZennoliaViewRequest.CurtainDoorsClose, OnCurtainDoorsClose);
 		}
 
 		/// <summary>
@@ -27,6 +85,106 @@ namespace Zennolia
 				return null;
 			}
 			return _instance._commonIcons[(int)icon];
+		}
+
+		/// <summary>
+		/// The icon of a resource item id ("crashCoin", "salvage", "droidPart", with their free
+		/// and paid variants); null for other ids.
+		/// </summary>
+		public static Sprite GetCommonIcon(string itemId)
+		{
+			switch (itemId)
+			{
+				case "crashCoin":
+				case "freeCrashCoin":
+				case "paidCrashCoin":
+					return GetCommonIcon(CommonIcon.CrashCoin);
+				case "salvage":
+				case "freeSalvage":
+				case "paidSalvage":
+					return GetCommonIcon(CommonIcon.Salvage);
+				case "droidPart":
+					return GetCommonIcon(CommonIcon.DroidParts);
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Null when no settings are given for the style.
+		/// </summary>
+		public static CountdownTimerDisplaySettings GetCountdownTimerDisplaySettings(CountdownTimerStyle style)
+		{
+			if (_instance != null)
+			{
+				foreach (var settings in _instance._countdownTimerDisplaySettings)
+				{
+					if (settings != null && settings.style == style)
+					{
+						return settings;
+					}
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// SiteSelected at once, then SiteArrived and SiteEvent.Ready on the next frame, each with
+		/// the SiteType.
+		/// </summary>
+		protected void OnTransition(IEvent evt)
+		{
+			StartCoroutine(Transition((SiteType)evt.data));
+		}
+
+		protected IEnumerator Transition(SiteType site)
+		{
+			dispatcher.Dispatch(ZennoliaEvent.SiteSelected, site);
+			yield return null;
+			currentSite = site;
+			dispatcher.Dispatch(ZennoliaEvent.SiteArrived, site);
+			dispatcher.Dispatch(SiteEvent.Ready, site);
+		}
+
+		protected void OnCurtainOpen(IEvent evt)
+		{
+			StartCoroutine(MoveCurtain(CurtainState.Opening, CurtainState.Opened));
+		}
+
+		protected void OnCurtainClose(IEvent evt)
+		{
+			StartCoroutine(MoveCurtain(CurtainState.Closing, CurtainState.Closed));
+		}
+
+		protected void OnCurtainDoorsOpen(IEvent evt)
+		{
+			StartCoroutine(MoveCurtainDoors(CurtainDoorsState.Opening, CurtainDoorsState.Open));
+		}
+
+		protected void OnCurtainDoorsClose(IEvent evt)
+		{
+			StartCoroutine(MoveCurtainDoors(CurtainDoorsState.Closing, CurtainDoorsState.Closed));
+		}
+
+		/// <summary>
+		/// ZennoliaEvent.CurtainDidChange with the moving state, then with the end state once the
+		/// curtain has moved for _curtainDuration.
+		/// </summary>
+		protected IEnumerator MoveCurtain(CurtainState moving, CurtainState end)
+		{
+			curtainState = moving;
+			dispatcher.Dispatch(ZennoliaEvent.CurtainDidChange, moving);
+			yield return new WaitForSeconds(_curtainDuration);
+			curtainState = end;
+			dispatcher.Dispatch(ZennoliaEvent.CurtainDidChange, end);
+		}
+
+		protected IEnumerator MoveCurtainDoors(CurtainDoorsState moving, CurtainDoorsState end)
+		{
+			curtainDoorsState = moving;
+			dispatcher.Dispatch(ZennoliaEvent.CurtainDidChange, moving);
+			yield return new WaitForSeconds(_curtainDuration);
+			curtainDoorsState = end;
+			dispatcher.Dispatch(ZennoliaEvent.CurtainDidChange, end);
 		}
 	}
 }

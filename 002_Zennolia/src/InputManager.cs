@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using Shell;
+
+/// <summary>
+/// The stack of input spaces: the top one takes the players' input. A menu pushes MenuSpace while
+/// it is shown and pops it when it hides.
+/// </summary>
+public class InputManager : Singleton<InputManager>
+{
+	protected List<InputSpaces> _inputSpaces = new List<InputSpaces>();
+
+	/// <summary>
+	/// GameSpace while nothing is pushed.
+	/// </summary>
+	public InputSpaces activeInputSpace
+	{
+		get { return _inputSpaces.Count > 0 ? _inputSpaces[_inputSpaces.Count - 1] : InputSpaces.GameSpace; }
+	}
+
+	public void PushInputSpaceForAllPlayers(InputSpaces inputSpace)
+	{
+		_inputSpaces.Add(inputSpace);
+	}
+
+	/// <summary>
+	/// Removes the latest push of inputSpace, so pushes and pops of several menus may interleave.
+	/// </summary>
+	public void PopInputSpaceForAllPlayers(InputSpaces inputSpace)
+	{
+		int index = _inputSpaces.LastIndexOf(inputSpace);
+		if (index >= 0)
+		{
+			_inputSpaces.RemoveAt(index);
+		}
+	}
+}
