@@ -1,0 +1,6 @@
+/// <summary>
+/// Debug switches handed to a cell build or an animation controller.
+/// </summary>
+public class DebugToggles
+{
+}

@@ -1,0 +1,12 @@
+namespace DungeonGenerator {
+    public enum AssetType {
+        Deco,
+        BGDeco,
+        Interactable,
+        Floater,
+        Obstacle,
+        Enemy,
+        Bug,
+        Loot,
+    }
+}

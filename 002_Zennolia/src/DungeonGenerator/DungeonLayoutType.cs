@@ -1,0 +1,7 @@
+namespace DungeonGenerator {
+    public enum DungeonLayoutType {
+        Linear,
+        Binary,
+        Hilbert,
+    }
+}

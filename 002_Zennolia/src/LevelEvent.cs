@@ -1,0 +1,7 @@
+/// <summary>
+/// Events of the level being played.
+/// </summary>
+public enum LevelEvent
+{
+	FinishedBuilding,
+}
