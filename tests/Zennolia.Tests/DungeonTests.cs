@@ -212,9 +212,7 @@ public class DungeonTests
 	public void PatrolPathInsertsWaypointsAndRoundTripsThroughJson()
 	{
 		SquadPatrolPath path = new SquadPatrolPath();
-		path.AddWaypoint(0, 0);
-		path.AddWaypoint(10, 0);
-		path.AddWaypoint(10, 10);
+		path.waypoints.AddRange(new[] { new IntVec2Ref(0, 0), new IntVec2Ref(10, 0), new IntVec2Ref(10, 10) });
 		Assert.Equal("{\"name\":\"Enemy Patrol\",\"waypoints\":[{\"x\":0,\"y\":0},{\"x\":10,\"y\":0},{\"x\":10,\"y\":10}]}", ((JSON)path).serialized);
 
 		path.AddWaypoint(5, -1);
