@@ -31,6 +31,7 @@ public class CYEvent
 	public GameObject Sender, Receiver;
 	public object Content;
 	public float Delay, Radius;
+	public float TimeStamp;
 
 	public CYEvent(string type, Vector3 location, GameObject sender, GameObject receiver, object content = null, float delay = 0f, float radius = 0f)
 	{
@@ -41,6 +42,7 @@ public class CYEvent
 		Content = content;
 		Delay = delay;
 		Radius = radius;
+		TimeStamp = Time.time;
 	}
 
 	private CYEvent(CYEvent e) : this(e.Type.Name, e.Location, e.Sender, e.Receiver, e.Content, e.Delay, e.Radius)

@@ -57,6 +57,8 @@ public class CYGameInterface : MonoBehaviour
 	/// </summary>
 	public void Rotate(Vector3 direction) { _rotate = direction; }
 	public void RotateFixed(Vector3 direction) { Rotate(direction); }
+	public bool EngineOverride;
+	public void SetEngineOverride(bool value) { EngineOverride = value; }
 	public void SetPivotShift(float value) { PivotShift = value; }
 	public void SetShipRoll(float value) { Roll = value; }
 
@@ -116,6 +118,8 @@ public class CYGameInterface : MonoBehaviour
 	/// <summary>
 	/// The faction of an object's owner, or -1 when it has none.
 	/// </summary>
+	public static int GetObjectFaction(GameObject obj) { return obj == null ? -1 : GetObjectFaction(obj.transform); }
+	public static int GetObjectFaction(Transform t) { CYGameInterface cy = t == null ? null : t.GetComponentInParent<CYGameInterface>(); return cy == null ? -1 : cy.Faction; }
 	public int GetFaction(GameObject obj) { return obj == null ? -1 : GetFaction(obj.transform); }
 	public int GetFaction(Transform t)
 	{

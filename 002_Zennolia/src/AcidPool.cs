@@ -1,4 +1,5 @@
  using UnityEngine;
+using CustomExtensions;
 using System.Collections;
 using System.Collections.Generic;
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using CustomExtensions;
 
 public class Bubble : MonoBehaviour, IDamageCollider
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using CustomExtensions;
 
 /// <summary>
 /// Trigger zone that hurts entities, damage colliders and rigidbodies inside it, hitting each at

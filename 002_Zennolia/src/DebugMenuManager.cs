@@ -31,6 +31,21 @@ public class DebugMenuManager : Singleton<DebugMenuManager>
 		}
 	}
 
+	/// <summary>
+	/// A menu entry that flips a setting; its label shows the current state.
+	/// </summary>
+	public class ExternalDebugMenuToggle : ExternalDebugMenuItem
+	{
+		public Func<bool> isOn;
+
+		public ExternalDebugMenuToggle(Action onToggle, Func<bool> isOn, string name) : base(onToggle, name)
+		{
+			this.isOn = isOn;
+		}
+	}
+
+	public static event Action onDebugMenuReady;
+
 	protected Dictionary<string, List<ExternalDebugMenuItem>> _menus = new Dictionary<string, List<ExternalDebugMenuItem>>();
 
 	/// <summary>
@@ -46,5 +61,17 @@ public class DebugMenuManager : Singleton<DebugMenuManager>
 		items.RemoveAll(i => i.name == item.name);
 		item.owner = owner;
 		items.Add(item);
+	}
+
+	/// <summary>
+	/// Drops every item the owner added, in all menus.
+	/// </summary>
+	public static void RemoveMenuItems(object owner)
+	{
+		if (!Exists) return;
+		foreach (List<ExternalDebugMenuItem> items in _instance._menus.Values)
+		{
+			items.RemoveAll(i => i.owner == owner);
+		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using UnityEngine;
+using CustomExtensions;
 
 /// <summary>
 /// The first accepted damage starts a countdown that ends in an explosion. A hard impact, or impact

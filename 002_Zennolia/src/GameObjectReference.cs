@@ -13,6 +13,7 @@ public class GameObjectReference : IAssetBundleManifestEntry
 
 	public string BundleName { get { return _bundleName; } set { _bundleName = value; } }
 	public string contentID { get { return _contentID; } set { _contentID = value; } }
+	public bool hasContentId { get { return !string.IsNullOrEmpty(_contentID); } }
 	public string GUID { get { return _guid; } set { _guid = value; } }
 	public Object Reference { get { return _reference; } set { _reference = value; } }
 

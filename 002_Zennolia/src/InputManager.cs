@@ -10,6 +10,11 @@ public class InputManager : Singleton<InputManager>
 	protected List<InputSpaces> _inputSpaces = new List<InputSpaces>();
 
 	/// <summary>
+	/// Indexed by PlayerNumber.
+	/// </summary>
+	public PlayerInputManager[] _PlayerInputManagers = { new PlayerInputManager(), new PlayerInputManager() };
+
+	/// <summary>
 	/// GameSpace while nothing is pushed.
 	/// </summary>
 	public InputSpaces activeInputSpace

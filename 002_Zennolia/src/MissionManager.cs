@@ -1,9 +1,16 @@
+using UnityEngine;
 /// <summary>
 /// Holds the mission being played; null in the menus.
 /// </summary>
 public class MissionManager : Singleton<MissionManager>
 {
+	public static bool isDogfight;
+
 	public Mission activeMission { get; protected set; }
+
+	public MissionStats missionStats = new MissionStats();
+
+	public AnimatorOverrideController minibossPortraitAnims;
 
 	public void ActivateMission(Mission mission)
 	{

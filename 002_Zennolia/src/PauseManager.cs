@@ -9,6 +9,8 @@ public class PauseManager : Singleton<PauseManager>
 
 	public bool isPaused { get; protected set; }
 
+	public event System.Action<bool> OnPausedEvent;
+
 	/// <summary>
 	/// Does nothing while already paused.
 	/// </summary>
@@ -19,6 +21,7 @@ public class PauseManager : Singleton<PauseManager>
 			isPaused = true;
 			_timeScale = Time.timeScale;
 			Time.timeScale = 0f;
+			if (OnPausedEvent != null) OnPausedEvent(true);
 		}
 	}
 
@@ -28,6 +31,7 @@ public class PauseManager : Singleton<PauseManager>
 		{
 			isPaused = false;
 			Time.timeScale = _timeScale;
+			if (OnPausedEvent != null) OnPausedEvent(false);
 		}
 	}
 }

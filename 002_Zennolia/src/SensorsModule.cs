@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using CYE.LOD;
+using CustomExtensions;
 using UnityEngine;
 
 /// <summary>
@@ -11,7 +12,7 @@ using UnityEngine;
 /// is currently visible. Heat per entry rises while the object is visible and decays otherwise.
 /// Crossing a threshold fires a behavior hook once.
 /// </summary>
-public abstract class SensorsModule : Module, ISensorsModule
+public abstract class SensorsModule : Module, ISensorsModule, IEntityTriggerCollisionListener
 {
 	private static string typename = typeof(SensorsModule).Name;
 	public static ISensorsModule dummyModule = new DummySensorsModule();

@@ -1,0 +1,8 @@
+public enum AttackCategories
+{
+	Ranged,
+	Melee,
+	Missile,
+	Grapple,
+	Area
+}

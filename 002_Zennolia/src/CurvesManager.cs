@@ -1,0 +1,23 @@
+using UnityEngine;
+
+/// <summary>
+/// Shared tuning curves: the body flash, the prism refraction spread, and how projectiles grow with
+/// charge and overheat.
+/// </summary>
+public class CurvesManager : Singleton<CurvesManager>
+{
+	public AnimationCurve _bodyFlashColorCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
+	public AnimationCurve _bulletRefractCurve = AnimationCurve.Linear(0f, -30f, 1f, 30f);
+	public AnimationCurve[] _projectileChargeScaleCurves = { AnimationCurve.Linear(0f, 1f, 1f, 2f) };
+	public AnimationCurve[] _projectileOverheatScaleCurves = { AnimationCurve.Linear(0f, 1f, 1f, 1f) };
+
+	public AnimationCurve GetProjectileChargeScaleValue(ProjectileScript.ChargeScaleCurveTypes type)
+	{
+		return _projectileChargeScaleCurves[Mathf.Min((int)type, _projectileChargeScaleCurves.Length - 1)];
+	}
+
+	public AnimationCurve GetProjectileOverheatScaleValue(ProjectileWeaponModule.ProjectileOverheatCurveTypes type)
+	{
+		return _projectileOverheatScaleCurves[Mathf.Min((int)type, _projectileOverheatScaleCurves.Length - 1)];
+	}
+}

@@ -1,0 +1,7 @@
+public enum DamageNumberTypes
+{
+	NormalDamage,
+	EnemyTakeDamage,
+	Health,
+	Shields
+}

@@ -1,0 +1,13 @@
+public enum DamageTypes
+{
+	Add,
+	Bug,
+	Elec,
+	Explosion,
+	Fire,
+	Healing,
+	Ice,
+	Impact,
+	Laser,
+	Sustained
+}

@@ -1,0 +1,12 @@
+public enum DroidAbilityType
+{
+	BoostTrail,
+	DeflectProjectile,
+	DodgeRecharge,
+	PrimaryFire,
+	ResistElementEffect,
+	ResistKnockback,
+	ShieldRecharge,
+	ThrustTrail,
+	WeaponKnockback
+}

@@ -1,0 +1,6 @@
+public enum EnergyUseageType
+{
+	SingleUse,
+	PerRealWorldSecond,
+	PerPhysicsFrame
+}

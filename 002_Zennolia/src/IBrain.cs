@@ -1,0 +1,18 @@
+using UnityEngine;
+
+public interface IBrain : IModule
+{
+	object aiBase { get; }
+
+	bool IsPlayerTarget();
+
+	PassivesController GetPassivesController();
+
+	void RegisterPickupReceiver(IPickupReceiver receiver, PickupType type);
+
+	void DeregisterPickupReceiver(IPickupReceiver receiver, PickupType type);
+
+	void NotifyOnDealDamageToObject(GameObject damagedObject);
+
+	void NotifyOnDestroyObject(GameObject destroyedObject);
+}

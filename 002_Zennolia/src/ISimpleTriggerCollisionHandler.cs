@@ -1,0 +1,5 @@
+public interface ISimpleTriggerCollisionHandler
+{
+	void OnSimpleTriggerEnter(SimpleCollisionObject simpleObject);
+	void OnSimpleTriggerExit(SimpleCollisionObject simpleObject);
+}

@@ -1,0 +1,5 @@
+public interface ISimpleTriggerCollisionListener
+{
+	void OnSimpleTriggerEnter(SimpleCollisionObject simpleObject);
+	void OnSimpleTriggerExit(SimpleCollisionObject simpleObject);
+}

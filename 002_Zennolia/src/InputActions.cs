@@ -1,0 +1,10 @@
+public enum InputActions
+{
+	NullAction,
+	Rotate,
+	PanGameCamera,
+	PanGameCameraUp,
+	PanGameCameraDown,
+	PanGameCameraLeft,
+	PanGameCameraRight
+}

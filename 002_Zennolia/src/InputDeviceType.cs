@@ -1,0 +1,6 @@
+public enum InputDeviceType
+{
+	KeyboardAndMouse,
+	Touchscreen,
+	GamepadTouchscreen
+}

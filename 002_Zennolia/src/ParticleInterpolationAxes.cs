@@ -1,0 +1,8 @@
+public enum ParticleInterpolationAxes
+{
+	BankAngle,
+	EnergyResource,
+	Health,
+	Velocity,
+	ThrustThrottle
+}

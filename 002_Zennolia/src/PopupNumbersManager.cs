@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The numbers and words that pop up over units: damage, healing, shield hits and resisted effects.
+/// </summary>
+public class PopupNumbersManager : Singleton<PopupNumbersManager>
+{
+	public struct Popup
+	{
+		public Vector3 position;
+		public float value;
+		public string text;
+		public DamageNumberTypes type;
+	}
+
+	public List<Popup> popups = new List<Popup>();
+
+	public void CreateDamageNumber(Vector3 position, float value, DamageNumberTypes type, Vector3 direction, bool isPlayer, float shieldPercentage = 0f, bool criticalHit = false)
+	{
+		popups.Add(new Popup { position = position, value = value, type = type });
+	}
+
+	public void CreateDamageNumber(Vector3 position, float value, DamageTypes damageType, Vector3 direction, bool isPlayer)
+	{
+		popups.Add(new Popup { position = position, value = value, type = damageType == DamageTypes.Healing ? DamageNumberTypes.Health : DamageNumberTypes.NormalDamage });
+	}
+
+	public void CreateResistPopupText(Vector3 position, StatusEffects effect)
+	{
+		popups.Add(new Popup { position = position, text = "Resist " + effect });
+	}
+}

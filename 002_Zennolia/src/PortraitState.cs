@@ -1,0 +1,7 @@
+public enum PortraitState
+{
+	Idle,
+	Speaking,
+	TakingDamage,
+	Death
+}

@@ -1,0 +1,7 @@
+public enum ShaderPropertyTypes
+{
+	Color,
+	Int,
+	Float,
+	Vector
+}

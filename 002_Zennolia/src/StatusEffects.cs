@@ -1,0 +1,12 @@
+public enum StatusEffects
+{
+	Acid,
+	Electrified,
+	Fire,
+	Frozen,
+	Gunk,
+	Knockback,
+	Lava,
+	Shockback,
+	Stun
+}

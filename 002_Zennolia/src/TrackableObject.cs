@@ -1,0 +1,53 @@
+using UnityEngine;
+
+/// <summary>
+/// Follows how far an object is from the screen. Trackable objects near the screen become camera
+/// targets; an object far offscreen turns inactive (its IOffscreenToggle components are told).
+/// </summary>
+public class TrackableObject : MonoBehaviour
+{
+	public bool trackableByCamera = true;
+	public bool isVisible = true;
+	public bool forceCameraPullback;
+	public float cameraZoomOverride;
+	public bool alwaysTrackActualPosition;
+	public int cameraTargetRank;
+	public bool hasLoSToCamTarget = true;
+	public float deactivateDistanceFromScreen = 100f;
+	public int dungeonID;
+
+	public float distanceFromScreenEdge;
+	public bool isOnscreen { get; private set; }
+	public bool isActive { get; private set; } = true;
+	public bool isTracking { get; private set; } = true;
+
+	private void Update()
+	{
+		GameCameraController cameraController = GameCameraManager.GetGameCameraController();
+		if (!cameraController) return;
+		Camera camera = cameraController.primaryCamera;
+		Vector2 viewportPoint = camera.WorldToViewportPoint(transform.position);
+		isOnscreen = viewportPoint.x >= 0f && viewportPoint.x <= 1f && viewportPoint.y >= 0f && viewportPoint.y <= 1f;
+		distanceFromScreenEdge = TrackableObjectManager.Instance.GetDistanceFromScreenEdge(transform.position, ref viewportPoint).magnitude;
+		SetActive(distanceFromScreenEdge <= deactivateDistanceFromScreen);
+		if (isTracking && trackableByCamera && isVisible && cameraController.cameraFocuser)
+		{
+			DynamicCameraFocuser.AddCameraObjectTarget(this);
+		}
+	}
+
+	private void SetActive(bool active)
+	{
+		if (isActive == active) return;
+		isActive = active;
+		foreach (Component toggle in GetComponentsInChildren(typeof(IOffscreenToggle)))
+		{
+			(toggle as IOffscreenToggle).ToggleTrackableObjectActive(active);
+		}
+	}
+
+	public void DisableTracking()
+	{
+		isTracking = false;
+	}
+}

@@ -1,0 +1,6 @@
+public enum UrgencyEnum
+{
+	Low,
+	Medium,
+	High
+}

@@ -1,0 +1,6 @@
+public enum VectorAxis
+{
+	X,
+	Y,
+	Z
+}
