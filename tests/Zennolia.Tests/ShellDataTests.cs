@@ -8,8 +8,32 @@ using Xunit;
 
 namespace Zennolia.Tests
 {
-	public partial class ShellDataTests
+	public class ShellDataTests
 	{
+		/// <summary>
+		/// Clears the start flag that a boot of an earlier test left set (its setter is protected).
+		/// </summary>
+		class ServicesManagerStatics : ServicesManager
+		{
+			public static void Clear()
+			{
+				servicesDidStart = false;
+			}
+		}
+
+		/// <summary>
+		/// Starts the program as the first scene does and runs frames until every service has
+		/// started; the player data service has then logged in to the server.
+		/// </summary>
+		static IPlayerDataService Boot()
+		{
+			EngineLoop.Reset();
+			ServicesManagerStatics.Clear();
+			new GameObject("RootContextView", typeof(RootContextView));
+			Assert.True(EngineLoop.RunUntil(() => ServicesManager.servicesDidStart, 200));
+			return ServicesManager.playerDataService;
+		}
+
 		/// <summary>
 		/// Sends a profile change to the server and folds its reply in, as every request of
 		/// PlayerDataService does.
