@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using DungeonGenerator;
 using Shell;
 using UnityEngine;
 using WyrmTale;
