@@ -104,6 +104,9 @@ namespace Zennolia.Tests
 			Assert.Equal(149, service.GetShipMaxHealth());
 			Assert.Equal(149, ship.Health);
 			Assert.Equal("fighter_t2", ship.IconName);
+			var icon = new Sprite { name = "fighter_t2" };
+			ServicesManager.remoteAssetService.SetIcon(icon);
+			Assert.Same(icon, ship.Icon);
 			ship.Tier = 0;
 			Assert.Null(ship.IconName);
 			ServerUpdate(service, "{\"inventory\":[" + kShip.Replace("\"level\":1", "\"level\":2") + ",{\"id\":9,\"type\":\"Upgrade\",\"gameData\":\"up_armor_1\",\"completed\":true},{\"id\":10,\"type\":\"Upgrade\",\"gameData\":\"up_shield_1\",\"completed\":true}]}");
