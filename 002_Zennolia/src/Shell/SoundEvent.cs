@@ -85,5 +85,10 @@ namespace Shell
 		crash_03,
 		dug_00,
 		spike_00,
+		SelectOn,
+		SelectOff,
+		ButtonPress,
+		MissionSuccess,
+		MissionFailed,
 	}
 }
