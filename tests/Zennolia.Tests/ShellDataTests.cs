@@ -153,8 +153,6 @@ namespace Zennolia.Tests
 			Assert.Equal("continue", new ContinueMissionItem(2).Cost.Item == "crashCoin" ? new ContinueMissionItem(2).Id : null);
 			Assert.Equal("gem", new RefreshMatchItem("gem", 1).Cost.Item);
 			Assert.Equal(100, new UpgradeItem(new UpgradeData { TemplateId = "up_armor_1" }).Cost.Amount);
-			var change = service.PreApprove(new InventoryItemTemplate("salvage", 50), new InventoryItemTemplate("crashCoin", 10));
-			Assert.Equal(new long[] { 0, 50, 10 }, new[] { change.Delta.FreeSalvage, change.Delta.PaidSalvage, change.Delta.FreeCrashCoin });
 			service.BuyDroidSlot();
 			Assert.Equal(4, service.GetInventoryCount(new DroidSlotItem(10)));
 			ServerUpdate(service, "{\"freeCrashCoin\":12}");
@@ -164,6 +162,18 @@ namespace Zennolia.Tests
 			bool? purchased = null;
 			service.CheckNintendoPurchase(result => purchased = result);
 			Assert.False(purchased);
+		}
+
+		[Fact]
+		public void PreApprovalSpendsFreeFirstAndMatchesTheServersTotals()
+		{
+			var service = Boot();
+			ServerUpdate(service, "{\"freeSalvage\":40,\"paidSalvage\":60,\"freeCrashCoin\":0,\"paidCrashCoin\":0}");
+			var approved = service.PreApprove(new InventoryItemTemplate("salvage", 50), new InventoryItemTemplate("crashCoin", 10));
+			Assert.Equal(new long[] { 0, 50, 10 }, new[] { approved.Delta.FreeSalvage, approved.Delta.PaidSalvage, approved.Delta.FreeCrashCoin });
+			Assert.True(service.VerifyPreApproval(approved, new JSON("{\"status\":\"successful\",\"player\":{\"freeSalvage\":0,\"paidSalvage\":50,\"freeCrashCoin\":10}}")));
+			Assert.False(service.VerifyPreApproval(approved, new JSON("{\"status\":\"successful\",\"player\":{\"paidSalvage\":60}}")));
+			Assert.False(service.VerifyPreApproval(approved, new JSON("{\"status\":\"notEnoughSalvage\",\"player\":{}}")));
 		}
 
 		[Fact]
