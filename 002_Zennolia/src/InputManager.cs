@@ -7,17 +7,28 @@ using Shell;
 /// </summary>
 public class InputManager : Singleton<InputManager>
 {
-	protected List<InputSpaces> _inputSpaces = new List<InputSpaces>();
+	protected List<Shell.InputSpaces> _inputSpaces = new List<Shell.InputSpaces>();
+
+	/// <summary>
+	/// Indexed by PlayerInputManager.InputScheme: the touch and mouse scheme, then player one.
+	/// </summary>
+	public PlayerInputManager[] _PlayerInputManagers;
+
+	protected override void Awake()
+	{
+		base.Awake();
+		_PlayerInputManagers = new[] { new PlayerInputManager(this), new PlayerInputManager(this) };
+	}
 
 	/// <summary>
 	/// GameSpace while nothing is pushed.
 	/// </summary>
-	public InputSpaces activeInputSpace
+	public Shell.InputSpaces activeInputSpace
 	{
-		get { return _inputSpaces.Count > 0 ? _inputSpaces[_inputSpaces.Count - 1] : InputSpaces.GameSpace; }
+		get { return _inputSpaces.Count > 0 ? _inputSpaces[_inputSpaces.Count - 1] : Shell.InputSpaces.GameSpace; }
 	}
 
-	public void PushInputSpaceForAllPlayers(InputSpaces inputSpace)
+	public void PushInputSpaceForAllPlayers(Shell.InputSpaces inputSpace)
 	{
 		_inputSpaces.Add(inputSpace);
 	}
@@ -25,7 +36,7 @@ public class InputManager : Singleton<InputManager>
 	/// <summary>
 	/// Removes the latest push of inputSpace, so pushes and pops of several menus may interleave.
 	/// </summary>
-	public void PopInputSpaceForAllPlayers(InputSpaces inputSpace)
+	public void PopInputSpaceForAllPlayers(Shell.InputSpaces inputSpace)
 	{
 		int index = _inputSpaces.LastIndexOf(inputSpace);
 		if (index >= 0)

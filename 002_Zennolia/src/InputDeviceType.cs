@@ -1,0 +1,7 @@
+public enum InputDeviceType
+{
+	KeyboardAndMouse,
+	Touchscreen,
+	GamepadTouchscreen,
+	Gamepad
+}

@@ -1,0 +1,187 @@
+using TouchScript;
+using UnityEngine;
+using Xunit;
+
+namespace Zennolia.Tests
+{
+	public class HudInputTests
+	{
+		static TouchManager Touches { get { return TouchManager.Instance; } }
+
+		/// <summary>The device reports touches in screen pixels, y up; regions are in GUI space, y down.</summary>
+		static Vector2 Device(float guiX, float guiY)
+		{
+			return new Vector2(guiX, Screen.height - guiY);
+		}
+
+		static T Element<T>(TouchBehavior behavior, TouchControlType type, Rect region, float duration, InputActions action) where T : TouchActionGUIElement
+		{
+			GameObject go = new GameObject(typeof(T).Name);
+			go.SetActive(false);
+			T element = go.AddComponent<T>();
+			element.triggerBehavior = behavior;
+			element.controlType = type;
+			element.screenRegion = region;
+			element.triggerBehaviorDuration = duration;
+			element.triggerVelocity = 5f;
+			element.triggerDelta = 0.3f;
+			element.action = action;
+			go.SetActive(true);
+			return element;
+		}
+
+		static iInputSource Rotate
+		{
+			get { return InputManager.Instance._PlayerInputManagers[(int)PlayerInputManager.InputScheme.GrubbyMouse].CheckInput(InputActions.Rotate); }
+		}
+
+		static TouchActionGUIElement Gesture(TouchBehavior behavior, TouchControlType type, float duration)
+		{
+			EngineLoop.Reset();
+			TouchActionGUIElement element = Element<TouchActionGUIElement>(behavior, type, new Rect(0f, 0f, 200f, 200f), duration, InputActions.Rotate);
+			element.SetEnabled(true);
+			EngineLoop.Step();
+			return element;
+		}
+
+		[Fact]
+		public void FlickTriggersOnOneFrameOnlyWithinItsWindow()
+		{
+			Gesture(TouchBehavior.Flick, TouchControlType.Joystick, 0.2f);
+			int id = Touches.BeginTouch(Device(100f, 100f));
+			EngineLoop.Run(3);
+			Touches.MoveTouch(id, Device(195f, 100f));
+			EngineLoop.Step();
+			Assert.True(Rotate.isTriggered);
+			EngineLoop.Step();
+			Assert.False(Rotate.isTriggered);
+			Assert.True(Rotate.isActive);
+			Touches.EndTouch(id);
+			EngineLoop.Step();
+
+			id = Touches.BeginTouch(Device(100f, 100f));
+			EngineLoop.Run(18);
+			Touches.MoveTouch(id, Device(195f, 100f));
+			EngineLoop.Step();
+			Assert.False(Rotate.isTriggered);
+			Assert.False(Rotate.isActive);
+			Touches.EndTouch(id);
+		}
+
+		static void Tap(int heldFrames)
+		{
+			int id = Touches.BeginTouch(Device(50f, 50f));
+			EngineLoop.Run(heldFrames);
+			Touches.EndTouch(id);
+		}
+
+		[Fact]
+		public void DoubleTapTriggersWithinThreeTenthsAndNotAfter()
+		{
+			Gesture(TouchBehavior.DoubleTap, TouchControlType.Button, 0.3f);
+			Tap(6);
+			EngineLoop.Run(9);
+			int id = Touches.BeginTouch(Device(50f, 50f));
+			EngineLoop.Step();
+			Assert.True(Rotate.isTriggered);
+			Touches.EndTouch(id);
+			EngineLoop.Run(30);
+
+			Tap(6);
+			EngineLoop.Run(15);
+			id = Touches.BeginTouch(Device(50f, 50f));
+			EngineLoop.Step();
+			Assert.False(Rotate.isTriggered);
+			Assert.False(Rotate.isActive);
+			Touches.EndTouch(id);
+		}
+
+		[Fact]
+		public void HoldTriggersOnEveryFrameAfterHalfASecond()
+		{
+			Gesture(TouchBehavior.Hold, TouchControlType.Button, 0.5f);
+			int id = Touches.BeginTouch(Device(150f, 50f));
+			EngineLoop.Run(25);
+			Assert.False(Rotate.isActive);
+			EngineLoop.Run(6);
+			Assert.True(Rotate.isTriggered);
+			EngineLoop.Step();
+			Assert.True(Rotate.isTriggered);
+			Assert.True(Rotate.isActive);
+			Assert.Equal(0.75f, Rotate.value, 3);
+			Touches.EndTouch(id);
+		}
+
+		[Fact]
+		public void SlideTriggersWhenTheTouchHasTravelledFastEnough()
+		{
+			Gesture(TouchBehavior.Slide, TouchControlType.Button, 0.2f);
+			int id = Touches.BeginTouch(Device(20f, 100f));
+			EngineLoop.Step();
+			Touches.MoveTouch(id, Device(60f, 100f));
+			EngineLoop.Step();
+			Assert.False(Rotate.isTriggered);
+			Touches.MoveTouch(id, Device(120f, 100f));
+			EngineLoop.Step();
+			Assert.True(Rotate.isTriggered);
+			Assert.Equal(0.6f, Rotate.value, 3);
+			Touches.EndTouch(id);
+		}
+
+		[Fact]
+		public void PairedActionIsActiveOnlyWhileItsPairIsHeld()
+		{
+			EngineLoop.Reset();
+			TouchActionGUIElement pair = Element<TouchActionGUIElement>(TouchBehavior.Normal, TouchControlType.Button, new Rect(300f, 0f, 100f, 100f), 0f, InputActions.NullAction);
+			pair.SetEnabled(true);
+			GameObject go = new GameObject("paired");
+			go.SetActive(false);
+			TouchActionGUIElement_Paired paired = go.AddComponent<TouchActionGUIElement_Paired>();
+			paired.screenRegion = new Rect(0f, 0f, 100f, 100f);
+			paired.action = InputActions.Rotate;
+			paired.pairControl = pair;
+			paired.pairedBehavior = PairedBehavior.Active;
+			go.SetActive(true);
+			paired.SetEnabled(true);
+			EngineLoop.Step();
+
+			int baseTouch = Touches.BeginTouch(Device(50f, 50f));
+			EngineLoop.Run(2);
+			Assert.False(Rotate.isActive);
+			int pairTouch = Touches.BeginTouch(Device(350f, 50f));
+			EngineLoop.Step();
+			Assert.True(Rotate.isTriggered);
+			Assert.True(Rotate.isActive);
+			Assert.Equal(1f, Rotate.value);
+			Touches.EndTouch(pairTouch);
+			EngineLoop.Step();
+			Assert.True(Rotate.isReleased);
+			Assert.False(Rotate.isActive);
+			Touches.EndTouch(baseTouch);
+		}
+
+		[Fact]
+		public void FloatingStickAnchorMovesUnderTheTouchAndKeepsItsHeight()
+		{
+			EngineLoop.Reset();
+			Camera cam = new GameObject("gui cam").AddComponent<Camera>();
+			cam.transform.position = new Vector3(0f, 50f, 0f);
+			cam.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+			Transform anchor = new GameObject("anchor").transform;
+			GameObject go = new GameObject("stick region");
+			go.SetActive(false);
+			AnchorTransformToTouch region = go.AddComponent<AnchorTransformToTouch>();
+			region.guiCam = cam;
+			region.anchorObj = anchor;
+			go.SetActive(true);
+			EngineLoop.Step();
+
+			int id = Touches.BeginTouch(new Vector2(100f, 200f));
+			Vector3 expected = cam.ScreenToWorldPoint(new Vector3(100f, 200f, 50f));
+			Assert.Equal(expected.x, anchor.position.x, 3);
+			Assert.Equal(expected.z, anchor.position.z, 3);
+			Assert.Equal(0f, anchor.position.y);
+			Touches.EndTouch(id);
+		}
+	}
+}
