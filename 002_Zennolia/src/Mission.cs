@@ -6,6 +6,14 @@ using WyrmTale;
 /// </summary>
 public class Mission : MonoBehaviour
 {
+	/// <summary>
+	/// One objective of the mission; spotted once the player has seen its target.
+	/// </summary>
+	public class Objective
+	{
+		public bool hasBeenSpotted;
+	}
+
 	public enum ObjectiveActionType
 	{
 		Kill,

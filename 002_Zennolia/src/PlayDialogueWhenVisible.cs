@@ -1,5 +1,5 @@
 using UnityEngine;
-using Mission;
+using static Mission;
 using WorldState;
 
 public class PlayDialogueWhenVisible : MonoBehaviour

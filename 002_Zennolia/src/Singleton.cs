@@ -31,6 +31,20 @@ public class Singleton<T> : MonoBehaviour, ISingleton, IDestroyOnLoad where T : 
 		get { return _instance != null; }
 	}
 
+	/// <summary>True once an instance has awoken; unlike Instance, asking creates none.</summary>
+	public static bool IsInitialized
+	{
+		get { return _instance != null; }
+	}
+
+	public static System.Collections.IEnumerator WaitForInitialized()
+	{
+		while (!IsInitialized)
+		{
+			yield return null;
+		}
+	}
+
 	public virtual bool DestroyOnLoad
 	{
 		get { return true; }

@@ -183,5 +183,64 @@ namespace Zennolia.Tests
 			Assert.Equal(0f, anchor.position.y);
 			Touches.EndTouch(id);
 		}
+
+		[Fact]
+		public void InputHintFadesWithTheActionValueAndSwapsGraphicsWhenActive()
+		{
+			Gesture(TouchBehavior.Normal, TouchControlType.Button, 0f);
+			GameObject go = new GameObject("hint");
+			go.SetActive(false);
+			InputGUIController hint = go.AddComponent<InputGUIController>();
+			hint.inputType = InputGUIController.InputGUITypes.InputAction;
+			hint.inputAction = InputActions.Rotate;
+			hint.lerpOverInputValue = true;
+			hint.minAlpha = 0.2f;
+			hint.maxAlpha = 1f;
+			GameObject graphic = new GameObject("graphic");
+			graphic.AddComponent<MeshRenderer>();
+			hint.propertyAnimator = graphic.AddComponent<MaterialColorPropertyAnimator>();
+			GameObject activeGraphic = new GameObject("active");
+			GameObject inactiveGraphic = new GameObject("inactive");
+			hint.inputActiveGraphic = activeGraphic;
+			hint.inputInactiveGraphic = inactiveGraphic;
+			go.SetActive(true);
+			hint.SetEnabled(true);
+			Assert.False(activeGraphic.activeSelf);
+			Assert.True(inactiveGraphic.activeSelf);
+
+			int id = Touches.BeginTouch(Device(100f, 100f));
+			EngineLoop.Step();
+			Assert.Equal(0.6f, hint.propertyAnimator.colorVal.a, 3);
+
+			hint.lerpOverInputValue = false;
+			EngineLoop.Step();
+			Assert.True(activeGraphic.activeSelf);
+			Assert.False(inactiveGraphic.activeSelf);
+			Touches.EndTouch(id);
+		}
+
+		[Fact]
+		public void RigidbodySnapshotRestoresTheSavedSettingsOnANewBody()
+		{
+			EngineLoop.Reset();
+			Rigidbody body = new GameObject("body").AddComponent<Rigidbody>();
+			body.mass = 3f;
+			body.drag = 0.5f;
+			body.useGravity = false;
+			body.isKinematic = true;
+			body.constraints = RigidbodyConstraints.FreezeRotation;
+			IComponentSavedProperties saved = (IComponentSavedProperties)System.Activator.CreateInstance(typeof(IComponentSavedProperties).Assembly.GetType("RigidBodySavedProperties"));
+			Assert.Equal(typeof(Rigidbody), saved.GetBaseType());
+			saved.CopyFromComponentToSaved(body);
+			saved.CopyFromComponentToSaved(body.transform);
+
+			Rigidbody rebuilt = new GameObject("rebuilt").AddComponent<Rigidbody>();
+			saved.CopyFromSavedToComponent(rebuilt);
+			Assert.Equal(3f, rebuilt.mass);
+			Assert.Equal(0.5f, rebuilt.drag);
+			Assert.False(rebuilt.useGravity);
+			Assert.True(rebuilt.isKinematic);
+			Assert.Equal(RigidbodyConstraints.FreezeRotation, rebuilt.constraints);
+		}
 	}
 }

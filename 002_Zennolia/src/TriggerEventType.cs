@@ -1,0 +1,5 @@
+public enum TriggerEventType
+{
+	OnEnter,
+	OnExit
+}

@@ -1,0 +1,6 @@
+using System;
+
+[Serializable]
+public class WhoKeyEnumString : EnumString<WorldState.WhoKey>
+{
+}
