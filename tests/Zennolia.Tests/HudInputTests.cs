@@ -242,5 +242,31 @@ namespace Zennolia.Tests
 			Assert.True(rebuilt.isKinematic);
 			Assert.Equal(RigidbodyConstraints.FreezeRotation, rebuilt.constraints);
 		}
+
+		[Fact]
+		public void BackgroundShadowIsATriangleStripBehindTheRock()
+		{
+			EngineLoop.Reset();
+			new GameObject("GeometryManager").AddComponent<GeometryManager>();
+			new GameObject("vision cones").AddComponent<VisionConeManager>();
+			GameObject rock = new GameObject("rock");
+			rock.layer = LayerMask.NameToLayer("Rocks");
+			rock.transform.position = new Vector3(5f, 0f, 0f);
+			rock.AddComponent<BoxCollider>().size = new Vector3(2f, 1f, 2f);
+			GameObject light = new GameObject("light");
+			light.SetActive(false);
+			light.AddComponent<VisionConeTracker>();
+			ShadowCasting caster = light.AddComponent<ShadowCasting>();
+			caster.EffectiveRadius = 20f;
+			caster.RenderHeight = 1f;
+			caster._shadowableLayers.Add("Rocks");
+			light.SetActive(true);
+			EngineLoop.Run(12);
+
+			Mesh mesh = GameObject.Find("Shadow").GetComponent<MeshFilter>().sharedMesh;
+			Assert.Equal(6, mesh.vertices.Length);
+			Assert.Equal(new[] { 2, 1, 0, 1, 2, 3, 4, 3, 2, 3, 4, 5 }, mesh.triangles);
+			Assert.Equal(new Vector3(5f, 1f, 0f), GameObject.Find("Shadow").transform.position);
+		}
 	}
 }
