@@ -53,7 +53,7 @@ public class AmmoDisplayHUDScript : MonoBehaviour, IWeaponsHUD {
             _pipSprites.Add(newPipObj.GetComponent<tk2dSpriteAnimator>());
         }
 
-        while (newMaxAmmoCount < _pipSprites.Count)
+        while (Mathf.Max(newMaxAmmoCount, 0) < _pipSprites.Count)
         {
             // Pips are removed from the end, so the remaining ones keep their positions.
             Destroy(_pipSprites[_pipSprites.Count - 1].gameObject);

@@ -12,7 +12,7 @@ public class MaterialColorPropertyAnimator : MonoBehaviour
 	void LateUpdate()
 	{
 		Renderer target = GetComponent<Renderer>();
-		if (target != null)
+		if (target != null && target.material != null)
 		{
 			target.material.SetColor(propertyName, colorVal);
 		}

@@ -1,4 +1,4 @@
-// Stands in for the Unity engine: Debug writes to the console; debug lines draw nothing. Also the
+// Stands in for the Unity engine: Debug writes to the console; debug lines are kept for the frame and drawn nowhere. Also the
 // UnityEngine.Assertions and UnityEngine.Profiling namespaces the code imports.
 using System;
 
@@ -30,8 +30,11 @@ namespace UnityEngine
 			}
 		}
 
-		public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f, bool depthTest = true) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f, bool depthTest = true) { }
+		/// <summary>The debug lines drawn since the frame began, as the scene view would show them.</summary>
+		public static readonly System.Collections.Generic.List<(Vector3 start, Vector3 end, Color color)> linesThisFrame = new System.Collections.Generic.List<(Vector3, Vector3, Color)>();
+
+		public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f, bool depthTest = true) { linesThisFrame.Add((start, end, color)); }
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f, bool depthTest = true) { DrawLine(start, start + dir, color); }
 
 		/// <summary>Pauses the editor in Unity; the stand-in has no editor.</summary>
 		public static void Break() { }

@@ -36,6 +36,7 @@ namespace UnityEngine
 		public static void Step()
 		{
 			Time.BeginFrame();
+			Debug.linesThisFrame.Clear();
 			if (Time.frameCount == 1)
 			{
 				SceneManager.RaiseSceneLoaded();

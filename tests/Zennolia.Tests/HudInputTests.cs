@@ -268,5 +268,72 @@ namespace Zennolia.Tests
 			Assert.Equal(new[] { 2, 1, 0, 1, 2, 3, 4, 3, 2, 3, 4, 5 }, mesh.triangles);
 			Assert.Equal(new Vector3(5f, 1f, 0f), GameObject.Find("Shadow").transform.position);
 		}
+
+		[Fact]
+		public void AmmoPipsFollowTheCapacityAndShowTheCount()
+		{
+			EngineLoop.Reset();
+			GameObject pip = new GameObject("pip");
+			pip.AddComponent<tk2dSpriteAnimator>();
+			AmmoDisplayHUDScript ammo = new GameObject("ammo").AddComponent<AmmoDisplayHUDScript>();
+			ammo._ammoPipPrefab = pip;
+			ammo._pipSpacing = new Vector3(1f, 0f, 0f);
+			IWeaponsHUD hud = ammo;
+			hud.SetAmmoCount(2, 1f, 4);
+			tk2dSpriteAnimator[] pips = ammo.GetComponentsInChildren<tk2dSpriteAnimator>();
+			Assert.Equal(new[] { 1, 1, 0, 0 }, System.Array.ConvertAll(pips, p => p.CurrentFrame));
+			Assert.Equal(new Vector3(3f, 0f, 0f), pips[3].transform.localPosition);
+
+			hud.SetAmmoCount(2, 1f, -1);
+			EngineLoop.Step();
+			Assert.Empty(ammo.GetComponentsInChildren<tk2dSpriteAnimator>());
+		}
+
+		[Fact]
+		public void MissionMapConnectorStretchesToTheNextNode()
+		{
+			EngineLoop.Reset();
+			GameObject prefab = new GameObject("connector", typeof(RectTransform));
+			MissionMapConnector template = prefab.AddComponent<MissionMapConnector>();
+			template.image = prefab.AddComponent<UnityEngine.UI.Image>();
+			Resources.Load<MissionMapSettings>(MissionMapSettings.kAssetPath).connectorPrefab = template;
+			Transform map = new GameObject("map", typeof(RectTransform)).transform;
+			Transform first = new GameObject("node 0", typeof(RectTransform)).transform;
+			Transform last = new GameObject("node 1", typeof(RectTransform)).transform;
+			first.SetParent(map, false);
+			last.SetParent(map, false);
+			last.position = new Vector3(3f, 4f, 0f);
+
+			MissionMapConnector connector = MissionMapConnector.Create(first);
+			connector.Connect();
+			Assert.Same(last, connector.lastTarget);
+			Assert.True(connector.image.enabled);
+			Assert.Equal(5f, connector.transform.localScale.x, 3);
+			Assert.Equal(53.13f, connector.transform.localEulerAngles.z, 1);
+
+			MissionMapConnector end = MissionMapConnector.Create(last);
+			end.Connect();
+			Assert.Null(end.lastTarget);
+			Assert.False(end.image.enabled);
+		}
+
+		[Fact]
+		public void CameraBoundaryDrawsItsEdgesEitherSideOfTheLine()
+		{
+			EngineLoop.Reset();
+			CameraBoundary boundary = new GameObject("boundary").AddComponent<CameraBoundary>();
+			boundary.clampingBoundary.left = -10f;
+			boundary.clampingBoundary.right = 10f;
+			boundary.clampingBoundary.top = 5f;
+			boundary.clampingBoundary.bottom = -5f;
+			boundary.clampingBoundary.rightActive = false;
+			EngineLoop.Run(2);
+
+			var lines = Debug.linesThisFrame;
+			Assert.Equal(16, lines.Count);
+			Assert.Contains(lines, l => l.color == Color.red && Mathf.Approximately(l.start.x, -10.35f) && l.start.y == 20f);
+			Assert.Contains(lines, l => l.color == Color.red && Mathf.Approximately(l.start.x, -9.65f));
+			Assert.Contains(lines, l => l.color == Color.red * new Color(.5f, .5f, .5f, .25f) && Mathf.Approximately(l.start.x, 10.35f));
+		}
 	}
 }
