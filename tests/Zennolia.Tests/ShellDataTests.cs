@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using DungeonGenerator;
 using Shell;
 using UnityEngine;
 using WyrmTale;
@@ -8,8 +7,32 @@ using Xunit;
 
 namespace Zennolia.Tests
 {
-	public partial class ShellDataTests
+	public class ShellDataTests
 	{
+		/// <summary>
+		/// Clears the start flag that a boot of an earlier test left set (its setter is protected).
+		/// </summary>
+		class ServicesManagerStatics : ServicesManager
+		{
+			public static void Clear()
+			{
+				servicesDidStart = false;
+			}
+		}
+
+		/// <summary>
+		/// Starts the program as the first scene does and runs frames until every service has
+		/// started; the player data service has then logged in to the server.
+		/// </summary>
+		static IPlayerDataService Boot()
+		{
+			EngineLoop.Reset();
+			ServicesManagerStatics.Clear();
+			new GameObject("RootContextView", typeof(RootContextView));
+			Assert.True(EngineLoop.RunUntil(() => ServicesManager.servicesDidStart, 200));
+			return ServicesManager.playerDataService;
+		}
+
 		/// <summary>
 		/// Sends a profile change to the server and folds its reply in, as every request of
 		/// PlayerDataService does.
@@ -81,6 +104,9 @@ namespace Zennolia.Tests
 			Assert.Equal(149, service.GetShipMaxHealth());
 			Assert.Equal(149, ship.Health);
 			Assert.Equal("fighter_t2", ship.IconName);
+			var icon = new Sprite { name = "fighter_t2" };
+			ServicesManager.remoteAssetService.SetIcon(icon);
+			Assert.Same(icon, ship.Icon);
 			ship.Tier = 0;
 			Assert.Null(ship.IconName);
 			ServerUpdate(service, "{\"inventory\":[" + kShip.Replace("\"level\":1", "\"level\":2") + ",{\"id\":9,\"type\":\"Upgrade\",\"gameData\":\"up_armor_1\",\"completed\":true},{\"id\":10,\"type\":\"Upgrade\",\"gameData\":\"up_shield_1\",\"completed\":true}]}");
@@ -127,8 +153,6 @@ namespace Zennolia.Tests
 			Assert.Equal("continue", new ContinueMissionItem(2).Cost.Item == "crashCoin" ? new ContinueMissionItem(2).Id : null);
 			Assert.Equal("gem", new RefreshMatchItem("gem", 1).Cost.Item);
 			Assert.Equal(100, new UpgradeItem(new UpgradeData { TemplateId = "up_armor_1" }).Cost.Amount);
-			var change = service.PreApprove(new InventoryItemTemplate("salvage", 50), new InventoryItemTemplate("crashCoin", 10));
-			Assert.Equal(new long[] { 0, 50, 10 }, new[] { change.Delta.FreeSalvage, change.Delta.PaidSalvage, change.Delta.FreeCrashCoin });
 			service.BuyDroidSlot();
 			Assert.Equal(4, service.GetInventoryCount(new DroidSlotItem(10)));
 			ServerUpdate(service, "{\"freeCrashCoin\":12}");
@@ -138,6 +162,18 @@ namespace Zennolia.Tests
 			bool? purchased = null;
 			service.CheckNintendoPurchase(result => purchased = result);
 			Assert.False(purchased);
+		}
+
+		[Fact]
+		public void PreApprovalSpendsFreeFirstAndMatchesTheServersTotals()
+		{
+			var service = Boot();
+			ServerUpdate(service, "{\"freeSalvage\":40,\"paidSalvage\":60,\"freeCrashCoin\":0,\"paidCrashCoin\":0}");
+			var approved = service.PreApprove(new InventoryItemTemplate("salvage", 50), new InventoryItemTemplate("crashCoin", 10));
+			Assert.Equal(new long[] { 0, 50, 10 }, new[] { approved.Delta.FreeSalvage, approved.Delta.PaidSalvage, approved.Delta.FreeCrashCoin });
+			Assert.True(service.VerifyPreApproval(approved, new JSON("{\"status\":\"successful\",\"player\":{\"freeSalvage\":0,\"paidSalvage\":50,\"freeCrashCoin\":10}}")));
+			Assert.False(service.VerifyPreApproval(approved, new JSON("{\"status\":\"successful\",\"player\":{\"paidSalvage\":60}}")));
+			Assert.False(service.VerifyPreApproval(approved, new JSON("{\"status\":\"notEnoughSalvage\",\"player\":{}}")));
 		}
 
 		[Fact]
