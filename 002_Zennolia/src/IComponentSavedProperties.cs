@@ -2,8 +2,7 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// A snapshot of one component type's settings, copied out before the component is removed and
-/// back after it is recreated.
+/// The settings of a component kept while the component itself is removed, to rebuild it later.
 /// </summary>
 public interface IComponentSavedProperties
 {

@@ -1,5 +1,5 @@
 /// <summary>
-/// Told when its tracked object comes onscreen (true) or goes offscreen (false).
+/// A component that sleeps while its object is far offscreen.
 /// </summary>
 public interface IOffscreenToggle
 {

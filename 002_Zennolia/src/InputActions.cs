@@ -1,6 +1,3 @@
-/// <summary>
-/// Game actions that input sources are bound to.
-/// </summary>
 public enum InputActions
 {
 	NullAction,

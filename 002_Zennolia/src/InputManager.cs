@@ -10,15 +10,10 @@ public class InputManager : Singleton<InputManager>
 	protected List<Shell.InputSpaces> _inputSpaces = new List<Shell.InputSpaces>();
 
 	/// <summary>
-	/// Indexed by PlayerInputManager.InputScheme: the touch and mouse scheme, then player one.
+	/// Indexed by PlayerNumber; index 0 is PlayerInputManager.InputScheme.GrubbyMouse, the touch and
+	/// mouse scheme.
 	/// </summary>
-	public PlayerInputManager[] _PlayerInputManagers;
-
-	protected override void Awake()
-	{
-		base.Awake();
-		_PlayerInputManagers = new[] { new PlayerInputManager(this), new PlayerInputManager(this) };
-	}
+	public PlayerInputManager[] _PlayerInputManagers = { new PlayerInputManager(), new PlayerInputManager() };
 
 	/// <summary>
 	/// GameSpace while nothing is pushed.

@@ -4,7 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// One player's input: the sources bound to each action, and the hardware controls of the active
-/// InControl device. InputManager holds one per scheme or player.
+/// InControl device, and the rumble the controller plays. InputManager holds one per scheme or
+/// player.
 /// </summary>
 public class PlayerInputManager
 {
@@ -93,15 +94,21 @@ public class PlayerInputManager
 		public InputArchtypeControl controlID { get { return _control; } }
 	}
 
-	readonly InputManager _owner;
 	readonly Dictionary<InputActions, ActionInput> _actions = new Dictionary<InputActions, ActionInput>();
 	readonly Dictionary<InputArchtypeControl, HardwareInput> _hardware = new Dictionary<InputArchtypeControl, HardwareInput>();
 
-	public InputDeviceType lastDeviceUsed = InputDeviceType.KeyboardAndMouse;
+	readonly List<ControllerRumbleEvent> _rumbleEvents = new List<ControllerRumbleEvent>();
 
-	public PlayerInputManager(InputManager owner)
+	public InputDeviceType lastDeviceUsed = InputDeviceType.Touchscreen;
+
+	public List<ControllerRumbleEvent> rumbleEvents
 	{
-		_owner = owner;
+		get { return _rumbleEvents; }
+	}
+
+	public void AddControllerRumbleEvent(ControllerRumbleEvent rumbleEvent)
+	{
+		if (!_rumbleEvents.Contains(rumbleEvent)) _rumbleEvents.Add(rumbleEvent);
 	}
 
 	ActionInput GetAction(InputActions action)
@@ -151,6 +158,6 @@ public class PlayerInputManager
 	/// <summary>True when the space shares a flag with the input manager's active space.</summary>
 	public bool InputSpaceActive(InputSpaces inputSpace)
 	{
-		return ((int)inputSpace & (int)_owner.activeInputSpace) != 0;
+		return ((int)inputSpace & (int)InputManager.Instance.activeInputSpace) != 0;
 	}
 }
