@@ -9,6 +9,18 @@ public class AudioSourceClipReference : MonoBehaviour
 	public bool loop = true;
 
 	private AudioSource _source;
+	private float _volume = 1f;
+
+	/// <summary>The source's volume; kept until the source exists.</summary>
+	public float volume
+	{
+		get { return _volume; }
+		set
+		{
+			_volume = value;
+			if (_source) _source.volume = value;
+		}
+	}
 
 	public bool isPlaying
 	{
@@ -20,6 +32,7 @@ public class AudioSourceClipReference : MonoBehaviour
 		if (!_source) _source = gameObject.AddComponent<AudioSource>();
 		_source.clip = clip != null ? clip.currClip : null;
 		_source.loop = loop;
+		_source.volume = _volume;
 		_source.Play();
 	}
 

@@ -7,6 +7,54 @@ using UnityEngine;
 /// </summary>
 public static class AudioSourceManager
 {
+	public enum MixerGroup
+	{
+		SFX,
+		Music
+	}
+
+	/// <summary>A mixer group's volume fading from one level to another in unscaled time.</summary>
+	private class MixerFade
+	{
+		public float from = 1f, to = 1f, start, duration;
+
+		public float volume
+		{
+			get { return duration <= 0f ? to : Mathf.Lerp(from, to, (Time.unscaledTime - start) / duration); }
+		}
+	}
+
+	public const float kDuckedVolume = 0.25f;
+	public const float kDefaultFadeDuration = 0.5f;
+
+	private static MixerFade[] _mixerFades = { new MixerFade(), new MixerFade() };
+
+	/// <summary>The group's current volume, 0 to 1, as the mixer applies it.</summary>
+	public static float GetMixerGroupVolume(MixerGroup group)
+	{
+		return _mixerFades[(int)group].volume;
+	}
+
+	/// <summary>A fade duration below 0 uses the default fade.</summary>
+	public static void DuckAudioMixerVolume(MixerGroup group, float fadeDuration = -1f)
+	{
+		FadeMixerGroup(group, kDuckedVolume, fadeDuration);
+	}
+
+	public static void RestoreAudioMixerVolume(MixerGroup group, float fadeDuration = -1f)
+	{
+		FadeMixerGroup(group, 1f, fadeDuration);
+	}
+
+	private static void FadeMixerGroup(MixerGroup group, float volume, float fadeDuration)
+	{
+		MixerFade fade = _mixerFades[(int)group];
+		fade.from = fade.volume;
+		fade.to = volume;
+		fade.start = Time.unscaledTime;
+		fade.duration = fadeDuration < 0f ? kDefaultFadeDuration : fadeDuration;
+	}
+
 	private static Dictionary<int, AudioSource> _playing = new Dictionary<int, AudioSource>();
 	private static int _nextClipID;
 

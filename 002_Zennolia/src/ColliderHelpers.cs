@@ -9,4 +9,12 @@ public static class ColliderHelpers
 	{
 		return collider.bounds;
 	}
+
+	/// <summary>
+	/// True when the point lies inside the collider (its closest point is the point itself).
+	/// </summary>
+	public static bool Contains(this Collider collider, Vector3 point)
+	{
+		return (collider.ClosestPoint(point) - point).sqrMagnitude < 1e-6f;
+	}
 }

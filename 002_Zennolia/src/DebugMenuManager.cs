@@ -42,6 +42,14 @@ public class DebugMenuManager : Singleton<DebugMenuManager>
 		{
 			this.isOn = isOn;
 		}
+
+		/// <summary>A toggle keeping its own state: isOn at first, flipped on each select.</summary>
+		public ExternalDebugMenuToggle(Action onToggle, string name, bool isOn) : base(onToggle, name)
+		{
+			bool state = isOn;
+			_onSelect += item => state = !state;
+			this.isOn = () => state;
+		}
 	}
 
 	public static event Action onDebugMenuReady;

@@ -17,6 +17,10 @@ public class TrackableObject : MonoBehaviour
 	public int dungeonID;
 
 	public float distanceFromScreenEdge;
+	/// <summary>Degrees in the XZ plane from +X: the direction from the screen centre to the object.</summary>
+	public float angleToCenter;
+
+	public event System.Action<TrackableObject> OnCameOnscreen;
 	public bool isOnscreen { get; private set; }
 	public bool isActive { get; private set; } = true;
 	public bool isTracking { get; private set; } = true;
@@ -27,7 +31,10 @@ public class TrackableObject : MonoBehaviour
 		if (!cameraController) return;
 		Camera camera = cameraController.primaryCamera;
 		Vector2 viewportPoint = camera.WorldToViewportPoint(transform.position);
+		bool wasOnscreen = isOnscreen;
 		isOnscreen = viewportPoint.x >= 0f && viewportPoint.x <= 1f && viewportPoint.y >= 0f && viewportPoint.y <= 1f;
+		angleToCenter = Mathf.Atan2(viewportPoint.y - 0.5f, viewportPoint.x - 0.5f) * Mathf.Rad2Deg;
+		if (isOnscreen && !wasOnscreen && OnCameOnscreen != null) OnCameOnscreen(this);
 		distanceFromScreenEdge = TrackableObjectManager.Instance.GetDistanceFromScreenEdge(transform.position, ref viewportPoint).magnitude;
 		SetActive(distanceFromScreenEdge <= deactivateDistanceFromScreen);
 		if (isTracking && trackableByCamera && isVisible && cameraController.cameraFocuser)
