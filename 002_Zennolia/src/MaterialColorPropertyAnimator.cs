@@ -1,13 +1,15 @@
 using UnityEngine;
 
 /// <summary>
-/// Moves a color property of a body material to a target value over a time.
+/// Moves a color property of a body material to a target value over a time. colorVal is the
+/// colour shown: a script may also write it directly, and it is applied at the end of the frame.
 /// </summary>
 public class MaterialColorPropertyAnimator : MonoBehaviour, IAnimatedShaderProperty
 {
 	public string propertyName;
 	public int materialIndex;
 	public Color originalColorVal;
+	public Color colorVal;
 
 	private Color _startValue;
 	private Color _targetValue;
@@ -52,9 +54,14 @@ public class MaterialColorPropertyAnimator : MonoBehaviour, IAnimatedShaderPrope
 		Apply(Color.Lerp(_startValue, _targetValue, Mathf.Clamp01(_lerpTime / _lerpDuration)));
 	}
 
+	private void LateUpdate()
+	{
+		if (colorVal != _currentValue) Apply(colorVal);
+	}
+
 	private void Apply(Color value)
 	{
-		_currentValue = value;
+		_currentValue = colorVal = value;
 		Material material = MaterialPropertyAnimator.GetMaterial(gameObject, materialIndex);
 		if (material) material.SetColor(propertyName, value);
 	}

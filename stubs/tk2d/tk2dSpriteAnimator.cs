@@ -17,6 +17,13 @@ public class tk2dSpriteAnimator : MonoBehaviour
 
 	private float _startTime;
 
+	public int CurrentFrame { get; private set; }
+
+	public void SetFrame(int currFrame)
+	{
+		CurrentFrame = currFrame;
+	}
+
 	public void Play()
 	{
 		CurrentClip = DefaultClip;
