@@ -50,4 +50,22 @@ public static class AnimationUtilities
 			callback(clip);
 		}
 	}
+
+	/// <summary>
+	/// Steps the clip by unscaled time, one frame per MoveNext, so it plays while the game is
+	/// paused.
+	/// </summary>
+	public static IEnumerator PlayWithoutTimescale(this Animation animation, string clipName)
+	{
+		AnimationState state = animation[clipName];
+		animation.Play(clipName);
+		float time = 0f;
+		while (state != null && (state.wrapMode == WrapMode.Loop || time <= state.length))
+		{
+			state.time = time;
+			animation.Sample();
+			yield return null;
+			time += Time.unscaledDeltaTime;
+		}
+	}
 }

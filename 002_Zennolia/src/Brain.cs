@@ -13,6 +13,8 @@ public class Brain : Module, IBrain
 
 	protected PassivesController _passivesController;
 
+	protected List<ContextTrigger> _contextTriggers = new List<ContextTrigger>();
+
 	public virtual object aiBase
 	{
 		get { return null; }
@@ -87,5 +89,19 @@ public class Brain : Module, IBrain
 
 	public virtual void NotifyOnDestroyObject(GameObject destroyedObject)
 	{
+	}
+
+	/// <summary>
+	/// A context trigger the entity stands in; it activates for the entity as it registers.
+	/// </summary>
+	public virtual void RegisterContextTrigger(ContextTrigger trigger)
+	{
+		if (!_contextTriggers.Contains(trigger)) _contextTriggers.Add(trigger);
+		trigger.ActivateContextTrigger(entity);
+	}
+
+	public virtual void DeRegisterContextTrigger(ContextTrigger trigger)
+	{
+		_contextTriggers.Remove(trigger);
 	}
 }

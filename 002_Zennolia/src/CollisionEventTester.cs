@@ -85,7 +85,7 @@ public class CollisionEventTester : MonoBehaviour
 		}
 		if ((bool)_collider)
 		{
-			DebugDrawHelpers.DebugDrawBounds(_collider.GetAccurateBounds());
+			DebugDrawHelpers.DebugDrawBounds(_collider.GetAccurateBounds(), Color.white);
 		}
 	}
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using CustomExtensions;
 using UnityEngine;
 
 //	Shoots a short-range ray that damages what it encounters

@@ -15,6 +15,10 @@ public class DummyBrain : IBrain
 
 	public void DeregisterPickupReceiver(IPickupReceiver receiver, PickupType type) { }
 
+	public void RegisterContextTrigger(ContextTrigger trigger) { }
+
+	public void DeRegisterContextTrigger(ContextTrigger trigger) { }
+
 	public void NotifyOnDealDamageToObject(GameObject damagedObject) { }
 
 	public void NotifyOnDestroyObject(GameObject destroyedObject) { }

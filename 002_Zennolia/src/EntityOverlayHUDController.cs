@@ -63,4 +63,40 @@ public class EntityOverlayHUDController : Singleton<EntityOverlayHUDController>
 	{
 		timerBars[unit] = fillAmount;
 	}
+
+	public void HideTimerBar(Entity unit)
+	{
+		timerBars.Remove(unit);
+	}
+
+	/// <summary>
+	/// The warp beacon's countdown bar: the beacon it shows over and how full it is; null while
+	/// hidden.
+	/// </summary>
+	public GameObject warpBeaconBarTarget;
+
+	public float warpBeaconBarFill;
+
+	public bool warpBeaconBarRegistered = true;
+
+	public void UpdateWarpBeaconBar(GameObject beacon, float fillAmount)
+	{
+		warpBeaconBarTarget = beacon;
+		warpBeaconBarFill = fillAmount;
+	}
+
+	public void HideWarpBeaconBar()
+	{
+		warpBeaconBarTarget = null;
+		warpBeaconBarFill = 0f;
+	}
+
+	/// <summary>
+	/// The beacon is done: its bar is hidden for good.
+	/// </summary>
+	public void DeregisterWarpBeaconBar()
+	{
+		HideWarpBeaconBar();
+		warpBeaconBarRegistered = false;
+	}
 }

@@ -3,3 +3,4 @@ namespace Valrinix.Stores.Entity { }
 namespace Stores { }
 namespace CYE.LOD { }
 namespace ObjectPool { }
+namespace VectorExtensions { }

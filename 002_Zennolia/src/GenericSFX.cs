@@ -1,4 +1,5 @@
 public enum GenericSFX
 {
-	StatusEffects
+	StatusEffects,
+	Collisions
 }

@@ -4,4 +4,12 @@
 public class GrappleModule : AbilityModule
 {
 	public Module _otherModule;
+
+	/// <summary>
+	/// The grapple came back empty: the ability ends.
+	/// </summary>
+	public void GrappleRelease()
+	{
+		DeactivateAbility();
+	}
 }

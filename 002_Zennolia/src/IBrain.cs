@@ -15,4 +15,8 @@ public interface IBrain : IModule
 	void NotifyOnDealDamageToObject(GameObject damagedObject);
 
 	void NotifyOnDestroyObject(GameObject destroyedObject);
+
+	void RegisterContextTrigger(ContextTrigger trigger);
+
+	void DeRegisterContextTrigger(ContextTrigger trigger);
 }

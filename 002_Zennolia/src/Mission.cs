@@ -12,7 +12,25 @@ public class Mission : MonoBehaviour
 	public class Objective
 	{
 		public bool hasBeenSpotted;
+
+		public bool isCompleted { get; private set; }
+
+		public event System.Action<Objective> OnObjectiveCompleted;
+
+		/// <summary>
+		/// Completes the objective once; listeners hear it the first time only.
+		/// </summary>
+		public void Complete()
+		{
+			if (!isCompleted)
+			{
+				isCompleted = true;
+				OnObjectiveCompleted?.Invoke(this);
+			}
+		}
 	}
+
+	public System.Collections.Generic.List<Objective> objectives = new System.Collections.Generic.List<Objective>();
 
 	public enum ObjectiveActionType
 	{

@@ -12,6 +12,11 @@ public class MissionManager : Singleton<MissionManager>
 
 	public AnimatorOverrideController minibossPortraitAnims;
 
+	/// <summary>
+	/// Set when the player left the level through a warp beacon.
+	/// </summary>
+	public bool _isMissionCompleteWarpedOut;
+
 	public void ActivateMission(Mission mission)
 	{
 		activeMission = mission;

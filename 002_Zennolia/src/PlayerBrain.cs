@@ -7,4 +7,24 @@ public class PlayerBrain : Brain
 	{
 		return true;
 	}
+
+	private int _hidingCount;
+
+	/// <summary>
+	/// True while the player is inside at least one hiding place.
+	/// </summary>
+	public bool isHiding
+	{
+		get { return _hidingCount > 0; }
+	}
+
+	public void EnterHiding()
+	{
+		_hidingCount++;
+	}
+
+	public void ExitHiding()
+	{
+		if (_hidingCount > 0) _hidingCount--;
+	}
 }

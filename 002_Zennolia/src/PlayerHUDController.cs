@@ -97,4 +97,18 @@ public class PlayerHUDController : Singleton<PlayerHUDController>
 	{
 		enemyDroidLifeBars.Remove(droid);
 	}
+
+	public AnimatorOverrideController portraitLeftAnimator;
+
+	public int salvageCount;
+
+	public void SetPortraitLeft(AnimatorOverrideController animator)
+	{
+		portraitLeftAnimator = animator;
+	}
+
+	public void UpdateSalvageCounter(int spaceBucks)
+	{
+		salvageCount = spaceBucks;
+	}
 }

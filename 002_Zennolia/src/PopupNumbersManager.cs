@@ -30,4 +30,12 @@ public class PopupNumbersManager : Singleton<PopupNumbersManager>
 	{
 		popups.Add(new Popup { position = position, text = "Resist " + effect });
 	}
+
+	/// <summary>
+	/// A number over an entity, shown after the delay (seconds).
+	/// </summary>
+	public void CreatePopupNumber(Entity entity, float value, PopupNumberTypes type, float delay)
+	{
+		popups.Add(new Popup { position = entity.body.position, value = value, text = type.ToString() });
+	}
 }

@@ -25,6 +25,16 @@ public class ProjectileWeaponModule : AbilityModule
 		get { return _damageDealt; }
 	}
 
+	/// <summary>
+	/// Bodies this gun's projectiles pass through.
+	/// </summary>
+	public System.Collections.Generic.List<BodyModule> friendlyBodies = new System.Collections.Generic.List<BodyModule>();
+
+	public void AddFriendlyBody(BodyModule body)
+	{
+		if (!friendlyBodies.Contains(body)) friendlyBodies.Add(body);
+	}
+
 	public override void ActivateAbility()
 	{
 		base.ActivateAbility();
@@ -53,6 +63,12 @@ public class ProjectileWeaponModule : AbilityModule
 			if (!projectile) continue;
 			ProjectileScript script = projectile.GetComponent<ProjectileScript>();
 			if (script) script.SetupOnFired(entity.gameObject, MuzzleVelocity, this);
+			Collider projectileCollider = projectile.GetComponent<Collider>();
+			if (!projectileCollider) continue;
+			foreach (BodyModule body in friendlyBodies)
+			{
+				foreach (Collider bodyCollider in body.GetComponentsInChildren<Collider>()) Physics.IgnoreCollision(projectileCollider, bodyCollider);
+			}
 		}
 	}
 

@@ -135,7 +135,7 @@ public class SporeScript : LaunchedObjectScript
 			}
 			else
 			{
-				this.gameObject.DestroyPooled();
+				this.gameObject.DestroyPooled(this.gameObject);
 			}
 		}
 	}
@@ -148,7 +148,7 @@ public class SporeScript : LaunchedObjectScript
 		}
 		else
 		{
-			this.gameObject.DestroyPooled();
+			this.gameObject.DestroyPooled(this.gameObject);
 		}
 	}
 }

@@ -87,6 +87,15 @@ public static class UnityObjectExtensions
 		CustomExtensions.ComponentListExtensions.GetComponentsInAllChildren(gameObject, results, includeInactive);
 	}
 
+	public static void SetLayerRecursively(this GameObject gameObject, int layer)
+	{
+		gameObject.layer = layer;
+		foreach (Transform child in gameObject.transform)
+		{
+			child.gameObject.SetLayerRecursively(layer);
+		}
+	}
+
 	/// <summary>
 	/// The ground plane: x and z.
 	/// </summary>

@@ -62,6 +62,11 @@ public class AstarPath : MonoBehaviour
 		_updates.Add(new KeyValuePair<Bounds, int>(ob.bounds, ob.addPenalty));
 	}
 
+	public void UpdateGraphs(Bounds bounds)
+	{
+		UpdateGraphs(new Pathfinding.GraphUpdateObject(bounds));
+	}
+
 	public Pathfinding.NNInfo GetNearest(Vector3 position)
 	{
 		int penalty = 0;

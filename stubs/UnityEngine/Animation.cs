@@ -42,6 +42,12 @@ namespace UnityEngine
 			set { Advance(); _time = value; }
 		}
 
+		public float normalizedSpeed
+		{
+			get { return length > 0f ? speed / length : 0f; }
+			set { speed = value * length; }
+		}
+
 		public float normalizedTime
 		{
 			get { return length > 0f ? time / length : 0f; }

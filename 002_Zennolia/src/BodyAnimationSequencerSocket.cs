@@ -1,0 +1,6 @@
+/// <summary>
+/// A socket on the object that carries the body's animation sequencer.
+/// </summary>
+public class BodyAnimationSequencerSocket : Socket
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// An engine driven by AI commands.
+/// </summary>
+public interface IAIShipEngineModule
+{
+}

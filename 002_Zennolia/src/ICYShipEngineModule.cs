@@ -1,0 +1,6 @@
+/// <summary>
+/// An engine the CY ship AI steers.
+/// </summary>
+public interface ICYShipEngineModule
+{
+}

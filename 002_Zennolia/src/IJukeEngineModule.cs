@@ -1,0 +1,6 @@
+/// <summary>
+/// An engine that can juke (a quick sideways dash).
+/// </summary>
+public interface IJukeEngineModule
+{
+}

@@ -1,0 +1,38 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Hands the engine's OnCollisionEnter on its object to the callbacks registered through UseHandler; it is
+/// added with the first callback and removed with the last.
+/// </summary>
+public class OnCollisionEnterHandler : MonoBehaviour
+{
+	private Action<Collision> _callbacks;
+
+	public static void UseHandler(GameObject target, bool active, Action<Collision> callback)
+	{
+		OnCollisionEnterHandler handler = target.GetComponent<OnCollisionEnterHandler>();
+		if (active)
+		{
+			if (!handler)
+			{
+				handler = target.AddComponent<OnCollisionEnterHandler>();
+			}
+			handler._callbacks -= callback;
+			handler._callbacks += callback;
+		}
+		else if (handler)
+		{
+			handler._callbacks -= callback;
+			if (handler._callbacks == null)
+			{
+				Destroy(handler);
+			}
+		}
+	}
+
+	private void OnCollisionEnter(Collision other)
+	{
+		_callbacks?.Invoke(other);
+	}
+}
