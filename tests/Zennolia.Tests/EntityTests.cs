@@ -71,12 +71,12 @@ namespace Zennolia.Tests
 		/// <summary>
 		/// A unit with a body (one damage collider socket), a damage module and a mobility module.
 		/// </summary>
-		public static Entity Fighter(Vector3 position, bool shields = false)
+		public static Entity Fighter(Vector3 position, bool shields = false, StatusEffectProperties[] effects = null)
 		{
 			GameObject body = Prefab<BodyModule>("Body");
 			Socket(body, "Hull", global::Socket.InputType.DamageCollider | global::Socket.InputType.Collider).gameObject.AddComponent<DamageCollider>();
 			GameObject damage = Prefab<DamageModule>("Damage");
-			damage.AddComponent<DamageModuleStatusEffectHandler>();
+			damage.AddComponent<DamageModuleStatusEffectHandler>()._handledStatusEffects = effects ?? new StatusEffectProperties[0];
 			if (shields) damage.AddComponent<ShipShields>();
 			GameObject mobility = Prefab<MobilityModule>("Mobility");
 			Entity entity = Unit<Entity>(position, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Damage, damage }, { Entity.ModuleType.Mobility, mobility } });
@@ -114,6 +114,162 @@ namespace Zennolia.Tests
 			Assert.Same(energyModule, unit.energy);
 			Assert.Equal(100f, unit.statTable.GetFloat(EntityStatKeys.MaxHealth));
 			Assert.Empty(EngineLoop.exceptions);
+		}
+		[Fact]
+		public void AbilitiesAttachToTheFirstEmptySlotAndDetachKeepingTheSlot()
+		{
+			Units.Setup();
+			Entity unit = Units.Unit<Entity>(Vector3.zero);
+			unit.abilityDefs.Add(new Entity.ModuleDefinition { prefab = Units.Prefab<AbilityModule>("A") });
+			unit.abilityDefs.Add(new Entity.ModuleDefinition());
+			unit.abilityDefs.Add(new Entity.ModuleDefinition { prefab = Units.Prefab<AbilityModule>("B") });
+			Units.Start(unit);
+			Module c = Object.Instantiate(Units.Prefab<AbilityModule>("C")).GetComponent<Module>();
+
+			unit.AttachModule(Entity.ModuleType.Ability, c);
+			Module b = unit.DetachAbilityModuleByName("B");
+
+			Assert.Same(c, unit.abilityDefs[1].instance);
+			Assert.Equal(unit.transform, c.transform.parent);
+			Assert.Equal(3, unit.abilityDefs.Count);
+			Assert.Null(unit.abilityDefs[2].instance);
+			Assert.Null(b.transform.parent);
+			Assert.False(b.isInitialized);
+			Assert.Equal(0, unit.GetAbilityModuleIndexByName("A"));
+		}
+
+		[Fact]
+		public void EmptySlotsAnswerWithDummyModules()
+		{
+			Units.Setup();
+			Entity unit = Units.Start(Units.Unit<Entity>(Vector3.zero));
+
+			Assert.True(unit.energy.EnergyAvailable(100f, EnergyUseageType.SingleUse));
+			Assert.Equal(1f, unit.energy.PercentageEnergyAvailable());
+			Assert.Equal(1f, unit.damage.healthPercentage);
+			Assert.False(unit.damage.InflictStatusEffect(FireStatusEffectData.NewObject()));
+			Assert.False(unit.sensors.IsAlerted());
+			Assert.False(unit.brain.IsPlayerTarget());
+			Assert.Same(AbilityModule.dummyModule, unit.abilities[-1]);
+			Assert.Same(AbilityModule.dummyModule, unit.abilities[99]);
+			Assert.Null(unit.voice.GetDyingSound());
+		}
+
+		[Fact]
+		public void BackgroundWaitsForLockedModulesAndActivationRestoresTheBody()
+		{
+			Units.Setup();
+			Entity unit = Units.Start(Units.Unit<Entity>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Energy, Units.Prefab<EnergyModule>("Energy") } }));
+			Module energy = unit.moduleDefs[(int)Entity.ModuleType.Energy].instance;
+			energy.ApplyState(ModuleStates.Locked);
+
+			unit.SetEntityActive(false);
+			EngineLoop.Run(3);
+			Assert.True(unit.body.gameObject.activeSelf);
+			Assert.False(energy.HasState(ModuleStates.Background));
+
+			energy.UnApplyState(ModuleStates.Locked);
+			EngineLoop.Run(2);
+			Assert.False(unit.body.gameObject.activeSelf);
+			Assert.Equal(2, unit.GetModulesWithState(ModuleStates.Background).Count);
+
+			unit.SetEntityActive(true);
+			Assert.True(unit.body.gameObject.activeSelf);
+			Assert.Empty(unit.GetModulesWithState(ModuleStates.Background));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ACollisionOnARegisteredColliderReachesTheModuleAndCancelsItsSustainedForces()
+		{
+			Units.Setup();
+			Entity unit = Units.Fighter(Vector3.zero);
+			Collider hull = unit.body.GetSockets(Socket.InputType.DamageCollider)[0].GetComponent<Collider>();
+			Assert.NotNull(unit.GetComponent<EntityOnCollisionEnterHandler>());
+			Assert.Null(unit.GetComponent<EntityOnCollisionStayHandler>());
+
+			unit.mobility.ApplyForce(new Vector3(0f, 0f, 50f), Vector3.zero, ForceMode.VelocityChange, 10f);
+			EngineLoop.Run(2);
+			Vector3 pushed = unit.mobility.velocity;
+			GameObject rock = new GameObject("Rock");
+			Collider rockCollider = rock.AddComponent<BoxCollider>();
+			unit.gameObject.SendMessage("OnCollisionEnter", new Collision { collider = rockCollider, contacts = new[] { new ContactPoint(Vector3.zero, -Vector3.forward, hull, rockCollider) } });
+			EngineLoop.Run(5);
+
+			Assert.True(pushed.z > 0f);
+			Assert.Equal(pushed.z, unit.mobility.velocity.z, 3);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void TwoTriggerCollidersInAZoneMakeOneEntryAndTheLastToLeaveEndsIt()
+		{
+			Units.Setup();
+			Entity unit = Units.Fighter(Vector3.zero);
+			EntityTriggerCollider[] feelers = new EntityTriggerCollider[2];
+			for (int i = 0; i < 2; i++)
+			{
+				GameObject feeler = new GameObject("Feeler" + i);
+				feeler.transform.parent = unit.body.transform;
+				feeler.AddComponent<SphereCollider>().isTrigger = true;
+				feelers[i] = feeler.AddComponent<EntityTriggerCollider>();
+			}
+			GameObject zoneObj = new GameObject("Zone");
+			zoneObj.SetActive(false);
+			Collider zoneCollider = zoneObj.AddComponent<BoxCollider>();
+			zoneObj.AddComponent<TriggerCollisionRootHandler>();
+			DealDamageCollider zone = zoneObj.AddComponent<DealDamageCollider>();
+			zone._lookupKey = "Hazard";
+			zone.damageIntervalPerObject = 1f;
+			zone.damageData = new DirectDamage { _statLookupAttackCategory = AttackCategories.Area, _damageTypes = new DamageTypes[0] };
+			zone.stunCameraShake = new SimpleCameraShakeEvent();
+			zoneObj.SetActive(true);
+			EngineLoop.Step();
+
+			foreach (EntityTriggerCollider feeler in feelers) feeler.SendMessage("OnTriggerEnter", zoneCollider);
+			EngineLoop.Run(3);
+			Assert.Equal(95f, unit.damage.currentEffectiveHealth);
+			feelers[0].SendMessage("OnTriggerExit", zoneCollider);
+			EngineLoop.RunUntil(() => Time.time > 1.1f, 200);
+			Assert.Equal(90f, unit.damage.currentEffectiveHealth);
+			feelers[1].SendMessage("OnTriggerExit", zoneCollider);
+			EngineLoop.RunUntil(() => Time.time > 2.2f, 200);
+			Assert.Equal(90f, unit.damage.currentEffectiveHealth);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AStatModifierListChangesTheTableAndNotifiesOnce()
+		{
+			Units.Setup();
+			Entity unit = Units.Unit<Entity>(Vector3.zero);
+			unit.AddStatModifier(new EntityStatModifier(EntityStatKeys.MaxHealth, 50f));
+			Units.Start(unit);
+			int notified = 0;
+			unit.onStatTableDidChange += () => notified++;
+
+			unit.AddStatModiferList(new List<EntityStatModifier> { new EntityStatModifier(EntityStatKeys.MaxHealth, 10f), new EntityStatModifier(EntityStatKeys.MaxHealth, 5f), null });
+			unit.AddStatModiferList(null);
+
+			Assert.Equal(1, notified);
+			Assert.Equal(115f, unit.statTable.GetFloat(EntityStatKeys.MaxHealth));
+		}
+
+		[Fact]
+		public void AGrabbedUnitIsLighterUntilReleased()
+		{
+			Units.Setup();
+			Entity unit = Units.Fighter(Vector3.zero);
+			MobilityModule mobility = (MobilityModule)unit.mobility;
+			mobility.grabbedMassReduction = 0.5f;
+			float mass = mobility.baseMass;
+
+			unit.GrabObject(null);
+			Assert.True(mobility.HasState(ModuleStates.Grabbed));
+			Assert.Equal(mass * 0.5f, mobility.baseMass);
+			unit.ReleaseObject();
+			Assert.False(mobility.HasState(ModuleStates.Grabbed));
+			Assert.Equal(mass, mobility.baseMass);
 		}
 	}
 }
