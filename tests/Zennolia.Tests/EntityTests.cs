@@ -21,6 +21,18 @@ namespace Zennolia.Tests
 			_prefabs.SetActive(false);
 		}
 
+		/// <summary>
+		/// A body prefab with its model child.
+		/// </summary>
+		public static GameObject Body()
+		{
+			GameObject body = Prefab<BodyModule>("Body");
+			GameObject model = new GameObject("Model");
+			model.transform.parent = body.transform;
+			body.GetComponent<BodyModule>().model = model;
+			return body;
+		}
+
 		public static GameObject Prefab<T>(string name) where T : Component
 		{
 			GameObject prefab = new GameObject(name);
@@ -53,7 +65,7 @@ namespace Zennolia.Tests
 			T entity = unit.AddComponent<T>();
 			entity.DataLookupKey = "TestUnit";
 			for (int i = 0; i < entity.moduleDefs.Length; i++) entity.moduleDefs[i] = new Entity.ModuleDefinition();
-			entity.moduleDefs[(int)Entity.ModuleType.Body].prefab = Prefab<BodyModule>("Body");
+			entity.moduleDefs[(int)Entity.ModuleType.Body].prefab = Body();
 			if (slots != null)
 			{
 				foreach (KeyValuePair<Entity.ModuleType, GameObject> slot in slots) entity.moduleDefs[(int)slot.Key].prefab = slot.Value;
@@ -71,13 +83,14 @@ namespace Zennolia.Tests
 		/// <summary>
 		/// A unit with a body (one damage collider socket), a damage module and a mobility module.
 		/// </summary>
-		public static Entity Fighter(Vector3 position, bool shields = false, StatusEffectProperties[] effects = null)
+		public static Entity Fighter(Vector3 position, bool shields = false, StatusEffectProperties[] effects = null, bool death = false)
 		{
-			GameObject body = Prefab<BodyModule>("Body");
+			GameObject body = Body();
 			Socket(body, "Hull", global::Socket.InputType.DamageCollider | global::Socket.InputType.Collider).gameObject.AddComponent<DamageCollider>();
 			GameObject damage = Prefab<DamageModule>("Damage");
 			damage.AddComponent<DamageModuleStatusEffectHandler>()._handledStatusEffects = effects ?? new StatusEffectProperties[0];
 			if (shields) damage.AddComponent<ShipShields>();
+			if (death) damage.AddComponent<UnitDeathBase>();
 			GameObject mobility = Prefab<MobilityModule>("Mobility");
 			Entity entity = Unit<Entity>(position, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Damage, damage }, { Entity.ModuleType.Mobility, mobility } });
 			entity.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
