@@ -63,9 +63,14 @@ public class CYMover : MonoBehaviour
 			_cy.Reset();
 	}
 
+	/// <summary>
+	/// Moves to the ship reported to; with none left there is nothing to reach.
+	/// </summary>
 	public void MoveToReport(Transform target, float speed, float brake)
 	{
-		Move(target.position, speed, brake, false, ReportRange);
+		TargetReached = false;
+		if (target != null)
+			Move(target.position, speed, brake, false, ReportRange);
 	}
 
 	public void MoveTo(Vector3 destination, float speed, float brake, bool coast = false)
@@ -87,12 +92,13 @@ public class CYMover : MonoBehaviour
 		}
 		Vector3 dir = Avoid(delta / dist);
 		RotateTo(dir);
-		float facing = Vector3.Dot(transform.forward, dir);
-		// Slows down on the last stretch and while facing away.
-		float slow = Mathf.Clamp01(dist / (arrive * 4f));
-		_cy.Thrust(speed * SpeedScale * Mathf.Clamp01(facing) * (coast ? 1f : slow));
-		if (!coast && slow < 1f)
-			_cy.Brake(brake * (1f - slow));
+		// Thrust and strafe share the way, so the ship can move while it faces elsewhere; it
+		// slows down on the last stretch.
+		Vector3 local = transform.InverseTransformDirection(dir) * speed * SpeedScale * (coast ? 1f : Mathf.Clamp01(dist / (arrive * 4f)));
+		_cy.Thrust(local.z);
+		_cy.Strafe(local.x);
+		if (!coast && dist < arrive * 4f)
+			_cy.Brake(brake * (1f - dist / (arrive * 4f)));
 	}
 
 	/// <summary>

@@ -301,7 +301,7 @@ public partial class ShipAIBase : MonoBehaviour
   {
     if (_alreadyDestroyed) {
       Debug.LogWarning (string.Format ("{0}: ship {1} in squad {2} OnDestroy called again",
-        Time.time, CYTraceManager.FormatObject (gameObject), Squad.GetInstanceID ()));
+        Time.time, CYTraceManager.FormatObject (gameObject), Squad?.GetInstanceID ()));
     } else {
       ShipDestroyed ();
     }

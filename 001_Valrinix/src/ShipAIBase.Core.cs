@@ -970,7 +970,7 @@ public partial class ShipAIBase : MonoBehaviour
 		if (_coverPosition == Vector3.zero)
 		{
 			CYCoverPoint point = Squad.CurrentCoverPoint;
-			if (point != null && point.Full)
+			if (point != null && point.Full && point.NextOpen != null)
 				point = Squad.CurrentCoverPoint = point.NextOpen;
 			if (point != null)
 			{
@@ -1019,7 +1019,6 @@ public partial class ShipAIBase : MonoBehaviour
 		{
 			SetBrakeSpeed(0.5f, 1f);
 			SkipFrames = false;
-			_pickedHidingPoints = false;
 		}
 		Lookout();
 		if (LeaderIsMe)
@@ -1056,6 +1055,7 @@ public partial class ShipAIBase : MonoBehaviour
 
 	private void StartSearch()
 	{
+		_pickedHidingPoints = false;
 		if (!Squad.SearchIsAssigned)
 			CYTimer.Set(ref Squad.SearchTimer, Squad.SearchTimeLimit);
 		Vector3 lastPosition = Squad.SearchLocation != Vector3.zero ? Squad.SearchLocation : LastTargetPosition;
@@ -1106,7 +1106,6 @@ public partial class ShipAIBase : MonoBehaviour
 
 	private void SearchReset()
 	{
-		_pickedHidingPoints = false;
 		ResetSearchLight();
 	}
 

@@ -64,9 +64,9 @@ namespace Zennolia.Tests
 			return ship;
 		}
 
-		private static GameObject Player(Vector3 position)
+		private static GameObject Player(Vector3 position, string name = "Player1")
 		{
-			GameObject player = new GameObject("Player1");
+			GameObject player = new GameObject(name);
 			player.transform.position = position;
 			player.AddComponent<BoxCollider>();
 			CYGameInterface cy = player.AddComponent<CYGameInterface>();
@@ -81,11 +81,6 @@ namespace Zennolia.Tests
 			GameObject go = new GameObject(name);
 			go.transform.position = position;
 			return go.AddComponent<CYWayPoint>();
-		}
-
-		private static string State(ShipAIBase s)
-		{
-			return s.name + " " + s.transform.position + " " + s.transform.forward + " " + s.CurrentAction + " " + s.TargetStatus + " v" + s.GetComponent<CYGameInterface>().MyVelocity;
 		}
 
 		private static bool Comm(string comm)
@@ -114,7 +109,7 @@ namespace Zennolia.Tests
 			Assert.Empty(EngineLoop.exceptions);
 			Assert.Equal(ShipAIBase.ActionEnum.patrol, leader.CurrentAction);
 			Assert.Equal(ShipAIBase.ActionEnum.patrol, scout.CurrentAction);
-			Assert.True(leader.transform.position.z > -9f, leader.transform.position + " " + leader.GetComponent<CYGameInterface>().MyVelocity + " " + string.Join("|", CYTraceManager.Lines));
+			Assert.True(leader.transform.position.z > -9f);
 
 			alpha.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.known);
 			Assert.True(EngineLoop.RunUntil(() => leader.CurrentAction == ShipAIBase.ActionEnum.search, 60));
@@ -122,8 +117,8 @@ namespace Zennolia.Tests
 			Assert.True(EngineLoop.RunUntil(() => scout.Squad != alpha, 30));
 			Assert.True(scout.Squad.SquadIsReporting);
 			Assert.True(EngineLoop.RunUntil(() => leader.CurrentAction == ShipAIBase.ActionEnum.attack, 60));
-			Assert.True(EngineLoop.RunUntil(() => player.GetComponent<CYGameInterface>().Health < 1000f, 1200), State(leader) + State(scout) + string.Join("|", EngineLoop.exceptions));
-			Assert.True(EngineLoop.RunUntil(() => scout.Squad == home, 3000), State(leader) + State(scout) + State(commander) + string.Join("|", EngineLoop.exceptions));
+			Assert.True(EngineLoop.RunUntil(() => player.GetComponent<CYGameInterface>().Health < 1000f, 1200));
+			Assert.True(EngineLoop.RunUntil(() => scout.Squad == home, 3000));
 			Assert.Equal(player.transform, home.Target);
 			Assert.True(Comm("ReportingTarget"));
 			Assert.True(Comm("AcknowledgeNewTargetReport"));
@@ -205,8 +200,8 @@ namespace Zennolia.Tests
 			Setup();
 			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
 			ShipAIBase a = Ship(squad, "A", Vector3.zero);
-			GameObject player = Player(new Vector3(0f, 0f, 30f));
-			EngineLoop.Run(10);
+			GameObject player = Player(new Vector3(0f, 0f, 30f), "Intruder");
+			EngineLoop.Run(60);
 			a.GetComponent<TestSensors>().InRangeList[player.GetInstanceID()] = new SightReference(ReferenceTypeEnum.DirectSight, player) { visibilityState = VisibilityStates.IDENTIFIED };
 			EngineLoop.Run(10);
 			Assert.Equal(player.transform, squad.Target);
@@ -235,12 +230,12 @@ namespace Zennolia.Tests
 		public void FailSafeResetsACombatActionButNotAPatrol()
 		{
 			Setup();
-			CYWayPoint a = WayPoint("A", new Vector3(0f, 0f, 50f));
+			CYWayPoint a = WayPoint("A", new Vector3(0f, 0f, -50f));
 			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
 			ShipAIBase ship = Ship(squad, "A", Vector3.zero);
 			squad.PatrolWayPoint = a;
-			GameObject player = Player(new Vector3(0f, 0f, 40f));
-			EngineLoop.Run(10);
+			GameObject player = Player(new Vector3(0f, 0f, 200f));
+			EngineLoop.Run(60);
 			Assert.Equal(ShipAIBase.ActionEnum.patrol, ship.CurrentAction);
 			ship.TripFailSafe();
 			Assert.Equal(ShipAIBase.ActionEnum.patrol, ship.CurrentAction);
@@ -263,9 +258,8 @@ namespace Zennolia.Tests
 			ship.ReportsTarget = true;
 			ship.ShipAttacks = false;
 			GameObject player = Player(new Vector3(0f, 0f, 2000f));
-			EngineLoop.Run(10);
-			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.known);
-			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
+			EngineLoop.Run(60);
+			ship.GetComponent<TestSensors>().InRangeList[player.GetInstanceID()] = new SightReference(ReferenceTypeEnum.DirectSight, player) { visibilityState = VisibilityStates.IDENTIFIED };
 			Assert.True(EngineLoop.RunUntil(() => ship.CurrentAction == ShipAIBase.ActionEnum.report, 60));
 			ship.PathFailure();
 			Assert.Equal(ShipAIBase.TargetStatusEnum.unsure, squad.TargetStatus);
