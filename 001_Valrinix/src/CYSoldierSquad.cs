@@ -1287,7 +1287,7 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
     {
         // The interval timer gates this pass. Records with a missing or invalid threat are
         // recycled. The rest have Current cleared for the next round of sightings.
-        if (CYTimer.Done(_weedThreatsTimer))
+        if (CYTimer.Running(_weedThreatsTimer))
             return;
         CYTimer.Set(ref _weedThreatsTimer, _weedThreatsInterval);
         for (int i = 0; i < _threats.Count; ++i)
@@ -1739,8 +1739,8 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
     /// </summary>
     private void CopyTimerValues(CYSoldierSquad s)
     {
-        CYTimer.Set(ref s._lostLOSTimer, this._lostLOSTimer);
-        CYTimer.Set(ref s.LostTargetTimer, this.LostTargetTimer);
+        CYTimer.Set(ref s._lostLOSTimer, CYTimer.Remaining(this._lostLOSTimer));
+        CYTimer.Set(ref s.LostTargetTimer, CYTimer.Remaining(this.LostTargetTimer));
     }
     /// <summary>
     /// Hands over the search with a known-status copy of the target, the same remaining search time
@@ -1750,7 +1750,7 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
     {
         squad.TargetRecord = TargetInfo.NewTargetInfo(this.TargetRecord, ShipAIBase.TargetStatusEnum.known);
         squad.SetTargetStatus(ShipAIBase.TargetStatusEnum.known);
-        CYTimer.Set(ref squad.SearchTimer, SearchTimer);
+        CYTimer.Set(ref squad.SearchTimer, CYTimer.Remaining(SearchTimer));
         squad.SearchCount = SearchCount;
         squad.SearchIsAssigned = true;
         squad.SearchPhase = ShipAIBase.SearchEnum.waypoint;

@@ -119,7 +119,7 @@ public class TargetInfo
             ti._entities.Add(t._entities[i]);
         }
 
-        ti._genuineNull = (ti._targets.Count > 0);
+        ti._genuineNull = (ti._targets.Count == 0);
         ti._type = t._type;
         ti._status = (status == ShipAIBase.TargetStatusEnum.none ? t._status : status);
         ti._hasAttackSegment = t._hasAttackSegment;

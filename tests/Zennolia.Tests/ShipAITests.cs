@@ -519,5 +519,23 @@ namespace Zennolia.Tests
 			Assert.InRange(a.transform.position.magnitude, 25f, 45f);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+			[Fact]
+		public void AReporterWhoseTargetIsDestroyedRejoinsItsSquad()
+		{
+			Setup();
+			CYSoldierSquad home = Squad("Home", new Vector3(0f, 0f, -400f));
+			CYTagsManager.SetTag(Ship(home, "Commander", new Vector3(0f, 0f, -400f)).gameObject, "ReportToMe");
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase leader = Ship(squad, "Leader", new Vector3(-3f, 0f, 0f)), scout = Ship(squad, "Scout", new Vector3(3f, 0f, 0f), 1);
+			scout.ReportsTarget = true;
+			GameObject enemy = Player(new Vector3(0f, 0f, 30f), "Intruder");
+			enemy.GetComponent<CYGameInterface>().Health = 1e6f;
+			EngineLoop.Run(60);
+			leader.GetComponent<TestSensors>().InRangeList[enemy.GetInstanceID()] = new SightReference(ReferenceTypeEnum.DirectSight, enemy) { visibilityState = VisibilityStates.IDENTIFIED };
+			Assert.True(EngineLoop.RunUntil(() => scout.Squad != squad && scout.CurrentAction == ShipAIBase.ActionEnum.report, 60));
+			Object.Destroy(enemy);
+			Assert.True(EngineLoop.RunUntil(() => scout.Squad == squad, 60));
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
