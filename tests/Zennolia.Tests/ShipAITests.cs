@@ -396,10 +396,13 @@ namespace Zennolia.Tests
 			EngineLoop.Run(10);
 			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
 			Assert.True(EngineLoop.RunUntil(() => Comm("Dodging"), 120));
-			Vector3 side = a.transform.InverseTransformDirection(a.GetComponent<CYGameInterface>().MyVelocity);
+			float first = Time.time;
 			EngineLoop.Run(20);
-			side = a.transform.InverseTransformDirection(a.GetComponent<CYGameInterface>().MyVelocity);
+			Vector3 side = a.transform.InverseTransformDirection(a.GetComponent<CYGameInterface>().MyVelocity);
 			Assert.True(Mathf.Abs(side.x) > 5f);
+			// The dodge recovers (2 s after its 0.75 s of steps) before the next one.
+			Assert.True(EngineLoop.RunUntil(() => CYTraceManager.Lines.FindAll(l => l.Contains("COMM Dodging ")).Count == 2, 600));
+			Assert.True(Time.time - first >= 2.75f);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
