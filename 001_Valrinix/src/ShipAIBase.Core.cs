@@ -112,6 +112,7 @@ public partial class ShipAIBase : MonoBehaviour
 	private CYShipData CurrentProfile { get { return CYShipData.Find(CurrentTacticalType.ToString()); } }
 	private bool _startBarracuda, _outOfPosition, _doStandoff;
 	private AttackEnum _attackPhase;
+	private CYSoldierSquad _attackingSquad;
 	private bool _newAttackPhase;
 	internal AttackEnum AttackPhase { get { return _attackPhase; } set { _attackPhase = value; } }
 	internal bool NewAttackPhase { get { return _newAttackPhase; } set { _newAttackPhase = value; } }
@@ -434,6 +435,8 @@ public partial class ShipAIBase : MonoBehaviour
 			_simpleAIRequested = !CY.IsVisible;
 			Squad.RequestSimpleAI(this, _simpleAIRequested);
 		}
+		if (CurrentAction != ActionEnum.attack)
+			SetAttacking(false);
 		_localThreats.Clear();
 		foreach (ThreatRecord r in Threats)
 			if (r.Threat != null && r.Valid && (r.Threat.Wait || r.Threat.Hurry) && MyPosition.Distance(r.Threat.MyPosition) < 30f)
@@ -507,9 +510,9 @@ public partial class ShipAIBase : MonoBehaviour
 
 	private void Attack()
 	{
+		SetAttacking(true);
 		if (_previousAction != ActionEnum.attack)
 		{
-			Squad.Attacking = true;
 			SetBrakeSpeed(0.5f, 1f);
 			SkipFrames = false;
 			_useBoost = true;
@@ -616,9 +619,27 @@ public partial class ShipAIBase : MonoBehaviour
 			Squad.EndBarracudaPhase(this, _attackPhase);
 	}
 
+	/// <summary>
+	/// Counts the ship in its squad's attack while it attacks, and out again however the attack
+	/// ended (a reset or a move to another squad included).
+	/// </summary>
+	private void SetAttacking(bool on)
+	{
+		if (_attackingSquad != null && (!on || _attackingSquad != Squad))
+		{
+			_attackingSquad.Attacking = false;
+			_attackingSquad = null;
+		}
+		if (on && _attackingSquad == null)
+		{
+			_attackingSquad = Squad;
+			Squad.Attacking = true;
+		}
+	}
+
 	private void AttackReset()
 	{
-		Squad.Attacking = false;
+		SetAttacking(false);
 		if (CurrentTacticalType == ShipTypeEnum.barracuda)
 			Squad.ResetBarracudaPositions(Rank);
 		_attackPhase = AttackEnum.none;
