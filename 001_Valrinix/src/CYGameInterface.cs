@@ -218,7 +218,7 @@ public class CYGameInterface : MonoBehaviour
 	/// <summary>
 	/// Shields take damage first; the ship tells its AI who hurt it and is destroyed at no health.
 	/// </summary>
-	public void TakeDamage(float amount, GameObject attacker, Vector3 position)
+	private void TakeDamage(float amount, GameObject attacker, Vector3 position)
 	{
 		float absorbed = Mathf.Min(Shields, amount);
 		Shields -= absorbed;
