@@ -1077,7 +1077,8 @@ public partial class ShipAIBase : MonoBehaviour
 	private void StartSearch()
 	{
 		_pickedHidingPoints = false;
-		if (!Squad.SearchIsAssigned)
+		// An assigned search keeps the time it was handed, if any is left.
+		if (!Squad.SearchIsAssigned || CYTimer.Done(Squad.SearchTimer))
 			CYTimer.Set(ref Squad.SearchTimer, Squad.SearchTimeLimit);
 		Vector3 lastPosition = Squad.SearchLocation != Vector3.zero ? Squad.SearchLocation : LastTargetPosition;
 		if (Squad.SearchPhase == SearchEnum.none)

@@ -540,5 +540,25 @@ namespace Zennolia.Tests
 			Assert.True(EngineLoop.RunUntil(() => scout.Squad == squad, 60));
 			Assert.Empty(EngineLoop.exceptions);
 		}
+			[Fact]
+		public void AWatchingSquadSendsAnIdlePatrolToSearch()
+		{
+			Setup();
+			CYWayPoint a = WayPoint("A", new Vector3(40f, 0f, 0f));
+			CYSoldierSquad watchers = Squad("Watchers", Vector3.zero), patrol = Squad("Patrol", new Vector3(30f, 0f, 0f));
+			ShipAIBase watcher = Ship(watchers, "Watcher", Vector3.zero);
+			watcher.ShipAttacks = false;
+			watcher.ReportsTarget = true;
+			ShipAIBase guard = Ship(patrol, "Guard", new Vector3(30f, 0f, 0f));
+			patrol.PatrolWayPoint = a;
+			GameObject player = Player(new Vector3(0f, 0f, -200f), "Intruder");
+			EngineLoop.Run(60);
+			watchers.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
+			Assert.True(EngineLoop.RunUntil(() => Comm("AcknowledgeGoSearch"), 120));
+			Assert.True(Comm("GoSearch"));
+			Assert.Equal(watcher.CurrentAction, ShipAIBase.ActionEnum.watch);
+			Assert.True(EngineLoop.RunUntil(() => guard.CurrentAction == ShipAIBase.ActionEnum.search, 60));
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
