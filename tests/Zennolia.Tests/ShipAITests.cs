@@ -282,8 +282,13 @@ namespace Zennolia.Tests
 			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
 			ShipAIBase left = Ship(squad, "L", new Vector3(-4f, 0f, 0f)), right = Ship(squad, "R", new Vector3(4f, 0f, 0f));
 			squad.PatrolWayPoint = a;
-			Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(left.transform.position, b.transform.position) < 4f, 1200));
-			Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(right.transform.position, c.transform.position) < 4f, 600));
+			bool leftAtB = false, rightAtC = false;
+			Assert.True(EngineLoop.RunUntil(() =>
+			{
+				leftAtB |= Vector3.Distance(left.transform.position, b.transform.position) < 4f;
+				rightAtC |= Vector3.Distance(right.transform.position, c.transform.position) < 4f;
+				return leftAtB && rightAtC;
+			}, 1200));
 			Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(left.transform.position, d.transform.position) < 5f && Vector3.Distance(right.transform.position, d.transform.position) < 5f, 1200));
 			Assert.Empty(EngineLoop.exceptions);
 		}
