@@ -510,6 +510,9 @@ public partial class ShipAIBase : MonoBehaviour
 
 	private void Attack()
 	{
+		// A lag delay runs the action chosen before, whose target may be gone by now.
+		if (Target == null)
+			return;
 		SetAttacking(true);
 		if (_previousAction != ActionEnum.attack)
 		{
@@ -652,6 +655,8 @@ public partial class ShipAIBase : MonoBehaviour
 	/// </summary>
 	private void Watch()
 	{
+		if (Target == null)
+			return;
 		if (_previousAction != ActionEnum.watch)
 			SendCommEvent("Watching", Target.gameObject);
 		PickTactics();
@@ -670,6 +675,8 @@ public partial class ShipAIBase : MonoBehaviour
 	/// </summary>
 	private void Defend()
 	{
+		if (Target == null)
+			return;
 		SetFiringAngle();
 		Vector3 position = GetDefendPosition();
 		MOVER.MoveTo(position, ChaseSpeed, _brakeSpeed);
@@ -687,6 +694,8 @@ public partial class ShipAIBase : MonoBehaviour
 	/// </summary>
 	private void Disengage()
 	{
+		if (Target == null)
+			return;
 		if (_previousAction != ActionEnum.disengage)
 			SendCommEvent("Disengaging", Target.gameObject);
 		if (CheckReengage())
@@ -809,14 +818,14 @@ public partial class ShipAIBase : MonoBehaviour
 	/// </summary>
 	private void Flee()
 	{
+		if (Target == null)
+			return;
 		if (_previousAction != ActionEnum.flee)
 		{
 			SendCommEvent("Fleeing", Target.gameObject);
 			Squad.CreateFleeSquad(this);
 			_useBoost = true;
 		}
-		if (Target == null)
-			return;
 		Vector3 away = MyPosition - Target.position;
 		away.y = 0f;
 		MOVER.MoveTo(TrimPosition(AdjustForThreat(Target.position + away.normalized * (ViewRange + RetreatRange)), MyPosition), 1f, _brakeSpeed);
@@ -1180,6 +1189,8 @@ public partial class ShipAIBase : MonoBehaviour
 	/// </summary>
 	private void Curious()
 	{
+		if (_sensorList.Count == 0)
+			return;
 		SensorEntry entry = _sensorList[0];
 		if (_previousAction != ActionEnum.curious)
 		{
@@ -1205,6 +1216,8 @@ public partial class ShipAIBase : MonoBehaviour
 	/// </summary>
 	private void Aware()
 	{
+		if (_sensorList.Count == 0)
+			return;
 		SensorEntry entry = _sensorList[0];
 		if (_previousAction != ActionEnum.aware)
 		{

@@ -565,5 +565,24 @@ namespace Zennolia.Tests
 			Assert.True(EngineLoop.RunUntil(() => guard.CurrentAction == ShipAIBase.ActionEnum.search, 60));
 			Assert.Empty(EngineLoop.exceptions);
 		}
+			[Fact]
+		public void AShipThatNeitherFightsNorReportsFleesOnItsOwn()
+		{
+			Setup();
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase fighter = Ship(squad, "Fighter", new Vector3(-5f, 0f, 0f)), freighter = Ship(squad, "Freighter", new Vector3(5f, 0f, 0f), 1);
+			freighter.ShipAttacks = false;
+			GameObject player = Player(new Vector3(0f, 0f, 40f));
+			player.GetComponent<CYGameInterface>().Health = 1e6f;
+			EngineLoop.Run(60);
+			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
+			Assert.True(EngineLoop.RunUntil(() => freighter.CurrentAction == ShipAIBase.ActionEnum.flee, 60));
+			Assert.True(Comm("Fleeing"));
+			Assert.NotSame(squad, freighter.Squad);
+			Assert.Same(squad, fighter.Squad);
+			EngineLoop.Run(300);
+			Assert.True(Vector3.Distance(freighter.transform.position, player.transform.position) > 60f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
