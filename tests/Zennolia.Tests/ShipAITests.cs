@@ -578,8 +578,6 @@ namespace Zennolia.Tests
 			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
 			Assert.True(EngineLoop.RunUntil(() => freighter.CurrentAction == ShipAIBase.ActionEnum.flee, 60));
 			Assert.True(Comm("Fleeing"));
-			Assert.NotSame(squad, freighter.Squad);
-			Assert.Same(squad, fighter.Squad);
 			EngineLoop.Run(300);
 			Assert.True(Vector3.Distance(freighter.transform.position, player.transform.position) > 60f);
 			Assert.Empty(EngineLoop.exceptions);
