@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine;
 
 /// <summary>
 /// The sensors of an AI unit; entities of its own group (friendly bodies) are never targeted.
@@ -7,7 +8,7 @@ public class AISensorsModule : SensorsModule
 {
 	private HashSet<BodyModule> _friendlyBodies = new HashSet<BodyModule>();
 
-	protected override int layerMask { get; set; }
+	protected override int layerMask { get; set; } = Physics.DefaultRaycastLayers;
 
 	public void AddFriendlyBody(BodyModule body)
 	{

@@ -75,5 +75,102 @@ namespace Zennolia.Tests
 			EngineLoop.Run(80);
 			Assert.Equal(1, energy.AvailableEnergyBlocksCount());
 		}
+
+		/// <summary>
+		/// An unstarted gun unit of faction 1: a body with a forward sensor cone, sensors that see
+		/// through raycasts, the brain and the ability prefabs given.
+		/// </summary>
+		private static Entity Turret<TBrain>(Vector3 position, params GameObject[] abilities) where TBrain : Brain
+		{
+			GameObject body = Units.Body();
+			BodyModule bodyModule = body.GetComponent<BodyModule>();
+			bodyModule.modelSpaceRoot = bodyModule.model.transform;
+			Socket cone = Units.Socket(body, "Cone", Socket.InputType.PrimarySensorField);
+			Object.DestroyImmediate(cone.GetComponent<BoxCollider>());
+			GameObject sensors = Units.Prefab<TriggerCollisionRootHandler>("Sensors");
+			sensors.AddComponent<AISensorsModule>().heatGainCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+			Entity turret = Units.Unit<Entity>(position, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Brain, Units.Prefab<TBrain>("Brain") }, { Entity.ModuleType.Sensors, sensors } });
+			turret.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			turret.gameObject.AddComponent<CYGameInterface>().Faction = 1;
+			foreach (GameObject ability in abilities) turret.abilityDefs.Add(new Entity.ModuleDefinition { prefab = ability });
+			return turret;
+		}
+
+		/// <summary>
+		/// A started target the sensors can see: a hull collider, a rigidbody and the validTarget tag.
+		/// </summary>
+		private static T Target<T>(Vector3 position) where T : Entity
+		{
+			GameObject body = Units.Body();
+			Units.Socket(body, "Hull", Socket.InputType.Collider);
+			T target = Units.Unit<T>(position);
+			target.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			target.gameObject.AddComponent<Rigidbody>();
+			CYTagsManager.SetTag(target.gameObject, "validTarget");
+			return Units.Start(target);
+		}
+
+		[Fact]
+		public void PoweredTurretsWakeOnActivationAttackAndStepUpAsTheirPowerIsCut()
+		{
+			Units.Setup();
+			Singleton<MusicManager>.Instance._curMusicTheme = MusicManager.MusicThemes.Cave;
+			PoweredObjectManager manager = Singleton<PoweredObjectManager>.Instance;
+			Entity[] turrets = new Entity[2];
+			for (int i = 0; i < turrets.Length; i++)
+			{
+				turrets[i] = Units.Start(Turret<PoweredTurretBrain>(new Vector3(10f * i, 0f, 0f), Units.Prefab<AbilityModule>("Gun"), Units.Prefab<AbilityModule>("Laser"), Units.Prefab<AbilityModule>("Rockets")));
+			}
+			Entity player = Target<PlayerEntity>(new Vector3(5f, 0f, 20f));
+			EngineLoop.Run(60);
+			Assert.False(turrets[0].abilities[0].abilityActive);
+
+			manager.ActivatePoweredObjects();
+			Assert.Equal(MusicManager.MusicThemes.MechBoss, Singleton<MusicManager>.Instance._curMusicTheme);
+			Assert.Equal(MusicManager.MusicTrigger.BossFightStart, Singleton<MusicManager>.Instance._curProgram);
+			EngineLoop.RunUntil(() => turrets[0].abilities[0].abilityActive && turrets[1].abilities[0].abilityActive, 180);
+			Assert.True(turrets[0].abilities[0].abilityActive && turrets[1].abilities[0].abilityActive);
+
+			List<int> levels = new List<int>();
+			PoweredTurretBrain second = (PoweredTurretBrain)turrets[1].brain;
+			second.OnPowerLevelChanged += levels.Add;
+			IAbilityModule laser = turrets[1].abilities[1];
+			((IPoweredBrain)turrets[0].brain).CutBrainPower();
+			Assert.Equal(new List<int> { 2 }, levels);
+			Assert.Same(laser, turrets[1].abilities[0]);
+			Assert.False(turrets[0].abilities[0].abilityActive);
+			EngineLoop.Run(30);
+			Assert.False(turrets[0].abilities[0].abilityActive);
+			Assert.True(turrets[1].abilities[0].abilityActive);
+
+			bool powerCut = false;
+			manager.OnMainPowerCut += () => powerCut = true;
+			manager.CutMainPower();
+			Assert.True(powerCut);
+			Assert.False(turrets[1].abilities[0].abilityActive);
+			Assert.Equal(MusicManager.MusicTrigger.BossFightComplete, Singleton<MusicManager>.Instance._curProgram);
+			EngineLoop.Run(150);
+			Assert.Equal(MusicManager.MusicThemes.Cave, Singleton<MusicManager>.Instance._curMusicTheme);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AShipTurretLeadsAMovingTarget()
+		{
+			Units.Setup();
+			Entity turret = Units.Start(Turret<ShipTurretBrain>(Vector3.zero, Units.Prefab<AbilityModule>("Gun")));
+			Entity target = Target<Entity>(new Vector3(0f, 0f, 20f));
+			Rigidbody body = target.GetComponent<Rigidbody>();
+			body.isKinematic = true;
+			body.velocity = new Vector3(5f, 0f, 0f);
+			turret.sensors.SetTarget(target);
+
+			// Shots at speed 0 meet a target 20 ahead moving 5 across after 4 s: aim at (20, 0, 20).
+			EngineLoop.RunUntil(() => turret.abilities[0].abilityActive, 180);
+			EngineLoop.Run(60);
+			Assert.True(turret.abilities[0].abilityActive);
+			Assert.InRange(Vector3.Angle(turret.body.modelSpaceRoot.forward, new Vector3(1f, 0f, 1f)), 0f, 2f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
