@@ -172,5 +172,130 @@ namespace Zennolia.Tests
 			Assert.InRange(Vector3.Angle(turret.body.modelSpaceRoot.forward, new Vector3(1f, 0f, 1f)), 0f, 2f);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+		/// <summary>
+		/// The engine's trigger contact between an entity's body and a zone's collider.
+		/// </summary>
+		private static void Touch(Entity entity, Component zone, bool enter = true)
+		{
+			EntityTriggerCollider trigger = entity.body.GetComponentInChildren<EntityTriggerCollider>();
+			if (!trigger) trigger = entity.body.gameObject.AddComponent<EntityTriggerCollider>();
+			Collider zoneCollider = zone.GetComponent<Collider>();
+			if (!zoneCollider) zoneCollider = zone.gameObject.AddComponent<BoxCollider>();
+			trigger.SendMessage(enter ? "OnTriggerEnter" : "OnTriggerExit", zoneCollider);
+		}
+
+		private static Animation Door(string name, out AnimationClip open, out AnimationClip close)
+		{
+			GameObject door = new GameObject(name);
+			Animation animation = door.AddComponent<Animation>();
+			open = new AnimationClip { name = "Open", length = 0.5f };
+			close = new AnimationClip { name = "Close", length = 0.5f };
+			foreach (AnimationClip clip in new[] { open, close, new AnimationClip { name = "Idle", length = 1f }, new AnimationClip { name = "Closed", length = 1f } }) animation.AddClip(clip, clip.name);
+			return animation;
+		}
+
+		private static PoweredRoomTrigger RoomDoor(string name, bool outer)
+		{
+			AnimationClip open, close;
+			Animation animation = Door(name + "Anim", out open, out close);
+			GameObject zone = new GameObject(name);
+			zone.AddComponent<BoxCollider>().isTrigger = true;
+			PoweredRoomTrigger door = zone.AddComponent<PoweredRoomTrigger>();
+			zone.AddComponent<TriggerCollisionRootHandler>();
+			door.doorAnim = animation;
+			door.openClip = open;
+			door.closeClip = close;
+			door.idleClip = animation["Idle"].clip;
+			door.closedClip = animation["Closed"].clip;
+			door.outerDoor = outer;
+			return door;
+		}
+
+		[Fact]
+		public void ThePoweredRoomSealsOnEntryAndEachPulledPlugPowersTheOtherTurretsUp()
+		{
+			Units.Setup();
+			Singleton<MusicManager>.Instance._curMusicTheme = MusicManager.MusicThemes.Cave;
+			// The camera rig; its focuser (which follows the player) stays asleep, only its heights are read.
+			GameObject rig = new GameObject("CameraRig");
+			new GameObject("Camera").AddComponent<Camera>().transform.parent = rig.transform;
+			GameObject focuserObject = new GameObject("Focuser");
+			focuserObject.SetActive(false);
+			DynamicCameraFocuser focuser = focuserObject.AddComponent<DynamicCameraFocuser>();
+			focuser._maxCameraHeightDesired = 90f;
+			rig.AddComponent<GameCameraController>().cameraFocuser = focuser;
+			float maxHeight = focuser._maxCameraHeightDesired;
+
+			GameObject coreObject = new GameObject("Core");
+			coreObject.SetActive(false);
+			Animation coreAnimation = coreObject.AddComponent<Animation>();
+			coreAnimation.clip = new AnimationClip { name = "Pulse", length = 1f };
+			PowerCore core = coreObject.AddComponent<PowerCore>();
+			core.coreParticles = new GameObject("CoreParticles").AddComponent<ParticleSystem>();
+			core.powerUpSpeedScalar = 2f;
+			PowerCore.PowerConduit conduit = new PowerCore.PowerConduit { mountPoint = new GameObject("Mount").transform, conduitRootSystem = new GameObject("Conduit").AddComponent<ParticleSystem>(), conduitSubSystems = new List<ParticleSystem> { new GameObject("Sparks").AddComponent<ParticleSystem>() }, baseEmissionRate = 4f };
+			conduit.mountPoint.position = new Vector3(12f, 0f, 0f);
+			core.conduits.Add(conduit);
+			coreObject.SetActive(true);
+
+			Entity[] turrets = new Entity[2];
+			PowerPlug[] plugs = new PowerPlug[2];
+			for (int i = 0; i < 2; i++)
+			{
+				turrets[i] = Units.Start(Turret<PoweredTurretBrain>(new Vector3(10f * i, 0f, 0f), Units.Prefab<AbilityModule>("Gun"), Units.Prefab<AbilityModule>("Laser")));
+				GameObject plugObject = new GameObject("Plug" + i);
+				plugObject.AddComponent<TrackableObject>().isVisible = false;
+				plugs[i] = plugObject.AddComponent<PowerPlug>();
+				plugs[i].poweredObject = turrets[i];
+				plugs[i].powerConduit = new GameObject("PlugConduit");
+				plugs[i].textureSet = new BodyAnimationSequencer.BodyTextureSet { animatedSetProperties = new BodyAnimationSequencer.BodyTextureState.TextureStateAnimatedProperty[0], textureStates = new[] { new BodyAnimationSequencer.BodyTextureState { stateName = "PoweredUp" }, new BodyAnimationSequencer.BodyTextureState { stateName = "Disabled" } } };
+				plugs[i].poweredUpSound = new AudioClipReference();
+				plugs[i].poweredUpSound._collection._sounds = new[] { new AudioClip { length = 2.6f } };
+			}
+			Assert.Same(turrets[1].brain, conduit.poweredObj);
+			PoweredRoomTrigger outer = RoomDoor("OuterDoor", true);
+			PoweredRoomTrigger inner = RoomDoor("InnerDoor", false);
+			outer.innerDoor = inner;
+			Entity player = Target<PlayerEntity>(new Vector3(5f, 0f, 20f));
+			EngineLoop.Step();
+
+			Touch(player, outer);
+			Assert.True(Singleton<PoweredObjectManager>.Instance.objectsEnabled);
+			Assert.Equal(110f, focuser._maxCameraHeightDesired);
+			Assert.Equal(80f, focuser._targetCameraHeightDesired);
+			Assert.True(outer.doorAnim.IsPlaying("Close"));
+			EngineLoop.Run(45);
+			Assert.True(outer.doorAnim.IsPlaying("Closed"));
+			Assert.True(inner.doorAnim.IsPlaying("Open"));
+			EngineLoop.RunUntil(() => turrets[1].abilities[0].abilityActive, 180);
+			Assert.True(turrets[1].abilities[0].abilityActive);
+
+			// The plug resists for half a second, then the turret loses power and the other powers up.
+			plugs[0].GrabObject(new GameObject("Grapple").AddComponent<Grabber>());
+			EngineLoop.Run(40);
+			Assert.Equal("Disabled", plugs[0].textureSet.currentState);
+			Assert.False(plugs[0].GetComponent<TrackableObject>().trackableByCamera);
+			Assert.Equal("PoweredUp", plugs[1].textureSet.currentState);
+			Assert.Equal(2f, coreAnimation["Pulse"].speed);
+			Assert.False(turrets[0].abilities[0].abilityActive);
+			Assert.Equal("Laser", ((Module)turrets[1].abilities[0]).name.Replace("(Clone)", ""));
+			Assert.Equal(4f * 2f * 2.5f, conduit.conduitSubSystems[0].emission.rateOverTime.constant);
+
+			Singleton<PoweredObjectManager>.Instance.CutMainPower();
+			Assert.Equal("Disabled", plugs[1].textureSet.currentState);
+			Assert.Equal(maxHeight, focuser._maxCameraHeightDesired);
+			Assert.True(outer.doorAnim.IsPlaying("Open"));
+			Assert.False(coreAnimation.isPlaying);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		/// <summary>
+		/// The grapple that holds a prop (the grabbing ability is not in this code).
+		/// </summary>
+		private class Grabber : MonoBehaviour, IGrabbingObject
+		{
+			public GameObject rootObject => gameObject;
+		}
 	}
 }
