@@ -92,12 +92,23 @@ public class Brain : Module, IBrain
 	}
 
 	/// <summary>
-	/// A context trigger the entity stands in; it activates for the entity as it registers.
+	/// A context trigger the entity stands in. From the next frame on, it is activated for the
+	/// entity as soon as its conditions pass, for as long as the entity stays registered.
 	/// </summary>
 	public virtual void RegisterContextTrigger(ContextTrigger trigger)
 	{
-		if (!_contextTriggers.Contains(trigger)) _contextTriggers.Add(trigger);
-		trigger.ActivateContextTrigger(entity);
+		if (_contextTriggers.Contains(trigger)) return;
+		_contextTriggers.Add(trigger);
+		StartCoroutine(ActivateWhenSatisfied(trigger));
+	}
+
+	private System.Collections.IEnumerator ActivateWhenSatisfied(ContextTrigger trigger)
+	{
+		do
+		{
+			yield return null;
+		}
+		while (trigger && _contextTriggers.Contains(trigger) && !trigger.ActivateContextTrigger(entity));
 	}
 
 	public virtual void DeRegisterContextTrigger(ContextTrigger trigger)

@@ -24,8 +24,8 @@ public class ContextTrigger : MonoBehaviour, IEntityTriggerCollisionListener
 	}
 
 	/// <summary>
-	/// Activates for the entity when every condition passes; false when one fails or it is already
-	/// active for it.
+	/// Activates for the entity when every condition passes. True when the trigger is active for
+	/// the entity afterwards.
 	/// </summary>
 	public bool ActivateContextTrigger(Entity triggerEntity)
 	{
@@ -38,7 +38,7 @@ public class ContextTrigger : MonoBehaviour, IEntityTriggerCollisionListener
 		}
 		if (!_activeEntities.Add(triggerEntity))
 		{
-			return false;
+			return true;
 		}
 		ActivateTriggerInternal(triggerEntity);
 		return true;

@@ -297,5 +297,93 @@ namespace Zennolia.Tests
 		{
 			public GameObject rootObject => gameObject;
 		}
+
+		/// <summary>
+		/// A started unit with a brain, a damage module and a hull that takes hits.
+		/// </summary>
+		private static T Pilot<T>(Vector3 position) where T : Entity
+		{
+			GameObject body = Units.Body();
+			Units.Socket(body, "Hull", Socket.InputType.DamageCollider | Socket.InputType.Collider).gameObject.AddComponent<DamageCollider>();
+			GameObject damage = Units.Prefab<DamageModule>("Damage");
+			damage.AddComponent<DamageModuleStatusEffectHandler>()._handledStatusEffects = new StatusEffectProperties[0];
+			T unit = Units.Unit<T>(position, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Damage, damage }, { Entity.ModuleType.Brain, Units.Prefab<Brain>("Brain") } });
+			unit.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			unit.gameObject.AddComponent<Rigidbody>();
+			return Units.Start(unit);
+		}
+
+		[Fact]
+		public void AWarpBeaconCountsDownWhileTheShipStaysUndamagedThenWarpsItOut()
+		{
+			Units.Setup();
+			GameObject beaconObject = new GameObject("Beacon");
+			beaconObject.SetActive(false);
+			beaconObject.AddComponent<BoxCollider>().isTrigger = true;
+			CountdownContextTrigger beacon = beaconObject.AddComponent<CountdownContextTrigger>();
+			beaconObject.AddComponent<TriggerCollisionRootHandler>();
+			beacon._idleAnims = beacon._onEnterAnims = beacon._onEnterIdleAnims = beacon._onExitAnims = beacon._countdownAnims = beacon._disruptedAnims = beacon._completedAnims = new AnimationController.AnimationCollection.AnimationObject[0];
+			beacon._countdownSound = beacon._disruptedSound = beacon._completedSound = new AudioClipReference();
+			beacon._rumbleCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+			beaconObject.SetActive(true);
+			bool triggered = false;
+			beacon.OnTriggered += trigger => triggered = true;
+			Entity ship = Pilot<Entity>(Vector3.zero);
+			EntityOverlayHUDController hud = EntityOverlayHUDController.Instance;
+
+			Touch(ship, beacon);
+			EngineLoop.Run(180);
+			Assert.InRange(hud.warpBeaconBarFill, 0.55f, 0.65f);
+			Assert.Same(beaconObject, hud.warpBeaconBarTarget);
+			ship.damage.DealDamage(Units.Hit(1, 5f));
+			EngineLoop.Step();
+			Assert.InRange(hud.warpBeaconBarFill, 0f, 0.05f);
+			EngineLoop.Run(240);
+			Assert.False(triggered);
+			EngineLoop.Run(70);
+			Assert.True(triggered);
+			Assert.True(Singleton<MissionManager>.Instance._isMissionCompleteWarpedOut);
+			Assert.False(hud.warpBeaconBarRegistered);
+			Assert.True(ship == null && beacon == null);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AReturnedKeyUnlocksItsDoorAndADestroyedKeyUnlocksOnItsDestruction()
+		{
+			Units.Setup();
+			DoorLock[] locks = new DoorLock[2];
+			GameObject[] barriers = new GameObject[2];
+			for (int i = 0; i < 2; i++)
+			{
+				GameObject lockObject = new GameObject("Lock" + i);
+				lockObject.SetActive(false);
+				barriers[i] = new GameObject("Barrier" + i);
+				locks[i] = lockObject.AddComponent<DoorLock>();
+				locks[i].onLocked = new DoorLock.ToggledItemsCollection { colliders = new Collider[0], gameObjects = new[] { barriers[i] }, animations = new Animation[0] };
+				locks[i].onUnlocked = new DoorLock.ToggledItemsCollection { colliders = new[] { barriers[i].AddComponent<BoxCollider>() }, gameObjects = new[] { barriers[i] }, animations = new Animation[0] };
+				lockObject.SetActive(true);
+			}
+			DoorKey returned = new GameObject("Key").AddComponent<DoorKey>();
+			returned.keyType = DoorKey.KeyType.Return;
+			returned.matchingLock = locks[0];
+			DoorKey destroyed = new GameObject("Crystal").AddComponent<DoorKey>();
+			destroyed.keyType = DoorKey.KeyType.Destroy;
+			destroyed.matchingLock = locks[1];
+			Assert.True(locks[0].isLocked && barriers[0].activeSelf);
+
+			returned.SendMessage("OnTriggerEnter", new GameObject("Socket").AddComponent<BoxCollider>());
+			EngineLoop.Step();
+			Assert.False(locks[0].isLocked);
+			Assert.False(barriers[0].activeSelf || barriers[0].GetComponent<BoxCollider>().enabled);
+			Assert.True(returned == null);
+			Assert.True(locks[1].isLocked);
+
+			Object.Destroy(destroyed.gameObject);
+			EngineLoop.Step();
+			Assert.False(locks[1].isLocked);
+			locks[1].Lock();
+			Assert.True(barriers[1].activeSelf);
+		}
 	}
 }
