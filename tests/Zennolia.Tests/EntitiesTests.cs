@@ -385,5 +385,73 @@ namespace Zennolia.Tests
 			locks[1].Lock();
 			Assert.True(barriers[1].activeSelf);
 		}
+
+		[Fact]
+		public void AMinibossShowsTheMissionsPortraitAndThePlayerPushesItsOwnToTheHud()
+		{
+			Units.Setup();
+			AnimatorOverrideController own = new AnimatorOverrideController { name = "Own" };
+			AnimatorOverrideController miniboss = new AnimatorOverrideController { name = "Miniboss" };
+			Singleton<MissionManager>.Instance.minibossPortraitAnims = miniboss;
+			System.Reflection.FieldInfo portrait = typeof(HUDRendererModule).GetField("_hudPortraitAnimator", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			GameObject hud = Units.Prefab<HUDRendererModule>("Hud");
+			portrait.SetValue(hud.GetComponent<HUDRendererModule>(), own);
+			GameObject playerHud = Units.Prefab<PlayerHUDRendererModule>("PlayerHud");
+			portrait.SetValue(playerHud.GetComponent<HUDRendererModule>(), own);
+
+			AIEntity grunt = Units.Start(Units.Unit<AIEntity>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.HUDRenderer, hud } }));
+			AIEntity boss = Units.Unit<AIEntity>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.HUDRenderer, hud } });
+			boss.isMiniboss = true;
+			Units.Start(boss);
+			Units.Start(Units.Unit<PlayerEntity>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.HUDRenderer, playerHud } }));
+
+			Assert.Same(own, grunt.hudRenderer.GetHudPortraitAnimator());
+			Assert.Same(miniboss, boss.hudRenderer.GetHudPortraitAnimator());
+			Assert.Same(own, PlayerHUDController.Instance.portraitLeftAnimator);
+		}
+
+		/// <summary>
+		/// Clears the start flag a boot of an earlier test left set (its setter is protected).
+		/// </summary>
+		private class ServicesManagerStatics : Shell.ServicesManager
+		{
+			public static void Clear()
+			{
+				servicesDidStart = false;
+			}
+		}
+
+		[Fact]
+		public void AShipBodyShowsTheMeshOfThePlayersShipTier()
+		{
+			Units.Setup();
+			ServicesManagerStatics.Clear();
+			new GameObject("RootContextView", typeof(Shell.RootContextView));
+			Assert.True(EngineLoop.RunUntil(() => Shell.ServicesManager.servicesDidStart, 200));
+			Shell.IPlayerDataService service = Shell.ServicesManager.playerDataService;
+			Shell.Network.Instance.Post("update", new WyrmTale.JSON { { "player", new WyrmTale.JSON("{\"offensiveShipId\":1,\"inventory\":[{\"id\":1,\"type\":\"Ship\",\"gameData\":\"fighter_01\",\"level\":1,\"tier\":3}]}") } }, (ok, response) => service.HandlePlayerUpdated(response));
+			Assert.Equal(3, service.GetActiveShip().Tier);
+
+			Mesh[] meshes = { new Mesh { name = "T1" }, new Mesh { name = "T2" }, new Mesh { name = "T3" }, new Mesh { name = "T4" } };
+			GameObject body = Units.Prefab<ShipBodyModule>("ShipBody");
+			GameObject model = new GameObject("Model");
+			model.transform.parent = body.transform;
+			model.AddComponent<MeshFilter>();
+			body.GetComponent<ShipBodyModule>().model = model;
+			body.GetComponent<ShipBodyModule>()._shipTierMeshes = meshes;
+			PlayerEntity ship = Units.Unit<PlayerEntity>(Vector3.zero);
+			ship.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			Units.Start(ship);
+			EngineLoop.Step();
+			Assert.Same(meshes[2], ship.body.model.GetComponent<MeshFilter>().mesh);
+
+			body.GetComponent<ShipBodyModule>()._shipTierMeshes = new[] { meshes[0] };
+			PlayerEntity other = Units.Unit<PlayerEntity>(Vector3.zero);
+			other.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			Units.Start(other);
+			EngineLoop.Step();
+			Assert.Null(other.body.model.GetComponent<MeshFilter>().sharedMesh);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
