@@ -21,6 +21,24 @@ namespace Zennolia.Tests
 			return (EnergyModule)unit.energy;
 		}
 
+		/// <summary>
+		/// The game camera rig looking down on the field; its focuser (which follows the player)
+		/// stays asleep, only its heights are read.
+		/// </summary>
+		private static DynamicCameraFocuser CameraRig()
+		{
+			GameObject rig = new GameObject("CameraRig");
+			Camera camera = new GameObject("Camera").AddComponent<Camera>();
+			camera.transform.parent = rig.transform;
+			camera.transform.rotation = Quaternion.LookRotation(-Vector3.up, Vector3.forward);
+			GameObject focuserObject = new GameObject("Focuser");
+			focuserObject.SetActive(false);
+			DynamicCameraFocuser focuser = focuserObject.AddComponent<DynamicCameraFocuser>();
+			focuser._maxCameraHeightDesired = 90f;
+			rig.AddComponent<GameCameraController>().cameraFocuser = focuser;
+			return focuser;
+		}
+
 		[Fact]
 		public void EnergySpentOverADurationDrainsTheBarThenCoolsAndRecharges()
 		{
@@ -217,14 +235,7 @@ namespace Zennolia.Tests
 		{
 			Units.Setup();
 			Singleton<MusicManager>.Instance._curMusicTheme = MusicManager.MusicThemes.Cave;
-			// The camera rig; its focuser (which follows the player) stays asleep, only its heights are read.
-			GameObject rig = new GameObject("CameraRig");
-			new GameObject("Camera").AddComponent<Camera>().transform.parent = rig.transform;
-			GameObject focuserObject = new GameObject("Focuser");
-			focuserObject.SetActive(false);
-			DynamicCameraFocuser focuser = focuserObject.AddComponent<DynamicCameraFocuser>();
-			focuser._maxCameraHeightDesired = 90f;
-			rig.AddComponent<GameCameraController>().cameraFocuser = focuser;
+			DynamicCameraFocuser focuser = CameraRig();
 			float maxHeight = focuser._maxCameraHeightDesired;
 
 			GameObject coreObject = new GameObject("Core");
@@ -451,6 +462,50 @@ namespace Zennolia.Tests
 			Units.Start(other);
 			EngineLoop.Step();
 			Assert.Null(other.body.model.GetComponent<MeshFilter>().sharedMesh);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		/// <summary>
+		/// A started ship of type T flying on the engine module E, with a damage module.
+		/// </summary>
+		private static E Ship<T, E>(out T ship) where T : Entity where E : ShipEngineModule
+		{
+			CameraRig();
+			GameObject damage = Units.Prefab<DamageModule>("Damage");
+			damage.AddComponent<DamageModuleStatusEffectHandler>()._handledStatusEffects = new StatusEffectProperties[0];
+			GameObject engine = Units.Prefab<E>("Engine");
+			E prefab = engine.GetComponent<E>();
+			prefab._StrafeImpactCurve = prefab.thrustRumbleCurve = prefab.explicitRollCurve = prefab.rollSpeedCurve = prefab.rollSpeedDampenCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+			ship = Units.Unit<T>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Mobility, engine }, { Entity.ModuleType.Damage, damage } });
+			BodyModule body = ship.moduleDefs[(int)Entity.ModuleType.Body].prefab.GetComponent<BodyModule>();
+			body.modelSpaceRoot = body.model.transform;
+			ship.gameObject.AddComponent<Rigidbody>().useGravity = false;
+			Units.Start(ship);
+			return (E)ship.mobility;
+		}
+
+		private const string kEngineStats = "\"maxHealth\":100,\"engineAcceleration\":40,\"engineMaxSpeed\":20,\"engineBoostSpeed\":40,\"rotationSpeed\":360,\"dodgeCooldownTime\":1";
+
+		[Fact]
+		public void AnAIEngineHoldsEachCommandForItsDurationThenDropsIt()
+		{
+			Units.Setup(kEngineStats);
+			Entity ship;
+			AIShipEngineModule engine = Ship<Entity, AIShipEngineModule>(out ship);
+			engine.SetThrustThrottle(1f, 0.5f);
+			engine.SetHeading(Vector3.forward, 0.5f);
+			EngineLoop.Run(20);
+			Assert.Equal(1f, engine.thrustThrottle);
+			Assert.True(ship.transform.position.z > 0.5f);
+			EngineLoop.Run(30);
+			Assert.Equal(0f, engine.thrustThrottle);
+
+			// A ramp follows its curve; without one the command goes straight to its end value.
+			engine.SetStrafeThrottle(0f, 1f, 1f, AnimationCurve.Linear(0f, 0f, 1f, 1f));
+			engine.SetThrustThrottle(0f, 0.5f, 1f);
+			EngineLoop.Run(30);
+			Assert.InRange(engine.strafeThrottle, 0.4f, 0.6f);
+			Assert.Equal(0.5f, engine.thrustThrottle);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 	}
