@@ -468,7 +468,7 @@ namespace Zennolia.Tests
 		/// <summary>
 		/// A started ship of type T flying on the engine module E, with a damage module.
 		/// </summary>
-		private static E Ship<T, E>(out T ship) where T : Entity where E : ShipEngineModule
+		private static E Ship<T, E>(out T ship, System.Action<E> configure = null) where T : Entity where E : ShipEngineModule
 		{
 			CameraRig();
 			GameObject damage = Units.Prefab<DamageModule>("Damage");
@@ -476,6 +476,7 @@ namespace Zennolia.Tests
 			GameObject engine = Units.Prefab<E>("Engine");
 			E prefab = engine.GetComponent<E>();
 			prefab._StrafeImpactCurve = prefab.thrustRumbleCurve = prefab.explicitRollCurve = prefab.rollSpeedCurve = prefab.rollSpeedDampenCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+			configure?.Invoke(prefab);
 			ship = Units.Unit<T>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Mobility, engine }, { Entity.ModuleType.Damage, damage } });
 			BodyModule body = ship.moduleDefs[(int)Entity.ModuleType.Body].prefab.GetComponent<BodyModule>();
 			body.modelSpaceRoot = body.model.transform;
@@ -506,6 +507,50 @@ namespace Zennolia.Tests
 			EngineLoop.Run(30);
 			Assert.InRange(engine.strafeThrottle, 0.4f, 0.6f);
 			Assert.Equal(0.5f, engine.thrustThrottle);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AJukeLocksTheEngineAndShieldsTheShipThenWaitsOutItsCooldown()
+		{
+			Units.Setup(kEngineStats);
+			Entity ship;
+			JukeEngineModule engine = Ship<Entity, JukeEngineModule>(out ship, juke => juke._jukeRollCurve = juke._jukeHeightCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
+			Assert.Equal(1f, engine.jukeCooldownDuration);
+
+			Assert.True(engine.AttemptJuke());
+			Assert.True(engine.HasState(ModuleStates.Locked));
+			Assert.False(engine.AttemptJuke());
+			ship.damage.DealDamage(Units.Hit(1, 10f, DamageTypes.Impact));
+			EngineLoop.Step();
+			Assert.Equal(100f, ship.damage.currentEffectiveHealth);
+			EngineLoop.Run(40);
+			Assert.False(engine.HasState(ModuleStates.Locked));
+			Assert.False(engine.AttemptJuke());
+			ship.damage.DealDamage(Units.Hit(2, 10f, DamageTypes.Impact));
+			EngineLoop.Step();
+			Assert.Equal(90f, ship.damage.currentEffectiveHealth);
+			EngineLoop.Run(60);
+			Assert.True(engine.AttemptJuke());
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ASwarmBugAcceleratesAlongItsHeadingNotItsFacing()
+		{
+			Units.Setup("\"maxHealth\":100,\"engineAcceleration\":0.1,\"engineMaxSpeed\":20,\"rotationSpeed\":10");
+			Entity bug;
+			SwarmBugEngineModule engine = Ship<Entity, SwarmBugEngineModule>(out bug);
+			Entity fighter;
+			ShipEngineModule fighterEngine = Ship<Entity, ShipEngineModule>(out fighter);
+			foreach (ShipEngineModule each in new[] { engine, fighterEngine })
+			{
+				each.SetHeading(Vector3.right);
+				each.SetThrustThrottle(1f);
+			}
+			EngineLoop.Run(3);
+			Assert.InRange(Vector3.Angle(engine.velocity, Vector3.right), 0f, 1f);
+			Assert.True(Vector3.Angle(fighterEngine.velocity, Vector3.right) > 45f);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 	}
