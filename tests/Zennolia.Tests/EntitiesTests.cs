@@ -553,5 +553,101 @@ namespace Zennolia.Tests
 			Assert.True(Vector3.Angle(fighterEngine.velocity, Vector3.right) > 45f);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+		[Fact]
+		public void ScrapPickupsTallyForTheMissionAndRaiseThePitchWhileTheComboLasts()
+		{
+			Units.Setup();
+			GameObject brain = Units.Prefab<Brain>("Brain");
+			PlayerResourcesScript prefab = brain.AddComponent<PlayerResourcesScript>();
+			prefab._spaceBucksPickupSound = new AudioClipReference();
+			prefab._spaceBucksPickupSound._collection._sounds = new[] { new AudioClip { name = "Coin", length = 1f } };
+			PlayerEntity player = Units.Start(Units.Unit<PlayerEntity>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Brain, brain } }));
+			PlayerResourcesScript resources = ((Brain)player.brain).GetComponent<PlayerResourcesScript>();
+
+			List<float> pitches = new List<float>();
+			EngineLoop.Run(40);
+			for (int i = 0; i < 3; i++)
+			{
+				resources.PickupSpaceBucks(5, null);
+				EngineLoop.Step();
+				foreach (AudioSource source in Object.FindObjectsOfType<AudioSource>()) if (source.isPlaying && !pitches.Contains(source.pitch)) pitches.Add(source.pitch);
+				EngineLoop.Run(5);
+			}
+			Assert.Equal(new List<float> { 1f, 1.01f, 1.02f }, pitches);
+			Assert.Equal(15, Singleton<MissionManager>.Instance.missionStats.spaceBucks);
+			Assert.Equal(15, PlayerHUDController.Instance.salvageCount);
+			Assert.Equal(3, Singleton<PopupNumbersManager>.Instance.popups.Count);
+
+			// Slower than the 0.5 s timeout: the combo starts over.
+			EngineLoop.Run(40);
+			resources.PickupSpaceBucks(5, null);
+			EngineLoop.Step();
+			Assert.Contains(Object.FindObjectsOfType<AudioSource>(), source => source.isPlaying && source.pitch == 1f);
+			Assert.Equal(20, resources._spaceBucksCount);
+		}
+
+		[Fact]
+		public void DamagedPropsBreakOrReleaseTheirEffectOnceEnoughDamageBuildsUp()
+		{
+			Units.Setup();
+			GameObject effect = Units.Prefab<Transform>("Burst");
+			GameObject crate = new GameObject("Crate");
+			GenericDestructibleInteractable destructible = crate.AddComponent<GenericDestructibleInteractable>();
+			destructible.destructible = true;
+			destructible.destroyedEffect = effect;
+			destructible.effectSpawnPoint = crate.transform;
+			Assert.True(destructible.DealDamage(Units.Hit(1, 0.1f), true));
+			EngineLoop.Step();
+			Assert.False(crate.activeSelf && crate);
+			Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Burst") && t.gameObject.activeInHierarchy);
+
+			GameObject tank = new GameObject("Tank");
+			GenericEffectTriggerInteractable valve = tank.AddComponent<GenericEffectTriggerInteractable>();
+			valve.effectObj = effect;
+			valve.effectPoint = valve.objCenter = tank.transform;
+			valve.damageToTrigger = 50f;
+			valve.cooldownTime = 1f;
+			EngineLoop.Step();
+			valve.DealDamage(Units.Hit(2, 30f), true);
+			Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Burst") && t.gameObject.activeInHierarchy);
+			valve.DealDamage(Units.Hit(3, 30f), true);
+			Assert.Equal(2, System.Array.FindAll(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Burst") && t.gameObject.activeInHierarchy).Length);
+			// Damage during the cooldown is not banked.
+			valve.DealDamage(Units.Hit(4, 60f), true);
+			EngineLoop.Run(70);
+			valve.DealDamage(Units.Hit(5, 30f), true);
+			Assert.Equal(2, System.Array.FindAll(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Burst") && t.gameObject.activeInHierarchy).Length);
+		}
+
+		[Fact]
+		public void HidingGrassHidesThePlayerWhileItIsInsideAndRadioWavesKeepFlashing()
+		{
+			Units.Setup();
+			GameObject grass = new GameObject("Grass");
+			grass.AddComponent<BoxCollider>().isTrigger = true;
+			grass.AddComponent<HideableGrassScript>();
+			grass.AddComponent<TriggerCollisionRootHandler>();
+			GameObject brain = Units.Prefab<PlayerBrain>("Brain");
+			PlayerEntity player = Units.Start(Units.Unit<PlayerEntity>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Brain, brain } }));
+			CYTagsManager.SetTag(player.gameObject, "player");
+			Entity crab = Pilot<Entity>(Vector3.zero);
+
+			Touch(crab, grass.GetComponent<HideableGrassScript>());
+			Touch(player, grass.GetComponent<HideableGrassScript>());
+			Assert.True(((PlayerBrain)player.brain).isHiding);
+			Touch(player, grass.GetComponent<HideableGrassScript>(), false);
+			Assert.False(((PlayerBrain)player.brain).isHiding);
+
+			GameObject wave = new GameObject("Wave");
+			wave.AddComponent<RadioWave>();
+			GameObject ring = new GameObject("Ring");
+			ring.transform.parent = wave.transform;
+			Renderer renderer = ring.AddComponent<MeshRenderer>();
+			renderer.enabled = false;
+			EngineLoop.Step();
+			Assert.True(renderer.enabled);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
