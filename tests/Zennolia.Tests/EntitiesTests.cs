@@ -649,5 +649,56 @@ namespace Zennolia.Tests
 			Assert.True(renderer.enabled);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+		private static GameObject ChainSegment(string name, string part = null)
+		{
+			GameObject segment = Units.Prefab<ObjectChainSegment>(name);
+			GameObject shifter = new GameObject("Shifter");
+			shifter.transform.parent = segment.transform;
+			segment.GetComponent<ObjectChainSegment>().visualShifter = shifter.transform;
+			segment.GetComponent<ObjectChainSegment>().segmentRadius = 1f;
+			if (part != null) new GameObject(part).transform.parent = segment.transform;
+			return segment;
+		}
+
+		[Fact]
+		public void AChainCreatureBuildsItsSegmentsWithEnginesAtIntervalsAndTheyFollowTheHead()
+		{
+			Units.Setup();
+			GameObject head = new GameObject("Head");
+			head.SetActive(false);
+			ObjectChainController chain = head.AddComponent<ObjectChainController>();
+			chain.visualShifter = new GameObject("HeadShifter").transform;
+			chain.visualShifter.parent = head.transform;
+			chain.segmentRadius = 1f;
+			chain.segmentCount = 20;
+			chain.sizeScalar = 1f;
+			chain.maxRadiusReduction = 0.5f;
+			chain.bigBodySegmentPrefab = ChainSegment("Big");
+			chain.smallBodySegmentPrefab = ChainSegment("Small");
+			chain.engineSegmentPrefab = ChainSegment("Engine", "Thruster");
+			chain.penultimateTailSegmentPrefab = ChainSegment("Penultimate");
+			chain.tailSegmentPrefab = ChainSegment("Tail", "Stinger");
+			head.SetActive(true);
+			EngineLoop.Step();
+
+			Assert.Equal(20, chain.segmentList.Count);
+			List<int> engines = new List<int>();
+			for (int i = 1; i < 20; i++) if (chain.segmentList[i].transform.Find("Thruster")) engines.Add(i);
+			Assert.Equal(new List<int> { 5, 10, 15 }, engines);
+			Assert.NotNull(chain.segmentList[19].transform.Find("Stinger"));
+			Assert.Equal(0.5f, chain.segmentList[19].segmentRadius, 3);
+
+			float before = chain.segmentList[1].transform.position.z;
+			head.transform.position = new Vector3(0f, 0f, 10f);
+			EngineLoop.Step();
+			Assert.True(chain.segmentList[1].transform.position.z > before + 5f);
+			for (int i = 1; i < 20; i++)
+			{
+				float gap = Vector3.Distance(chain.segmentList[i].transform.position, chain.segmentList[i - 1].transform.position);
+				Assert.InRange(gap, 0f, chain.segmentList[i].segmentRadius + chain.segmentList[i - 1].segmentRadius + 0.01f);
+			}
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
