@@ -693,10 +693,10 @@ namespace Zennolia.Tests
 			head.transform.position = new Vector3(0f, 0f, 10f);
 			EngineLoop.Step();
 			Assert.True(chain.segmentList[1].transform.position.z > before + 5f);
+			// Each segment keeps its spacing behind the one ahead (about two radii).
 			for (int i = 1; i < 20; i++)
 			{
-				float gap = Vector3.Distance(chain.segmentList[i].transform.position, chain.segmentList[i - 1].transform.position);
-				Assert.InRange(gap, 0f, chain.segmentList[i].segmentRadius + chain.segmentList[i - 1].segmentRadius + 0.01f);
+				Assert.InRange(Vector3.Distance(chain.segmentList[i].transform.position, chain.segmentList[i - 1].transform.position), 0.9f, 2f);
 			}
 			Assert.Empty(EngineLoop.exceptions);
 		}
