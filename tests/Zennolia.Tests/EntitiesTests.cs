@@ -700,5 +700,58 @@ namespace Zennolia.Tests
 			}
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+		[Fact]
+		public void ASpawnerLaunchesPooledObjectsOnItsTimerThatRandomizeAndExpire()
+		{
+			Units.Setup();
+			GameObject spore = Units.Prefab<Rigidbody>("Drifter");
+			spore.GetComponent<Rigidbody>().useGravity = false;
+			DestroyAfterTime lifetime = spore.AddComponent<DestroyAfterTime>();
+			lifetime.lifetime = 1f;
+			lifetime.destroyAsPooled = true;
+			RandomizeTransformPropertiesScript randomize = spore.AddComponent<RandomizeTransformPropertiesScript>();
+			randomize._randomizeOnPoolEnable = true;
+			randomize._randomizeLocalPosition = new RandomizeTransformPropertiesScript.XYZRange();
+			randomize._randomizeLocalRotation = new RandomizeTransformPropertiesScript.XYZRange();
+			randomize._randomizeLocalScale = new RandomizeTransformPropertiesScript.XYZRange { _enabled = true, _min = new Vector3(2f, 2f, 2f), _max = new Vector3(3f, 3f, 3f) };
+			GameObject vent = new GameObject("Vent");
+			vent.SetActive(false);
+			PrefabSpawnOverTime spawner = vent.AddComponent<PrefabSpawnOverTime>();
+			spawner._prefabToSpawn = spore;
+			spawner._timeBetweenSpawns = 2f;
+			spawner._adjustedScale = 1f;
+			spawner._addObjectForce = new ToggleableVector3 { _active = true, _data = new Vector3(0f, 0f, 5f) };
+			vent.SetActive(true);
+			System.Func<Rigidbody[]> live = () => System.Array.FindAll(Object.FindObjectsOfType<Rigidbody>(), body => body.name.StartsWith("Drifter") && body.gameObject.activeInHierarchy);
+
+			EngineLoop.Run(2);
+			Rigidbody first = Assert.Single(live());
+			Assert.Equal(new Vector3(0f, 0f, 5f), first.velocity);
+			Assert.InRange(first.transform.localScale.x, 2f, 3f);
+			EngineLoop.Run(70);
+			Assert.Empty(live());
+			EngineLoop.Run(60);
+			Assert.Single(live());
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ARandomChildPickerPlacesDistinctChildren()
+		{
+			Units.Setup();
+			GameObject rock = new GameObject("Rock");
+			rock.SetActive(false);
+			InstantiateRandomChildPrefabs picker = rock.AddComponent<InstantiateRandomChildPrefabs>();
+			picker._numChildrenToInstantiate = 2;
+			picker._childPrefabsList = new InstantiateRandomChildPrefabs.ChildToInstantiate[5];
+			for (int i = 0; i < 5; i++) picker._childPrefabsList[i] = new InstantiateRandomChildPrefabs.ChildToInstantiate { _childPrefab = Units.Prefab<Transform>("Crystal" + i), _localPosition = new Vector3(i, 0f, 0f) };
+			rock.SetActive(true);
+
+			Assert.Equal(2, rock.transform.childCount);
+			Transform a = rock.transform.GetChild(0), b = rock.transform.GetChild(1);
+			Assert.NotEqual(a.name, b.name);
+			Assert.Equal((float)(a.name[7] - '0'), a.localPosition.x);
+		}
 	}
 }
