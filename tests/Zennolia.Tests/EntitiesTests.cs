@@ -753,5 +753,83 @@ namespace Zennolia.Tests
 			Assert.NotEqual(a.name, b.name);
 			Assert.Equal((float)(a.name[7] - '0'), a.localPosition.x);
 		}
+
+		[Fact]
+		public void AnAvoidableObjectGivesItsEntityTheAreaPathFindingAvoids()
+		{
+			Units.Setup();
+			GameObject body = Units.Body();
+			EntityAvoidableObject avoid = body.AddComponent<EntityAvoidableObject>();
+			avoid.areaType = CYCollisionInfo.AreaEnum.Ellipse;
+			avoid.radiusWidth = 4f;
+			avoid.radiusLength = 6f;
+			avoid.lengthOffset = 1f;
+			avoid.priority = 2f;
+			avoid.useTransformScale = true;
+			Entity pool = Units.Unit<Entity>(new Vector3(10f, 0f, 0f));
+			pool.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			pool.transform.localScale = new Vector3(2f, 1f, 3f);
+			Units.Start(pool);
+			EntityAvoidableObject placed = pool.body.GetComponent<EntityAvoidableObject>();
+			placed.Initialize();
+
+			CYCollisionInfo area = pool.GetComponent<CYCollisionInfo>();
+			Assert.Equal(8f, area.ExtentX);
+			Assert.Equal(18f, area.ExtentZ);
+			Assert.Equal(3f, area.OffsetZ, 3);
+
+			placed.areaType = CYCollisionInfo.AreaEnum.Circle;
+			placed.radius = 5f;
+			placed.SetProperties();
+			Assert.Equal(10f, area.Radius);
+			placed.Uninitialize();
+			EngineLoop.Step();
+			Assert.Null(pool.GetComponent<CYCollisionInfo>());
+		}
+
+		[Fact]
+		public void DisablingComponentsSavesTheRigidbodyAndObjectsAreEnabledAFewPerFrame()
+		{
+			Units.Setup();
+			GameObject crate = new GameObject("Crate");
+			Rigidbody body = crate.AddComponent<Rigidbody>();
+			body.mass = 3f;
+			Light lamp = crate.AddComponent<Light>();
+			GameObject sparks = new GameObject("Sparks");
+			sparks.transform.parent = crate.transform;
+			DisableComponentsScript disabler = crate.AddComponent<DisableComponentsScript>();
+			disabler._componentsToDisable = new List<Component> { body, lamp };
+			disabler._childObjectsToDisable = new List<GameObject> { sparks };
+
+			disabler.SetEnabledState(false);
+			EngineLoop.Step();
+			Assert.Null(crate.GetComponent<Rigidbody>());
+			Assert.False(lamp.enabled || sparks.activeSelf);
+			disabler.SetEnabledState(true);
+			Assert.Equal(3f, crate.GetComponent<Rigidbody>().mass);
+			Assert.True(lamp.enabled && sparks.activeSelf);
+
+			GameObject field = new GameObject("Field");
+			field.SetActive(false);
+			DistributedObjectEnable enabler = field.AddComponent<DistributedObjectEnable>();
+			enabler.enableMode = DistributedObjectEnable.DistributedEnableMode.TotalFrames;
+			enabler.interval = 4f;
+			enabler.enableAsteroidRegions = false;
+			for (int i = 0; i < 100; i++)
+			{
+				GameObject rock = new GameObject("Rock" + i);
+				rock.SetActive(false);
+				enabler.objects.Add(rock);
+			}
+			field.SetActive(true);
+			List<int> counts = new List<int>();
+			for (int frame = 0; frame < 5; frame++)
+			{
+				counts.Add(enabler.objects.FindAll(rock => rock.activeSelf).Count);
+				EngineLoop.Step();
+			}
+			Assert.Equal(new List<int> { 0, 25, 50, 75, 100 }, counts);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
