@@ -468,7 +468,7 @@ namespace Zennolia.Tests
 		/// <summary>
 		/// A started ship of type T flying on the engine module E, with a damage module.
 		/// </summary>
-		private static E Ship<T, E>(out T ship, System.Action<E> configure = null) where T : Entity where E : ShipEngineModule
+		private static E Ship<T, E>(out T ship, System.Action<E> configure = null, System.Action<GameObject> bodySetup = null) where T : Entity where E : ShipEngineModule
 		{
 			CameraRig();
 			GameObject damage = Units.Prefab<DamageModule>("Damage");
@@ -480,6 +480,7 @@ namespace Zennolia.Tests
 			ship = Units.Unit<T>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Mobility, engine }, { Entity.ModuleType.Damage, damage } });
 			BodyModule body = ship.moduleDefs[(int)Entity.ModuleType.Body].prefab.GetComponent<BodyModule>();
 			body.modelSpaceRoot = body.model.transform;
+			bodySetup?.Invoke(body.gameObject);
 			ship.gameObject.AddComponent<Rigidbody>().useGravity = false;
 			Units.Start(ship);
 			return (E)ship.mobility;
@@ -829,6 +830,51 @@ namespace Zennolia.Tests
 				EngineLoop.Step();
 			}
 			Assert.Equal(new List<int> { 0, 25, 50, 75, 100 }, counts);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AnimationEventsReachEveryReceiverAndABeetleIsCounteredWhenStunnedMidAttack()
+		{
+			Units.Setup(kEngineStats);
+			Entity beetle;
+			ShipEngineModule engine = Ship<Entity, ShipEngineModule>(out beetle, null, body =>
+			{
+				Socket socket = Units.Socket(body, "Animation", Socket.InputType.BodyAnimationSequencer);
+				socket.bodyModule = body.GetComponent<BodyModule>();
+				socket.gameObject.AddComponent<AnimationEventHandler>();
+				BeetleAnimationSequencer prefab = socket.gameObject.AddComponent<BeetleAnimationSequencer>();
+				prefab.triggerParameters = new[] { "Attack", "Countered", "MeleeStrike" };
+				prefab.boolParameters = new[] { "Awake", "Stunned" };
+				prefab.floatParameters = prefab.intParameters = new string[0];
+				prefab.states = new BodyAnimationSequencer.SequencerState[0];
+				prefab.textureSets = new BodyAnimationSequencer.BodyTextureSet[0];
+				prefab._takeOffAudioQueuer = new GameObject("TakeOff").AddComponent<AudioSourceClipReference>();
+				prefab._takeOffAudioQueuer.transform.parent = socket.transform;
+				prefab._attackAudioQueuer = new GameObject("Attack").AddComponent<AudioSourceClipReference>();
+				prefab._attackAudioQueuer.transform.parent = socket.transform;
+			});
+			BeetleAnimationSequencer sequencer = beetle.body.GetComponentInChildren<BeetleAnimationSequencer>();
+			AnimationEventHandler events = sequencer.GetComponent<AnimationEventHandler>();
+			Assert.Contains(sequencer, events.eventReceivers);
+
+			sequencer.SetBool("Awake", true);
+			Assert.True(sequencer._takeOffAudioQueuer.isPlaying);
+			sequencer.SetTrigger("Attack");
+			Assert.True(sequencer._attackAudioQueuer.isPlaying);
+			engine.SetThrustThrottle(1f);
+			EngineLoop.Run(2);
+			Assert.Equal(1f, engine.thrustThrottle);
+
+			// Stunned before the attack is ready: no counter. Once the clip says it is ready, it is.
+			sequencer.SetBool("Stunned", true);
+			EngineLoop.Run(2);
+			Assert.Equal(1f, engine.thrustThrottle);
+			sequencer.SetBool("Stunned", false);
+			events.AnimationStringEvent("AttackReady");
+			sequencer.SetBool("Stunned", true);
+			EngineLoop.Run(2);
+			Assert.Equal(0f, engine.thrustThrottle);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 	}
