@@ -108,5 +108,78 @@ namespace Zennolia.Tests
 			Assert.Equal(50f, damage.currentEffectiveHealth);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+		private static StatusEffectProperties Handles(StatusEffects effect)
+		{
+			return new StatusEffectProperties { _effectType = effect, _lifetimeScalar = 1f, _impactScalar = 1f, _maxImpact = 600f, _baseEffectImpact = 1f, _multipleStatusEffectInstancesAllowed = true, _impactCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f), _sustainedReductionCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f), _reductionCooloffCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f) };
+		}
+
+		[Fact]
+		public void EachStatusEffectLandsAndTicksOnTheUnit()
+		{
+			Units.Setup("\"maxHealth\":200,\"resistFireEffectTimeModifier\":1,\"resistFrozenEffectTimeModifier\":1,\"resistElecEffectTimeModifier\":1,\"resistStunEffectTimeModifier\":1");
+			List<StatusEffectProperties> handled = new List<StatusEffectProperties>();
+			foreach (StatusEffects effect in new[] { StatusEffects.Acid, StatusEffects.Electrified, StatusEffects.Fire, StatusEffects.Frozen, StatusEffects.Gunk, StatusEffects.Knockback, StatusEffects.Shockback, StatusEffects.Stun }) handled.Add(Handles(effect));
+			Entity unit = Units.Fighter(Vector3.zero, effects: handled.ToArray());
+			DamageModule damage = Damage(unit);
+			MobilityModule mobility = (MobilityModule)unit.mobility;
+			float drag = mobility.drag;
+
+			FireStatusEffectData fire = FireStatusEffectData.NewObject();
+			fire._lifetime = 3f;
+			fire._percentHealthDamagePerSecond = 0.05f;
+			Assert.True(unit.damage.InflictStatusEffect(fire));
+			EngineLoop.RunUntil(() => Time.time > 1.5f, 200);
+			Assert.Equal(180f, unit.damage.currentEffectiveHealth);
+			Assert.True(unit.damage.StatusEffectActive(StatusEffects.Fire));
+
+			FrozenStatusEffectData frozen = FrozenStatusEffectData.NewObject();
+			frozen._lifetime = 1f;
+			frozen._moveSpeedModifier = -0.5f;
+			Assert.True(unit.damage.InflictStatusEffect(frozen));
+			EngineLoop.Step();
+			Assert.True(mobility.HasState(ModuleStates.Frozen));
+
+			ElectrifiedStatusEffectData elec = ElectrifiedStatusEffectData.NewObject();
+			elec._lifetime = 1f;
+			Assert.True(unit.damage.InflictStatusEffect(elec));
+			EngineLoop.Step();
+			Assert.True(mobility.HasState(ModuleStates.Elec));
+			Assert.True(unit.damage.IsStunned());
+
+			StunStatusEffectData stun = StunStatusEffectData.NewObject();
+			stun._lifetime = 1f;
+			Assert.True(unit.damage.InflictStatusEffect(stun));
+			ShockbackStatusEffectData shock = ShockbackStatusEffectData.NewObject();
+			shock._lifetime = 1f;
+			Assert.True(unit.damage.InflictStatusEffect(shock));
+			EngineLoop.Step();
+			Assert.True(mobility.HasState(ModuleStates.Stunned));
+
+			KnockbackStatusEffectData knockback = KnockbackStatusEffectData.NewObject();
+			knockback._knockbackForce = new Vector3(10f, 0f, 0f);
+			knockback._lifetime = 0.5f;
+			Assert.True(unit.damage.InflictStatusEffect(knockback));
+			GunkStatusEffectData gunk = GunkStatusEffectData.NewObject();
+			gunk._lifetime = 2f;
+			gunk._effectDegree = 2f;
+			gunk._gunkType = GunkTypes.Gunk;
+			gunk._gunkFadeCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+			Assert.True(unit.damage.InflictStatusEffect(gunk));
+			AcidStatusEffectData acid = AcidStatusEffectData.NewObject();
+			acid._lifetime = 2f;
+			acid._effectDegree = 1f;
+			acid._gunkType = GunkTypes.Gunk;
+			acid._gunkFadeCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+			Assert.True(unit.damage.InflictStatusEffect(acid));
+			EngineLoop.Run(10);
+			Assert.True(unit.mobility.velocity.x > 0f);
+			Assert.True(mobility.drag > drag);
+
+			EngineLoop.RunUntil(() => Time.time > 6f, 400);
+			Assert.False(unit.damage.StatusEffectActive(StatusEffects.Fire));
+			Assert.False(mobility.HasState(ModuleStates.Frozen) || mobility.HasState(ModuleStates.Stunned) || mobility.HasState(ModuleStates.Elec));
+			Assert.Equal(drag, mobility.drag, 3);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }

@@ -76,7 +76,7 @@ namespace Zennolia.Tests
 		public static T Start<T>(T entity) where T : Entity
 		{
 			entity.gameObject.SetActive(true);
-			EngineLoop.Step();
+			EngineLoop.Run(2);
 			return entity;
 		}
 
