@@ -106,7 +106,7 @@ public static class DebugDrawHelpers
     /// The bottom face is always drawn. drawVolume adds the top face and four vertical edges. Lines
     /// from this method have no duration.
     /// </summary>
-    public static void DebugDrawBounds(Bounds targetBounds, Color debugColor, bool gizmos = false,
+    public static void DebugDrawBounds(Bounds targetBounds, Color debugColor = default(Color), bool gizmos = false,
         bool drawVolume = false)
     {
         var corners = new[]

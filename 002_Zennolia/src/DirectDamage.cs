@@ -423,7 +423,7 @@ public class StatusEffectDamageData
         float knockbackForce,
         float effectLifetime,
         float inflictChance,
-        float damagePerSecond)
+        float damagePerSecond = 0f)
     {
         _effectType = effect;
         _knockbackForce = knockbackForce;

@@ -1059,7 +1059,7 @@ public class DynamicCameraFocuser : MonoBehaviour {
 
     bool _focusTargetSequenceActive = false;
     private List<FocusSequenceTarget> _focusTargets = new List<FocusSequenceTarget>();
-    public static void AddFocusSequenceTarget(CameraTargetAction focusTarget, int priority) {
+    public static void AddFocusSequenceTarget(CameraTargetAction focusTarget, int priority = 0) {
         if (_mainFocuser) {
             _mainFocuser._focusTargets.Add(new FocusSequenceTarget(focusTarget, priority));
         }

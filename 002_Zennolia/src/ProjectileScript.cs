@@ -460,7 +460,7 @@ public class ProjectileScript : MonoBehaviour
 		_playOnDeathEffects = state;
 	}
 
-	public virtual void KillProjectile(GameObject hitObject)
+	public virtual void KillProjectile(GameObject hitObject = null)
 	{
 		// A hit on a permeableObject never kills, and a second kill is ignored.
 		if(_dead || (hitObject != null && CYTagsManager.CheckTag(hitObject, "permeableObject")))
@@ -847,7 +847,7 @@ public class ProjectileScript : MonoBehaviour
 		}
 	}
 
-	public virtual void AccurateReflect(Collider otherCollider, GameObject otherObjParent, bool refreshImpactData)
+	public virtual void AccurateReflect(Collider otherCollider, GameObject otherObjParent, bool refreshImpactData = true)
 	{
 		if(!GetComponent<Rigidbody>())
 		{

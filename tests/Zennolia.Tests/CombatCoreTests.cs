@@ -181,5 +181,53 @@ namespace Zennolia.Tests
 			Assert.Equal(drag, mobility.drag, 3);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+		[Fact]
+		public void ShieldsTakeHitsFirstPopThenRechargeAfterTheCooldown()
+		{
+			Units.Setup("\"maxHealth\":100,\"maxShield\":50,\"shieldRegenSpeed\":10,\"shieldsRestoreWaitTime\":1");
+			Entity unit = Units.Fighter(Vector3.zero, shields: true);
+			ShipShields shields = unit.moduleDefs[(int)Entity.ModuleType.Damage].instance.GetComponent<ShipShields>();
+			Assert.Equal(50f, unit.damage.currentShields);
+
+			unit.damage.DealDamage(Units.Hit(1, 30f, DamageTypes.Laser));
+			EngineLoop.Step();
+			Assert.Equal(20f, shields._curShield);
+			Assert.Equal(100f, unit.damage.currentEffectiveHealth);
+
+			unit.damage.DealDamage(Units.Hit(2, 80f, DamageTypes.Laser));
+			EngineLoop.Step();
+			Assert.Equal(0f, shields._curShield);
+			Assert.True(shields._shieldsDown);
+			Assert.Equal(100f, unit.damage.currentEffectiveHealth);
+
+			unit.damage.DealDamage(Units.Hit(3, 30f, DamageTypes.Laser));
+			EngineLoop.Step();
+			Assert.Equal(70f, unit.damage.currentEffectiveHealth);
+
+			float hitTime = Time.time;
+			EngineLoop.RunUntil(() => Time.time > hitTime + 2.5f, 400);
+			Assert.InRange(shields._curShield, 5f, 20f);
+			Assert.False(shields._shieldsDown);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+		[Fact]
+		public void DirectDamageSplitsRangedDamageAndBuildsScaledStubHits()
+		{
+			Units.Setup("\"primaryDamage\":30,\"rangedKnockback\":10");
+			DirectDamage damage = new DirectDamage { _statLookupAttackCategory = AttackCategories.Ranged, _distributedDamageDivider = 5f, _damageTypes = new[] { DamageTypes.Laser } };
+			damage.SynchronizeValues("TestUnit");
+			Assert.Equal(6f, damage._damageValue);
+			Assert.False(damage.DamageDataHasStatusEffect(StatusEffects.Stun));
+
+			damage._elementEffects.Add(new ElementEffect { _addedDamageValue = 5f, _effectDamageType = DamageTypes.Fire, _statusEffectToInflict = new StatusEffectDamageData(StatusEffects.Fire, 0f, 2f, 1f) });
+			DamageInfo hit = damage.GenerateStubDamageInfo(new Vector3(0f, 0f, 3f), Vector3.one, 2f);
+
+			Assert.Equal(17f, hit._damageValue);
+			Assert.Contains(DamageTypes.Fire, hit._damageTypes);
+			Assert.Equal(Vector3.forward, hit._incomingDamageDirection);
+			KnockbackStatusEffectData knockback = (KnockbackStatusEffectData)hit._statusEffects.Find(e => e._type == StatusEffects.Knockback);
+			Assert.Equal(new Vector3(0f, 0f, 10f), knockback._knockbackForce);
+			Assert.Equal(StatusEffects.Fire, hit._statusEffects[0]._type);
+		}
 	}
 }
