@@ -53,6 +53,8 @@ public class ProjectileWeaponModule : AbilityModule
 			if (!projectile) continue;
 			ProjectileScript script = projectile.GetComponent<ProjectileScript>();
 			if (script) script.SetupOnFired(entity.gameObject, MuzzleVelocity, this);
+			Rigidbody body = projectile.GetComponent<Rigidbody>();
+			if (body) body.velocity = point.forward * MuzzleVelocity;
 		}
 	}
 

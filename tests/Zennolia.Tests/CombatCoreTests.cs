@@ -229,5 +229,38 @@ namespace Zennolia.Tests
 			Assert.Equal(new Vector3(0f, 0f, 10f), knockback._knockbackForce);
 			Assert.Equal(StatusEffects.Fire, hit._statusEffects[0]._type);
 		}
+		[Fact]
+		public void AFiredProjectileFliesAndDiesOnItsFirstHit()
+		{
+			Units.Setup("\"maxHealth\":100,\"primaryAttackRange\":20,\"rangedVelocity\":25,\"primaryAttackSize\":1");
+			GameObject shot = Units.Prefab<Rigidbody>("Shot");
+			shot.AddComponent<SphereCollider>().isTrigger = true;
+			shot.AddComponent<ProjectileScript>()._hitTagTargets = new ProjectileScript.HitTagTarget[0];
+			GameObject gun = Units.Prefab<ProjectileWeaponModule>("Gun");
+			gun.GetComponent<ProjectileWeaponModule>().projectilePrefab = shot;
+			gun.GetComponent<ProjectileWeaponModule>().MuzzleVelocity = 10f;
+			gun.GetComponent<ProjectileWeaponModule>().fireInterval = 10f;
+			Entity shooter = Units.Unit<Entity>(Vector3.zero);
+			shooter.abilityDefs.Add(new Entity.ModuleDefinition { prefab = gun });
+			Units.Start(shooter);
+			Entity target = Units.Fighter(new Vector3(0f, 0f, 5f));
+			List<GameObject> hits = new List<GameObject>();
+			System.Action<ProjectileDestroyedEvent> onDestroyed = e => hits.Add(e.hitObject);
+			GameplayEventManager.AddListener(onDestroyed);
+
+			shooter.abilities[0].ActivateAbility();
+			EngineLoop.Run(30);
+			ProjectileScript projectile = Object.FindObjectOfType<ProjectileScript>();
+			Assert.Equal(2f, projectile.GetLifetime());
+			Assert.InRange(projectile.transform.position.z, 3f, 6f);
+			Collider hull = target.body.GetSockets(Socket.InputType.DamageCollider)[0].GetComponent<Collider>();
+			projectile.SendMessage("OnTriggerEnter", hull);
+			EngineLoop.Step();
+			GameplayEventManager.RemoveListener(onDestroyed);
+
+			Assert.Equal(new List<GameObject> { hull.gameObject }, hits);
+			Assert.False(projectile.gameObject.activeSelf);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }

@@ -284,5 +284,21 @@ namespace Zennolia.Tests
 			Assert.False(mobility.HasState(ModuleStates.Grabbed));
 			Assert.Equal(mass, mobility.baseMass);
 		}
+		[Fact]
+		public void MobilityCapsTheSpeedAndSpreadsASustainedForceOverItsDuration()
+		{
+			Units.Setup();
+			Entity unit = Units.Fighter(Vector3.zero);
+
+			unit.mobility.velocity = new Vector3(0f, 0f, 300f);
+			EngineLoop.Step();
+			Assert.Equal(200f, unit.mobility.velocity.magnitude, 3);
+
+			unit.mobility.velocity = Vector3.zero;
+			unit.mobility.ApplyForce(new Vector3(10f, 0f, 0f), Vector3.zero, ForceMode.VelocityChange, 0.05f);
+			EngineLoop.Run(10);
+			Assert.Equal(0.5f, unit.mobility.velocity.x, 3);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
