@@ -8,6 +8,7 @@ namespace UnityEngine
 	{
 		Keyframe[] _keys;
 
+		public AnimationCurve() : this(new Keyframe[0]) { }
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
 		/// <summary>A copy of the keys, sorted by time; setting them sorts the given ones.</summary>

@@ -300,5 +300,39 @@ namespace Zennolia.Tests
 			Assert.Equal(0.5f, unit.mobility.velocity.x, 3);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+		[Fact]
+		public void ASeenTargetHeatsUpThroughCuriosityAndAwarenessToVisible()
+		{
+			Units.Setup();
+			GameObject body = Units.Body();
+			Units.Socket(body, "Eye", Socket.InputType.PrimarySensorField).GetComponent<BoxCollider>().enabled = false;
+			GameObject sensorsPrefab = Units.Prefab<AISensorsModule>("Sensors");
+			sensorsPrefab.GetComponent<AISensorsModule>().heatGainCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+			sensorsPrefab.AddComponent<SphereCollider>().isTrigger = true;
+			sensorsPrefab.layer = LayerMask.NameToLayer("Ignore Raycast");
+			sensorsPrefab.GetComponent<AISensorsModule>().sightMask = ~(1 << sensorsPrefab.layer);
+			sensorsPrefab.AddComponent<TriggerCollisionRootHandler>();
+			Entity watcher = Units.Unit<Entity>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Sensors, sensorsPrefab } });
+			watcher.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			Units.Start(watcher);
+			Entity target = Units.Fighter(new Vector3(0f, 0f, 10f));
+			GameObject feeler = new GameObject("Feeler");
+			feeler.transform.parent = target.body.transform;
+			EntityTriggerCollider trigger = feeler.AddComponent<EntityTriggerCollider>();
+			AISensorsModule sensors = (AISensorsModule)watcher.sensors;
+			target.gameObject.AddComponent<CYGameInterface>().Faction = 1;
+			CYTagsManager.SetTag(target.gameObject, "validTarget");
+
+			trigger.SendMessage("OnTriggerEnter", sensors.GetComponent<Collider>());
+			SightReference seen = sensors.InRangeList[target.gameObject.GetInstanceID()];
+			// The entry is checked at once and again by the check loop it starts: 0.5 skips curiosity.
+			Assert.Equal(0.5f, seen.curHeat, 3);
+			Assert.Equal(VisibilityStates.AwareTriggered, seen.visibilityState);
+			EngineLoop.RunUntil(() => seen.curHeat > 0.9f, 60);
+			Assert.Equal(0.5f + 0.25f * 2f, seen.curHeat, 3);
+			Assert.Equal(VisibilityStates.VisibleTriggered, seen.visibilityState);
+			Assert.True(sensors.HaveObjectsOfInterest);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
