@@ -25,6 +25,7 @@ namespace Zennolia.Tests
 		private static void Setup()
 		{
 			EngineLoop.Reset();
+			Random.InitState(7);
 			CYSoldierSquad.LevelOver();
 			CYTagsManager.Setup(Resources.Load<TextAsset>("CYTags"));
 			CYTraceManager.Lines.Clear();
