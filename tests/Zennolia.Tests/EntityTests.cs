@@ -334,5 +334,43 @@ namespace Zennolia.Tests
 			Assert.True(sensors.HaveObjectsOfInterest);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+		[Fact]
+		public void TheSequencerKeepsParametersSetWhileHiddenAndFollowsBodyStates()
+		{
+			Units.Setup();
+			GameObject body = Units.Body();
+			GameObject rig = Units.Socket(body, "Rig", Socket.InputType.BodyAnimationSequencer).gameObject;
+			rig.AddComponent<Animator>();
+			BodyAnimationSequencer rigSequencer = rig.AddComponent<BodyAnimationSequencer>();
+			rigSequencer.triggerParameters = new string[0];
+			rigSequencer.boolParameters = new[] { "HasTarget" };
+			rigSequencer.floatParameters = new[] { "Lean" };
+			rigSequencer.intParameters = new string[0];
+			rigSequencer.states = new BodyAnimationSequencer.SequencerState[0];
+			rigSequencer.textureSets = new BodyAnimationSequencer.BodyTextureSet[0];
+			Entity unit = Units.Unit<Entity>(Vector3.zero);
+			unit.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			Units.Start(unit);
+			BodyAnimationSequencer sequencer = unit.body.GetComponentInChildren<BodyAnimationSequencer>();
+			Animator animator = sequencer.GetComponent<Animator>();
+
+			unit.SetEntityActive(false);
+			EngineLoop.Run(2);
+			sequencer.SetBool("HasTarget", true);
+			sequencer.SetFloat("Lean", 0.5f);
+			sequencer.SetBool("Unknown", true);
+			Assert.False(animator.GetBool("HasTarget"));
+			unit.SetEntityActive(true);
+			EngineLoop.Step();
+			Assert.True(animator.GetBool("HasTarget"));
+			Assert.Equal(0.5f, animator.GetFloat("Lean"));
+			Assert.False(animator.GetBool("Unknown"));
+
+			unit.AddEntityState(ModuleStates.Frozen);
+			Assert.Equal(0.5f, animator.speed);
+			unit.RemoveEntityState(ModuleStates.Frozen);
+			Assert.Equal(1f, animator.speed);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
