@@ -924,7 +924,7 @@ public class ShipEngineModule : MobilityModule, IShipEngineModule,
                     }
                 }
                 
-                ApplyForce(finalFrameAccel, Vector3.zero, ForceMode.Impulse);
+                ApplyForce(finalFrameAccel, Vector3.zero, ForceMode.Force);
                 
                 // Estimate of next step's velocity, taking the force divided by accelerationScalar
                 // as the velocity change. UpdateWallSlide reads this value.

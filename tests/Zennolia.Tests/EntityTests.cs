@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using WyrmTale;
 using Xunit;
@@ -30,6 +31,7 @@ namespace Zennolia.Tests
 			GameObject model = new GameObject("Model");
 			model.transform.parent = body.transform;
 			body.GetComponent<BodyModule>().model = model;
+			body.GetComponent<BodyModule>().modelSpaceRoot = body.transform;
 			return body;
 		}
 
@@ -37,8 +39,25 @@ namespace Zennolia.Tests
 		{
 			GameObject prefab = new GameObject(name);
 			prefab.transform.parent = _prefabs.transform;
-			prefab.AddComponent<T>();
+			Defaults(prefab.AddComponent<T>());
 			return prefab;
+		}
+
+		/// <summary>
+		/// What a component loaded from a prefab holds where the inspector was left alone: empty
+		/// curves, arrays and lists, and default instances of serializable classes.
+		/// </summary>
+		public static T Defaults<T>(T component) where T : Component
+		{
+			foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+			{
+				if (field.GetValue(component) != null || field.IsInitOnly) continue;
+				System.Type type = field.FieldType;
+				if (type.IsArray) field.SetValue(component, System.Array.CreateInstance(type.GetElementType(), 0));
+				else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) field.SetValue(component, System.Activator.CreateInstance(type));
+				else if (type.IsClass && !typeof(Object).IsAssignableFrom(type) && type.IsDefined(typeof(System.SerializableAttribute), false) && type.GetConstructor(System.Type.EmptyTypes) != null) field.SetValue(component, System.Activator.CreateInstance(type));
+			}
+			return component;
 		}
 
 		/// <summary>
@@ -94,8 +113,24 @@ namespace Zennolia.Tests
 			GameObject mobility = Prefab<MobilityModule>("Mobility");
 			Entity entity = Unit<Entity>(position, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Damage, damage }, { Entity.ModuleType.Mobility, mobility } });
 			entity.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
-			entity.gameObject.AddComponent<Rigidbody>();
+			entity.gameObject.AddComponent<Rigidbody>().useGravity = false;
 			return Start(entity);
+		}
+
+		/// <summary>
+		/// The game camera rig, looking straight down with its top toward +z.
+		/// </summary>
+		public static GameCameraController CameraRig(bool focuser = false)
+		{
+			GameObject rig = new GameObject("GameCamera");
+			rig.SetActive(false);
+			rig.transform.position = new Vector3(0f, 50f, 0f);
+			rig.transform.rotation = Quaternion.LookRotation(-Vector3.up, Vector3.forward);
+			rig.AddComponent<Camera>();
+			GameCameraController controller = rig.AddComponent<GameCameraController>();
+			if (focuser) rig.AddComponent<DynamicCameraFocuser>();
+			rig.SetActive(true);
+			return controller;
 		}
 
 		public static DamageInfo Hit(int id, float value, params DamageTypes[] types)
@@ -370,6 +405,30 @@ namespace Zennolia.Tests
 			Assert.Equal(0.5f, animator.speed);
 			unit.RemoveEntityState(ModuleStates.Frozen);
 			Assert.Equal(1f, animator.speed);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+		[Fact]
+		public void AShipThrustsToItsTopSpeedAndTurnsToItsHeading()
+		{
+			Units.Setup("\"maxHealth\":100,\"engineAcceleration\":50,\"engineMaxSpeed\":50,\"engineBoostSpeed\":100,\"rotationSpeed\":180");
+			Units.CameraRig();
+			Entity ship = Units.Unit<Entity>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Mobility, Units.Prefab<ShipEngineModule>("Engine") } });
+			ship.gameObject.AddComponent<Rigidbody>().useGravity = false;
+			Units.Start(ship);
+			ShipEngineModule engine = (ShipEngineModule)ship.mobility;
+
+			engine.SetThrustThrottle(1f);
+			EngineLoop.Run(30);
+			float early = ship.mobility.velocity.z;
+			EngineLoop.Run(600);
+			Assert.True(early > 0f);
+			Assert.InRange(ship.mobility.velocity.magnitude, 15f, 20.5f);
+			Assert.True(ship.transform.position.z > 50f);
+
+			engine.SetHeading(Vector3.right);
+			EngineLoop.Run(120);
+			Assert.True(Vector3.Angle(Vector3.right, ship.body.forward) < 5f);
+			Assert.True(ship.mobility.velocity.x > 10f);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 	}
