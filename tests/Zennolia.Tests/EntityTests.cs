@@ -128,7 +128,12 @@ namespace Zennolia.Tests
 			rig.transform.rotation = Quaternion.LookRotation(-Vector3.up, Vector3.forward);
 			rig.AddComponent<Camera>();
 			GameCameraController controller = rig.AddComponent<GameCameraController>();
-			if (focuser) rig.AddComponent<DynamicCameraFocuser>();
+			if (focuser)
+			{
+				Transform skybox = new GameObject("SkyboxCamera").transform;
+				skybox.parent = rig.transform;
+				Defaults(rig.AddComponent<DynamicCameraFocuser>()).skyboxCamera = skybox;
+			}
 			rig.SetActive(true);
 			return controller;
 		}
@@ -429,6 +434,52 @@ namespace Zennolia.Tests
 			EngineLoop.Run(120);
 			Assert.True(Vector3.Angle(Vector3.right, ship.body.forward) < 5f);
 			Assert.True(ship.mobility.velocity.x > 10f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+		[Fact]
+		public void TheCameraFollowsTheRegisteredPlayerShakesAndCorrectsForRotation()
+		{
+			Units.Setup();
+			GameCameraController rig = Units.CameraRig(true);
+			EngineLoop.Step();
+			Entity player = Units.Unit<PlayerEntity>(new Vector3(10f, 0f, 20f), new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Mobility, Units.Prefab<MobilityModule>("Mobility") } });
+			player.gameObject.AddComponent<Rigidbody>().useGravity = false;
+			Units.Start(player);
+			Transform camera = rig.transform;
+			Assert.Equal(10f, camera.position.x, 1);
+			Assert.Equal(20f, camera.position.z, 1);
+			EngineLoop.Run(600);
+			Assert.Equal(10f, camera.position.x, 1);
+			Assert.InRange(camera.position.y, 60f, 90f);
+
+			player.mobility.velocity = new Vector3(0f, 0f, 10f);
+			EngineLoop.Run(240);
+			Assert.InRange(camera.position.z, player.transform.position.z - 10f, player.transform.position.z + 10f);
+
+			player.mobility.velocity = Vector3.zero;
+			GameObject enemy = new GameObject("Enemy");
+			enemy.transform.position = player.transform.position + new Vector3(48f, 0f, 0f);
+			CYTagsManager.SetTag(enemy, "cameraTarget");
+			enemy.AddComponent<TrackableObject>();
+			EngineLoop.Run(10);
+			Assert.Contains(enemy, rig.cameraFocuser._trackedObjects);
+			int tracked = rig.cameraFocuser._trackedObjects.Count;
+			DynamicCameraFocuser.AddCameraObjectTarget(enemy.GetComponent<TrackableObject>());
+			Assert.Equal(tracked, rig.cameraFocuser._trackedObjects.Count);
+
+			CameraShakeEvent shake = CameraShakeEvent.NewCameraShakeEvent();
+			shake.startingShakeIntensity = 0.5f;
+			DynamicCameraFocuser.AddCameraShakeEvent(shake);
+			List<ControllerRumbleEvent> rumbles = Singleton<InputManager>.Instance._PlayerInputManagers[(int)PlayerNumber.ONE].rumbleEvents;
+			Assert.Equal(0.325f, rumbles[rumbles.Count - 1].startingLargeMotorIntensity, 3);
+			EngineLoop.RunUntil(() => !shake.inUse, 120);
+			Assert.False(shake.inUse);
+
+			rig.cameraFocuser.SetRotationEnabled(true);
+			camera.rotation = Quaternion.LookRotation(-Vector3.up, Vector3.right);
+			Vector2 heading = DynamicCameraFocuser.CorrectVec2ForRotation(new Vector2(0f, 1f));
+			Assert.Equal(1f, heading.x, 3);
+			Assert.Equal(0f, heading.y, 3);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 	}
