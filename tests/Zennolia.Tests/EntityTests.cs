@@ -138,6 +138,50 @@ namespace Zennolia.Tests
 			return controller;
 		}
 
+		/// <summary>
+		/// A bug that hunts by sight: a brain of type T, a ship engine, sensors and an animated body.
+		/// </summary>
+		public static Entity Bug<T>(Vector3 position, Transform parent = null) where T : Brain
+		{
+			GameObject body = Body();
+			Socket(body, "Eye", global::Socket.InputType.PrimarySensorField).GetComponent<BoxCollider>().enabled = false;
+			GameObject rig = Socket(body, "Rig", global::Socket.InputType.BodyAnimationSequencer).gameObject;
+			rig.GetComponent<BoxCollider>().enabled = false;
+			rig.AddComponent<Animator>();
+			Defaults(rig.AddComponent<BodyAnimationSequencer>()).boolParameters = new[] { "Awake" };
+			GameObject sensors = Prefab<AISensorsModule>("Sensors");
+			sensors.GetComponent<AISensorsModule>().heatGainCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+			sensors.AddComponent<SphereCollider>().isTrigger = true;
+			sensors.AddComponent<TriggerCollisionRootHandler>();
+			sensors.layer = LayerMask.NameToLayer("Ignore Raycast");
+			sensors.GetComponent<AISensorsModule>().sightMask = ~(1 << sensors.layer);
+			GameObject brain = Prefab<T>("Brain");
+			Entity bug = Unit<Entity>(position, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Brain, brain }, { Entity.ModuleType.Mobility, Prefab<ShipEngineModule>("Engine") }, { Entity.ModuleType.Sensors, sensors } });
+			bug.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			bug.transform.parent = parent;
+			bug.gameObject.AddComponent<Rigidbody>().useGravity = false;
+			bug.gameObject.AddComponent<TrackableObject>();
+			return bug;
+		}
+
+		/// <summary>
+		/// Lets a bug see a unit: the unit is made a valid target of another faction and its trigger
+		/// touches the bug's sensor field.
+		/// </summary>
+		public static void Sees(Entity bug, Entity prey)
+		{
+			if (!prey.GetComponent<CYGameInterface>()) prey.gameObject.AddComponent<CYGameInterface>().Faction = 1;
+			CYTagsManager.SetTag(prey.gameObject, "validTarget");
+			EntityTriggerCollider feeler = prey.body.GetComponentInChildren<EntityTriggerCollider>();
+			if (!feeler)
+			{
+				GameObject feelerObj = new GameObject("Feeler");
+				feelerObj.transform.parent = prey.body.transform;
+				feeler = feelerObj.AddComponent<EntityTriggerCollider>();
+			}
+			feeler.SendMessage("OnTriggerEnter", ((Component)bug.sensors).GetComponent<Collider>());
+		}
+
 		public static DamageInfo Hit(int id, float value, params DamageTypes[] types)
 		{
 			DamageInfo damage = DamageInfo.NewObject();
@@ -480,6 +524,23 @@ namespace Zennolia.Tests
 			Vector2 heading = DynamicCameraFocuser.CorrectVec2ForRotation(new Vector2(0f, 1f));
 			Assert.Equal(1f, heading.x, 3);
 			Assert.Equal(0f, heading.y, 3);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+		[Fact]
+		public void AHomingBugChasesTheTargetItSees()
+		{
+			Units.Setup("\"maxHealth\":100,\"engineAcceleration\":50,\"engineMaxSpeed\":50,\"engineBoostSpeed\":100,\"rotationSpeed\":360");
+			Units.CameraRig();
+			Entity bug = Units.Start(Units.Bug<SimpleHomingBrain>(Vector3.zero));
+			Entity prey = Units.Fighter(new Vector3(30f, 0f, 30f));
+			EngineLoop.Run(5);
+
+			Units.Sees(bug, prey);
+			float start = Vector3.Distance(bug.transform.position, prey.transform.position);
+			EngineLoop.Run(180);
+
+			Assert.Same(prey.gameObject, ((SimpleHomingBrain)bug.brain).target.gameObject);
+			Assert.True(Vector3.Distance(bug.transform.position, prey.transform.position) < start - 10f);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 	}
