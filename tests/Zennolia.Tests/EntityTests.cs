@@ -156,6 +156,7 @@ namespace Zennolia.Tests
 			sensors.layer = LayerMask.NameToLayer("Ignore Raycast");
 			sensors.GetComponent<AISensorsModule>().sightMask = ~(1 << sensors.layer);
 			GameObject brain = Prefab<T>("Brain");
+			if (typeof(T) == typeof(HomingFlockBrain)) brain.AddComponent<ObjectPathHandler>();
 			Entity bug = Unit<Entity>(position, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Brain, brain }, { Entity.ModuleType.Mobility, Prefab<ShipEngineModule>("Engine") }, { Entity.ModuleType.Sensors, sensors } });
 			bug.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
 			bug.transform.parent = parent;
@@ -541,6 +542,33 @@ namespace Zennolia.Tests
 
 			Assert.Same(prey.gameObject, ((SimpleHomingBrain)bug.brain).target.gameObject);
 			Assert.True(Vector3.Distance(bug.transform.position, prey.transform.position) < start - 10f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+		[Fact]
+		public void AFlockChasesTogetherWithoutCrowding()
+		{
+			Units.Setup("\"maxHealth\":100,\"engineAcceleration\":50,\"engineMaxSpeed\":50,\"engineBoostSpeed\":100,\"rotationSpeed\":360");
+			Units.CameraRig();
+			Transform flock = new GameObject("Flock").transform;
+			Entity[] bugs = { Units.Bug<HomingFlockBrain>(new Vector3(-1f, 0f, 0f), flock), Units.Bug<HomingFlockBrain>(Vector3.zero, flock), Units.Bug<HomingFlockBrain>(new Vector3(1f, 0f, 0f), flock) };
+			foreach (Entity bug in bugs)
+			{
+				HomingFlockBrain brain = bug.moduleDefs[(int)Entity.ModuleType.Brain].prefab.GetComponent<HomingFlockBrain>();
+				brain.minProximityToOthers = 6f;
+				brain.maxSeperationInfluence = 1f;
+				brain.maxTargetRange = 100f;
+				brain.maxTargetHeadingInfluence = 1f;
+				brain.maxDistanceFromCenter = 10f;
+				Units.Start(bug);
+			}
+			Entity prey = Units.Fighter(new Vector3(0f, 0f, 40f));
+			EngineLoop.Run(5);
+
+			foreach (Entity bug in bugs) Units.Sees(bug, prey);
+			EngineLoop.Run(120);
+
+			foreach (Entity bug in bugs) Assert.True(bug.transform.position.z > 5f);
+			Assert.True(Vector3.Distance(bugs[0].transform.position, bugs[2].transform.position) > 3f);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 	}
