@@ -262,5 +262,38 @@ namespace Zennolia.Tests
 			Assert.False(projectile.gameObject.activeSelf);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+		[Fact]
+		public void AnAcidPoolBurnsWhatIsSubmergedOncePerInterval()
+		{
+			Units.Setup();
+			GameObject poolObj = new GameObject("AcidPool");
+			poolObj.SetActive(false);
+			poolObj.AddComponent<BoxCollider>().size = new Vector3(10f, 1f, 10f);
+			SphereCollider submersion = poolObj.AddComponent<SphereCollider>();
+			submersion.isTrigger = true;
+			poolObj.AddComponent<TriggerCollisionRootHandler>();
+			AcidPool pool = Units.Defaults(poolObj.AddComponent<AcidPool>());
+			pool.submersionCollider = submersion;
+			pool.threatTriggerSpacing = 100f;
+			pool._lookupKey = "Hazard";
+			pool._damageIntervalPerObject = 0.5f;
+			pool._submersionDamage = new DirectDamage { _statLookupAttackCategory = AttackCategories.Area, _damageTypes = new[] { DamageTypes.Fire } };
+			poolObj.SetActive(true);
+			EngineLoop.Run(5);
+			Entity unit = Units.Fighter(Vector3.zero);
+			GameObject feeler = new GameObject("Feeler");
+			feeler.transform.parent = unit.body.transform;
+			EntityTriggerCollider trigger = feeler.AddComponent<EntityTriggerCollider>();
+
+			float entered = Time.time;
+			trigger.SendMessage("OnTriggerEnter", (Collider)submersion);
+			EngineLoop.RunUntil(() => Time.time > entered + 1.2f, 200);
+			Assert.Equal(85f, unit.damage.currentEffectiveHealth);
+
+			trigger.SendMessage("OnTriggerExit", (Collider)submersion);
+			EngineLoop.Run(120);
+			Assert.Equal(85f, unit.damage.currentEffectiveHealth);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
