@@ -1,6 +1,7 @@
 using strange.extensions.context.api;
 using strange.extensions.context.impl;
 using UnityEngine;
+using Zennolia;
 
 namespace Shell
 {
@@ -109,6 +110,19 @@ namespace Shell
 			injectionBinder.Bind<IFriendService>().To<FriendService>().ToSingleton();
 			injectionBinder.Bind<IIAPService>().To<IAPService>().ToSingleton();
 			injectionBinder.Bind<ITutorialService>().To<TutorialService>().ToSingleton();
+
+			// The popup manager and the menu root on the root GameObject, injected at once so they
+			// hear the first requests.
+			injectionBinder.injector.Inject(contextView.AddComponent<PopupController>());
+			injectionBinder.injector.Inject(contextView.AddComponent<ZennoliaController>());
+
+			mediationBinder.Bind<LoadingView>().To<LoadingController>();
+			mediationBinder.Bind<ListPopupView>().To<ListPopupController>();
+			mediationBinder.Bind<CrystalUnboxingView>().To<CrystalUnboxingController>();
+			mediationBinder.Bind<PlayerLevelUpView>().To<PlayerLevelUpController>();
+			mediationBinder.Bind<QuestCompleteView>().To<QuestCompleteController>();
+			mediationBinder.Bind<ProgressDisplayView>().To<ProgressDisplayController>();
+			mediationBinder.Bind<ResourceRewardView>().To<ResourceRewardController>();
 
 			commandBinder.Bind(ContextEvent.START).To<StartServicesCommand>().Once();
 		}
