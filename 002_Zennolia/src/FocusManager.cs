@@ -18,7 +18,11 @@ public abstract class FocusManager : MonoBehaviour
 
 	public static FocusManager active
 	{
-		get { return _stack.Count > 0 ? _stack[_stack.Count - 1] : null; }
+		get
+		{
+			_stack.RemoveAll(m => m == null);
+			return _stack.Count > 0 ? _stack[_stack.Count - 1] : null;
+		}
 	}
 
 	/// <summary>

@@ -1,0 +1,466 @@
+using System;
+using System.Collections.Generic;
+using Shell;
+using strange.extensions.dispatcher.eventdispatcher.api;
+using strange.extensions.mediation.impl;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Zennolia.Tests
+{
+	public class ScreensTests
+	{
+		/// <summary>
+		/// Clears the start flag that a boot of an earlier test left set (its setter is protected).
+		/// </summary>
+		class ServicesManagerStatics : ServicesManager
+		{
+			public static void Clear()
+			{
+				servicesDidStart = false;
+			}
+		}
+
+		/// <summary>
+		/// Stands in for a download of the engine (an asset bundle request): its progress is what
+		/// the run sets.
+		/// </summary>
+		class Download : IProgressIndicator
+		{
+			public float progress { get; set; }
+			public bool isDone { get; set; }
+		}
+
+		static GameObject _root;
+
+		/// <summary>
+		/// Creates the root GameObject as the first scene does and runs until the services have
+		/// started.
+		/// </summary>
+		static IEventDispatcher Boot()
+		{
+			EngineLoop.Reset();
+			ServicesManagerStatics.Clear();
+			_root = new GameObject("RootContextView", typeof(RootContextView));
+			Assert.True(EngineLoop.RunUntil(() => ServicesManager.servicesDidStart, 200));
+			EngineLoop.Step();
+			return RootContextView.rootContext.dispatcher;
+		}
+
+		/// <summary>
+		/// A component on a new inactive GameObject under parent, so its fields are set before it
+		/// wakes; Wake activates it as a scene load does.
+		/// </summary>
+		static T Add<T>(Transform parent, string name = null) where T : Component
+		{
+			var go = new GameObject(name ?? typeof(T).Name);
+			go.SetActive(false);
+			go.transform.SetParent(parent, false);
+			return go.AddComponent<T>();
+		}
+
+		static T Wake<T>(T component) where T : Component
+		{
+			component.gameObject.SetActive(true);
+			return component;
+		}
+
+		static GameObject Frame(Component view)
+		{
+			var frame = new GameObject("frame");
+			frame.transform.SetParent(view.transform, false);
+			return frame;
+		}
+
+		static Button NewButton(Transform parent, string name = "button")
+		{
+			return Wake(Add<Button>(parent, name));
+		}
+
+		static TextMeshProUGUI NewText(Transform parent, string name = "text")
+		{
+			return Wake(Add<TextMeshProUGUI>(parent, name));
+		}
+
+		static void Click(Button button)
+		{
+			button.OnPointerClick(new PointerEventData());
+		}
+
+		static RewardItem NewRewardItem(Transform parent)
+		{
+			var item = Add<RewardItem>(parent);
+			item.amountLabel = NewText(item.transform, "amount");
+			item.icon = Wake(Add<Image>(item.transform, "icon"));
+			var name = NewText(item.transform, "name");
+			item.nameLabel = name.gameObject.AddComponent<LocalizationController>();
+			return Wake(item);
+		}
+
+		static ResourceRewardView NewResourceRewardView()
+		{
+			var view = Add<ResourceRewardView>(_root.transform);
+			view.frame = Frame(view);
+			view.okButton = NewButton(view.frame.transform);
+			view.rewardItem = NewRewardItem(view.frame.transform);
+			return Wake(view);
+		}
+
+		// Job 1
+		[Fact]
+		public void LoadingSpinnerClosesWhenItsEventFires()
+		{
+			var dispatcher = Boot();
+			var view = Add<LoadingView>(_root.transform);
+			view.frame = Frame(view);
+			view.frame.AddComponent<LoadingFocusManager>();
+			Wake(view);
+			Assert.False(view.frame.activeSelf);
+			PopupRequestContext request = null;
+			dispatcher.AddListener(PopupRequest.Show, evt => request = (PopupRequestContext)evt.data);
+
+			dispatcher.Dispatch(PopupType.Loading, ShopEvent.RequestDone);
+			Assert.Equal(PopupType.Loading, request.type);
+			Assert.Equal(PopupRequest.Wait, request.tryDismiss());
+			EngineLoop.Step();
+			Assert.True(view.frame.activeSelf);
+			Assert.Equal(InputSpaces.MenuSpace, Singleton<InputManager>.Instance.activeInputSpace);
+			Assert.False(Cursor.visible);
+
+			// A dismiss before the work is done waits for it.
+			dispatcher.Dispatch(PopupRequest.Dismiss, PopupType.Loading);
+			EngineLoop.Run(3);
+			Assert.True(view.frame.activeSelf);
+
+			dispatcher.Dispatch(ShopEvent.RequestDone);
+			Assert.Equal(PopupRequest.Dismiss, request.tryDismiss());
+			EngineLoop.Step();
+			Assert.False(view.frame.activeSelf);
+			Assert.Equal(InputSpaces.GameSpace, Singleton<InputManager>.Instance.activeInputSpace);
+			Assert.True(Cursor.visible);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		// Job 1: inside a mission the spinner pauses the game until it hides.
+		[Fact]
+		public void LoadingSpinnerPausesAMission()
+		{
+			var dispatcher = Boot();
+			var view = Add<LoadingView>(_root.transform);
+			view.frame = Frame(view);
+			Wake(view);
+			Singleton<MissionManager>.Instance.ActivateMission(new GameObject("mission").AddComponent<Mission>());
+
+			dispatcher.Dispatch(PopupType.Loading, "work done");
+			EngineLoop.Step();
+			Assert.True(Singleton<PauseManager>.Instance.isPaused);
+			Assert.Equal(0f, Time.timeScale);
+			dispatcher.Dispatch("work done");
+			EngineLoop.Step();
+			Assert.False(Singleton<PauseManager>.Instance.isPaused);
+			Assert.Equal(1f, Time.timeScale);
+		}
+
+		// Job 2
+		[Fact]
+		public void ListPickerCallsBackWithTheChosenRowAndCloses()
+		{
+			var dispatcher = Boot();
+			var view = Add<ListPopupView>(_root.transform);
+			view.frame = Frame(view);
+			view.itemRoot = new GameObject("items").transform;
+			view.itemRoot.SetParent(view.transform, false);
+			var row = Add<ListPopupItem>(view.itemRoot, "row");
+			row.itemButton = row.gameObject.AddComponent<Button>();
+			row.itemText = row.gameObject.AddComponent<TextMeshProUGUI>();
+			Wake(row);
+			Wake(view);
+			int chosen = -1;
+			var sounds = new List<SoundEvent>();
+			dispatcher.AddListener(ShellEvent.SoundEvent, evt => sounds.Add((SoundEvent)evt.data));
+
+			dispatcher.Dispatch(PopupType.ListPopup, new ListPopupContent(new[] { "A", "B" }, index => chosen = index));
+			EngineLoop.Step();
+			Assert.True(view.frame.activeSelf);
+			var item0 = view.itemRoot.Find("item 0").GetComponent<ListPopupItem>();
+			var item1 = view.itemRoot.Find("item 1").GetComponent<ListPopupItem>();
+			Assert.False(row.gameObject.activeSelf);
+			Assert.Equal("item prefab", row.name);
+			Assert.Equal("A", item0.itemText.text);
+			Assert.Equal("B", item1.itemText.text);
+
+			Click(item1.itemButton);
+			Assert.Equal(1, chosen);
+			Assert.Equal(new[] { SoundEvent.Button }, sounds);
+			EngineLoop.Step();
+			Assert.False(view.frame.activeSelf);
+
+			dispatcher.Dispatch(PopupType.ListPopup, new ListPopupContent(new[] { "X" }, null));
+			EngineLoop.Step();
+			Assert.Equal("X", item0.itemText.text);
+			Assert.False(item1.gameObject.activeSelf);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		// Job 4
+		[Fact]
+		public void CrystalUnboxingShowsEachRewardInTurnThenCallsBack()
+		{
+			var dispatcher = Boot();
+			var rewardView = NewResourceRewardView();
+			var view = Add<CrystalUnboxingView>(_root.transform);
+			view.frame = Frame(view);
+			view.continueButton = NewButton(view.frame.transform);
+			view.animationRoots = new[] { new GameObject("tier 1") };
+			Wake(view);
+			var rewards = new List<ResourceRewardContent>();
+			dispatcher.AddListener(PopupType.ResourceReward, evt => rewards.Add((ResourceRewardContent)evt.data));
+			bool done = false;
+			var crystal = ServicesManager.gameDataService.GetCrystalTemplate("crystal_sector_001");
+
+			dispatcher.Dispatch(PopupType.CrystalUnboxing, new CrystalUnboxingContent(crystal, false, false, null, 5, 0, 3, () => done = true));
+			Assert.True(EngineLoop.RunUntil(() => rewardView.frame.activeSelf, 10));
+			Assert.True(view.frame.activeSelf);
+			Assert.Single(rewards);
+			Assert.Equal(PlayerDataConstants.ResourceTemplateId.FreeSalvage, rewards[0].resourceId);
+			Assert.Equal("5", rewardView.rewardItem.amountLabel.text);
+			Assert.Equal("Salvage", rewardView.rewardItem.nameLabel.GetComponent<TextMeshProUGUI>().text);
+
+			Click(rewardView.okButton);
+			Assert.True(EngineLoop.RunUntil(() => rewards.Count == 2 && rewardView.frame.activeSelf, 10));
+			Assert.Equal(PlayerDataConstants.ResourceTemplateId.DroidPart, rewards[1].resourceId);
+			Assert.Equal(3, rewards[1].amount);
+			Assert.False(done);
+
+			Click(rewardView.okButton);
+			Assert.True(EngineLoop.RunUntil(() => done, 10));
+			Assert.False(view.frame.activeSelf);
+			Assert.Equal(2, rewards.Count);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		// Job 8
+		[Fact]
+		public void PlayerLevelUpShowsItsRewardsBeforeItCloses()
+		{
+			var dispatcher = Boot();
+			var rewardView = NewResourceRewardView();
+			var view = Add<PlayerLevelUpView>(_root.transform);
+			view.frame = Frame(view);
+			view.closeButton = NewButton(view.frame.transform, "close");
+			view.okButton = NewButton(view.frame.transform, "ok");
+			view.levelText = NewText(view.frame.transform);
+			Wake(view);
+			var rewards = new List<ResourceRewardContent>();
+			dispatcher.AddListener(PopupType.ResourceReward, evt => rewards.Add((ResourceRewardContent)evt.data));
+			bool done = false;
+
+			dispatcher.Dispatch(PopupType.PlayerLevelUp, new PlayerLevelUpContent(3, 0, 7, () => done = true));
+			EngineLoop.Step();
+			Assert.True(view.frame.activeSelf);
+			Assert.Equal("3", view.levelText.text);
+
+			Click(view.okButton);
+			Assert.False(view.frame.activeSelf);
+			Assert.True(EngineLoop.RunUntil(() => rewardView.frame.activeSelf, 10));
+			Assert.Equal(PlayerDataConstants.ResourceTemplateId.FreeCrashCoin, Assert.Single(rewards).resourceId);
+			Assert.False(done);
+
+			Click(rewardView.okButton);
+			Assert.True(EngineLoop.RunUntil(() => done, 10));
+			Assert.Single(rewards);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		// Job 9
+		[Fact]
+		public void QuestCompleteShowsTheRewardAndCallsBackOnceHidden()
+		{
+			var dispatcher = Boot();
+			var view = Add<QuestCompleteView>(_root.transform);
+			view.frame = Frame(view);
+			view.closeButton = NewButton(view.frame.transform, "close");
+			view.okButton = NewButton(view.frame.transform, "ok");
+			view.questEntryAnchor = view.frame.transform;
+			view.amountLabel = NewText(view.frame.transform);
+			Wake(view);
+			var quest = ServicesManager.gameDataService.GetQuestTemplate("kill_bugs_easy");
+			var questData = new QuestData { QuestKey = quest.Id, Quantity = 20, Completed = true };
+			bool done = false;
+			bool shownOnDone = true;
+
+			dispatcher.Dispatch(PopupType.QuestComplete, new QuestCompleteContent(questData, quest, () => { done = true; shownOnDone = view.frame.activeSelf; }));
+			EngineLoop.Step();
+			Assert.True(view.frame.activeSelf);
+			Assert.Equal("50", view.amountLabel.text);
+
+			Click(view.closeButton);
+			EngineLoop.Step();
+			Assert.True(done);
+			Assert.False(shownOnDone);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		// Job 10
+		[Fact]
+		public void DownloadProgressCountsItemsAndClosesWhenAllAreDone()
+		{
+			var dispatcher = Boot();
+			var view = Add<ProgressDisplayView>(_root.transform);
+			view.frame = Frame(view);
+			view.totalProgressBarAnchor = Wake(Add<RectTransform>(view.frame.transform, "total"));
+			view.singleProgressBarAnchor = Wake(Add<RectTransform>(view.frame.transform, "single"));
+			view.itemCounterLabel = NewText(view.frame.transform);
+			Wake(view);
+			var downloads = new[] { new Download { isDone = true }, new Download(), new Download() };
+			var total = view.totalProgressBarAnchor.GetComponentInChildren<SlicedProgressBar>(true);
+
+			dispatcher.Dispatch(PopupType.ProgressDisplay, new ProgressDisplayContent(downloads));
+			EngineLoop.Step();
+			Assert.True(view.frame.activeSelf);
+			Assert.Equal("1 / 2", view.itemCounterLabel.text);
+			downloads[1].progress = 0.5f;
+			EngineLoop.Step();
+			Assert.Equal(0.25f, total.value);
+
+			// A dismiss while downloading keeps it shown.
+			dispatcher.Dispatch(PopupRequest.Dismiss, PopupType.ProgressDisplay);
+			downloads[1].isDone = true;
+			EngineLoop.Run(2);
+			Assert.True(view.frame.activeSelf);
+			Assert.Equal("2 / 2", view.itemCounterLabel.text);
+			Assert.Equal(0.5f, total.value);
+
+			downloads[2].isDone = true;
+			Assert.True(EngineLoop.RunUntil(() => !view.frame.activeSelf, 30));
+			Assert.Equal(1f, total.value);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		// Job 18
+		[Fact]
+		public void CountdownTimerShowsTheTimeAndStopsAtZero()
+		{
+			EngineLoop.Reset();
+			var timer = Add<CountdownTimer>(null);
+			timer.timerText = NewText(timer.transform);
+			timer.iconAnimated = new GameObject("clock");
+			timer.iconAnimated.transform.SetParent(timer.transform, false);
+			var animator = timer.iconAnimated.AddComponent<Animator>();
+			Wake(timer);
+
+			timer.SetRemainingTime(new TimeSpan(1, 2, 3, 4));
+			Assert.Equal("1d 02:03:04", timer.timerText.text);
+			Assert.True(animator.enabled);
+			timer.SetRemainingTime(TimeSpan.Zero);
+			Assert.Equal("00:00:00", timer.timerText.text);
+			Assert.False(animator.enabled);
+
+			// The same value again rebuilds nothing and leaves a restarted animation running.
+			timer.timerText.text = "kept";
+			timer.SetAnimating(true);
+			timer.SetRemainingTime(TimeSpan.Zero);
+			Assert.Equal("kept", timer.timerText.text);
+			Assert.True(animator.enabled);
+		}
+
+		// Job 19
+		[Fact]
+		public void RewardRowsShowTheirResourceAndAlertArrowsTheirMode()
+		{
+			Boot();
+			var row = NewRewardItem(_root.transform);
+			row.Set(new InventoryItemTemplate("paidSalvage", 7));
+			Assert.Equal("7", row.amountLabel.text);
+			Assert.Equal(LocalizationKey.Label_Salvage, row.nameLabel.keyCache);
+			Assert.Equal("Salvage", row.nameLabel.GetComponent<TextMeshProUGUI>().text);
+			row.Set(new InventoryItemTemplate("crystal_sector_002", 1));
+			Assert.Equal(LocalizationKey.Label_DecryptedRelic, row.nameLabel.keyCache);
+
+			var arrow = Add<AlertArrow>(_root.transform);
+			arrow.label = NewText(arrow.transform);
+			Wake(arrow);
+			Assert.False(arrow.gameObject.activeSelf);
+			arrow.Show(AlertArrow.AlertMode.Pending);
+			Assert.True(arrow.gameObject.activeSelf);
+			Assert.Equal("_PENDING_", arrow.label.text);
+			arrow.Show(AlertArrow.AlertMode.Off);
+			Assert.False(arrow.gameObject.activeSelf);
+		}
+
+		// Job 19
+		[Fact]
+		public void FeatEntryFillsPipsAndAllowsAClaimOnlyAtTheGoal()
+		{
+			Boot();
+			var entry = Add<FeatEntry>(_root.transform);
+			entry.titleText = NewText(entry.transform, "title").gameObject.AddComponent<LocalizationController>();
+			entry.descText = NewText(entry.transform, "desc").gameObject.AddComponent<LocalizationController>();
+			entry.rewardIcon = Wake(Add<Image>(entry.transform));
+			entry.rewardAmount = NewText(entry.transform, "amount");
+			entry.progressBarAnchor = Wake(Add<RectTransform>(entry.transform, "bar"));
+			entry.pips = new[] { Wake(Add<Image>(entry.transform)), Wake(Add<Image>(entry.transform)), Wake(Add<Image>(entry.transform)) };
+			entry.claimButton = NewButton(entry.transform);
+			entry.rewardPanel = new GameObject("reward");
+			entry.completedPanel = new GameObject("completed");
+			entry.emptyStarSprite = new Sprite();
+			entry.fullStarSprite = new Sprite();
+			Wake(entry);
+			var feat = new AchievementTemplate { Title = "_FEAT_", Description = "_FEAT_DESC_", Order = 3, Quantity = 10, Reward = new[] { new InventoryItemTemplate("crashCoin", 4) } };
+			AchievementTemplate claimed = null;
+
+			entry.RefreshData(feat, 9, f => claimed = f);
+			Assert.Equal(new[] { entry.fullStarSprite, entry.fullStarSprite, entry.emptyStarSprite }, Array.ConvertAll(entry.pips, p => p.sprite));
+			Assert.Equal("4", entry.rewardAmount.text);
+			Assert.False(entry.claimButton.interactable);
+			entry.RefreshData(feat, 10);
+			Assert.False(entry.claimButton.interactable);
+
+			entry.RefreshData(feat, 12, f => claimed = f);
+			Assert.True(entry.claimButton.interactable);
+			Click(entry.claimButton);
+			Assert.Same(feat, claimed);
+			Assert.False(entry.claimButton.interactable);
+		}
+
+		// Job 20
+		[Fact]
+		public void FocusStaysOnTheMissionResultsOkButtonAndReturnsUnderAPopup()
+		{
+			Boot();
+			var view = Add<MissionCompleteView>(_root.transform);
+			view.frame = Frame(view);
+			view.okButton = NewButton(view.frame.transform, "ok");
+			var other = NewButton(view.frame.transform, "other");
+			Wake(view);
+			int pressed = 0;
+			view.okButton.onClick.AddListener(() => pressed++);
+			var focus = Add<MissionCompleteFocusManager>(view.frame.transform);
+			focus.missionCompleteView = view;
+			Wake(focus);
+			Assert.Same(view.okButton.gameObject, FocusManager.selectedGameObject);
+
+			FocusManager.Send(new FocusManagerEvent { submitPressed = true });
+			Assert.Equal(1, pressed);
+
+			// The loading spinner over it takes the focus and hides the cursor; closing it hands
+			// the focus back.
+			var loading = new GameObject("loading").AddComponent<LoadingFocusManager>();
+			Assert.Same(loading, FocusManager.active);
+			Assert.False(Cursor.visible);
+			FocusManager.Send(new FocusManagerEvent { submitPressed = true });
+			Assert.Equal(1, pressed);
+			loading.gameObject.SetActive(false);
+			Assert.True(Cursor.visible);
+			Assert.Same(focus, FocusManager.active);
+
+			// With no valid selection the events are dropped.
+			view.okButton.interactable = false;
+			FocusManager.Send(new FocusManagerEvent { submitPressed = true });
+			Assert.Equal(1, pressed);
+		}
+	}
+}
