@@ -340,6 +340,28 @@ namespace Zennolia.Tests
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
+		// The curtain and site requests a mission start dispatches and waits on.
+		[Fact]
+		public void CurtainDoorsCloseThenTheSiteIsReady()
+		{
+			var dispatcher = Boot();
+			var curtain = new List<CurtainDoorsState>();
+			var ready = new List<SiteType>();
+			dispatcher.AddListener(ZennoliaEvent.CurtainDidChange, evt => curtain.Add((CurtainDoorsState)evt.data));
+			dispatcher.AddListener(SiteEvent.Ready, evt => ready.Add((SiteType)evt.data));
+
+			dispatcher.Dispatch(ZennoliaViewRequest.CurtainDoorsClose);
+			Assert.Equal(new[] { CurtainDoorsState.Closing }, curtain);
+			Assert.True(EngineLoop.RunUntil(() => curtain.Count == 2, 60));
+			Assert.Equal(CurtainDoorsState.Closed, curtain[1]);
+
+			dispatcher.Dispatch(ZennoliaRequest.Transition, SiteType.StoryMission);
+			Assert.Empty(ready);
+			EngineLoop.Step();
+			Assert.Equal(new[] { SiteType.StoryMission }, ready);
+			Assert.Equal(SiteType.StoryMission, _root.GetComponent<ZennoliaController>().currentSite);
+		}
+
 		// Job 18
 		[Fact]
 		public void CountdownTimerShowsTheTimeAndStopsAtZero()

@@ -21,6 +21,7 @@ namespace Shell
 		protected List<LevelData> _levels = new List<LevelData>();
 		protected Dictionary<string, DroidTemplate> _droids = new Dictionary<string, DroidTemplate>();
 		protected Dictionary<string, CrystalTemplate> _crystals = new Dictionary<string, CrystalTemplate>();
+		protected Dictionary<string, LevelPack> _expertPacks = new Dictionary<string, LevelPack>();
 
 		public override IEnumerator StartService()
 		{
@@ -71,6 +72,13 @@ namespace Shell
 				var crystal = (CrystalTemplate)crystals.ToJSON(key);
 				crystal.Id = key;
 				_crystals[key] = crystal;
+			}
+			var expertPacks = data.ToJSON(PlayerDataConstants.ExpertEpisodeData, new JSON());
+			foreach (var key in expertPacks.fields.Keys)
+			{
+				var pack = (LevelPack)expertPacks.ToJSON(key);
+				pack.id = key;
+				_expertPacks[key] = pack;
 			}
 			var quests = data.ToJSON(PlayerDataConstants.QuestData, new JSON());
 			foreach (var key in quests.fields.Keys)
@@ -213,6 +221,16 @@ namespace Shell
 		public CrystalTemplate GetCrystalTemplate(string templateId)
 		{
 			return HasCrystalTemplate(templateId) ? _crystals[templateId] : null;
+		}
+
+		/// <summary>
+		/// Null for an unknown pack.
+		/// </summary>
+		public LevelPack GetExpertEpisodePack(string levelPackId)
+		{
+			LevelPack pack;
+			_expertPacks.TryGetValue(levelPackId ?? string.Empty, out pack);
+			return pack;
 		}
 	}
 }

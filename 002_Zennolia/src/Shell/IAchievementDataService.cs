@@ -2,5 +2,6 @@ namespace Shell
 {
 	public interface IAchievementDataService : IService
 	{
+		void SetAchievementStat(string statKey, long value);
 	}
 }

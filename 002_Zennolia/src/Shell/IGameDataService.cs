@@ -24,5 +24,6 @@ namespace Shell
 		DroidTemplate GetDroidTemplate(string templateId);
 		bool HasCrystalTemplate(string templateId);
 		CrystalTemplate GetCrystalTemplate(string templateId);
+		LevelPack GetExpertEpisodePack(string levelPackId);
 	}
 }

@@ -2,5 +2,8 @@ namespace Shell
 {
 	public interface ILevelDataService : IService
 	{
+		ExpertEpisodeRotation expertEpisodeRotation { get; }
+
+		LevelData GetLevelById(string levelId);
 	}
 }

@@ -2,5 +2,6 @@ namespace Shell
 {
 	public interface IMusicService : IService
 	{
+		void Set(MusicEnvironment environment);
 	}
 }

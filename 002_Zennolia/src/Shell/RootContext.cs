@@ -123,6 +123,7 @@ namespace Shell
 			mediationBinder.Bind<QuestCompleteView>().To<QuestCompleteController>();
 			mediationBinder.Bind<ProgressDisplayView>().To<ProgressDisplayController>();
 			mediationBinder.Bind<ResourceRewardView>().To<ResourceRewardController>();
+			mediationBinder.Bind<ShipLevelUpView>().To<ShipLevelUpController>();
 
 			commandBinder.Bind(ContextEvent.START).To<StartServicesCommand>().Once();
 		}

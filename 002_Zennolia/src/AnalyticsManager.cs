@@ -1,0 +1,33 @@
+using Shell;
+using UnityEngine;
+
+/// <summary>
+/// Reports the game's analytics events. Each event is logged with its values.
+/// </summary>
+public class AnalyticsManager : Singleton<AnalyticsManager>
+{
+	public void TutorialMissionResultsEvent(int tutorialId)
+	{
+		Log("tutorial_mission_results", tutorialId);
+	}
+
+	public void TutorialMissionCompletedEvent(int tutorialId)
+	{
+		Log("tutorial_mission_completed", tutorialId);
+	}
+
+	public void ShipXPLevelEvent(ShipData shipData, long expGained, bool levelUp)
+	{
+		Log("ship_xp_level", shipData.TemplateId, shipData.Level, expGained, levelUp);
+	}
+
+	public void ExpertMissionRewardSent(string levelPackId, int episodeNumber, DroidTemplate droidTemplate)
+	{
+		Log("expert_mission_reward", levelPackId, episodeNumber, droidTemplate != null ? droidTemplate.Id : null);
+	}
+
+	protected void Log(string eventName, params object[] values)
+	{
+		Debug.Log(string.Format("[AnalyticsManager] {0} {1}", eventName, string.Join(", ", values)));
+	}
+}
