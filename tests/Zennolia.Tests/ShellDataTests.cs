@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using DungeonGenerator;
 using Shell;
 using UnityEngine;
 using WyrmTale;
@@ -8,8 +7,32 @@ using Xunit;
 
 namespace Zennolia.Tests
 {
-	public partial class ShellDataTests
+	public class ShellDataTests
 	{
+		/// <summary>
+		/// Clears the start flag that a boot of an earlier test left set (its setter is protected).
+		/// </summary>
+		class ServicesManagerStatics : ServicesManager
+		{
+			public static void Clear()
+			{
+				servicesDidStart = false;
+			}
+		}
+
+		/// <summary>
+		/// Starts the program as the first scene does and runs frames until every service has
+		/// started; the player data service has then logged in to the server.
+		/// </summary>
+		static IPlayerDataService Boot()
+		{
+			EngineLoop.Reset();
+			ServicesManagerStatics.Clear();
+			new GameObject("RootContextView", typeof(RootContextView));
+			Assert.True(EngineLoop.RunUntil(() => ServicesManager.servicesDidStart, 200));
+			return ServicesManager.playerDataService;
+		}
+
 		/// <summary>
 		/// Sends a profile change to the server and folds its reply in, as every request of
 		/// PlayerDataService does.
@@ -81,6 +104,9 @@ namespace Zennolia.Tests
 			Assert.Equal(149, service.GetShipMaxHealth());
 			Assert.Equal(149, ship.Health);
 			Assert.Equal("fighter_t2", ship.IconName);
+			var icon = new Sprite { name = "fighter_t2" };
+			ServicesManager.remoteAssetService.SetIcon(icon);
+			Assert.Same(icon, ship.Icon);
 			ship.Tier = 0;
 			Assert.Null(ship.IconName);
 			ServerUpdate(service, "{\"inventory\":[" + kShip.Replace("\"level\":1", "\"level\":2") + ",{\"id\":9,\"type\":\"Upgrade\",\"gameData\":\"up_armor_1\",\"completed\":true},{\"id\":10,\"type\":\"Upgrade\",\"gameData\":\"up_shield_1\",\"completed\":true}]}");
