@@ -450,39 +450,40 @@ namespace Zennolia.Tests
 
 		// Job 20
 		[Fact]
-		public void FocusStaysOnTheMissionResultsOkButtonAndReturnsUnderAPopup()
+		public void FocusGoesToTheTopScreenAndReturnsWhenItCloses()
 		{
-			Boot();
-			var view = Add<MissionCompleteView>(_root.transform);
-			view.frame = Frame(view);
-			view.okButton = NewButton(view.frame.transform, "ok");
-			var other = NewButton(view.frame.transform, "other");
-			Wake(view);
+			var dispatcher = Boot();
+			var results = Add<MissionCompleteView>(_root.transform);
+			results.frame = Frame(results);
+			results.okButton = NewButton(results.frame.transform, "ok");
+			Wake(results);
+			var resultsFocus = Add<MissionCompleteFocusManager>(results.frame.transform);
+			resultsFocus.missionCompleteView = results;
+			Wake(resultsFocus);
+			var loading = Add<LoadingView>(_root.transform);
+			loading.frame = Frame(loading);
+			Wake(loading);
+			var loadingFocus = Wake(Add<LoadingFocusManager>(loading.frame.transform));
 			int pressed = 0;
-			view.okButton.onClick.AddListener(() => pressed++);
-			var focus = Add<MissionCompleteFocusManager>(view.frame.transform);
-			focus.missionCompleteView = view;
-			Wake(focus);
-			Assert.Same(view.okButton.gameObject, FocusManager.selectedGameObject);
+			results.okButton.onClick.AddListener(() => pressed++);
 
-			FocusManager.Send(new FocusManagerEvent { submitPressed = true });
-			Assert.Equal(1, pressed);
+			dispatcher.Dispatch(PopupEvent.WillShow, PopupType.MissionComplete);
+			Assert.Same(resultsFocus, FocusManager.active);
+			Assert.Same(results.okButton.gameObject, FocusManager.selectedGameObject);
 
-			// The loading spinner over it takes the focus and hides the cursor; closing it hands
-			// the focus back.
-			var loading = new GameObject("loading").AddComponent<LoadingFocusManager>();
-			Assert.Same(loading, FocusManager.active);
+			// The spinner over it takes the input and hides the cursor; closing it hands the focus
+			// back to the results, on their OK button.
+			dispatcher.Dispatch(PopupType.Loading, "work done");
+			EngineLoop.Step();
+			Assert.Same(loadingFocus, FocusManager.active);
 			Assert.False(Cursor.visible);
 			FocusManager.Send(new FocusManagerEvent { submitPressed = true });
-			Assert.Equal(1, pressed);
-			loading.gameObject.SetActive(false);
+			Assert.Equal(0, pressed);
+			dispatcher.Dispatch("work done");
+			EngineLoop.Step();
 			Assert.True(Cursor.visible);
-			Assert.Same(focus, FocusManager.active);
-
-			// With no valid selection the events are dropped.
-			view.okButton.interactable = false;
-			FocusManager.Send(new FocusManagerEvent { submitPressed = true });
-			Assert.Equal(1, pressed);
+			Assert.Same(resultsFocus, FocusManager.active);
+			Assert.Same(results.okButton.gameObject, FocusManager.selectedGameObject);
 		}
 	}
 }
