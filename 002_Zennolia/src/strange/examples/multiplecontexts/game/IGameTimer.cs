@@ -1,0 +1,8 @@
+namespace strange.examples.multiplecontexts.game
+{
+	public interface IGameTimer
+	{
+		void Start();
+		void Stop();
+	}
+}
