@@ -21,6 +21,7 @@ public class PlayerHUDController : Singleton<PlayerHUDController>
 	public PortraitState portraitLeft;
 	public PortraitState portraitRight;
 	public AnimatorOverrideController portraitRightAnimator;
+	public AnimatorOverrideController portraitLeftAnimator;
 	public HashSet<StatusEffects> statusEffectWarnings = new HashSet<StatusEffects>();
 	public Dictionary<Entity, float> enemyDroidLifeBars = new Dictionary<Entity, float>();
 
@@ -65,6 +66,12 @@ public class PlayerHUDController : Singleton<PlayerHUDController>
 	public void TogglePortraitLeft(bool shown)
 	{
 		portraitLeftShown = shown;
+	}
+
+	/// <summary>The animations the left (player) portrait plays.</summary>
+	public void SetPortraitLeft(AnimatorOverrideController animator)
+	{
+		portraitLeftAnimator = animator;
 	}
 
 	public void UpdatePortraitLeft(PortraitState state)
