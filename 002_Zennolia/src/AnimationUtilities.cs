@@ -3,51 +3,44 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// Animation helpers: clip names read once and cached, and playing a clip with a callback when it
-/// ends.
-/// </summary>
 public static class AnimationUtilities
 {
 	/// <summary>Runs the end-of-clip callbacks for the Animation on its GameObject.</summary>
-	class CallbackRunner : MonoBehaviour
+	private class CallbackRunner : MonoBehaviour
 	{
 	}
 
-	static readonly Dictionary<AnimationClip, string> _names = new Dictionary<AnimationClip, string>();
+	private static Dictionary<AnimationClip, string> _names = new Dictionary<AnimationClip, string>();
 
+	/// <summary>
+	/// The clip's name, read once per clip (reading it allocates in the engine).
+	/// </summary>
 	public static string GetCachedName(this AnimationClip clip)
 	{
 		string name;
 		if (!_names.TryGetValue(clip, out name))
 		{
-			_names[clip] = name = clip.name;
+			name = clip.name;
+			_names.Add(clip, name);
 		}
 		return name;
 	}
 
-	/// <summary>The callback runs once the clip has stopped playing, unless another clip took over.</summary>
+	/// <summary>The callback runs once the clip has stopped playing.</summary>
 	public static void PlayWithCallback(this Animation animation, AnimationClip clip, Action<AnimationClip> callback)
 	{
 		animation.Play(clip.GetCachedName());
 		CallbackRunner runner = animation.GetComponent<CallbackRunner>();
-		if (runner == null)
-		{
-			runner = animation.gameObject.AddComponent<CallbackRunner>();
-		}
+		if (runner == null) runner = animation.gameObject.AddComponent<CallbackRunner>();
 		runner.StartCoroutine(WaitForClip(animation, clip, callback));
 	}
 
-	static IEnumerator WaitForClip(Animation animation, AnimationClip clip, Action<AnimationClip> callback)
+	private static IEnumerator WaitForClip(Animation animation, AnimationClip clip, Action<AnimationClip> callback)
 	{
-		string name = clip.GetCachedName();
-		while (animation.IsPlaying(name))
+		while (animation.IsPlaying(clip.GetCachedName()))
 		{
 			yield return null;
 		}
-		if (callback != null)
-		{
-			callback(clip);
-		}
+		if (callback != null) callback(clip);
 	}
 }
