@@ -31,7 +31,7 @@ public class MaterialColorPropertyAnimator : MonoBehaviour, IAnimatedShaderPrope
 	{
 		Material material = MaterialPropertyAnimator.GetMaterial(gameObject, materialIndex);
 		originalColorVal = material ? material.GetColor(propertyName) : originalColorVal;
-		_currentValue = _startValue = _targetValue = originalColorVal;
+		_currentValue = _startValue = _targetValue = colorVal = originalColorVal;
 		_lerpTime = _lerpDuration = 0f;
 	}
 
