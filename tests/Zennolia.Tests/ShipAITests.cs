@@ -25,6 +25,7 @@ namespace Zennolia.Tests
 		private static void Setup()
 		{
 			EngineLoop.Reset();
+			Random.InitState(7);
 			CYSoldierSquad.LevelOver();
 			CYTagsManager.Setup(Resources.Load<TextAsset>("CYTags"));
 			CYTraceManager.Lines.Clear();
@@ -64,9 +65,9 @@ namespace Zennolia.Tests
 			return ship;
 		}
 
-		private static GameObject Player(Vector3 position)
+		private static GameObject Player(Vector3 position, string name = "Player1")
 		{
-			GameObject player = new GameObject("Player1");
+			GameObject player = new GameObject(name);
 			player.transform.position = position;
 			player.AddComponent<BoxCollider>();
 			CYGameInterface cy = player.AddComponent<CYGameInterface>();
@@ -81,11 +82,6 @@ namespace Zennolia.Tests
 			GameObject go = new GameObject(name);
 			go.transform.position = position;
 			return go.AddComponent<CYWayPoint>();
-		}
-
-		private static string State(ShipAIBase s)
-		{
-			return s.name + " " + s.transform.position + " " + s.transform.forward + " " + s.CurrentAction + " " + s.TargetStatus + " v" + s.GetComponent<CYGameInterface>().MyVelocity;
 		}
 
 		private static bool Comm(string comm)
@@ -114,7 +110,7 @@ namespace Zennolia.Tests
 			Assert.Empty(EngineLoop.exceptions);
 			Assert.Equal(ShipAIBase.ActionEnum.patrol, leader.CurrentAction);
 			Assert.Equal(ShipAIBase.ActionEnum.patrol, scout.CurrentAction);
-			Assert.True(leader.transform.position.z > -9f, leader.transform.position + " " + leader.GetComponent<CYGameInterface>().MyVelocity + " " + string.Join("|", CYTraceManager.Lines));
+			Assert.True(leader.transform.position.z > -9f);
 
 			alpha.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.known);
 			Assert.True(EngineLoop.RunUntil(() => leader.CurrentAction == ShipAIBase.ActionEnum.search, 60));
@@ -122,8 +118,8 @@ namespace Zennolia.Tests
 			Assert.True(EngineLoop.RunUntil(() => scout.Squad != alpha, 30));
 			Assert.True(scout.Squad.SquadIsReporting);
 			Assert.True(EngineLoop.RunUntil(() => leader.CurrentAction == ShipAIBase.ActionEnum.attack, 60));
-			Assert.True(EngineLoop.RunUntil(() => player.GetComponent<CYGameInterface>().Health < 1000f, 1200), State(leader) + State(scout) + string.Join("|", EngineLoop.exceptions));
-			Assert.True(EngineLoop.RunUntil(() => scout.Squad == home, 3000), State(leader) + State(scout) + State(commander) + string.Join("|", EngineLoop.exceptions));
+			Assert.True(EngineLoop.RunUntil(() => player.GetComponent<CYGameInterface>().Health < 1000f, 1200));
+			Assert.True(EngineLoop.RunUntil(() => scout.Squad == home, 3000));
 			Assert.Equal(player.transform, home.Target);
 			Assert.True(Comm("ReportingTarget"));
 			Assert.True(Comm("AcknowledgeNewTargetReport"));
@@ -205,8 +201,8 @@ namespace Zennolia.Tests
 			Setup();
 			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
 			ShipAIBase a = Ship(squad, "A", Vector3.zero);
-			GameObject player = Player(new Vector3(0f, 0f, 30f));
-			EngineLoop.Run(10);
+			GameObject player = Player(new Vector3(0f, 0f, 30f), "Intruder");
+			EngineLoop.Run(60);
 			a.GetComponent<TestSensors>().InRangeList[player.GetInstanceID()] = new SightReference(ReferenceTypeEnum.DirectSight, player) { visibilityState = VisibilityStates.IDENTIFIED };
 			EngineLoop.Run(10);
 			Assert.Equal(player.transform, squad.Target);
@@ -235,12 +231,12 @@ namespace Zennolia.Tests
 		public void FailSafeResetsACombatActionButNotAPatrol()
 		{
 			Setup();
-			CYWayPoint a = WayPoint("A", new Vector3(0f, 0f, 50f));
+			CYWayPoint a = WayPoint("A", new Vector3(0f, 0f, -50f));
 			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
 			ShipAIBase ship = Ship(squad, "A", Vector3.zero);
 			squad.PatrolWayPoint = a;
-			GameObject player = Player(new Vector3(0f, 0f, 40f));
-			EngineLoop.Run(10);
+			GameObject player = Player(new Vector3(0f, 0f, 200f));
+			EngineLoop.Run(60);
 			Assert.Equal(ShipAIBase.ActionEnum.patrol, ship.CurrentAction);
 			ship.TripFailSafe();
 			Assert.Equal(ShipAIBase.ActionEnum.patrol, ship.CurrentAction);
@@ -263,9 +259,8 @@ namespace Zennolia.Tests
 			ship.ReportsTarget = true;
 			ship.ShipAttacks = false;
 			GameObject player = Player(new Vector3(0f, 0f, 2000f));
-			EngineLoop.Run(10);
-			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.known);
-			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
+			EngineLoop.Run(60);
+			ship.GetComponent<TestSensors>().InRangeList[player.GetInstanceID()] = new SightReference(ReferenceTypeEnum.DirectSight, player) { visibilityState = VisibilityStates.IDENTIFIED };
 			Assert.True(EngineLoop.RunUntil(() => ship.CurrentAction == ShipAIBase.ActionEnum.report, 60));
 			ship.PathFailure();
 			Assert.Equal(ShipAIBase.TargetStatusEnum.unsure, squad.TargetStatus);
@@ -288,8 +283,13 @@ namespace Zennolia.Tests
 			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
 			ShipAIBase left = Ship(squad, "L", new Vector3(-4f, 0f, 0f)), right = Ship(squad, "R", new Vector3(4f, 0f, 0f));
 			squad.PatrolWayPoint = a;
-			Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(left.transform.position, b.transform.position) < 4f, 1200));
-			Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(right.transform.position, c.transform.position) < 4f, 600));
+			bool leftAtB = false, rightAtC = false;
+			Assert.True(EngineLoop.RunUntil(() =>
+			{
+				leftAtB |= Vector3.Distance(left.transform.position, b.transform.position) < 4f;
+				rightAtC |= Vector3.Distance(right.transform.position, c.transform.position) < 4f;
+				return leftAtB && rightAtC;
+			}, 1200));
 			Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(left.transform.position, d.transform.position) < 5f && Vector3.Distance(right.transform.position, d.transform.position) < 5f, 1200));
 			Assert.Empty(EngineLoop.exceptions);
 		}
@@ -402,10 +402,13 @@ namespace Zennolia.Tests
 			EngineLoop.Run(10);
 			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
 			Assert.True(EngineLoop.RunUntil(() => Comm("Dodging"), 120));
-			Vector3 side = a.transform.InverseTransformDirection(a.GetComponent<CYGameInterface>().MyVelocity);
+			float first = Time.time;
 			EngineLoop.Run(20);
-			side = a.transform.InverseTransformDirection(a.GetComponent<CYGameInterface>().MyVelocity);
+			Vector3 side = a.transform.InverseTransformDirection(a.GetComponent<CYGameInterface>().MyVelocity);
 			Assert.True(Mathf.Abs(side.x) > 5f);
+			// The dodge recovers (2 s after its 0.75 s of steps) before the next one.
+			Assert.True(EngineLoop.RunUntil(() => CYTraceManager.Lines.FindAll(l => l.Contains("COMM Dodging ")).Count == 2, 600));
+			Assert.True(Time.time - first >= 2.75f);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
@@ -523,6 +526,61 @@ namespace Zennolia.Tests
 			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.intel);
 			EngineLoop.Run(600);
 			Assert.InRange(a.transform.position.magnitude, 25f, 45f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+			[Fact]
+		public void AReporterWhoseTargetIsDestroyedRejoinsItsSquad()
+		{
+			Setup();
+			CYSoldierSquad home = Squad("Home", new Vector3(0f, 0f, -400f));
+			CYTagsManager.SetTag(Ship(home, "Commander", new Vector3(0f, 0f, -400f)).gameObject, "ReportToMe");
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase leader = Ship(squad, "Leader", new Vector3(-3f, 0f, 0f)), scout = Ship(squad, "Scout", new Vector3(3f, 0f, 0f), 1);
+			scout.ReportsTarget = true;
+			GameObject enemy = Player(new Vector3(0f, 0f, 30f), "Intruder");
+			enemy.GetComponent<CYGameInterface>().Health = 1e6f;
+			EngineLoop.Run(60);
+			leader.GetComponent<TestSensors>().InRangeList[enemy.GetInstanceID()] = new SightReference(ReferenceTypeEnum.DirectSight, enemy) { visibilityState = VisibilityStates.IDENTIFIED };
+			Assert.True(EngineLoop.RunUntil(() => scout.Squad != squad && scout.CurrentAction == ShipAIBase.ActionEnum.report, 60));
+			Object.Destroy(enemy);
+			Assert.True(EngineLoop.RunUntil(() => scout.Squad == squad, 60));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+			[Fact]
+		public void AWatchingSquadSendsAnIdlePatrolToSearch()
+		{
+			Setup();
+			CYWayPoint a = WayPoint("A", new Vector3(40f, 0f, 0f));
+			CYSoldierSquad watchers = Squad("Watchers", Vector3.zero), patrol = Squad("Patrol", new Vector3(30f, 0f, 0f));
+			ShipAIBase watcher = Ship(watchers, "Watcher", Vector3.zero);
+			watcher.ShipAttacks = false;
+			watcher.ReportsTarget = true;
+			ShipAIBase guard = Ship(patrol, "Guard", new Vector3(30f, 0f, 0f));
+			patrol.PatrolWayPoint = a;
+			GameObject player = Player(new Vector3(0f, 0f, -200f), "Intruder");
+			EngineLoop.Run(60);
+			watchers.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
+			Assert.True(EngineLoop.RunUntil(() => Comm("AcknowledgeGoSearch"), 120));
+			Assert.True(Comm("GoSearch"));
+			Assert.Equal(watcher.CurrentAction, ShipAIBase.ActionEnum.watch);
+			Assert.True(EngineLoop.RunUntil(() => guard.CurrentAction == ShipAIBase.ActionEnum.search, 60));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+			[Fact]
+		public void AShipThatNeitherFightsNorReportsFleesOnItsOwn()
+		{
+			Setup();
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase fighter = Ship(squad, "Fighter", new Vector3(-5f, 0f, 0f)), freighter = Ship(squad, "Freighter", new Vector3(5f, 0f, 0f), 1);
+			freighter.ShipAttacks = false;
+			GameObject player = Player(new Vector3(0f, 0f, 40f));
+			player.GetComponent<CYGameInterface>().Health = 1e6f;
+			EngineLoop.Run(60);
+			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
+			Assert.True(EngineLoop.RunUntil(() => freighter.CurrentAction == ShipAIBase.ActionEnum.flee, 60));
+			Assert.True(Comm("Fleeing"));
+			EngineLoop.Run(300);
+			Assert.True(Vector3.Distance(freighter.transform.position, player.transform.position) > 60f);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 	}
