@@ -127,7 +127,7 @@ namespace Zennolia.Tests
 			Assert.Equal(PopupRequest.Wait, request.tryDismiss());
 			EngineLoop.Step();
 			Assert.True(view.frame.activeSelf);
-			Assert.Equal(InputSpaces.MenuSpace, Singleton<InputManager>.Instance.activeInputSpace);
+			Assert.Equal(Shell.InputSpaces.MenuSpace, Singleton<InputManager>.Instance.activeInputSpace);
 			Assert.False(Cursor.visible);
 
 			// A dismiss before the work is done waits for it.
@@ -139,7 +139,7 @@ namespace Zennolia.Tests
 			Assert.Equal(PopupRequest.Dismiss, request.tryDismiss());
 			EngineLoop.Step();
 			Assert.False(view.frame.activeSelf);
-			Assert.Equal(InputSpaces.GameSpace, Singleton<InputManager>.Instance.activeInputSpace);
+			Assert.Equal(Shell.InputSpaces.GameSpace, Singleton<InputManager>.Instance.activeInputSpace);
 			Assert.True(Cursor.visible);
 			Assert.Empty(EngineLoop.exceptions);
 		}
