@@ -8,6 +8,14 @@ public class PlayerEntity : Entity
 	public static event Action<Entity> OnPlayerCreated;
 	public static event Action<Entity> OnPlayerDestroyed;
 
+	/// <summary>
+	/// Flown as a mech: its body is a mech body.
+	/// </summary>
+	public bool isMech
+	{
+		get { return body != null && body.isMechBody; }
+	}
+
 	protected override void InitializeEntity()
 	{
 		bool wasInstantiated = isInstantiated;

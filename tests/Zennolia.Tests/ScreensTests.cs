@@ -4,6 +4,7 @@ using Shell;
 using strange.extensions.dispatcher.eventdispatcher.api;
 using strange.extensions.mediation.impl;
 using TMPro;
+using WyrmTale;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -239,6 +240,102 @@ namespace Zennolia.Tests
 			Assert.True(EngineLoop.RunUntil(() => done, 10));
 			Assert.False(view.frame.activeSelf);
 			Assert.Equal(2, rewards.Count);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		static GameObject Child(Component parent, string name)
+		{
+			var go = new GameObject(name);
+			go.transform.SetParent(parent.transform, false);
+			return go;
+		}
+
+		// Job 7
+		[Fact]
+		public void MissionResultsTallyChainsTheLevelUpAndQuestPopups()
+		{
+			var dispatcher = Boot();
+			var playerData = ServicesManager.playerDataService;
+			Network.Instance.Post("update", new JSON("{\"player\":{\"offensiveShipId\":1,\"inventory\":[{\"id\":1,\"type\":\"Ship\",\"gameData\":\"fighter_01\",\"level\":1,\"tier\":1,\"health\":150}]}}"), (ok, response) => playerData.HandlePlayerUpdated(response));
+			// The server stand-in keeps no quests yet, so the completed quest is put in the profile.
+			playerData.playerData.ActiveQuest = new QuestData { QuestKey = "kill_bugs_easy", Quantity = 20, Completed = true };
+			var rewardView = NewResourceRewardView();
+			var shipLevelUp = Add<ShipLevelUpView>(_root.transform);
+			shipLevelUp.frame = Frame(shipLevelUp);
+			shipLevelUp.okButton = NewButton(shipLevelUp.frame.transform);
+			shipLevelUp.levelText = NewText(shipLevelUp.frame.transform);
+			Wake(shipLevelUp);
+			var playerLevelUp = Add<PlayerLevelUpView>(_root.transform);
+			playerLevelUp.frame = Frame(playerLevelUp);
+			playerLevelUp.closeButton = NewButton(playerLevelUp.frame.transform, "close");
+			playerLevelUp.okButton = NewButton(playerLevelUp.frame.transform, "ok");
+			playerLevelUp.levelText = NewText(playerLevelUp.frame.transform);
+			Wake(playerLevelUp);
+			var quest = Add<QuestCompleteView>(_root.transform);
+			quest.frame = Frame(quest);
+			quest.closeButton = NewButton(quest.frame.transform, "close");
+			quest.okButton = NewButton(quest.frame.transform, "ok");
+			quest.questEntryAnchor = quest.frame.transform;
+			quest.amountLabel = NewText(quest.frame.transform);
+			Wake(quest);
+			var view = Add<MissionCompleteView>(_root.transform);
+			view.frame = Frame(view);
+			view.successBackground = Child(view.frame.transform, "success");
+			view.expertSuccessBackground = Child(view.frame.transform, "expert");
+			view.failureBackground = Child(view.frame.transform, "failure");
+			view.okButton = NewButton(view.frame.transform, "ok");
+			view.clearTimeText = NewText(view.frame.transform, "time");
+			view.playerExpAnchor = Wake(Add<RectTransform>(view.frame.transform, "player bar"));
+			view.playerExpText = NewText(view.frame.transform, "player exp");
+			view.playerLevelText = NewText(view.frame.transform, "player level");
+			view.shipExpAnchor = Wake(Add<RectTransform>(view.frame.transform, "ship bar"));
+			view.shipIconAnchor = Wake(Add<RectTransform>(view.frame.transform, "ship icon"));
+			view.shipExpText = NewText(view.frame.transform, "ship exp");
+			view.salvageText = NewText(view.frame.transform, "salvage");
+			view.crystalRoot = Child(view.frame.transform, "crystal");
+			view.crystalIcon = Wake(Add<Image>(view.crystalRoot.transform));
+			view.crystalLost = Child(view.crystalRoot.transform, "lost");
+			Wake(view);
+			var focus = Add<MissionCompleteFocusManager>(view.frame.transform);
+			focus.missionCompleteView = view;
+			Wake(focus);
+			var popups = new List<PopupType>();
+			dispatcher.AddListener(PopupEvent.WillShow, evt => popups.Add((PopupType)evt.data));
+
+			// Ship 100 -> 150 crosses 120 (level 2); player 50 -> 150 crosses 100 (level 2, 5 salvage).
+			dispatcher.Dispatch(PopupType.MissionComplete, new MissionCompleteContent(true, "E1M2", 1, 50, 100, 1, 100, 50, 30, 125f, true));
+			Assert.True(EngineLoop.RunUntil(() => shipLevelUp.frame.activeSelf, 600));
+			Assert.True(view.frame.activeSelf && view.successBackground.activeSelf && view.crystalRoot.activeSelf);
+			Assert.False(view.expertSuccessBackground.activeSelf || view.failureBackground.activeSelf || view.crystalLost.activeSelf);
+			Assert.Equal("2", shipLevelUp.levelText.text);
+			// OK during the tally only speeds it up.
+			Click(view.okButton);
+			EngineLoop.Step();
+			Assert.True(view.frame.activeSelf);
+
+			Click(shipLevelUp.okButton);
+			Assert.True(EngineLoop.RunUntil(() => playerLevelUp.frame.activeSelf, 600));
+			Assert.Equal("2", playerLevelUp.levelText.text);
+			Assert.Equal("50", view.shipExpText.text);
+			Click(playerLevelUp.okButton);
+			Assert.True(EngineLoop.RunUntil(() => rewardView.frame.activeSelf, 60));
+			Assert.Equal("5", rewardView.rewardItem.amountLabel.text);
+			Click(rewardView.okButton);
+			Assert.True(EngineLoop.RunUntil(() => quest.frame.activeSelf, 600));
+			Assert.Equal("100", view.playerExpText.text);
+			Assert.Equal("2", view.playerLevelText.text);
+			Assert.Equal("30", view.salvageText.text);
+			Assert.Equal("0:02:05", view.clearTimeText.text);
+			Click(quest.okButton);
+			EngineLoop.Run(3);
+			Assert.Equal(new[] { PopupType.MissionComplete, PopupType.ShipLevelUp, PopupType.PlayerLevelUp, PopupType.ResourceReward, PopupType.QuestComplete }, popups);
+
+			// The gamepad's submit presses OK, where the focus stays.
+			Assert.Same(view.okButton.gameObject, FocusManager.selectedGameObject);
+			FocusManager.Send(new FocusManagerEvent { submitPressed = true });
+			Assert.True(EngineLoop.RunUntil(() => !view.frame.activeSelf, 10));
+			EngineLoop.Step();
+			Assert.Equal(SiteType.MissionMap, _root.GetComponent<ZennoliaController>().currentSite);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 

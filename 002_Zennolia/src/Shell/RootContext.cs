@@ -122,6 +122,7 @@ namespace Shell
 			mediationBinder.Bind<PlayerLevelUpView>().To<PlayerLevelUpController>();
 			mediationBinder.Bind<QuestCompleteView>().To<QuestCompleteController>();
 			mediationBinder.Bind<ProgressDisplayView>().To<ProgressDisplayController>();
+			mediationBinder.Bind<MissionCompleteView>().To<MissionCompleteController>();
 			mediationBinder.Bind<ResourceRewardView>().To<ResourceRewardController>();
 			mediationBinder.Bind<ShipLevelUpView>().To<ShipLevelUpController>();
 
