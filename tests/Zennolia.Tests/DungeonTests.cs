@@ -1,11 +1,245 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 using DungeonGenerator;
+using Shell;
+using strange.extensions.dispatcher.eventdispatcher.api;
+using UnityEngine;
 using WyrmTale;
 using Xunit;
 
 namespace Zennolia.Tests
 {
-	public partial class DungeonTests
+	public class DungeonTests
 	{
+		/// <summary>
+		/// Runs the catalogue loaders with no host, so each inner routine runs on the spot. The
+		/// catalogue loads once per run, while EngineLoop.Reset destroys loaded prefabs, so those are
+		/// fetched again.
+		/// </summary>
+		static void LoadCatalogue()
+		{
+			foreach (IEnumerator routine in new[] { DungeonAssetLibrary.LoadAssetMetadataAsync(null), DungeonAssetLibrary.LoadSquadData(), DungeonAssetLibrary.LoadAssetReferencesAsync(null) })
+			{
+				while (routine.MoveNext()) { }
+			}
+			RoomTemplateLibrary.LoadTemplates();
+			foreach (ObstacleAsset asset in DungeonAssetLibrary.obstacleAssets.Values)
+			{
+				AssetBundleManager.GetAsset(asset);
+			}
+		}
+
+		static string PathOf(DungeonLayout layout)
+		{
+			return string.Concat(layout.generatedPath.Select(p => "(" + p.x + "," + p.y + ")"));
+		}
+
+		static DungeonBuilder NewBuilder(Level level)
+		{
+			DungeonBuilder builder = new GameObject("Dungeon").AddComponent<DungeonBuilder>();
+			builder.dungeonDef = new DungeonDefinition { level = level, template = DungeonAssetLibrary.dungeonTemplates["HulkRun"], builder = builder };
+			return builder;
+		}
+
+		[Fact]
+		public void CatalogueLoadsThemesZonesSquadsAndTemplates()
+		{
+			LoadCatalogue();
+
+			DungeonZone zone = DungeonAssetLibrary.zones["HULK_A"];
+			Assert.Equal(new[] { "std", "hulk" }, zone.tags);
+			Assert.Equal(Color.white, zone.lightColor);
+			Assert.Equal(-1, zone.maxRooms);
+			Assert.Equal(new[] { "Inside" }, zone.musicTriggers);
+			Assert.Equal(CameraHeightDoorTrigger.kDefaultTargetCameraHeight, zone.targetCameraHeight);
+
+			DungeonTheme theme = DungeonAssetLibrary.themes["Hulk"];
+			Assert.Equal(MusicEnvironment.Hulk, theme.musicEnvironment);
+			Assert.Equal(360, theme.maxDecoRotation);
+
+			DungeonTemplate template = DungeonAssetLibrary.dungeonTemplates["HulkRun"];
+			Assert.Same(theme, template.theme);
+			Assert.Same(zone, template.zones[0]);
+			Assert.Equal(3, template.minDeadEnds);
+
+			Assert.True(DungeonAssetLibrary.squads.ContainsKey("HulkScouts"));
+			Assert.NotNull(DungeonAssetLibrary.GetAssetOfType(AssetType.Obstacle, "SimpleBarricade").Reference);
+			Assert.Contains("barricade", DungeonAssetLibrary.obstacleTags);
+			Assert.Equal(RoomTemplate.Direction.East | RoomTemplate.Direction.South, RoomTemplateLibrary.templates["HullCorner_90"].exits);
+		}
+
+		[Fact]
+		public void LayoutsGiveTheirPathsWithEntranceAndExit()
+		{
+			DungeonLayout linear = DungeonLayout.Create(DungeonLayoutType.Linear, 5, 3);
+			linear.Generate(7);
+			Assert.Equal("(0,0)(1,0)(2,0)(3,0)(4,0)", PathOf(linear));
+			Assert.Equal(RoomTemplate.Direction.West, linear.entranceDirection);
+			Assert.Equal(RoomTemplate.Direction.East, linear.exitDirection);
+
+			DungeonLayout binary = DungeonLayout.Create(DungeonLayoutType.Binary, 6, 2);
+			binary.Generate(0);
+			Assert.Equal("(0,1)(0,0)(1,0)(1,1)(2,1)(2,0)(3,0)(3,1)(4,1)(4,0)(5,0)", PathOf(binary));
+			Assert.Equal(RoomTemplate.Direction.North, binary.entranceDirection);
+			Assert.Equal(RoomTemplate.Direction.South, binary.exitDirection);
+
+			HilbertDungeonLayout hilbert = (HilbertDungeonLayout)DungeonLayout.Create(DungeonLayoutType.Hilbert, 4, 4);
+			hilbert.Generate(42);
+			Assert.Equal(8, hilbert.curveDimension);
+			Assert.Equal("(0,0)(0,1)(1,1)(1,0)(2,0)(3,0)(3,1)(2,1)(2,2)(3,2)(3,3)(2,3)(1,3)(1,2)(0,2)(0,3)", PathOf(hilbert));
+			Assert.Equal(RoomTemplate.Direction.South, hilbert.entranceDirection);
+			Assert.Equal(RoomTemplate.Direction.North, hilbert.exitDirection);
+		}
+
+		[Fact]
+		public void RandomizeUsesTheTemplatesFixedSeed()
+		{
+			DungeonTemplate template = new DungeonTemplate { layoutType = DungeonLayoutType.Hilbert, gridWidth = 4, gridHeight = 4, fixedSeed = 1 };
+
+			DungeonLayout layout = template.Randomize(42);
+
+			Assert.Equal("(3,3)(2,3)(2,2)(3,2)", PathOf(layout));
+			Assert.Equal(RoomTemplate.Direction.North, layout.entranceDirection);
+			Assert.Equal(RoomTemplate.Direction.East, layout.exitDirection);
+		}
+
+		[Fact]
+		public void RoomTemplateChoiceMatchesDoorsAndZoneTagsWithoutRepeats()
+		{
+			LoadCatalogue();
+			DungeonTheme theme = DungeonAssetLibrary.themes["Hulk"];
+			LevelCell cell = new LevelCell(new LevelCellData(0, 0)) { zone = DungeonAssetLibrary.zones["HULK_A"] };
+			RoomTemplate.Direction northSouth = RoomTemplate.Direction.North | RoomTemplate.Direction.South;
+			HashSet<RoomTemplate> used = new HashSet<RoomTemplate>();
+			RNG rng = new RNG(5);
+
+			RoomTemplate first = DungeonGraph.SelectRandomRoomTemplate(cell, northSouth, theme, rng, used);
+			RoomTemplate second = DungeonGraph.SelectRandomRoomTemplate(cell, northSouth, theme, rng, used);
+			RoomTemplate third = DungeonGraph.SelectRandomRoomTemplate(cell, northSouth, theme, rng, used);
+
+			Assert.Equal(new[] { "HullStraight", "HullStraight_180" }, new[] { first.key, second.key }.OrderBy(k => k));
+			Assert.Contains(third, new[] { first, second });
+
+			cell.zone = DungeonAssetLibrary.zones["SPACE"];
+			Assert.Null(DungeonGraph.SelectRandomRoomTemplate(cell, northSouth, theme, rng, used));
+		}
+
+		[Fact]
+		public void SpaceHulkGeometryCoversTheFloorOnceAndBoxesEachCell()
+		{
+			EngineLoop.Reset();
+			LoadCatalogue();
+			Level level = new Level { width = 2, height = 1, cells = new LevelCell[2, 1] };
+			LevelCell cell = new LevelCell(new LevelCellData(0, 0)) { template = RoomTemplateLibrary.templates["HullStraight"], worldRect = new Rect(0, 0, 40, 40) };
+			level.cells[0, 0] = cell;
+			DungeonBuilder builder = NewBuilder(level);
+			SpaceHulkGeometryConstructor geometry = new SpaceHulkGeometryConstructor(builder, new RNG(1)) { assets = SpaceHulkAssets.Load() };
+			DungeonCellBuildState state = new DungeonCellBuildState { builder = builder, cell = cell, container = builder.transform, roomScale = 4, width = 10, height = 10 };
+
+			builder.StartCoroutine(geometry.CreateCellInterior(state));
+			EngineLoop.Step();
+
+			// A panel's centre, in tiles, is whole on an axis it spans two tiles of, and half on one.
+			HashSet<int> tiles = new HashSet<int>();
+			foreach (Transform panel in cell.environmentPieces[0].transform)
+			{
+				float x = panel.localPosition.x / 4;
+				float z = panel.localPosition.z / 4;
+				int[] xs = x % 1 == 0 ? new[] { (int)x - 1, (int)x } : new[] { (int)x };
+				int[] zs = z % 1 == 0 ? new[] { (int)z - 1, (int)z } : new[] { (int)z };
+				foreach (int i in xs)
+				{
+					foreach (int j in zs)
+					{
+						Assert.True(tiles.Add(i * 10 + j));
+					}
+				}
+			}
+			Assert.Equal(100, tiles.Count);
+
+			GameObject region = new GameObject("NullRegion");
+			geometry.CreateAsteroidNullRegionCollider(region, 80, 40, 0);
+			Assert.Equal(1, region.transform.childCount);
+			Transform box = region.transform.GetChild(0);
+			Assert.Equal(new Vector3(44, 30, 44), box.GetComponent<BoxCollider>().size);
+			Assert.Equal(new Vector3(20, 0, 20), box.position);
+			Assert.Equal(new Rect(0, 0, 110, 88), SpaceHulkGeometryConstructor.GetDungeonBounds(100, 80, 0));
+		}
+
+		[Fact]
+		public void FloorMaskRotatesAndKeepsItsRawForm()
+		{
+			RoomTemplateAdjustmentLayer layer = new RoomTemplateAdjustmentLayer();
+			layer.Initialize(new RoomTemplate { width = 4, height = 4 });
+			layer.Deserialize(new JSON("{\"adjustments\":\"1T15F\"}"));
+
+			layer.Rotate(90);
+
+			Assert.True((bool)layer.GetValueAt(0, 3));
+			Assert.False((bool)layer.GetValueAt(0, 0));
+			JSON saved = new JSON();
+			layer.Serialize(saved);
+			Assert.Equal("1T15F", saved.ToString("adjustments", string.Empty));
+		}
+
+		[Fact]
+		public void BarricadeSpawnsTurnedWithTheRoom()
+		{
+			EngineLoop.Reset();
+			LoadCatalogue();
+			DungeonBuilder builder = NewBuilder(new Level());
+			LevelCell cell = new LevelCell(new LevelCellData(0, 0)) { template = RoomTemplateLibrary.templates["HullStraight_90"] };
+			DungeonCellBuildState state = new DungeonCellBuildState { builder = builder, cell = cell, container = builder.transform, rng = new RNG(1), scaledWidth = 40, position = new Vector3(100, 0, 0) };
+
+			cell.template.barricadeLayer.Apply(state);
+
+			// The node at pixel (5,5) facing pi/2, turned a quarter clockwise about the room centre.
+			GameObject barricade = Assert.Single(cell.barricades);
+			Assert.Equal(180, barricade.transform.rotation.eulerAngles.y, 3);
+			Assert.Equal(122, barricade.transform.position.x, 3);
+			Assert.Equal(18, barricade.transform.position.z, 3);
+		}
+
+		[Fact]
+		public void BuildStateHandsOutKeyItemNodesInOrder()
+		{
+			LoadCatalogue();
+			DungeonCellBuildState state = DungeonCellBuildState.GetDummyBuildState("SPACE", RoomSpawnType.MainPath);
+			TransformedAngledNode[] nodes = { new TransformedAngledNode(), new TransformedAngledNode { includedTags = new[] { "crystal", "big" } }, new TransformedAngledNode() };
+			state.keyItemNodes.AddRange(nodes);
+
+			Assert.Same(nodes[1], state.GetOpenKeyItemNode(new HashSet<string> { "crystal" }));
+			TransformedAngledNode[] handedOut = Enumerable.Range(0, 5).Select(i => state.GetOpenKeyItemNode()).ToArray();
+
+			Assert.Equal(new[] { nodes[0], nodes[1], nodes[2], nodes[0], nodes[0] }, handedOut);
+			Assert.Same(DungeonAssetLibrary.zones["SPACE"], state.cell.zone);
+			Assert.Equal(DungeonBuilder.kRoomScale * RoomTemplate.kDefaultResolution, state.scaledWidth);
+		}
+
+		[Fact]
+		public void BuildLevelBuildsTheLevelsCellsThenFinishes()
+		{
+			EngineLoop.Reset();
+			new GameObject("RootContextView", typeof(RootContextView));
+			IEventDispatcher dispatcher = RootContextView.rootContext.dispatcher;
+			EngineLoop.Step();
+			IDungeonAssetService dungeonAssets = RootContextView.rootContext.injectionBinder.GetInstance<IDungeonAssetService>();
+			Assert.True(EngineLoop.RunUntil(() => dungeonAssets.serviceStartProgress >= 1f, 300));
+			Level built = null;
+			dispatcher.AddListener(LevelEvent.FinishedBuilding, evt => built = (Level)evt.data);
+
+			RootContextView.rootContext.injectionBinder.GetInstance<ILevelDirectorService>().BuildLevel(new LevelData { id = "HulkRun" });
+			Assert.True(EngineLoop.RunUntil(() => built != null, 100));
+
+			List<LevelCell> cells = built.cells.Cast<LevelCell>().Where(c => c != null).ToList();
+			Transform root = GameObject.Find("Level HulkRun").transform;
+			List<string> cellObjects = root.Cast<Transform>().Select(t => t.name).Where(n => n.StartsWith("Cell")).ToList();
+			Assert.Equal(cells.Select(c => "Cell (" + c.data.x + "," + c.data.y + ")").OrderBy(n => n), cellObjects.OrderBy(n => n));
+			Assert.All(cells, c => Assert.NotEmpty(c.environmentPieces[0].transform.Cast<Transform>()));
+			Assert.Equal(MusicEnvironment.Hulk, DungeonAssetLibrary.themes[built.theme].musicEnvironment);
+		}
+
 		[Fact]
 		public void PatrolPathInsertsWaypointsAndRoundTripsThroughJson()
 		{
@@ -26,6 +260,18 @@ namespace Zennolia.Tests
 			Assert.False(copy.closed);
 			Assert.Equal(3, copy.spawnPoint);
 			Assert.Equal(new[] { new IntVec2Ref(10, 1) }, copy.hidingPoints[new IntVec2Ref(10, 0)]);
+		}
+
+		[Fact]
+		public void ThemeMusicFollowsItsKeyUnlessNamed()
+		{
+			DungeonTheme cave = new DungeonTheme();
+			cave.Deserialize(new JSON("{\"key\":\"Cave\"}"));
+			DungeonTheme named = new DungeonTheme();
+			named.Deserialize(new JSON("{\"key\":\"Hulk\",\"musicEnvironment\":\"WhiteTusk\"}"));
+
+			Assert.Equal(MusicEnvironment.Cave, cave.musicEnvironment);
+			Assert.Equal(MusicEnvironment.WhiteTusk, named.musicEnvironment);
 		}
 	}
 }

@@ -2,5 +2,6 @@ namespace Shell
 {
 	public interface ILevelDirectorService : IService
 	{
+		void BuildLevel(LevelData levelData);
 	}
 }
