@@ -226,6 +226,7 @@ namespace Zennolia.Tests
 			EngineLoop.Step();
 			IDungeonAssetService dungeonAssets = RootContextView.rootContext.injectionBinder.GetInstance<IDungeonAssetService>();
 			Assert.True(EngineLoop.RunUntil(() => dungeonAssets.serviceStartProgress >= 1f, 300));
+			LoadCatalogue();
 			Level built = null;
 			dispatcher.AddListener(LevelEvent.FinishedBuilding, evt => built = (Level)evt.data);
 
