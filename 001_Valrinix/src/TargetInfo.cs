@@ -8,7 +8,7 @@ using UnityEngine;
 public class TargetInfo
 {
     public delegate bool RecyclePred(TargetInfo s);
-    public enum TargetEnum : byte { none, player, decoy, enemy, missile, bug };
+    public enum TargetEnum : byte { none, player, decoy, enemy, missile, bug, LocomotionTarget, Player = player };
 
     private List<Transform> _targets = new List<Transform>();
     private List<object> _entities = new List<object>();
@@ -119,7 +119,7 @@ public class TargetInfo
             ti._entities.Add(t._entities[i]);
         }
 
-        ti._genuineNull = (ti._targets.Count > 0);
+        ti._genuineNull = (ti._targets.Count == 0);
         ti._type = t._type;
         ti._status = (status == ShipAIBase.TargetStatusEnum.none ? t._status : status);
         ti._hasAttackSegment = t._hasAttackSegment;
