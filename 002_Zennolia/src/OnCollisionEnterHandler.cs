@@ -2,37 +2,17 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Hands the engine's OnCollisionEnter on its object to the callbacks registered through UseHandler; it is
-/// added with the first callback and removed with the last.
+/// Hands OnCollisionEnter of its GameObject to every handler registered through UseHandler.
 /// </summary>
-public class OnCollisionEnterHandler : MonoBehaviour
+public class OnCollisionEnterHandler : GameObjectArgumentEventHandlerBase<Collision>
 {
-	private Action<Collision> _callbacks;
-
-	public static void UseHandler(GameObject target, bool active, Action<Collision> callback)
+	public static void UseHandler(GameObject go, bool useHandler, Action<Collision> onHandler)
 	{
-		OnCollisionEnterHandler handler = target.GetComponent<OnCollisionEnterHandler>();
-		if (active)
-		{
-			if (!handler)
-			{
-				handler = target.AddComponent<OnCollisionEnterHandler>();
-			}
-			handler._callbacks -= callback;
-			handler._callbacks += callback;
-		}
-		else if (handler)
-		{
-			handler._callbacks -= callback;
-			if (handler._callbacks == null)
-			{
-				Destroy(handler);
-			}
-		}
+		UseEventHandler<OnCollisionEnterHandler, Collision>(go, useHandler, onHandler);
 	}
 
-	private void OnCollisionEnter(Collision other)
+	void OnCollisionEnter(Collision collision)
 	{
-		_callbacks?.Invoke(other);
+		SendEvent(collision);
 	}
 }

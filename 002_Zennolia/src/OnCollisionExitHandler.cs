@@ -2,37 +2,17 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Hands the engine's OnCollisionExit on its object to the callbacks registered through UseHandler; it is
-/// added with the first callback and removed with the last.
+/// Hands OnCollisionExit of its GameObject to every handler registered through UseHandler.
 /// </summary>
-public class OnCollisionExitHandler : MonoBehaviour
+public class OnCollisionExitHandler : GameObjectArgumentEventHandlerBase<Collision>
 {
-	private Action<Collision> _callbacks;
-
-	public static void UseHandler(GameObject target, bool active, Action<Collision> callback)
+	public static void UseHandler(GameObject go, bool useHandler, Action<Collision> onHandler)
 	{
-		OnCollisionExitHandler handler = target.GetComponent<OnCollisionExitHandler>();
-		if (active)
-		{
-			if (!handler)
-			{
-				handler = target.AddComponent<OnCollisionExitHandler>();
-			}
-			handler._callbacks -= callback;
-			handler._callbacks += callback;
-		}
-		else if (handler)
-		{
-			handler._callbacks -= callback;
-			if (handler._callbacks == null)
-			{
-				Destroy(handler);
-			}
-		}
+		UseEventHandler<OnCollisionExitHandler, Collision>(go, useHandler, onHandler);
 	}
 
-	private void OnCollisionExit(Collision other)
+	void OnCollisionExit(Collision collision)
 	{
-		_callbacks?.Invoke(other);
+		SendEvent(collision);
 	}
 }

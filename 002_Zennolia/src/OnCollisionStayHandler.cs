@@ -2,37 +2,17 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Hands the engine's OnCollisionStay on its object to the callbacks registered through UseHandler; it is
-/// added with the first callback and removed with the last.
+/// Hands OnCollisionStay of its GameObject to every handler registered through UseHandler.
 /// </summary>
-public class OnCollisionStayHandler : MonoBehaviour
+public class OnCollisionStayHandler : GameObjectArgumentEventHandlerBase<Collision>
 {
-	private Action<Collision> _callbacks;
-
-	public static void UseHandler(GameObject target, bool active, Action<Collision> callback)
+	public static void UseHandler(GameObject go, bool useHandler, Action<Collision> onHandler)
 	{
-		OnCollisionStayHandler handler = target.GetComponent<OnCollisionStayHandler>();
-		if (active)
-		{
-			if (!handler)
-			{
-				handler = target.AddComponent<OnCollisionStayHandler>();
-			}
-			handler._callbacks -= callback;
-			handler._callbacks += callback;
-		}
-		else if (handler)
-		{
-			handler._callbacks -= callback;
-			if (handler._callbacks == null)
-			{
-				Destroy(handler);
-			}
-		}
+		UseEventHandler<OnCollisionStayHandler, Collision>(go, useHandler, onHandler);
 	}
 
-	private void OnCollisionStay(Collision other)
+	void OnCollisionStay(Collision collision)
 	{
-		_callbacks?.Invoke(other);
+		SendEvent(collision);
 	}
 }

@@ -2,37 +2,17 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Hands the engine's OnTriggerStay on its object to the callbacks registered through UseHandler; it is
-/// added with the first callback and removed with the last.
+/// Hands OnTriggerStay of its GameObject to every handler registered through UseHandler.
 /// </summary>
-public class OnTriggerStayHandler : MonoBehaviour
+public class OnTriggerStayHandler : GameObjectArgumentEventHandlerBase<Collider>
 {
-	private Action<Collider> _callbacks;
-
-	public static void UseHandler(GameObject target, bool active, Action<Collider> callback)
+	public static void UseHandler(GameObject go, bool useHandler, Action<Collider> onHandler)
 	{
-		OnTriggerStayHandler handler = target.GetComponent<OnTriggerStayHandler>();
-		if (active)
-		{
-			if (!handler)
-			{
-				handler = target.AddComponent<OnTriggerStayHandler>();
-			}
-			handler._callbacks -= callback;
-			handler._callbacks += callback;
-		}
-		else if (handler)
-		{
-			handler._callbacks -= callback;
-			if (handler._callbacks == null)
-			{
-				Destroy(handler);
-			}
-		}
+		UseEventHandler<OnTriggerStayHandler, Collider>(go, useHandler, onHandler);
 	}
 
-	private void OnTriggerStay(Collider other)
+	void OnTriggerStay(Collider collider)
 	{
-		_callbacks?.Invoke(other);
+		SendEvent(collider);
 	}
 }

@@ -63,11 +63,13 @@ public class ProjectileWeaponModule : AbilityModule
 			if (!projectile) continue;
 			ProjectileScript script = projectile.GetComponent<ProjectileScript>();
 			if (script) script.SetupOnFired(entity.gameObject, MuzzleVelocity, this);
+			Rigidbody body = projectile.GetComponent<Rigidbody>();
+			if (body) body.velocity = point.forward * MuzzleVelocity;
 			Collider projectileCollider = projectile.GetComponent<Collider>();
 			if (!projectileCollider) continue;
-			foreach (BodyModule body in friendlyBodies)
+			foreach (BodyModule friendly in friendlyBodies)
 			{
-				foreach (Collider bodyCollider in body.GetComponentsInChildren<Collider>()) Physics.IgnoreCollision(projectileCollider, bodyCollider);
+				foreach (Collider bodyCollider in friendly.GetComponentsInChildren<Collider>()) Physics.IgnoreCollision(projectileCollider, bodyCollider);
 			}
 		}
 	}
