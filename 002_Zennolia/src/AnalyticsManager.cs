@@ -26,6 +26,16 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
 		Log("expert_mission_reward", levelPackId, episodeNumber, droidTemplate != null ? droidTemplate.Id : null);
 	}
 
+	public void ClickLog(params string[] path)
+	{
+		Log("click", string.Join("/", path));
+	}
+
+	public void CrystalAnalysisSpeedEvent(int crashCoins, System.TimeSpan appraisalTime)
+	{
+		Log("crystal_analysis_speed", crashCoins, appraisalTime.TotalSeconds);
+	}
+
 	protected void Log(string eventName, params object[] values)
 	{
 		Debug.Log(string.Format("[AnalyticsManager] {0} {1}", eventName, string.Join(", ", values)));

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using strange.extensions.mediation.impl;
 using TMPro;
+using Zennolia;
 
 public class CrossDeviceSelectionView : View
 {

@@ -16,6 +16,11 @@ public abstract class FocusManager : MonoBehaviour
 
 	protected GameObject _lastSelection;
 
+	/// <summary>
+	/// The site whose screen this is.
+	/// </summary>
+	public Zennolia.SiteType siteType;
+
 	public static FocusManager active
 	{
 		get
@@ -156,6 +161,30 @@ public abstract class FocusManager : MonoBehaviour
 		var behaviour = c as Behaviour;
 		var selectable = c as Selectable ?? c.GetComponent<Selectable>();
 		return (behaviour == null ? c.gameObject.activeInHierarchy : behaviour.isActiveAndEnabled) && (selectable == null || selectable.interactable);
+	}
+
+	/// <summary>
+	/// Takes the scroll view's scrollbars out of the focus moves, so focus stays on its content.
+	/// </summary>
+	protected void FixupScrollRect(ScrollRect scrollRect)
+	{
+		foreach (var scrollbar in scrollRect.GetComponentsInChildren<Scrollbar>(true))
+		{
+			scrollbar.interactable = false;
+		}
+	}
+
+	/// <summary>
+	/// Scrolls the scroll view on the object by the event's scroll input.
+	/// </summary>
+	protected void ProcessScroll(FocusManagerEvent e, GameObject scrollObject)
+	{
+		var scrollRect = scrollObject.GetComponent<ScrollRect>();
+		if (scrollRect != null && e.scroll != 0f)
+		{
+			Vector2 position = scrollRect.normalizedPosition;
+			scrollRect.normalizedPosition = new Vector2(position.x, Mathf.Clamp01(position.y + e.scroll));
+		}
 	}
 
 	protected bool IsValid(GameObject o)

@@ -8,4 +8,8 @@ public class FocusManagerEvent
 	public MoveDirection moveDirection = MoveDirection.None;
 	public bool submitPressed;
 	public bool cancelPressed;
+	/// <summary>
+	/// The scroll input, in fractions of a scroll view's range; positive scrolls up.
+	/// </summary>
+	public float scroll;
 }

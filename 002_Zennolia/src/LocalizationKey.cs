@@ -56,4 +56,8 @@ public static class LocalizationKey
 	public const string Title_BuyBoltOn = "_TITLE_BUY_BOLT_ON_";
 	public const string Title_BuyBoost = "_TITLE_BUY_BOOST_";
 	public const string Title_BuySalvage = "_TITLE_BUY_SALVAGE_";
+	public const string Title_NotEnoughCrashCoins = "_TITLE_NOT_ENOUGH_CRASH_COINS_";
+	public const string Title_NotEnoughSalvage = "_TITLE_NOT_ENOUGH_SALVAGE_";
+	public const string Title_NoDroidSlots = "_TITLE_NO_DROID_SLOTS_";
+	public const string Msg_GoToShop = "_MSG_GO_TO_SHOP_";
 }

@@ -22,6 +22,9 @@ namespace Shell
 		protected Dictionary<string, DroidTemplate> _droids = new Dictionary<string, DroidTemplate>();
 		protected Dictionary<string, CrystalTemplate> _crystals = new Dictionary<string, CrystalTemplate>();
 		protected Dictionary<string, LevelPack> _expertPacks = new Dictionary<string, LevelPack>();
+		protected Dictionary<DroidRarity, long[]> _droidLevelExp = new Dictionary<DroidRarity, long[]>();
+		protected Dictionary<DroidClass, DroidClassData> _droidClasses = new Dictionary<DroidClass, DroidClassData>();
+		protected Dictionary<string, UnitTemplate> _units = new Dictionary<string, UnitTemplate>();
 
 		public override IEnumerator StartService()
 		{
@@ -80,6 +83,23 @@ namespace Shell
 				pack.id = key;
 				_expertPacks[key] = pack;
 			}
+			var droidLevelExp = data.ToJSON("DroidLevelExp", new JSON());
+			foreach (var key in droidLevelExp.fields.Keys)
+			{
+				_droidLevelExp[(DroidRarity)System.Enum.Parse(typeof(DroidRarity), key, true)] = droidLevelExp.ToArray<long>(key);
+			}
+			var droidClasses = data.ToJSON("DroidClassData", new JSON());
+			foreach (var key in droidClasses.fields.Keys)
+			{
+				var classData = (DroidClassData)droidClasses.ToJSON(key);
+				classData.Class = (DroidClass)System.Enum.Parse(typeof(DroidClass), key, true);
+				_droidClasses[classData.Class] = classData;
+			}
+			var units = data.ToJSON("UnitData", new JSON());
+			foreach (var key in units.fields.Keys)
+			{
+				_units[key] = (UnitTemplate)units.ToJSON(key);
+			}
 			var quests = data.ToJSON(PlayerDataConstants.QuestData, new JSON());
 			foreach (var key in quests.fields.Keys)
 			{
@@ -107,6 +127,62 @@ namespace Shell
 		{
 			long tick = System.Math.Max(1, GetConfigInt(PlayerDataConstants.CrystalUnlockTick));
 			return (int)((crystalData.remainingSeconds + tick - 1) / tick) * GetConfigInt(PlayerDataConstants.CrystalUnlockCostPerTick);
+		}
+
+		/// <summary>
+		/// Experience at which a droid of the rarity reaches level (1-based, from "DroidLevelExp");
+		/// 0 past the last level.
+		/// </summary>
+		public long GetExpForDroidLevel(DroidRarity rarity, long level)
+		{
+			long[] table;
+			if (!_droidLevelExp.TryGetValue(rarity, out table) || level < 1 || level > table.Length)
+			{
+				return 0;
+			}
+			return table[level - 1];
+		}
+
+		/// <summary>
+		/// How far the droid is from its level's experience to the next one, 0 to 1; 1 at the last
+		/// level.
+		/// </summary>
+		public float GetDroidLevelProgress(DroidData droidData)
+		{
+			DroidRarity rarity = droidData.GetTemplate().Rarity;
+			long start = GetExpForDroidLevel(rarity, droidData.Level);
+			long next = GetExpForDroidLevel(rarity, droidData.Level + 1);
+			return next <= start ? 1f : UnityEngine.Mathf.Clamp01((float)(droidData.Xp - start) / (next - start));
+		}
+
+		public DroidClassData GetDroidClassData(DroidClass droidClass)
+		{
+			DroidClassData classData;
+			_droidClasses.TryGetValue(droidClass, out classData);
+			return classData;
+		}
+
+		public UnitTemplate GetUnitTemplate(string templateId)
+		{
+			UnitTemplate template;
+			_units.TryGetValue(templateId, out template);
+			return template;
+		}
+
+		/// <summary>
+		/// Crash coin to finish a droid's repair now: "droidRepairCostPerTick" for every started
+		/// "droidRepairTick" seconds still to go.
+		/// </summary>
+		public int GetDroidRepairCost(System.TimeSpan remaining)
+		{
+			long tick = System.Math.Max(1, GetConfigInt("droidRepairTick"));
+			long seconds = System.Math.Max(0L, (long)System.Math.Ceiling(remaining.TotalSeconds));
+			return (int)((seconds + tick - 1) / tick) * GetConfigInt("droidRepairCostPerTick");
+		}
+
+		public IEnumerable<LevelPack> GetExpertEpisodePacks()
+		{
+			return _expertPacks.Values;
 		}
 
 		/// <summary>

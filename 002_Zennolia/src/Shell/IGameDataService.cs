@@ -25,5 +25,11 @@ namespace Shell
 		bool HasCrystalTemplate(string templateId);
 		CrystalTemplate GetCrystalTemplate(string templateId);
 		LevelPack GetExpertEpisodePack(string levelPackId);
+		IEnumerable<LevelPack> GetExpertEpisodePacks();
+		long GetExpForDroidLevel(DroidRarity rarity, long level);
+		float GetDroidLevelProgress(DroidData droidData);
+		DroidClassData GetDroidClassData(DroidClass droidClass);
+		UnitTemplate GetUnitTemplate(string templateId);
+		int GetDroidRepairCost(System.TimeSpan remaining);
 	}
 }

@@ -124,6 +124,14 @@ namespace Shell
 			mediationBinder.Bind<ProgressDisplayView>().To<ProgressDisplayController>();
 			mediationBinder.Bind<ResourceRewardView>().To<ResourceRewardController>();
 			mediationBinder.Bind<ShipLevelUpView>().To<ShipLevelUpController>();
+			mediationBinder.Bind<ShopView>().To<ShopController>();
+			mediationBinder.Bind<RankingView>().To<RankingController>();
+			mediationBinder.Bind<ShipsView>().To<ShipsController>();
+			mediationBinder.Bind<DroidLaboratoryView>().To<DroidLaboratoryController>();
+			mediationBinder.Bind<LoadoutItemsCompareView>().To<LoadoutItemsCompareController>();
+			mediationBinder.Bind<DogfightDefenseLoadoutPopupView>().To<DogfightDefenseLoadoutPopupController>();
+			mediationBinder.Bind<DogfightRankingPopupView>().To<DogfightRankingPopupController>();
+			mediationBinder.Bind<CrossDeviceSelectionView>().To<CrossDeviceSelectionController>();
 
 			commandBinder.Bind(ContextEvent.START).To<StartServicesCommand>().Once();
 		}

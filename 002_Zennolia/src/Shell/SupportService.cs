@@ -13,6 +13,8 @@ namespace Shell
 	/// </summary>
 	public class SupportService : BaseService, ISupportService
 	{
+		public const string CROSS_DEVICE_FAQ_ID = "cross-device";
+
 		[Inject(ContextKeys.CONTEXT_DISPATCHER)]
 		public IEventDispatcher dispatcher { get; set; }
 

@@ -6,12 +6,6 @@ using Shell;
 
 namespace Zennolia
 {
-    public interface IShopItemButton
-    {
-        Transform transform { get; }
-        GameObject gameObject { get; }
-    }
-
     /// <summary>
     /// Shop Item Button holds shop item or reward item
     /// </summary>

@@ -1,7 +1,9 @@
 using System.Collections;
 using strange.extensions.context.api;
 using strange.extensions.dispatcher.eventdispatcher.api;
+using Shell;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Zennolia
 {
@@ -30,6 +32,20 @@ namespace Zennolia
 		protected float _alertBounceHeight = 10f;
 		[SerializeField]
 		protected float _curtainDuration = 0.5f;
+		[SerializeField]
+		protected Sprite[] _droidClassIcons = new Sprite[0];
+		/// <summary>
+		/// Sites that the menus do not open yet.
+		/// </summary>
+		[SerializeField]
+		protected SiteType[] _lockedSites = new SiteType[0];
+
+		[Header("Widget prefabs")]
+		public BuyItemButton _buyItemButtonPrefab;
+		public ConsumableItemButton _consumableItemButtonPrefab;
+		public ConsumableItemToggle _consumableItemTogglePrefab;
+		public CrystalButton _crystalButtonPrefab;
+		public CrystalStatusPanel _crystalStatusPanelPrefab;
 
 		[Inject(ContextKeys.CONTEXT_DISPATCHER)]
 		public IEventDispatcher dispatcher { get; set; }
@@ -43,6 +59,11 @@ namespace Zennolia
 		public static AnimationCurve alertBounceCurve { get { return _instance != null ? _instance._alertBounceCurve : null; } }
 		public static float alertBounceDuration { get { return _instance != null ? _instance._alertBounceDuration : 1f; } }
 		public static float alertBounceHeight { get { return _instance != null ? _instance._alertBounceHeight : 0f; } }
+		public static BuyItemButton buyItemButtonPrefab { get { return _instance != null ? _instance._buyItemButtonPrefab : null; } }
+		public static ConsumableItemButton consumableItemButtonPrefab { get { return _instance != null ? _instance._consumableItemButtonPrefab : null; } }
+		public static ConsumableItemToggle consumableItemTogglePrefab { get { return _instance != null ? _instance._consumableItemTogglePrefab : null; } }
+		public static CrystalButton crystalButtonPrefab { get { return _instance != null ? _instance._crystalButtonPrefab : null; } }
+		public static CrystalStatusPanel crystalStatusPanelPrefab { get { return _instance != null ? _instance._crystalStatusPanelPrefab : null; } }
 
 		protected virtual void Awake()
 		{
@@ -107,6 +128,82 @@ namespace Zennolia
 					return GetCommonIcon(CommonIcon.DroidParts);
 			}
 			return null;
+		}
+
+		public static Sprite GetDroidClassIcon(DroidClass droidClass)
+		{
+			if (_instance == null || (int)droidClass >= _instance._droidClassIcons.Length)
+			{
+				return null;
+			}
+			return _instance._droidClassIcons[(int)droidClass];
+		}
+
+		/// <summary>
+		/// True when the player can pay for the item. Otherwise it offers to go to the shop for
+		/// the missing currency and returns false.
+		/// </summary>
+		public static bool IsConfirmedAffordable(IPurchasable item)
+		{
+			if (ServicesManager.playerDataService.IsAffordable(item))
+			{
+				return true;
+			}
+			bool coins = item.Cost != null && item.Cost.Item.ToLower().Contains("crashcoin");
+			Bookmark bookmark = coins ? Bookmark.ShoppingForCrashCoins : Bookmark.ShoppingForSalvage;
+			Confirm(coins ? LocalizationKey.Title_NotEnoughCrashCoins : LocalizationKey.Title_NotEnoughSalvage, bookmark);
+			return false;
+		}
+
+		/// <summary>
+		/// True when a droid slot is free. Otherwise it offers to go to the shop for more slots and
+		/// returns false.
+		/// </summary>
+		public static bool HasConfirmedAvailableDroidSlot()
+		{
+			if (ServicesManager.playerDataService.HasAvailableDroidSlot())
+			{
+				return true;
+			}
+			Confirm(LocalizationKey.Title_NoDroidSlots, Bookmark.ShoppingForDroidSlots);
+			return false;
+		}
+
+		protected static void Confirm(string titleKey, Bookmark bookmark)
+		{
+			if (_instance == null)
+			{
+				return;
+			}
+			IEventDispatcher dispatcher = _instance.dispatcher;
+			dispatcher.Dispatch(PopupType.Confirmation, new ConfirmationContent(titleKey, LocalizationKey.Msg_GoToShop, confirmed =>
+			{
+				if (confirmed)
+				{
+					dispatcher.Dispatch(ZennoliaRequest.Transition, SiteType.Shop);
+					dispatcher.Dispatch(ZennoliaRequest.GoToBookmark, bookmark);
+				}
+			}, true, true));
+		}
+
+		public static bool IsSiteLocked(SiteType site)
+		{
+			return _instance != null && System.Array.IndexOf(_instance._lockedSites, site) >= 0;
+		}
+
+		/// <summary>
+		/// Scrolls so that the target's top edge is at the top of the viewport, as far as the
+		/// content allows.
+		/// </summary>
+		public static void ScrollTo(ScrollRect scrollRect, RectTransform target)
+		{
+			RectTransform content = scrollRect.content;
+			RectTransform viewport = scrollRect.viewport != null ? scrollRect.viewport : scrollRect.transform as RectTransform;
+			float scrollable = content.rect.height - viewport.rect.height;
+			float top = content.InverseTransformPoint(target.TransformPoint(new Vector3(0f, target.rect.yMax, 0f))).y;
+			float fromTop = content.rect.yMax - top;
+			float y = scrollable > 0f ? 1f - Mathf.Clamp01(fromTop / scrollable) : 1f;
+			scrollRect.normalizedPosition = new Vector2(scrollRect.normalizedPosition.x, y);
 		}
 
 		/// <summary>

@@ -1,0 +1,7 @@
+/// <summary>
+/// What a dogfight is started with: the arena level.
+/// </summary>
+public class DogfightSettings
+{
+	public string levelId;
+}

@@ -1,0 +1,10 @@
+namespace Shell
+{
+	public enum DroidRarity
+	{
+		Common,
+		Rare,
+		Epic,
+		Legendary,
+	}
+}

@@ -1,0 +1,13 @@
+namespace Shell
+{
+	/// <summary>
+	/// Which droid pack a rotation entry sells.
+	/// </summary>
+	public enum DroidShopId
+	{
+		Daily,
+		Premium,
+		Build,
+		Tutorial,
+	}
+}

@@ -1,0 +1,10 @@
+namespace Shell
+{
+	public enum NotificationBadgeCategory
+	{
+		Shop,
+		Inbox,
+		Droids,
+		Upgrades,
+	}
+}

@@ -1,0 +1,9 @@
+namespace Zennolia
+{
+	/// <summary>
+	/// Data of PopupType.PlayerSearch; the popup asks for the friend code itself.
+	/// </summary>
+	public class PlayerSearchContent
+	{
+	}
+}
