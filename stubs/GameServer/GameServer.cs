@@ -1,8 +1,10 @@
 // Stands in for the game's server, the far end of Shell.Network: it keeps each player's profile
 // as JSON, made empty at the first login, changes it only as the requests ask, and answers from it.
-// A store purchase is never received here, so purchase checks answer noPurchaseMade.
+// A store purchase is never received here, so purchase checks answer noPurchaseMade. The shop's
+// catalogue is the client's Resources/ShopData.json; its prices and rewards are charged and given here.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text.Json.Nodes;
 
 public class GameServer
@@ -40,6 +42,18 @@ public class GameServer
 			player["settings"] = settings.DeepClone();
 			reply = Reply("successful", new JsonObject { ["settings"] = settings.DeepClone() });
 		}
+		else if (route == "shopBuy")
+		{
+			reply = Change(player, update => ShopBuy(player, update, (string)request["bundleId"]));
+		}
+		else if (route == "appraiseCrystal")
+		{
+			reply = Change(player, update => Appraise(player, update, (int)request["slot"]));
+		}
+		else if (route == "claimCrystal")
+		{
+			reply = Change(player, update => ClaimCrystal(player, update, (int)request["slot"], (long)request["crashCoin"]));
+		}
 		else if (route == "purchase")
 		{
 			reply = Reply("noPurchaseMade", null);
@@ -49,6 +63,152 @@ public class GameServer
 			reply = Reply("error", null);
 		}
 		return reply.ToJsonString();
+	}
+
+	/// <summary>
+	/// Runs a change that fills an update and answers a status; a successful update is stored and
+	/// sent back.
+	/// </summary>
+	static JsonObject Change(JsonObject player, Func<JsonObject, string> change)
+	{
+		var update = new JsonObject();
+		string status = change(update);
+		if (status != "successful")
+		{
+			return Reply(status, null);
+		}
+		Merge(player, update);
+		return Reply(status, update);
+	}
+
+	static string ShopBuy(JsonObject player, JsonObject update, string bundleId)
+	{
+		string file = Path.Combine(AppContext.BaseDirectory, "Resources", "ShopData.json");
+		var bundle = File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file))["bundles"]?[bundleId ?? string.Empty] : null;
+		if (bundle == null)
+		{
+			return "invalidBundleId";
+		}
+		var cost = bundle["cost"];
+		if (cost != null && !Pay(player, update, (string)cost["item"], (long)cost["amount"]))
+		{
+			return "notEnoughResources";
+		}
+		foreach (var reward in bundle["reward"]?.AsArray() ?? new JsonArray())
+		{
+			Give(player, update, (string)reward["item"], (long)reward["amount"]);
+		}
+		return "successful";
+	}
+
+	/// <summary>
+	/// Takes the amount from the free balance first, then the paid one.
+	/// </summary>
+	static bool Pay(JsonObject player, JsonObject update, string item, long amount)
+	{
+		string kind = item == "crashCoin" ? "CrashCoin" : item == "salvage" ? "Salvage" : null;
+		if (kind == null)
+		{
+			return false;
+		}
+		long free = (long?)player["free" + kind] ?? 0;
+		long paid = (long?)player["paid" + kind] ?? 0;
+		if (free + paid < amount)
+		{
+			return false;
+		}
+		long fromFree = Math.Min(free, amount);
+		update["free" + kind] = free - fromFree;
+		update["paid" + kind] = paid - (amount - fromFree);
+		return true;
+	}
+
+	/// <summary>
+	/// Currencies go to the free balance; anything else adds to the stack of that consumable.
+	/// </summary>
+	static void Give(JsonObject player, JsonObject update, string item, long amount)
+	{
+		if (item == "crashCoin" || item == "salvage")
+		{
+			string key = item == "crashCoin" ? "freeCrashCoin" : "freeSalvage";
+			update[key] = ((long?)update[key] ?? (long?)player[key] ?? 0) + amount;
+			return;
+		}
+		var inventory = player["inventory"] as JsonArray ?? new JsonArray();
+		JsonNode stack = null;
+		long nextId = 1;
+		foreach (var entry in inventory)
+		{
+			nextId = Math.Max(nextId, (long)entry["id"] + 1);
+			if ((string)entry["type"] == "Consumable" && (string)entry["gameData"] == item)
+			{
+				stack = entry.DeepClone();
+			}
+		}
+		stack = stack ?? new JsonObject { ["id"] = nextId, ["type"] = "Consumable", ["gameData"] = item, ["amount"] = 0 };
+		stack["amount"] = (long)stack["amount"] + amount;
+		var items = update["inventory"] as JsonArray ?? new JsonArray();
+		update["inventory"] = items;
+		items.Add(stack);
+	}
+
+	static JsonNode FindCrystal(JsonObject player, int slot)
+	{
+		foreach (var entry in player["inventory"] as JsonArray ?? new JsonArray())
+		{
+			if ((string)entry["type"] == "BlueCrystal" && ((int?)entry["slot"] ?? 0) == slot && !string.IsNullOrEmpty((string)entry["gameData"]))
+			{
+				return entry;
+			}
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Starts the analysis of the crystal in the slot, one at a time; it ends after the crystal's
+	/// appraisalSeconds.
+	/// </summary>
+	static string Appraise(JsonObject player, JsonObject update, int slot)
+	{
+		var crystal = FindCrystal(player, slot);
+		if (crystal == null)
+		{
+			return "invalidCrystal";
+		}
+		foreach (var entry in player["inventory"].AsArray())
+		{
+			if ((string)entry["type"] == "BlueCrystal" && ((bool?)entry["appraising"] ?? false))
+			{
+				return "alreadyAppraising";
+			}
+		}
+		long seconds = (long?)crystal["appraisalSeconds"] ?? 0;
+		var changed = crystal.DeepClone();
+		changed["appraising"] = true;
+		changed["remainingSeconds"] = seconds;
+		changed["appraisalEnd"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + seconds;
+		update["inventory"] = new JsonArray { changed };
+		return "successful";
+	}
+
+	/// <summary>
+	/// Takes a crystal whose analysis has ended, or one still analysed when crash coin is paid to
+	/// finish it.
+	/// </summary>
+	static string ClaimCrystal(JsonObject player, JsonObject update, int slot, long crashCoin)
+	{
+		var crystal = FindCrystal(player, slot);
+		if (crystal == null || !((bool?)crystal["appraising"] ?? false))
+		{
+			return "invalidCrystal";
+		}
+		bool done = ((long?)crystal["appraisalEnd"] ?? 0) <= DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+		if (!done && (crashCoin <= 0 || !Pay(player, update, "crashCoin", crashCoin)))
+		{
+			return crashCoin <= 0 ? "notReady" : "notEnoughCrashCoins";
+		}
+		update["deleted"] = new JsonArray { (long)crystal["id"] };
+		return "successful";
 	}
 
 	static JsonObject Reply(string status, JsonNode player)

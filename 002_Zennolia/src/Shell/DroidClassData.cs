@@ -5,7 +5,7 @@ namespace Shell
 {
 	/// <summary>
 	/// What a droid class gives its ship: one stat modifier per entry, growing with the droid's
-	/// level. From the "DroidClassData" game data table.
+	/// level. From the "DroidClass" game data table.
 	/// </summary>
 	public class DroidClassData
 	{

@@ -83,19 +83,19 @@ namespace Shell
 				pack.id = key;
 				_expertPacks[key] = pack;
 			}
-			var droidLevelExp = data.ToJSON("DroidLevelExp", new JSON());
+			var droidLevelExp = data.ToJSON(PlayerDataConstants.DroidLevelExp, new JSON());
 			foreach (var key in droidLevelExp.fields.Keys)
 			{
 				_droidLevelExp[(DroidRarity)System.Enum.Parse(typeof(DroidRarity), key, true)] = droidLevelExp.ToArray<long>(key);
 			}
-			var droidClasses = data.ToJSON("DroidClassData", new JSON());
+			var droidClasses = data.ToJSON(PlayerDataConstants.DroidClass, new JSON());
 			foreach (var key in droidClasses.fields.Keys)
 			{
 				var classData = (DroidClassData)droidClasses.ToJSON(key);
 				classData.Class = (DroidClass)System.Enum.Parse(typeof(DroidClass), key, true);
 				_droidClasses[classData.Class] = classData;
 			}
-			var units = data.ToJSON("UnitData", new JSON());
+			var units = data.ToJSON(PlayerDataConstants.UnitTemplates, new JSON());
 			foreach (var key in units.fields.Keys)
 			{
 				_units[key] = (UnitTemplate)units.ToJSON(key);
