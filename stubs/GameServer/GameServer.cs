@@ -54,6 +54,10 @@ public class GameServer
 		{
 			reply = Change(player, update => ClaimCrystal(player, update, (int)request["slot"], (long)request["crashCoin"]));
 		}
+		else if (route == "rankings")
+		{
+			reply = Rankings(player);
+		}
 		else if (route == "purchase")
 		{
 			reply = Reply("noPurchaseMade", null);
@@ -209,6 +213,42 @@ public class GameServer
 		}
 		update["deleted"] = new JsonArray { (long)crystal["id"] };
 		return "successful";
+	}
+
+	/// <summary>
+	/// The leaderboards of every player who has a dogfight score, best first, with the asking
+	/// player's own scores.
+	/// </summary>
+	JsonObject Rankings(JsonObject player)
+	{
+		var reply = Reply("successful", null);
+		foreach (string side in new[] { "offensive", "defensive" })
+		{
+			var ranked = new List<JsonObject>();
+			foreach (var other in _players.Values)
+			{
+				if (other["offensiveScore"] != null || other["defensiveScore"] != null)
+				{
+					ranked.Add(other);
+				}
+			}
+			ranked.Sort((a, b) => ((long?)b[side + "Score"] ?? 0).CompareTo((long?)a[side + "Score"] ?? 0));
+			var entries = new JsonArray();
+			for (int i = 0; i < ranked.Count; i++)
+			{
+				entries.Add(new JsonObject
+				{
+					["friendCode"] = ranked[i]["friendCode"]?.DeepClone(),
+					["name"] = ranked[i]["name"]?.DeepClone(),
+					["level"] = ranked[i]["level"]?.DeepClone(),
+					["score"] = (long?)ranked[i][side + "Score"] ?? 0,
+					["rank"] = i + 1
+				});
+			}
+			reply[side] = entries;
+			reply[side + "Score"] = (long?)player[side + "Score"] ?? 0;
+		}
+		return reply;
 	}
 
 	static JsonObject Reply(string status, JsonNode player)

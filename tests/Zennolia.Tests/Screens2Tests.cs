@@ -102,14 +102,15 @@ namespace Zennolia.Tests
 			button.OnPointerClick(new PointerEventData());
 		}
 
+		static int _prefabCount;
+
 		/// <summary>
-		/// An inactive template of a widget, as a prefab asset is.
+		/// A new prefab asset of a widget (a template that is not in the scene), built by build.
 		/// </summary>
 		static T Prefab<T>(Action<T> build) where T : Component
 		{
-			var go = new GameObject(typeof(T).Name, typeof(RectTransform));
-			go.SetActive(false);
-			T component = go.AddComponent<T>();
+			T component = Resources.Load<T>("Prefabs/" + typeof(T).Name + " " + ++_prefabCount);
+			component.gameObject.AddComponent<RectTransform>();
 			build(component);
 			return component;
 		}
@@ -133,6 +134,44 @@ namespace Zennolia.Tests
 				dispatcher.AddListener(k, evt => events.Add(evt.data ?? k));
 			}
 			return events;
+		}
+
+		/// <summary>
+		/// Sets a prefab of the Zennolia root as the inspector does.
+		/// </summary>
+		static void SetRootField(string field, object value)
+		{
+			var controller = _root.GetComponent<ZennoliaController>();
+			controller.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(controller, value);
+		}
+
+		static void UseCountdownTimerPrefab()
+		{
+			SetRootField("_countdownTimerPrefab", Prefab<CountdownTimer>(t =>
+			{
+				t.timerText = NewText(t.transform, "time");
+				t.iconAnimated = Child(t.transform, "clock");
+			}));
+		}
+
+		/// <summary>
+		/// Another player signs up on the server and sets their profile, as their own device does.
+		/// </summary>
+		static void OtherPlayer(string profile)
+		{
+			string token = Network.Instance.clientToken;
+			Network.Instance.clientToken = null;
+			Network.Instance.Post("login", new JSON(), (ok, response) => Network.Instance.clientToken = response.ToJSON("player").ToString("clientToken"));
+			Network.Instance.Post("update", new JSON { { "player", new JSON(profile) } }, null);
+			Network.Instance.clientToken = token;
+		}
+
+		static ScrollRect NewScrollRect(Transform parent, string name)
+		{
+			var scrollRect = Add<ScrollRect>(parent, name);
+			scrollRect.viewport = Place(Child(scrollRect.transform, "viewport").GetComponent<RectTransform>(), 0f, 300f);
+			scrollRect.content = Place(Child(scrollRect.viewport, "content").GetComponent<RectTransform>(), 0f, 1000f);
+			return Wake(scrollRect);
 		}
 
 		static ShopView NewShopView()
@@ -258,6 +297,138 @@ namespace Zennolia.Tests
 			dispatcher.Dispatch(ZennoliaRequest.Transition, SiteType.Shop);
 			Assert.Equal(1f, view.scrollRect.normalizedPosition.y, 3);
 			Assert.Equal(new object[] { SoundEvent.ShopEntry }, sounds);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		// Job 11
+		[Fact]
+		public void LeaderboardsListThePilotsByScoreAndHighlightThePlayersRewardTier()
+		{
+			var dispatcher = Boot();
+			ServerUpdate("{\"name\":\"Me\",\"friendCode\":7,\"offensiveScore\":150,\"defensiveScore\":40}");
+			OtherPlayer("{\"name\":\"Ace\",\"friendCode\":8,\"offensiveScore\":300,\"defensiveScore\":20}");
+			OtherPlayer("{\"name\":\"Rookie\",\"friendCode\":9,\"offensiveScore\":10,\"defensiveScore\":90}");
+			UseCountdownTimerPrefab();
+			var view = Add<DogfightRankingPopupView>(_root.transform);
+			view.frame = Child(view.transform, "frame");
+			var header = Add<RankingHeader>(view.frame.transform);
+			header.nameText = NewText(header.transform, "name");
+			header.offensiveRankText = NewText(header.transform, "off rank");
+			header.offensiveScoreText = NewText(header.transform, "off score");
+			header.defensiveRankText = NewText(header.transform, "def rank");
+			header.defensiveScoreText = NewText(header.transform, "def score");
+			view.userRankHeader = Wake(header);
+			view.timerAnchor = Child(view.frame.transform, "timer").transform;
+			view.closeBtn = NewButton(view.frame.transform, "close");
+			view.positionBtn = NewButton(view.frame.transform, "position");
+			view.rankBtn = NewButton(view.frame.transform, "ranks");
+			view.offensiveRewardsBtn = NewButton(view.frame.transform, "offensive rewards");
+			view.defensiveRewardsBtn = NewButton(view.frame.transform, "defensive rewards");
+			view.buttonGroupController = Add<ButtonGroupController>(view.frame.transform);
+			view.buttonGroupController.buttons = new[] { view.rankBtn, view.offensiveRewardsBtn, view.defensiveRewardsBtn };
+			Wake(view.buttonGroupController);
+			view.loadingIndicator = Child(view.frame.transform, "loading");
+			view.rankScrollRect = NewScrollRect(view.frame.transform, "ranks");
+			view.offensiveRewardScrollRect = NewScrollRect(view.frame.transform, "offensive rewards");
+			view.defensiveRewardScrollRect = NewScrollRect(view.frame.transform, "defensive rewards");
+			view.rankSlotPlaceholderPrefab = Prefab<RectTransform>(rt => { }).gameObject;
+			view.rankSlotPrefab = Prefab<RankingEntry>(e =>
+			{
+				e.rankText = NewText(e.transform, "rank");
+				e.offensiveNameText = NewText(e.transform, "off name");
+				e.offensiveScoreText = NewText(e.transform, "off score");
+				e.defensiveNameText = NewText(e.transform, "def name");
+				e.defensiveScoreText = NewText(e.transform, "def score");
+			}).gameObject;
+			var rewardItem = Prefab<RewardItem>(r =>
+			{
+				r.amountLabel = NewText(r.transform, "amount");
+				r.icon = NewImage(r.transform);
+				r.nameLabel = NewLabel(r.transform, "name");
+			});
+			view.rewardSlotPrefab = Prefab<RankingRewardSlot>(r =>
+			{
+				r.rewardItemPrefab = rewardItem.gameObject;
+				r.tierText = NewText(r.transform, "tier");
+				r.background = NewImage(r.transform, "background");
+				r.trophyImage = NewImage(r.transform, "trophy");
+				r.highlight = Child(r.transform, "highlight");
+				r.grid = Child(r.transform, "grid").transform;
+			}).gameObject;
+			Wake(view);
+			Assert.False(view.frame.activeSelf);
+
+			dispatcher.Dispatch(PopupType.DogfightRankings, new DogfightRankingContent());
+			EngineLoop.Step();
+			Assert.True(view.frame.activeSelf);
+			Assert.False(view.loadingIndicator.activeSelf);
+			Assert.Equal(new[] { "Me", "2", "150", "2", "40" }, new[] { header.nameText, header.offensiveRankText, header.offensiveScoreText, header.defensiveRankText, header.defensiveScoreText }.Select(t => t.text));
+			Assert.Equal(3, view.rankScrollRect.content.childCount);
+
+			// Scrolling fills the places that the viewport shows.
+			view.rankScrollRect.normalizedPosition = new Vector2(0f, 0.5f);
+			var entries = view.rankScrollRect.content.GetComponentsInChildren<RankingEntry>();
+			Assert.Equal(new[] { "Ace", "Me", "Rookie" }, entries.Select(e => e.offensiveNameText.text));
+			Assert.Equal(new[] { "Rookie", "Me", "Ace" }, entries.Select(e => e.defensiveNameText.text));
+			Assert.Equal(entries[1].friendColor, entries[1].offensiveNameText.color);
+
+			// Tiers 0-99, 100-199 and 200+: the player's 150 points are in the second, whose two
+			// salvage rewards add up.
+			var tiers = view.offensiveRewardScrollRect.content.GetComponentsInChildren<RankingRewardSlot>(true);
+			Assert.Equal(new[] { "0 - 99", "100 - 199", "200+" }, tiers.Select(t => t.tierText.text));
+			Assert.Equal(new[] { false, true, false }, tiers.Select(t => t.highlight.activeSelf));
+			var silver = tiers[1].grid.GetComponentsInChildren<RewardItem>(true);
+			Assert.Equal(new[] { 15, 2 }, silver.Select(r => r.amount));
+			var defensive = view.defensiveRewardScrollRect.content.GetComponentsInChildren<RankingRewardSlot>(true);
+			Assert.Equal(new[] { "0 - 149", "150+" }, defensive.Select(t => t.tierText.text));
+			Assert.True(defensive[0].highlight.activeSelf);
+
+			view.onOffensiveRewardBtnClicked();
+			Assert.False(view.rankScrollRect.gameObject.activeSelf);
+			Assert.False(view.offensiveRewardsBtn.interactable);
+			Assert.True(view.rankBtn.interactable);
+			Click(view.closeBtn);
+			EngineLoop.Step();
+			Assert.False(view.frame.activeSelf);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		// Job 16
+		[Fact]
+		public void RankingSiteOpensTheLeaderboardsAndListsFriends()
+		{
+			var dispatcher = Boot();
+			var view = Add<RankingView>(_root.transform);
+			view.friendsText = Wake(Add<Text>(view.transform, "friends"));
+			view.tierText = Wake(Add<Text>(view.transform, "tier"));
+			view.scoreText = Wake(Add<Text>(view.transform, "score"));
+			view.nameText = Wake(Add<Text>(view.transform, "name"));
+			view.rankText = Wake(Add<Text>(view.transform, "rank"));
+			view.itemRoot = Child(view.transform, "items").transform;
+			view.iconPrefab = Prefab<RankingSlot>(r =>
+			{
+				r.nameText = NewText(r.transform, "name");
+				r.levelText = NewText(r.transform, "level");
+				r.scoreText = NewText(r.transform, "score");
+				r.rankText = NewText(r.transform, "rank");
+			}).gameObject;
+			var sites = Record(dispatcher, ZennoliaEvent.SiteInitialised);
+			Wake(view);
+			Assert.Equal(new object[] { SiteType.Ranking }, sites);
+			var events = Record(dispatcher, PopupType.DogfightRankings, PopupType.PlayerSearch);
+
+			view.OnRankingsButtonPressed();
+			view.OnSearchButtonPressed();
+			Assert.IsType<DogfightRankingContent>(events[0]);
+			Assert.IsType<PlayerSearchContent>(events[1]);
+
+			var friends = new List<RankData> { new RankData { name = "Ace", rank = 1, score = 300, level = 4 }, new RankData { name = "Rookie", rank = 3, score = 10, level = 1 } };
+			view.Refresh(friends, ServicesManager.playerDataService.playerData, 2, 150);
+			Assert.Equal("2 friends", view.friendsText.text);
+			Assert.Equal(new[] { "Ace", "Rookie" }, view.itemRoot.GetComponentsInChildren<RankingSlot>().Select(r => r.nameText.text));
+			view.Refresh(friends.GetRange(0, 1), ServicesManager.playerDataService.playerData, 2, 150);
+			EngineLoop.Step();
+			Assert.Single(view.itemRoot.GetComponentsInChildren<RankingSlot>());
 			Assert.Empty(EngineLoop.exceptions);
 		}
 	}

@@ -25,6 +25,7 @@ namespace Shell
 		protected Dictionary<DroidRarity, long[]> _droidLevelExp = new Dictionary<DroidRarity, long[]>();
 		protected Dictionary<DroidClass, DroidClassData> _droidClasses = new Dictionary<DroidClass, DroidClassData>();
 		protected Dictionary<string, UnitTemplate> _units = new Dictionary<string, UnitTemplate>();
+		protected List<RankRewardData> _rankRewards = new List<RankRewardData>();
 
 		public override IEnumerator StartService()
 		{
@@ -100,6 +101,7 @@ namespace Shell
 			{
 				_units[key] = (UnitTemplate)units.ToJSON(key);
 			}
+			_rankRewards = new List<RankRewardData>(System.Array.ConvertAll(data.ToArray<JSON>("RankRewards"), json => (RankRewardData)json));
 			var quests = data.ToJSON(PlayerDataConstants.QuestData, new JSON());
 			foreach (var key in quests.fields.Keys)
 			{
@@ -178,6 +180,16 @@ namespace Shell
 			long tick = System.Math.Max(1, GetConfigInt("droidRepairTick"));
 			long seconds = System.Math.Max(0L, (long)System.Math.Ceiling(remaining.TotalSeconds));
 			return (int)((seconds + tick - 1) / tick) * GetConfigInt("droidRepairCostPerTick");
+		}
+
+		/// <summary>
+		/// The reward tiers of the offensive or the defensive leaderboard, by their minimum points.
+		/// </summary>
+		public List<RankRewardData> GetRankRewards(bool defensive)
+		{
+			var rewards = _rankRewards.FindAll(reward => reward.isDefensive == defensive);
+			rewards.Sort((a, b) => a.minPoints.CompareTo(b.minPoints));
+			return rewards;
 		}
 
 		public IEnumerable<LevelPack> GetExpertEpisodePacks()

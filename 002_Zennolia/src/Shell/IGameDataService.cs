@@ -31,5 +31,6 @@ namespace Shell
 		DroidClassData GetDroidClassData(DroidClass droidClass);
 		UnitTemplate GetUnitTemplate(string templateId);
 		int GetDroidRepairCost(System.TimeSpan remaining);
+		List<RankRewardData> GetRankRewards(bool defensive);
 	}
 }
