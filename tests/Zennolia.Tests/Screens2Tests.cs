@@ -174,6 +174,48 @@ namespace Zennolia.Tests
 			return Wake(scrollRect);
 		}
 
+		/// <summary>
+		/// Sets a serialized field as the inspector does.
+		/// </summary>
+		static void SetField(object target, string field, object value)
+		{
+			target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+		}
+
+		const string kShips = "{\"offensiveShipId\":7,\"inventory\":["
+			+ "{\"id\":7,\"type\":\"Ship\",\"gameData\":\"fighter_01\",\"level\":1,\"tier\":1,\"health\":150,\"offensiveLoadouts\":[{\"shipId\":7,\"droidIds\":[0,0,0]}]},"
+			+ "{\"id\":9,\"type\":\"Ship\",\"gameData\":\"mech_01\",\"level\":2,\"tier\":1,\"health\":200,\"offensiveLoadouts\":[{\"shipId\":9,\"droidIds\":[0,0,0]}]}]}";
+
+		static ShipsView NewShipsView()
+		{
+			var view = Add<ShipsView>(_root.transform);
+			view.shipButtonPrefab = Prefab<ShipButton>(b =>
+			{
+				b.button = NewButton(b.transform);
+				b.levelText = NewText(b.transform, "level");
+				b.powerText = NewText(b.transform, "power");
+				b.selection = Child(b.transform, "selection");
+			}).gameObject;
+			view.portraitImage = NewImage(view.transform, "portrait");
+			view.powerText = NewText(view.transform, "power");
+			view.repairButton = NewButton(view.transform, "repair");
+			view.statsButton = NewButton(view.transform, "stats");
+			view.testButton = NewButton(view.transform, "test");
+			view.shipLoadoutAnchor = Child(view.transform, "loadout").transform;
+			view.shipScrollRect = NewScrollRect(view.transform, "ships");
+			var panel = Resources.Load<ShipLoadoutPanel>(ShipLoadoutPanel.kPrefabPath);
+			if (panel.bodyGroup == null)
+			{
+				panel.bodyGroup = Child(Child(panel.transform, "body").transform, "icons").transform;
+				panel.weaponGroup = Child(Child(panel.transform, "weapons").transform, "icons").transform;
+				panel.droidGroup = Child(Child(panel.transform, "droids").transform, "icons").transform;
+				panel.bodyGroup.parent.gameObject.AddComponent<Button>();
+				panel.weaponGroup.parent.gameObject.AddComponent<Button>();
+				panel.droidGroup.parent.gameObject.AddComponent<Button>();
+			}
+			return Wake(view);
+		}
+
 		static ShopView NewShopView()
 		{
 			var view = Add<ShopView>(_root.transform);
@@ -429,6 +471,122 @@ namespace Zennolia.Tests
 			view.Refresh(friends.GetRange(0, 1), ServicesManager.playerDataService.playerData, 2, 150);
 			EngineLoop.Step();
 			Assert.Single(view.itemRoot.GetComponentsInChildren<RankingSlot>());
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		// Job 14
+		[Fact]
+		public void ShipsSiteListsTheShipsAndActsOnTheActiveOne()
+		{
+			var dispatcher = Boot();
+			var view = NewShipsView();
+			ServerUpdate(kShips);
+			var buttons = view.shipScrollRect.content.GetComponentsInChildren<ShipButton>();
+			Assert.Equal(new long[] { 7, 9 }, buttons.Select(b => b.shipData.Id));
+			Assert.Equal(new[] { true, false }, buttons.Select(b => b.IsSelected()));
+			Assert.Equal(TutorialTargets.FighterShipButton, buttons[0].GetComponent<TutorialTarget>().target);
+			Assert.Null(buttons[1].GetComponent<TutorialTarget>());
+			Assert.Equal(string.Format("POWER: {0}", buttons[0].shipData.GetPower(ServicesManager.playerDataService)), view.powerText.text);
+			Assert.True(view.shipLoadoutPanel.weaponGroup.parent.gameObject.activeSelf);
+
+			Click(buttons[1].button);
+			Assert.Equal(9, ServicesManager.playerDataService.GetActiveShip().Id);
+			Assert.Equal(new[] { false, true }, buttons.Select(b => b.IsSelected()));
+			Assert.Equal(string.Format("POWER: {0}", buttons[1].shipData.GetPower(ServicesManager.playerDataService)), view.powerText.text);
+
+			var events = Record(dispatcher, PopupType.ShipRepair, PopupType.ShipStats, ShellEvent.TestLoadout);
+			Click(view.repairButton);
+			Click(view.statsButton);
+			Click(view.testButton);
+			Assert.Equal(PopupType.ShipRepair, events[0]);
+			var stats = Assert.IsType<ShipStatsContent>(events[1]);
+			Assert.Equal(9, stats.shipData.Id);
+			Assert.Equal("test_arena_01", Assert.IsType<DogfightSettings>(events[2]).levelId);
+			Assert.Equal(DogfightType.TestLoadout, DogfightDirector.Instance.dogfightType);
+
+			// The list only grows: a ship less leaves its button in place.
+			ServerUpdate("{\"deleted\":[7]}");
+			Assert.Equal(2, view.shipScrollRect.content.GetComponentsInChildren<ShipButton>().Length);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		// Job 17
+		[Fact]
+		public void ShopItemButtonsShowPriceAndStockAndCallBack()
+		{
+			var dispatcher = Boot();
+			ServerUpdate("{\"freeSalvage\":30,\"freeCrashCoin\":5}");
+			var bundle = new ShopBundle { TemplateId = "salvage_small", Name = "Salvage Crate", Category = ShopBundle.CategoryType.Salvage, Cost = new InventoryItemTemplate("salvage", 50) };
+			var salvage = Add<SalvageItemButton>(_root.transform);
+			salvage.button = NewButton(salvage.transform);
+			salvage.titleText = NewText(salvage.transform, "title");
+			salvage.itemIcon = NewImage(salvage.transform);
+			salvage.amountIcon = NewImage(salvage.transform, "cost icon");
+			salvage.amountText = NewText(salvage.transform, "amount");
+			Wake(salvage);
+			var pressed = new List<IShopItemButton>();
+			salvage.SetShopItem(bundle, 0, ServicesManager.playerDataService.IsAffordable(bundle), pressed.Add);
+			Assert.Equal("50", salvage.amountText.text);
+			Assert.Equal(Color.red, salvage.amountText.color);
+			Assert.Equal("Salvage Crate", salvage.titleText.text);
+			Click(salvage.button);
+			Assert.Same(salvage, pressed.Single());
+
+			var iap = Add<IapItemButton>(_root.transform);
+			iap.button = NewButton(iap.transform);
+			iap.titleText = NewText(iap.transform, "title");
+			iap.itemIcon = NewImage(iap.transform);
+			iap.amountText = NewText(iap.transform, "amount");
+			iap.switchText = NewText(iap.transform, "switch");
+			Wake(iap);
+			iap.SetShopItem(new IapTemplate { TemplateId = "crashcoins_100", Cash = "$0.99", Name = "Crash Coin Pouch" }, 0, true, pressed.Add);
+			iap.SetSwitchShopItem(0, true, pressed.Add);
+			Assert.False(iap.amountText.gameObject.activeSelf);
+			Assert.True(iap.switchText.gameObject.activeSelf);
+			Click(iap.button);
+			Assert.Same(iap, pressed.Last());
+			Assert.Equal(2, pressed.Count);
+
+			// A toggle selects only with stock, and shows the count less the one picked.
+			var toggle = Add<ConsumableItemToggle>(_root.transform);
+			toggle.button = NewButton(toggle.transform);
+			toggle.itemIcon = NewImage(toggle.transform);
+			toggle.inventoryText = NewText(toggle.transform, "count");
+			toggle.selector = Child(toggle.transform, "selector");
+			toggle.selectorBg = Child(toggle.transform, "selector bg");
+			Wake(toggle);
+			var sounds = Record(dispatcher, ShellEvent.SoundEvent);
+			var empty = new List<ShopBundle>();
+			toggle.RefreshData(null, bundle, 3, (b, target) => empty.Add(b));
+			Click(toggle.button);
+			Assert.True(toggle.isSelected);
+			Assert.Equal("2", toggle.inventoryText.text);
+			toggle.RefreshData(null, bundle, 0, (b, target) => empty.Add(b));
+			Assert.False(toggle.isSelected);
+			Click(toggle.button);
+			Assert.False(toggle.isSelected);
+			Assert.Same(bundle, empty.Single());
+			Assert.Equal(new object[] { SoundEvent.SelectOn, SoundEvent.ButtonPress }, sounds);
+
+			// The buy button takes one press per item and sounds the currency it spends.
+			var buy = Add<BuyItemButton>(_root.transform);
+			SetField(buy, "button", NewButton(buy.transform));
+			SetField(buy, "labelLoc", NewLabel(buy.transform));
+			SetField(buy, "icon", NewImage(buy.transform));
+			SetField(buy, "amountText", NewText(buy.transform, "amount"));
+			Wake(buy);
+			var bought = new List<IPurchasable>();
+			var coins = new ShopBundle { Name = "Coins", Cost = new InventoryItemTemplate("crashCoin", 5) };
+			buy.RefreshData(BuyItemButton.Mode.Buy, coins, bought.Add);
+			sounds.Clear();
+			Click(buy.GetButton());
+			Click(buy.GetButton());
+			Assert.Same(coins, bought.Single());
+			Assert.Equal(new object[] { SoundEvent.CrashCoinBuyButton }, sounds);
+			buy.RefreshData(BuyItemButton.Mode.Continue, bundle, bought.Add);
+			Click(buy.GetButton());
+			Assert.Equal(SoundEvent.Error, sounds.Last());
+			Assert.Equal(2, bought.Count);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 	}
