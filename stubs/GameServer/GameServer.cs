@@ -197,7 +197,7 @@ public class GameServer
 
 	/// <summary>
 	/// Takes a crystal whose analysis has ended, or one still analysed when crash coin is paid to
-	/// finish it.
+	/// finish it; its slot is left empty.
 	/// </summary>
 	static string ClaimCrystal(JsonObject player, JsonObject update, int slot, long crashCoin)
 	{
@@ -211,7 +211,7 @@ public class GameServer
 		{
 			return crashCoin <= 0 ? "notReady" : "notEnoughCrashCoins";
 		}
-		update["deleted"] = new JsonArray { (long)crystal["id"] };
+		update["inventory"] = new JsonArray { new JsonObject { ["id"] = crystal["id"].DeepClone(), ["type"] = "BlueCrystal", ["gameData"] = "", ["slot"] = slot } };
 		return "successful";
 	}
 

@@ -589,5 +589,104 @@ namespace Zennolia.Tests
 			Assert.Equal(2, bought.Count);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+		static DroidLaboratoryView NewDroidLaboratoryView()
+		{
+			UseCountdownTimerPrefab();
+			var root = _root.GetComponent<ZennoliaController>();
+			root._crystalButtonPrefab = Prefab<CrystalButton>(b =>
+			{
+				b.icon = NewImage(b.transform, "icon");
+				b.card = Child(b.transform, "card");
+				b.selectionHighlight = Child(b.transform, "selection");
+				b.buttonOverlay = Child(b.transform, "overlay");
+				b.button = NewButton(b.transform);
+				b.missionLabel = NewText(b.transform, "mission");
+			});
+			root._crystalStatusPanelPrefab = Prefab<CrystalStatusPanel>(p =>
+			{
+				p.timerAnchor = Child(p.transform, "timer").GetComponent<RectTransform>();
+				p.actionButton = NewButton(p.transform, "action");
+				p.actionButtonLabel = NewLabel(p.actionButton.transform, "action label");
+				p.statusLabel = NewLabel(p.transform, "status");
+				p.analysisDisabledLabel = NewLabel(p.transform, "disabled");
+				p.actionAmountLabel = NewText(p.transform, "amount");
+			});
+			var droidButton = Resources.Load<DroidButton>(DroidButton.kPrefabPath);
+			if (droidButton.button == null)
+			{
+				droidButton.gameObject.AddComponent<RectTransform>();
+				droidButton.button = NewButton(droidButton.transform);
+				droidButton.icon = NewImage(droidButton.transform, "icon");
+			}
+			var view = Add<DroidLaboratoryView>(_root.transform);
+			view.frame = Child(view.transform, "frame");
+			view.closeButton = NewButton(view.frame.transform, "close");
+			view.droidButtonAnchor = Child(view.frame.transform, "droid").transform;
+			view.slotsRoot = Child(view.frame.transform, "slots").transform;
+			for (int i = 0; i < 3; i++)
+			{
+				Child(view.slotsRoot, "slot " + i);
+			}
+			view.analysisAnchor = Child(view.frame.transform, "analysis").transform;
+			view.crystalDropContainer = Wake(Add<GridLayoutGroup>(view.frame.transform, "drops"));
+			view.crystalDropButtonPrefab = Prefab<CrystalDropButton>(d =>
+			{
+				d.upgradeIcon = NewImage(d.transform, "icon");
+				d.upgradeOverlay = NewImage(d.transform, "overlay");
+				d.button = NewButton(d.transform);
+				d.progressBarAnchor = Child(d.transform, "progress").GetComponent<RectTransform>();
+				d.iconGlow = Child(d.transform, "glow");
+			});
+			return Wake(view);
+		}
+
+		// Job 5
+		[Fact]
+		public void DroidLaboratoryClaimsAnalysesAndExpeditesCrystals()
+		{
+			var dispatcher = Boot();
+			ServerUpdate("{\"freeCrashCoin\":20,\"labDroidId\":5,\"inventory\":[{\"id\":5,\"type\":\"Droid\",\"gameData\":\"droid_gunner_01\",\"level\":1},"
+				+ "{\"id\":101,\"type\":\"BlueCrystal\",\"gameData\":\"crystal_sector_001\",\"slot\":0,\"mission\":\"E1M2\",\"appraisalSeconds\":600,\"remainingSeconds\":600},"
+				+ "{\"id\":102,\"type\":\"BlueCrystal\",\"gameData\":\"crystal_sector_002\",\"slot\":1,\"mission\":\"E1M2\",\"appraisalSeconds\":600,\"appraising\":true,\"appraisalEnd\":0},"
+				+ "{\"id\":103,\"type\":\"BlueCrystal\",\"gameData\":\"\",\"slot\":2}]}");
+			var view = NewDroidLaboratoryView();
+			var label = view.statusPanel.actionButtonLabel;
+			dispatcher.Dispatch(PopupType.DroidLaboratory);
+			EngineLoop.Step();
+			Assert.True(view.frame.activeSelf);
+			Assert.Equal(new[] { CrystalData.State.Pending, CrystalData.State.Completed, CrystalData.State.Empty }, view.slotButtons.Select(b => b.dataState));
+			Assert.Equal(new[] { false, true, false }, view.slotButtons.Select(b => b.isSelected));
+			Assert.Equal(LocalizationKey.Label_Claim, label.keyCache);
+			Assert.Equal("Sector\n1", view.slotButtons[1].missionLabel.text);
+			// The crystal of E1M2 drops its armor blueprint (glowing); E1M3's cannon is still locked.
+			var drops = view.crystalDropContainer.GetComponentsInChildren<CrystalDropButton>(true);
+			Assert.Equal(new[] { true, true, false }, drops.Take(3).Select(d => d.upgradeOverlay.gameObject.activeSelf));
+			Assert.Equal(new[] { true, false }, drops.Take(2).Select(d => d.iconGlow.activeSelf));
+
+			Click(view.statusPanel.actionButton);
+			Assert.Equal(CrystalData.State.Empty, view.slotButtons[1].dataState);
+			Assert.True(view.slotButtons[0].isSelected);
+			Assert.Equal(LocalizationKey.Label_Analyze, label.keyCache);
+
+			Click(view.statusPanel.actionButton);
+			Assert.Equal(CrystalData.State.InProgress, view.slotButtons[0].dataState);
+			Assert.Equal(LocalizationKey.Label_Expedite, label.keyCache);
+			EngineLoop.Step();
+			Assert.Equal("10", view.statusPanel.actionAmountLabel.text);
+			Assert.Equal(Color.white, view.statusPanel.actionAmountLabel.color);
+
+			Click(view.statusPanel.actionButton);
+			Assert.Equal(10, ServicesManager.playerDataService.GetTotalCrashCoin());
+			Assert.All(view.slotButtons, b => Assert.Equal(CrystalData.State.Empty, b.dataState));
+
+			var events = Record(dispatcher, PopupType.DroidDetails);
+			Click(view.droidButton.button);
+			Assert.Equal(5, Assert.IsType<DroidDetailsContent>(events.Single()).droidData.Id);
+			Click(view.closeButton);
+			EngineLoop.Step();
+			Assert.False(view.frame.activeSelf);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }

@@ -127,6 +127,11 @@ namespace Shell
 		/// </summary>
 		public int GetCrystalUnlockCost(CrystalData crystalData)
 		{
+			// No crystal (a panel with no slot selected) costs nothing.
+			if (crystalData == null)
+			{
+				return 0;
+			}
 			long tick = System.Math.Max(1, GetConfigInt(PlayerDataConstants.CrystalUnlockTick));
 			return (int)((crystalData.remainingSeconds + tick - 1) / tick) * GetConfigInt(PlayerDataConstants.CrystalUnlockCostPerTick);
 		}

@@ -261,6 +261,7 @@ namespace Shell
 					var crystals = new List<CrystalData>(pd.Crystals);
 					crystals.RemoveAll(c => c.Id == id);
 					crystals.Add(crystal);
+					crystals.Sort((a, b) => a.Slot.CompareTo(b.Slot));
 					pd.Crystals = crystals.ToArray();
 					return PlayerChangeMask.Crystals;
 				default:
