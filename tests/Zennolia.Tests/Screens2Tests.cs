@@ -590,6 +590,20 @@ namespace Zennolia.Tests
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
+		/// <summary>
+		/// Fills the droid button prefab of Resources once.
+		/// </summary>
+		static void UseDroidButtonPrefab()
+		{
+			var droidButton = Resources.Load<DroidButton>(DroidButton.kPrefabPath);
+			if (droidButton.button == null)
+			{
+				droidButton.gameObject.AddComponent<RectTransform>();
+				droidButton.button = NewButton(droidButton.transform);
+				droidButton.icon = NewImage(droidButton.transform, "icon");
+			}
+		}
+
 		static DroidLaboratoryView NewDroidLaboratoryView()
 		{
 			UseCountdownTimerPrefab();
@@ -612,13 +626,7 @@ namespace Zennolia.Tests
 				p.analysisDisabledLabel = NewLabel(p.transform, "disabled");
 				p.actionAmountLabel = NewText(p.transform, "amount");
 			});
-			var droidButton = Resources.Load<DroidButton>(DroidButton.kPrefabPath);
-			if (droidButton.button == null)
-			{
-				droidButton.gameObject.AddComponent<RectTransform>();
-				droidButton.button = NewButton(droidButton.transform);
-				droidButton.icon = NewImage(droidButton.transform, "icon");
-			}
+			UseDroidButtonPrefab();
 			var view = Add<DroidLaboratoryView>(_root.transform);
 			view.frame = Child(view.transform, "frame");
 			view.closeButton = NewButton(view.frame.transform, "close");
@@ -684,6 +692,138 @@ namespace Zennolia.Tests
 			Click(view.droidButton.button);
 			Assert.Equal(5, Assert.IsType<DroidDetailsContent>(events.Single()).droidData.Id);
 			Click(view.closeButton);
+			EngineLoop.Step();
+			Assert.False(view.frame.activeSelf);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		static LoadoutItemsComparePanel NewComparePanel(Transform anchor)
+		{
+			var panel = Add<LoadoutItemsComparePanel>(anchor, "panel");
+			var t = panel.transform;
+			panel.closeButton = NewButton(t, "close");
+			panel.button1Root = Child(t, "button 1");
+			panel.button1 = NewButton(panel.button1Root.transform);
+			panel.button1LabelLoc = NewLabel(panel.button1Root.transform);
+			panel.button2Root = Child(t, "button 2");
+			panel.button2 = NewButton(panel.button2Root.transform);
+			panel.button2LabelLoc = NewLabel(panel.button2Root.transform);
+			panel.button3Root = Child(t, "button 3");
+			panel.button3 = NewButton(panel.button3Root.transform);
+			panel.button3LabelLoc = NewLabel(panel.button3Root.transform);
+			panel.button3CostRoot = Child(panel.button3Root.transform, "cost");
+			panel.button3CostLabel = NewText(panel.button3CostRoot.transform, "cost");
+			panel.button3CostImage = NewImage(panel.button3CostRoot.transform, "cost icon");
+			panel.buyButtonAnchor = Child(t, "buy").GetComponent<RectTransform>();
+			panel.titleDetailLoc = NewLabel(t, "detail");
+			panel.titleLabelLoc = NewLabel(t, "label");
+			panel.titleTextLoc = NewLabel(t, "title");
+			panel.itemButtonAnchor = Child(t, "item").GetComponent<RectTransform>();
+			var droidPanel = Add<DroidStatusPanel>(t);
+			droidPanel.xpBarAnchor = Child(droidPanel.transform, "xp").GetComponent<RectTransform>();
+			droidPanel.enemyButtonAnchor = Child(droidPanel.transform, "ship").GetComponent<RectTransform>();
+			droidPanel.upgradeButtonAnchor = Child(droidPanel.transform, "upgrade").GetComponent<RectTransform>();
+			droidPanel.levelSubText = NewText(droidPanel.transform, "level");
+			droidPanel.classImage = NewImage(droidPanel.transform, "class");
+			droidPanel.classText = NewLabel(droidPanel.transform, "class name");
+			droidPanel.statusText = NewLabel(droidPanel.transform, "status");
+			droidPanel.statusImage = NewImage(droidPanel.transform, "status icon");
+			droidPanel.hasNoShipImage = NewImage(droidPanel.transform, "no ship");
+			droidPanel.timerAnchor = Child(droidPanel.transform, "timer").GetComponent<RectTransform>();
+			panel.droidPanel = Wake(droidPanel);
+			var upgradePanel = Add<UpgradeStatusPanel>(t);
+			upgradePanel.progressRoot = Child(upgradePanel.transform, "progress").GetComponent<RectTransform>();
+			upgradePanel.progressBarAnchor = Child(upgradePanel.transform, "bar").GetComponent<RectTransform>();
+			upgradePanel.progressText = NewText(upgradePanel.transform, "progress");
+			upgradePanel.categoryText = NewText(upgradePanel.transform, "category");
+			upgradePanel.typeText = NewText(upgradePanel.transform, "type");
+			upgradePanel.statusTextLoc = NewLabel(upgradePanel.transform, "status");
+			upgradePanel.statusImage = NewImage(upgradePanel.transform, "status icon");
+			panel.upgradePanel = Wake(upgradePanel);
+			panel.msgRoot = Child(t, "message");
+			panel.msgText = NewText(panel.msgRoot.transform);
+			panel.abilitiesScrollRect = NewScrollRect(t, "abilities");
+			panel.abilitiesGroup = Wake(Add<VerticalLayoutGroup>(panel.abilitiesScrollRect.content, "group"));
+			panel.abilities = new List<ShipStatEntry>();
+			panel.abiltiesHeader = NewText(t, "abilities header");
+			return panel;
+		}
+
+		// Job 6
+		[Fact]
+		public void ComparingTwoDroidsShowsBothAndRunsTheirButtons()
+		{
+			var dispatcher = Boot();
+			UseCountdownTimerPrefab();
+			UseDroidButtonPrefab();
+			var entry = Resources.Load<ShipStatEntry>(ShipStatEntry.kPrefabPath);
+			if (entry.valueText == null)
+			{
+				entry.valueText = NewText(entry.transform, "value");
+				entry.nameLabel = NewLabel(entry.transform, "name");
+			}
+			_root.GetComponent<ZennoliaController>()._buyItemButtonPrefab = Prefab<BuyItemButton>(b =>
+			{
+				SetField(b, "button", NewButton(b.transform));
+				SetField(b, "labelLoc", NewLabel(b.transform));
+				SetField(b, "icon", NewImage(b.transform));
+				SetField(b, "amountText", NewText(b.transform, "amount"));
+			});
+			ServerUpdate("{\"inventory\":[{\"id\":5,\"type\":\"Droid\",\"gameData\":\"droid_gunner_01\",\"level\":2,\"exp\":700},"
+				+ "{\"id\":6,\"type\":\"Droid\",\"gameData\":\"droid_medic_01\",\"level\":1,\"exp\":100}]}");
+			// A popup of its own scene: it joins the first context when it starts.
+			var view = Add<LoadoutItemsCompareView>(null);
+			view.frame = Child(view.transform, "frame");
+			var anchorLeft = Child(view.frame.transform, "left").transform;
+			view.anchorRight = Child(view.frame.transform, "right").transform;
+			view.panelLeft = NewComparePanel(anchorLeft);
+			Wake(view.panelLeft);
+			Wake(view);
+			EngineLoop.Step();
+			var left = view.panelLeft;
+			var right = view.panelRight;
+			Assert.Same(view.anchorRight, right.transform.parent);
+
+			var player = ServicesManager.playerDataService;
+			int pressed = 0;
+			var content = new DroidsCompareContent { droidDataLeft = player.GetDroid(5) };
+			content.panelContentLeft = new LoadoutItemsCompareContent.PanelContent { button1LabelKey = LocalizationKey.Label_Equipped, button3LabelKey = LocalizationKey.Label_Buy, costAmount = 12345, costType = PlayerDataConstants.ResourceTemplateId.FreeSalvage, droidStatus = DroidStatus.Ready, cbOnButton1 = () => ++pressed > 1 };
+			content.panelContentRight = new LoadoutItemsCompareContent.PanelContent();
+			dispatcher.Dispatch(PopupType.LoadoutItemsCompare, content);
+			EngineLoop.Step();
+			Assert.True(view.frame.activeSelf);
+			Assert.True(left.closeButton.gameObject.activeSelf);
+			Assert.False(right.gameObject.activeSelf);
+			Assert.True(left.button1Root.activeSelf);
+			Assert.False(left.button2Root.activeSelf);
+			Assert.Equal("12,345", left.button3CostLabel.text);
+			Assert.Equal("100 / 600", left.droidPanel.levelSubText.text);
+			Assert.Equal(LocalizationKey.Label_Ready, left.droidPanel.statusText.keyCache);
+			Assert.Equal(new[] { "+3", "+1.5" }, left.abilities.Where(a => a.gameObject.activeSelf).Select(a => a.valueText.text));
+
+			// A button whose callback answers false keeps the popup open.
+			Click(left.button1);
+			EngineLoop.Step();
+			Assert.True(view.frame.activeSelf);
+
+			// Now both, the first droid moving to the right: that panel slides over.
+			var both = new DroidsCompareContent { droidDataLeft = player.GetDroid(6), droidDataRight = player.GetDroid(5) };
+			both.panelContentLeft = new LoadoutItemsCompareContent.PanelContent { useTimer = true, endTime = Network.serverDateTime.AddSeconds(-1) };
+			int timerDone = 0;
+			both.panelContentLeft.cbOnTimerCompleted = controller => timerDone++;
+			both.panelContentRight = new LoadoutItemsCompareContent.PanelContent { button1LabelKey = LocalizationKey.Label_Equipped, cbOnButton1 = () => true };
+			dispatcher.Dispatch(LoadoutItemsCompareController.Request.Refresh, both);
+			Assert.True(view.isSwapping);
+			Assert.True(right.gameObject.activeSelf);
+			Assert.False(left.closeButton.gameObject.activeSelf);
+			Assert.True(right.closeButton.gameObject.activeSelf);
+			Assert.True(EngineLoop.RunUntil(() => !view.isSwapping, 20));
+			Assert.True(timerDone > 1);
+
+			var details = Record(dispatcher, PopupType.DroidDetails);
+			Click(right.GetDroidButton().button);
+			Assert.Equal(5, Assert.IsType<DroidDetailsContent>(details.Single()).droidData.Id);
+			Click(right.button1);
 			EngineLoop.Step();
 			Assert.False(view.frame.activeSelf);
 			Assert.Empty(EngineLoop.exceptions);
