@@ -216,6 +216,47 @@ namespace Zennolia.Tests
 			return Wake(view);
 		}
 
+		/// <summary>
+		/// Stands in for the cross-device server: a player's first device is let in (code 0); the
+		/// same player on another device while the first is connected is turned away (code 1000).
+		/// </summary>
+		class CrossDeviceServer : WebSocketSharp.Server.WebSocketBehavior
+		{
+			public static readonly Dictionary<string, string> devices = new Dictionary<string, string>();
+
+			protected override void OnMessage(WebSocketSharp.MessageEventArgs e)
+			{
+				var request = new JSON(e.Data);
+				string player = request.ToString("playerUUID");
+				string device = request.ToString("deviceId");
+				int code;
+				lock (devices)
+				{
+					string first;
+					code = devices.TryGetValue(player, out first) && first != device ? 1000 : 0;
+					if (code == 0)
+					{
+						devices[player] = device;
+					}
+				}
+				Send(new JSON { { "code", code.ToString() }, { "message", code == 0 ? "ok" : "blocked" } }.serialized);
+			}
+		}
+
+		/// <summary>
+		/// Runs frames until done, waiting on the machine's clock for a reply from another thread.
+		/// </summary>
+		static bool RunUntilReply(Func<bool> done)
+		{
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			while (!done() && clock.Elapsed < TimeSpan.FromSeconds(10))
+			{
+				EngineLoop.Step();
+				System.Threading.Thread.Sleep(10);
+			}
+			return done();
+		}
+
 		static ShopView NewShopView()
 		{
 			var view = Add<ShopView>(_root.transform);
@@ -826,6 +867,199 @@ namespace Zennolia.Tests
 			Click(right.button1);
 			EngineLoop.Step();
 			Assert.False(view.frame.activeSelf);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		// Job 12
+		[Fact]
+		public void DefenceLoadoutPopupBorrowsTheUpgradesPanels()
+		{
+			var dispatcher = Boot();
+			var view = Add<DogfightDefenseLoadoutPopupView>(_root.transform);
+			view.frame = Child(view.transform, "frame");
+			view.windowTitle = Wake(Add<Text>(view.frame.transform, "title"));
+			view.closeBtn = NewButton(view.frame.transform, "close");
+			view.collectionAnchor = Child(view.frame.transform, "collection").transform;
+			view.loadoutAnchor = Child(view.frame.transform, "loadout").transform;
+			Wake(view);
+			Assert.False(view.frame.activeSelf);
+			var events = Record(dispatcher, UpgradesSiteEvent.Reparent);
+
+			dispatcher.Dispatch(PopupType.ChangeDogfightDefenseLoadout);
+			EngineLoop.Step();
+			Assert.True(view.frame.activeSelf);
+			var reparent = Assert.IsType<UpgradesSiteReparentContext>(events.Single());
+			Assert.Same(view.collectionAnchor, reparent.collectionAnchor);
+			Assert.Same(view.loadoutAnchor, reparent.loadoutAnchor);
+			Click(view.closeBtn);
+			EngineLoop.Step();
+			Assert.False(view.frame.activeSelf);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		static CrossDevicePlayerInfoDisplay NewPlayerInfo(Transform parent, string name)
+		{
+			var info = Add<CrossDevicePlayerInfoDisplay>(parent, name);
+			info.nameText = NewText(info.transform, "name");
+			info.levelText = NewText(info.transform, "level");
+			info.expText = NewText(info.transform, "exp");
+			return Wake(info);
+		}
+
+		// Job 3
+		[Fact]
+		public void CrossDeviceChoiceShowsBothAccountsAndKeepsTheOneChosen()
+		{
+			var dispatcher = Boot();
+			ServerUpdate("{\"name\":\"Me\",\"level\":1,\"exp\":0,\"friendCode\":7}");
+			var view = Add<CrossDeviceSelectionView>(_root.transform);
+			view.frame = Child(view.transform, "frame");
+			view.closeButton = NewButton(view.frame.transform, "close");
+			view.helpButton = NewButton(view.frame.transform, "help");
+			view.devicePlayerInfo = NewPlayerInfo(view.frame.transform, "device");
+			view.chooseDeviceButton = NewButton(view.frame.transform, "device");
+			view.cloudPlayerInfo = NewPlayerInfo(view.frame.transform, "cloud");
+			view.playDurationLabel = NewText(view.frame.transform, "last played");
+			view.chooseCloudButton = NewButton(view.frame.transform, "cloud");
+			Wake(view);
+			var other = new PublicProfile { Name = "Old Me", Level = 1, Xp = 50, FriendCode = 99, LastLoginTime = Network.serverDateTime.AddHours(-2) };
+			int called = 0;
+			var events = Record(dispatcher, PopupRequest.Dismiss, PopupRequest.DismissCanceled, PopupType.CrossDeviceConfirmation);
+
+			dispatcher.Dispatch(PopupType.CrossDeviceSelection, new SocialSelectContent(other, () => called++));
+			EngineLoop.Step();
+			Assert.True(view.frame.activeSelf);
+			Assert.Equal("Me", view.devicePlayerInfo.nameText.text);
+			Assert.Equal("Old Me", view.cloudPlayerInfo.nameText.text);
+			Assert.StartsWith(LocalizationController.LocalizeString(LocalizationKey.Label_LastPlayed) + ":\n", view.playDurationLabel.text);
+			Assert.Contains(ZennoliaSettings.FormatDuration(TimeSpan.FromHours(2)), view.playDurationLabel.text);
+
+			Click(view.chooseDeviceButton);
+			Assert.Equal(1, called);
+			Assert.Equal(new object[] { PopupType.CrossDeviceSelection }, events);
+			EngineLoop.Step();
+			Assert.False(view.frame.activeSelf);
+
+			// The cloud account is asked about first; the popup goes at once.
+			events.Clear();
+			dispatcher.Dispatch(PopupType.CrossDeviceSelection, new SocialSelectContent(other, () => called++));
+			EngineLoop.Step();
+			Click(view.chooseCloudButton);
+			var confirmation = Assert.IsType<ConfirmationContent>(events[0]);
+			Assert.Equal("Title_CrossDeviceConfirm", confirmation.titleKey);
+			Assert.Equal(PopupType.CrossDeviceSelection, events[1]);
+			Assert.Equal(2, called);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		// Job 3: the single-login guard
+		[Fact]
+		public void CrossDeviceServerTurnsAwayASecondDeviceOfTheSamePlayer()
+		{
+			Boot();
+			var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			listener.Start();
+			var settings = Network.Instance.Settings();
+			settings.crossDevicePort = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			var server = new WebSocketSharp.Server.WebSocketServer(System.Net.IPAddress.Parse(settings.crossDeviceHost), settings.crossDevicePort, false);
+			server.AddWebSocketService<CrossDeviceServer>("/cross-device");
+			server.Start();
+			try
+			{
+				var first = CrossDeviceManager.Instance;
+				var second = new GameObject("other device").AddComponent<CrossDeviceManager>();
+				int ok = 0, blocked = 0, secondOk = 0, secondBlocked = 0;
+				first.OnOk += () => ok++;
+				first.OnBlocked += () => blocked++;
+				second.OnOk += () => secondOk++;
+				second.OnBlocked += () => secondBlocked++;
+				first.Init();
+				first.Open(settings.crossDeviceHost, settings.crossDevicePort, Network.Instance.clientToken, "device-1");
+				Assert.True(RunUntilReply(() => ok == 1));
+				second.Open(settings.crossDeviceHost, settings.crossDevicePort, Network.Instance.clientToken, "device-2");
+				Assert.True(RunUntilReply(() => secondBlocked == 1));
+				Assert.Equal(0, blocked);
+				Assert.Equal(0, secondOk);
+				first.Close();
+				second.Close();
+			}
+			finally
+			{
+				server.Stop();
+			}
+		}
+
+		// Job 13
+		[Fact]
+		public void InboxWindowListsUnclaimedRewardsAndClearsThemOneByOne()
+		{
+			Boot();
+			UseCountdownTimerPrefab();
+			var view = Add<MessageRewardView>(_root.transform);
+			view.frame = Child(view.transform, "frame");
+			view.closeButton = NewButton(view.frame.transform, "close");
+			view.titleText = NewLabel(view.frame.transform, "title");
+			view.statusText = NewText(view.frame.transform, "status");
+			view.timerAnchor = Child(view.frame.transform, "timer").GetComponent<RectTransform>();
+			view.textPrefab = Prefab<TextMeshProUGUI>(t => { }).gameObject;
+			view.itemPrefab = Prefab<MessageRewardItem>(i =>
+			{
+				i.icon = NewImage(i.transform);
+				i.amountText = NewText(i.transform, "amount");
+				i.claimButton = NewButton(i.transform, "claim");
+			}).gameObject;
+			view.itemRoot = Child(view.frame.transform, "items").transform;
+			view.rewardsFrame = Child(view.frame.transform, "rewards");
+			view.friendsInviteFrame = Child(view.frame.transform, "invite");
+			view.friendText = NewText(view.friendsInviteFrame.transform, "friend");
+			view.denyButton = NewButton(view.friendsInviteFrame.transform, "deny");
+			view.acceptButton = NewButton(view.friendsInviteFrame.transform, "accept");
+			view.backButton = NewButton(view.friendsInviteFrame.transform, "back");
+			view.announcementFrame = Child(view.frame.transform, "announcement");
+			view.announcementSubject = NewText(view.announcementFrame.transform, "subject");
+			view.announcementText = NewText(view.announcementFrame.transform, "text");
+			view.deleteButton = NewButton(view.announcementFrame.transform, "delete");
+			view.okButton = NewButton(view.announcementFrame.transform, "ok");
+			view.websiteButton = NewButton(view.announcementFrame.transform, "website");
+			Wake(view);
+			EngineLoop.Step();
+			var claimed = new List<InboxMessage>();
+			view.OnClaimButtonClicked += claimed.Add;
+
+			var sorry = (InboxMessage)new JSON("{\"id\":\"m1\",\"type\":\"Compensation\",\"message\":\"Sorry for the outage\",\"item\":{\"item\":\"crashCoin\",\"amount\":1500}}");
+			var daily = (InboxMessage)new JSON("{\"id\":\"m2\",\"type\":\"DailyLogin\",\"item\":{\"item\":\"salvage\",\"amount\":50}}");
+			var old = (InboxMessage)new JSON("{\"id\":\"m3\",\"type\":\"DailyLogin\",\"claimed\":true,\"item\":{\"item\":\"salvage\",\"amount\":50}}");
+			var group = new InboxMessageGroup { Subject = "_TITLE_REWARDS_", ExpiresAt = Network.serverDateTime.AddDays(1), InboxMessages = new[] { sorry, daily, old } };
+			view.Set(group);
+			Assert.True(view.rewardsFrame.activeSelf);
+			Assert.False(view.announcementFrame.activeSelf);
+			Assert.Equal(3, view.itemRoot.childCount);
+			Assert.Equal("Sorry for the outage", view.itemRoot.GetChild(0).GetComponent<TextMeshProUGUI>().text);
+			Assert.Equal(new[] { "1,500", "50" }, view.GetItems().Select(i => i.GetComponent<MessageRewardItem>().amountText.text));
+
+			Click(view.GetItems()[1].GetComponent<MessageRewardItem>().claimButton);
+			Assert.Same(daily, claimed.Single());
+			Assert.False(view.ClearItem(daily));
+			Assert.True(daily.isClaimed);
+			Assert.Single(view.GetActiveItems());
+			Assert.True(view.ClearItem(sorry));
+
+			// An announcement alone gets its own layout; OK closes it and hands back the group.
+			view.Clear();
+			EngineLoop.Step();
+			Assert.Equal(0, view.itemRoot.childCount);
+			var news = (InboxMessage)new JSON("{\"id\":\"m4\",\"type\":\"MessageOfTheDay\",\"subject\":\"News\",\"message\":\"New sector open\"}");
+			var announcement = new InboxMessageGroup { Subject = "News", ExpiresAt = Network.serverDateTime.AddDays(1), InboxMessages = new[] { news } };
+			InboxMessageGroup closed = null;
+			view.Announce_OnOKButtonClicked += g => closed = g;
+			view.Set(announcement);
+			Assert.True(view.announcementFrame.activeSelf);
+			Assert.False(view.rewardsFrame.activeSelf);
+			Assert.Equal("New sector open", view.announcementText.text);
+			Click(view.okButton);
+			Assert.Same(announcement, closed);
+			Assert.False(view.announcementFrame.activeSelf);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 	}

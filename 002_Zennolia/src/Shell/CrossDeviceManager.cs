@@ -280,7 +280,7 @@ namespace Shell
 			}
 
 			// start async reconnect
-			this.ws.ConnectAsync();
+			System.Threading.Tasks.Task.Run(this.ws.Connect);
 		}
 
 		/**
@@ -289,7 +289,7 @@ namespace Shell
 		 */
 		public void SendJSONMessage(String jsonMessage, Action<bool> completedHandler)
 		{
-			this.ws.SendAsync(jsonMessage, completedHandler);
+			System.Threading.Tasks.Task.Run(() => this.ws.Send(jsonMessage)).ContinueWith(task => completedHandler(!task.IsFaulted));
 		}
 
 		private void PingWebsocket()
@@ -309,7 +309,7 @@ namespace Shell
 			}
 			else
 			{
-				this.ws.SendAsync(jsonMessage, completedHandler);
+				System.Threading.Tasks.Task.Run(() => this.ws.Send(jsonMessage)).ContinueWith(task => completedHandler(!task.IsFaulted));
 			}
 		}
 

@@ -17,6 +17,12 @@ namespace Shell
 			/// server's answer.
 			/// </summary>
 			public bool useLocalLevelData;
+			/// <summary>
+			/// The cross-device server (CrossDeviceManager.Open): this machine, on a port set by
+			/// whoever runs it.
+			/// </summary>
+			public string crossDeviceHost = "127.0.0.1";
+			public int crossDevicePort;
 		}
 
 		protected static Network _instance;
