@@ -257,6 +257,60 @@ namespace Zennolia.Tests
 			return done();
 		}
 
+		static DogfightRankingPopupView NewDogfightRankingView()
+		{
+			UseCountdownTimerPrefab();
+			var view = Add<DogfightRankingPopupView>(_root.transform);
+			view.frame = Child(view.transform, "frame");
+			var header = Add<RankingHeader>(view.frame.transform);
+			header.nameText = NewText(header.transform, "name");
+			header.offensiveRankText = NewText(header.transform, "off rank");
+			header.offensiveScoreText = NewText(header.transform, "off score");
+			header.defensiveRankText = NewText(header.transform, "def rank");
+			header.defensiveScoreText = NewText(header.transform, "def score");
+			view.userRankHeader = Wake(header);
+			view.timerAnchor = Child(view.frame.transform, "timer").transform;
+			view.closeBtn = NewButton(view.frame.transform, "close");
+			view.positionBtn = NewButton(view.frame.transform, "position");
+			view.rankBtn = NewButton(view.frame.transform, "ranks");
+			view.offensiveRewardsBtn = NewButton(view.frame.transform, "offensive rewards");
+			view.defensiveRewardsBtn = NewButton(view.frame.transform, "defensive rewards");
+			view.buttonGroupController = Add<ButtonGroupController>(view.frame.transform);
+			view.buttonGroupController.buttons = new[] { view.rankBtn, view.offensiveRewardsBtn, view.defensiveRewardsBtn };
+			Wake(view.buttonGroupController);
+			view.loadingIndicator = Child(view.frame.transform, "loading");
+			view.rankScrollRect = NewScrollRect(view.frame.transform, "ranks");
+			view.offensiveRewardScrollRect = NewScrollRect(view.frame.transform, "offensive rewards");
+			view.defensiveRewardScrollRect = NewScrollRect(view.frame.transform, "defensive rewards");
+			view.offensiveRewardScrollRect.gameObject.SetActive(false);
+			view.defensiveRewardScrollRect.gameObject.SetActive(false);
+			view.rankSlotPlaceholderPrefab = Prefab<RectTransform>(rt => { }).gameObject;
+			view.rankSlotPrefab = Prefab<RankingEntry>(e =>
+			{
+				e.rankText = NewText(e.transform, "rank");
+				e.offensiveNameText = NewText(e.transform, "off name");
+				e.offensiveScoreText = NewText(e.transform, "off score");
+				e.defensiveNameText = NewText(e.transform, "def name");
+				e.defensiveScoreText = NewText(e.transform, "def score");
+			}).gameObject;
+			var rewardItem = Prefab<RewardItem>(r =>
+			{
+				r.amountLabel = NewText(r.transform, "amount");
+				r.icon = NewImage(r.transform);
+				r.nameLabel = NewLabel(r.transform, "name");
+			});
+			view.rewardSlotPrefab = Prefab<RankingRewardSlot>(r =>
+			{
+				r.rewardItemPrefab = rewardItem.gameObject;
+				r.tierText = NewText(r.transform, "tier");
+				r.background = NewImage(r.transform, "background");
+				r.trophyImage = NewImage(r.transform, "trophy");
+				r.highlight = Child(r.transform, "highlight");
+				r.grid = Child(r.transform, "grid").transform;
+			}).gameObject;
+			return Wake(view);
+		}
+
 		static ShopView NewShopView()
 		{
 			var view = Add<ShopView>(_root.transform);
@@ -391,54 +445,8 @@ namespace Zennolia.Tests
 			ServerUpdate("{\"name\":\"Me\",\"friendCode\":7,\"offensiveScore\":150,\"defensiveScore\":40}");
 			OtherPlayer("{\"name\":\"Ace\",\"friendCode\":8,\"offensiveScore\":300,\"defensiveScore\":20}");
 			OtherPlayer("{\"name\":\"Rookie\",\"friendCode\":9,\"offensiveScore\":10,\"defensiveScore\":90}");
-			UseCountdownTimerPrefab();
-			var view = Add<DogfightRankingPopupView>(_root.transform);
-			view.frame = Child(view.transform, "frame");
-			var header = Add<RankingHeader>(view.frame.transform);
-			header.nameText = NewText(header.transform, "name");
-			header.offensiveRankText = NewText(header.transform, "off rank");
-			header.offensiveScoreText = NewText(header.transform, "off score");
-			header.defensiveRankText = NewText(header.transform, "def rank");
-			header.defensiveScoreText = NewText(header.transform, "def score");
-			view.userRankHeader = Wake(header);
-			view.timerAnchor = Child(view.frame.transform, "timer").transform;
-			view.closeBtn = NewButton(view.frame.transform, "close");
-			view.positionBtn = NewButton(view.frame.transform, "position");
-			view.rankBtn = NewButton(view.frame.transform, "ranks");
-			view.offensiveRewardsBtn = NewButton(view.frame.transform, "offensive rewards");
-			view.defensiveRewardsBtn = NewButton(view.frame.transform, "defensive rewards");
-			view.buttonGroupController = Add<ButtonGroupController>(view.frame.transform);
-			view.buttonGroupController.buttons = new[] { view.rankBtn, view.offensiveRewardsBtn, view.defensiveRewardsBtn };
-			Wake(view.buttonGroupController);
-			view.loadingIndicator = Child(view.frame.transform, "loading");
-			view.rankScrollRect = NewScrollRect(view.frame.transform, "ranks");
-			view.offensiveRewardScrollRect = NewScrollRect(view.frame.transform, "offensive rewards");
-			view.defensiveRewardScrollRect = NewScrollRect(view.frame.transform, "defensive rewards");
-			view.rankSlotPlaceholderPrefab = Prefab<RectTransform>(rt => { }).gameObject;
-			view.rankSlotPrefab = Prefab<RankingEntry>(e =>
-			{
-				e.rankText = NewText(e.transform, "rank");
-				e.offensiveNameText = NewText(e.transform, "off name");
-				e.offensiveScoreText = NewText(e.transform, "off score");
-				e.defensiveNameText = NewText(e.transform, "def name");
-				e.defensiveScoreText = NewText(e.transform, "def score");
-			}).gameObject;
-			var rewardItem = Prefab<RewardItem>(r =>
-			{
-				r.amountLabel = NewText(r.transform, "amount");
-				r.icon = NewImage(r.transform);
-				r.nameLabel = NewLabel(r.transform, "name");
-			});
-			view.rewardSlotPrefab = Prefab<RankingRewardSlot>(r =>
-			{
-				r.rewardItemPrefab = rewardItem.gameObject;
-				r.tierText = NewText(r.transform, "tier");
-				r.background = NewImage(r.transform, "background");
-				r.trophyImage = NewImage(r.transform, "trophy");
-				r.highlight = Child(r.transform, "highlight");
-				r.grid = Child(r.transform, "grid").transform;
-			}).gameObject;
-			Wake(view);
+			var view = NewDogfightRankingView();
+			var header = view.userRankHeader;
 			Assert.False(view.frame.activeSelf);
 
 			dispatcher.Dispatch(PopupType.DogfightRankings, new DogfightRankingContent());
@@ -468,8 +476,7 @@ namespace Zennolia.Tests
 
 			view.onOffensiveRewardBtnClicked();
 			Assert.False(view.rankScrollRect.gameObject.activeSelf);
-			Assert.False(view.offensiveRewardsBtn.interactable);
-			Assert.True(view.rankBtn.interactable);
+			Assert.Same(view.offensiveRewardsBtn.gameObject, view.buttonGroupController.pressedButton);
 			Click(view.closeBtn);
 			EngineLoop.Step();
 			Assert.False(view.frame.activeSelf);
@@ -906,12 +913,8 @@ namespace Zennolia.Tests
 			return Wake(info);
 		}
 
-		// Job 3
-		[Fact]
-		public void CrossDeviceChoiceShowsBothAccountsAndKeepsTheOneChosen()
+		static CrossDeviceSelectionView NewCrossDeviceSelectionView()
 		{
-			var dispatcher = Boot();
-			ServerUpdate("{\"name\":\"Me\",\"level\":1,\"exp\":0,\"friendCode\":7}");
 			var view = Add<CrossDeviceSelectionView>(_root.transform);
 			view.frame = Child(view.transform, "frame");
 			view.closeButton = NewButton(view.frame.transform, "close");
@@ -921,7 +924,16 @@ namespace Zennolia.Tests
 			view.cloudPlayerInfo = NewPlayerInfo(view.frame.transform, "cloud");
 			view.playDurationLabel = NewText(view.frame.transform, "last played");
 			view.chooseCloudButton = NewButton(view.frame.transform, "cloud");
-			Wake(view);
+			return Wake(view);
+		}
+
+		// Job 3
+		[Fact]
+		public void CrossDeviceChoiceShowsBothAccountsAndKeepsTheOneChosen()
+		{
+			var dispatcher = Boot();
+			ServerUpdate("{\"name\":\"Me\",\"level\":1,\"exp\":0,\"friendCode\":7}");
+			var view = NewCrossDeviceSelectionView();
 			var other = new PublicProfile { Name = "Old Me", Level = 1, Xp = 50, FriendCode = 99, LastLoginTime = Network.serverDateTime.AddHours(-2) };
 			int called = 0;
 			var events = Record(dispatcher, PopupRequest.Dismiss, PopupRequest.DismissCanceled, PopupType.CrossDeviceConfirmation);
@@ -1060,6 +1072,79 @@ namespace Zennolia.Tests
 			Click(view.okButton);
 			Assert.Same(announcement, closed);
 			Assert.False(view.announcementFrame.activeSelf);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		static void Send(MoveDirection move, bool cancel = false)
+		{
+			FocusManager.Send(new FocusManagerEvent { moveDirection = move, cancelPressed = cancel });
+		}
+
+		// Job 20
+		[Fact]
+		public void FocusMovesAlongEachScreensButtons()
+		{
+			var dispatcher = Boot();
+			ServerUpdate("{\"labDroidId\":5,\"inventory\":[{\"id\":5,\"type\":\"Droid\",\"gameData\":\"droid_gunner_01\",\"level\":1},"
+				+ "{\"id\":101,\"type\":\"BlueCrystal\",\"gameData\":\"crystal_sector_001\",\"slot\":0,\"mission\":\"E1M2\",\"appraisalSeconds\":600},"
+				+ "{\"id\":102,\"type\":\"BlueCrystal\",\"gameData\":\"\",\"slot\":1},{\"id\":103,\"type\":\"BlueCrystal\",\"gameData\":\"\",\"slot\":2}]}");
+
+			// Leaderboards: down the tabs, left to the position button, cancel to close.
+			var ranking = NewDogfightRankingView();
+			var rankingFocus = ranking.frame.AddComponent<DogfightRankingFocusManager>();
+			rankingFocus.view = ranking;
+			dispatcher.Dispatch(PopupType.DogfightRankings, new DogfightRankingContent());
+			EngineLoop.Step();
+			Assert.Same(ranking.rankBtn.gameObject, FocusManager.selectedGameObject);
+			Send(MoveDirection.Down);
+			Assert.Same(ranking.offensiveRewardsBtn.gameObject, FocusManager.selectedGameObject);
+			Send(MoveDirection.Left);
+			Assert.Same(ranking.positionBtn.gameObject, FocusManager.selectedGameObject);
+			Send(MoveDirection.Right);
+			Assert.Same(ranking.rankBtn.gameObject, FocusManager.selectedGameObject);
+			Send(MoveDirection.None, cancel: true);
+			Assert.Same(ranking.closeBtn.gameObject, FocusManager.selectedGameObject);
+			Click(ranking.closeBtn);
+			EngineLoop.Step();
+
+			// Droid lab: from the action button into the drop grid, four to a row.
+			var lab = NewDroidLaboratoryView();
+			var labFocus = lab.frame.AddComponent<DroidLaboratoryFocusManager>();
+			labFocus.view = lab;
+			dispatcher.Dispatch(PopupType.DroidLaboratory);
+			EngineLoop.Step();
+			// The frame shows before the panel is filled, so focus starts on the droid button.
+			Assert.Same(lab.droidButton.button.gameObject, FocusManager.selectedGameObject);
+			Send(MoveDirection.Down);
+			Assert.Same(lab.statusPanel.actionButton.gameObject, FocusManager.selectedGameObject);
+			var drops = lab.crystalDropContainer.GetComponentsInChildren<CrystalDropButton>(true);
+			Send(MoveDirection.Right);
+			Assert.Same(drops[0].button.gameObject, FocusManager.selectedGameObject);
+			Send(MoveDirection.Right);
+			Send(MoveDirection.Right);
+			Send(MoveDirection.Down);
+			Assert.Same(drops[6].button.gameObject, FocusManager.selectedGameObject);
+			Send(MoveDirection.Up);
+			Assert.Same(drops[2].button.gameObject, FocusManager.selectedGameObject);
+			Send(MoveDirection.Up);
+			Assert.Same(lab.slotButtons[0].button.gameObject, FocusManager.selectedGameObject);
+			Send(MoveDirection.Left);
+			Assert.Same(lab.droidButton.button.gameObject, FocusManager.selectedGameObject);
+			Click(lab.closeButton);
+			EngineLoop.Step();
+
+			// Cross-device: help, down to the cloud account, left to the device one.
+			var crossDevice = NewCrossDeviceSelectionView();
+			var crossFocus = crossDevice.frame.AddComponent<CrossDeviceSelectionFocusManager>();
+			crossFocus.crossDeviceView = crossDevice;
+			dispatcher.Dispatch(PopupType.CrossDeviceSelection, new SocialSelectContent(new PublicProfile { Name = "Old Me" }, null));
+			EngineLoop.Step();
+			Assert.Same(crossDevice.helpButton.gameObject, FocusManager.selectedGameObject);
+			Send(MoveDirection.Down);
+			Send(MoveDirection.Left);
+			Assert.Same(crossDevice.chooseDeviceButton.gameObject, FocusManager.selectedGameObject);
+			Send(MoveDirection.None, cancel: true);
+			Assert.Same(crossDevice.closeButton.gameObject, FocusManager.selectedGameObject);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 	}
