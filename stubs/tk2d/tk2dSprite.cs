@@ -1,0 +1,17 @@
+// Stands in for the tk2d sprite toolkit: a sprite holds its colour and sprite id and draws nothing.
+using UnityEngine;
+
+public class tk2dBaseSprite : MonoBehaviour
+{
+	public Color color = Color.white;
+	public int spriteId;
+
+	public void SetSprite(int newSpriteId)
+	{
+		spriteId = newSpriteId;
+	}
+}
+
+public class tk2dSprite : tk2dBaseSprite
+{
+}
