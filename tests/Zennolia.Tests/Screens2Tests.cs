@@ -29,13 +29,14 @@ namespace Zennolia.Tests
 		static GameObject _root;
 
 		/// <summary>
-		/// Creates the root GameObject as the first scene does and runs until the services have
-		/// started.
+		/// Creates the root GameObject as the first scene does on a device with no earlier
+		/// session (a new player) and runs until the services have started.
 		/// </summary>
 		static IEventDispatcher Boot()
 		{
 			EngineLoop.Reset();
 			ServicesManagerStatics.Clear();
+			Network.Instance.clientToken = null;
 			_root = new GameObject("RootContextView", typeof(RootContextView));
 			Assert.True(EngineLoop.RunUntil(() => ServicesManager.servicesDidStart, 200));
 			EngineLoop.Step();
