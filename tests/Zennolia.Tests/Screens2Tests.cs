@@ -142,8 +142,7 @@ namespace Zennolia.Tests
 		/// </summary>
 		static void SetRootField(string field, object value)
 		{
-			var controller = _root.GetComponent<ZennoliaController>();
-			controller.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(controller, value);
+			SetField(_root.GetComponent<ZennoliaController>(), field, value);
 		}
 
 		static void UseCountdownTimerPrefab()
@@ -656,8 +655,7 @@ namespace Zennolia.Tests
 		static DroidLaboratoryView NewDroidLaboratoryView()
 		{
 			UseCountdownTimerPrefab();
-			var root = _root.GetComponent<ZennoliaController>();
-			root._crystalButtonPrefab = Prefab<CrystalButton>(b =>
+			SetRootField("_crystalButtonPrefab", Prefab<CrystalButton>(b =>
 			{
 				b.icon = NewImage(b.transform, "icon");
 				b.card = Child(b.transform, "card");
@@ -665,8 +663,8 @@ namespace Zennolia.Tests
 				b.buttonOverlay = Child(b.transform, "overlay");
 				b.button = NewButton(b.transform);
 				b.missionLabel = NewText(b.transform, "mission");
-			});
-			root._crystalStatusPanelPrefab = Prefab<CrystalStatusPanel>(p =>
+			}));
+			SetRootField("_crystalStatusPanelPrefab", Prefab<CrystalStatusPanel>(p =>
 			{
 				p.timerAnchor = Child(p.transform, "timer").GetComponent<RectTransform>();
 				p.actionButton = NewButton(p.transform, "action");
@@ -674,7 +672,7 @@ namespace Zennolia.Tests
 				p.statusLabel = NewLabel(p.transform, "status");
 				p.analysisDisabledLabel = NewLabel(p.transform, "disabled");
 				p.actionAmountLabel = NewText(p.transform, "amount");
-			});
+			}));
 			UseDroidButtonPrefab();
 			var view = Add<DroidLaboratoryView>(_root.transform);
 			view.frame = Child(view.transform, "frame");
@@ -811,13 +809,13 @@ namespace Zennolia.Tests
 				entry.valueText = NewText(entry.transform, "value");
 				entry.nameLabel = NewLabel(entry.transform, "name");
 			}
-			_root.GetComponent<ZennoliaController>()._buyItemButtonPrefab = Prefab<BuyItemButton>(b =>
+			SetRootField("_buyItemButtonPrefab", Prefab<BuyItemButton>(b =>
 			{
 				SetField(b, "button", NewButton(b.transform));
 				SetField(b, "labelLoc", NewLabel(b.transform));
 				SetField(b, "icon", NewImage(b.transform));
 				SetField(b, "amountText", NewText(b.transform, "amount"));
-			});
+			}));
 			ServerUpdate("{\"inventory\":[{\"id\":5,\"type\":\"Droid\",\"gameData\":\"droid_gunner_01\",\"level\":2,\"exp\":700},"
 				+ "{\"id\":6,\"type\":\"Droid\",\"gameData\":\"droid_medic_01\",\"level\":1,\"exp\":100}]}");
 			// A popup of its own scene: it joins the first context when it starts.
@@ -1146,6 +1144,29 @@ namespace Zennolia.Tests
 			Assert.Same(crossDevice.chooseDeviceButton.gameObject, FocusManager.selectedGameObject);
 			Send(MoveDirection.None, cancel: true);
 			Assert.Same(crossDevice.closeButton.gameObject, FocusManager.selectedGameObject);
+
+			// Ships: the buttons, up the loadout groups, left to the active ship; nothing moves
+			// while the site is locked.
+			var ships = NewShipsView();
+			ServerUpdate(kShips);
+			var shipsFocus = Add<ShipsFocusManager>(ships.transform);
+			shipsFocus.shipsView = ships;
+			shipsFocus.siteType = SiteType.Ships;
+			Wake(shipsFocus);
+			Assert.Same(ships.repairButton.gameObject, FocusManager.selectedGameObject);
+			Send(MoveDirection.Right);
+			Assert.Same(ships.statsButton.gameObject, FocusManager.selectedGameObject);
+			Send(MoveDirection.Up);
+			Send(MoveDirection.Up);
+			Assert.Same(ships.shipLoadoutPanel.weaponGroup.parent.gameObject, FocusManager.selectedGameObject);
+			Send(MoveDirection.Left);
+			var shipButtons = ships.shipScrollRect.content.GetComponentsInChildren<ShipButton>();
+			Assert.Same(shipButtons[0].button.gameObject, FocusManager.selectedGameObject);
+			Send(MoveDirection.Down);
+			Assert.Same(shipButtons[1].button.gameObject, FocusManager.selectedGameObject);
+			SetRootField("_lockedSites", new[] { SiteType.Ships });
+			Send(MoveDirection.Right);
+			Assert.Same(shipButtons[1].button.gameObject, FocusManager.selectedGameObject);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 	}

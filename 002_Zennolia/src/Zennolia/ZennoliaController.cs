@@ -40,12 +40,16 @@ namespace Zennolia
 		[SerializeField]
 		protected SiteType[] _lockedSites = new SiteType[0];
 
-		[Header("Widget prefabs")]
-		public BuyItemButton _buyItemButtonPrefab;
-		public ConsumableItemButton _consumableItemButtonPrefab;
-		public ConsumableItemToggle _consumableItemTogglePrefab;
-		public CrystalButton _crystalButtonPrefab;
-		public CrystalStatusPanel _crystalStatusPanelPrefab;
+		[SerializeField]
+		protected BuyItemButton _buyItemButtonPrefab;
+		[SerializeField]
+		protected ConsumableItemButton _consumableItemButtonPrefab;
+		[SerializeField]
+		protected ConsumableItemToggle _consumableItemTogglePrefab;
+		[SerializeField]
+		protected CrystalButton _crystalButtonPrefab;
+		[SerializeField]
+		protected CrystalStatusPanel _crystalStatusPanelPrefab;
 
 		[Inject(ContextKeys.CONTEXT_DISPATCHER)]
 		public IEventDispatcher dispatcher { get; set; }
