@@ -407,6 +407,16 @@ namespace Zennolia.Tests
 			Assert.Equal(10, ServicesManager.playerDataService.GetTotalCrashCoin());
 			Assert.Equal(600, ServicesManager.playerDataService.GetTotalSalvage());
 
+			// What the player cannot pay for is not asked of the server: the shop is offered.
+			events.Clear();
+			var confirmations = Record(dispatcher, PopupType.Confirmation);
+			Click(((SalvageItemButton)buttons(ShopBundle.CategoryType.Salvage)[1]).button);
+			var tooDear = (BuyItemContent)events.Single();
+			tooDear.onPurchase(tooDear);
+			Assert.Single(events);
+			Assert.Equal(LocalizationKey.Title_NotEnoughCrashCoins, Assert.IsType<ConfirmationContent>(confirmations.Single()).titleKey);
+			Assert.Equal(10, ServicesManager.playerDataService.GetTotalCrashCoin());
+
 			// A store purchase that nobody paid for is refused, and a payment the server cannot
 			// check is refused too; the coins stay as they were.
 			events.Clear();
