@@ -877,5 +877,68 @@ namespace Zennolia.Tests
 			Assert.Equal(0f, engine.thrustThrottle);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+		[Fact]
+		public void AnEmitterReleasesBubblesWhileOnscreenThatPopWhenHit()
+		{
+			Units.Setup();
+			GameObject bubble = Units.Prefab<Rigidbody>("Bubble");
+			bubble.GetComponent<Rigidbody>().useGravity = false;
+			bubble.AddComponent<MeshRenderer>();
+			Bubble prefab = bubble.AddComponent<Bubble>();
+			prefab.lifetime = 30f;
+			prefab.popEffect = Units.Prefab<Transform>("Pop");
+			GameObject vent = new GameObject("Vent");
+			BubbleEmitter emitter = vent.AddComponent<BubbleEmitter>();
+			emitter.bubblePrefab = bubble;
+			emitter.emissionPoint = vent.transform;
+			emitter.spreadDriftCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+			System.Func<Bubble[]> live = () => System.Array.FindAll(Object.FindObjectsOfType<Bubble>(), b => b.gameObject.activeInHierarchy);
+
+			EngineLoop.Run(180);
+			Assert.Empty(live());
+			emitter.ToggleTrackableObjectActive(true);
+			Assert.True(EngineLoop.RunUntil(() => live().Length > 0, 10));
+			Bubble first = live()[0];
+			Assert.InRange(first.GetComponent<Rigidbody>().velocity.magnitude, 4.4f, 5.6f);
+			Assert.InRange(Vector3.Angle(first.GetComponent<Rigidbody>().velocity, Vector3.forward), 0f, 10.01f);
+
+			Assert.True(first.DealDamage(Units.Hit(1, 1f), true));
+			Assert.False(first.CanReceiveDamage(Vector3.forward));
+			EngineLoop.Step();
+			Assert.DoesNotContain(first, live());
+			Assert.Contains(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Pop") && t.gameObject.activeInHierarchy);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ALaunchedSporeSticksToTheFirstShipItHits()
+		{
+			Units.Setup("\"maxHealth\":100},\"Spore\":{\"secondaryMakesStickySporesDrag\":0.5");
+			GameObject sporeObject = new GameObject("Spore");
+			sporeObject.AddComponent<SphereCollider>();
+			sporeObject.AddComponent<Rigidbody>().useGravity = false;
+			SporeScript spore = sporeObject.AddComponent<SporeScript>();
+			spore._lookupKey = "Spore";
+			spore._damageData = new DirectDamage();
+			spore._statusEffectDuration = 2f;
+			spore._dragFadeCurve = AnimationCurve.Linear(0f, 1f, 1f, 0f);
+			Entity ship = Pilot<Entity>(new Vector3(0f, 0f, 10f));
+			EngineLoop.Step();
+
+			spore.Launch(new Vector3(0f, 0f, 20f), 1f, null, null);
+			Assert.Equal(new Vector3(0f, 0f, 20f), sporeObject.GetComponent<Rigidbody>().velocity);
+			Collider hull = ship.body.GetComponentInChildren<DamageCollider>().GetComponent<Collider>();
+			sporeObject.SendMessage("OnCollisionEnter", new Collision { collider = hull });
+			Assert.Same(ship.transform, sporeObject.transform.parent);
+			Assert.True(sporeObject.GetComponent<Rigidbody>().isKinematic);
+			Assert.False(sporeObject.GetComponent<Collider>().enabled);
+			// It falls off once the slow it applied has run out.
+			EngineLoop.Run(100);
+			Assert.True(sporeObject && sporeObject.activeInHierarchy);
+			EngineLoop.Run(100);
+			Assert.True(sporeObject == null || !sporeObject.activeInHierarchy);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
