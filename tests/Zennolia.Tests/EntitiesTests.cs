@@ -940,5 +940,58 @@ namespace Zennolia.Tests
 			Assert.True(sporeObject == null || !sporeObject.activeInHierarchy);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+		[Fact]
+		public void AGrappleHandLaunchesItsRopeStretchesToTheTargetAndReturns()
+		{
+			Units.Setup();
+			Entity ship = Units.Unit<Entity>(Vector3.zero);
+			BodyModule body = ship.moduleDefs[(int)Entity.ModuleType.Body].prefab.GetComponent<BodyModule>();
+			body.modelSpaceRoot = body.model.transform;
+			ship.abilityDefs.Add(new Entity.ModuleDefinition { prefab = Units.Prefab<GrappleModule>("Grapple") });
+			Units.Start(ship);
+			GrappleModule grapple = (GrappleModule)ship.abilities[0];
+			grapple.ActivateAbility();
+
+			GameObject handObject = new GameObject("Hand");
+			handObject.SetActive(false);
+			GrappleHandScript hand = handObject.AddComponent<GrappleHandScript>();
+			hand._SpriteParent = new GameObject("Sprites").transform;
+			hand._SpriteParent.parent = handObject.transform;
+			hand._RopeLaunchAnimation = new GameObject("Launch").AddComponent<tk2dSpriteAnimator>();
+			hand._RopeLaunchAnimation.transform.parent = hand._SpriteParent;
+			hand._RopeLaunchAnimation.gameObject.AddComponent<tk2DAnimationHooks>();
+			hand._RopeLaunchAnimation.gameObject.SetActive(false);
+			hand._RopeHitAnimation = new GameObject("Hit").AddComponent<tk2dSpriteAnimator>();
+			hand._RopeHitAnimation.transform.parent = hand._SpriteParent;
+			hand._RopeHitAnimation.gameObject.SetActive(false);
+			hand._OriginPoint = handObject.transform;
+			hand._EndPoint = new GameObject("End").transform;
+			hand._EndPoint.parent = handObject.transform;
+			hand._EndPoint.localPosition = new Vector3(0f, 0f, 4f);
+			new GameObject("Sparks").AddComponent<ParticleSystem>().transform.parent = handObject.transform;
+			Animation claw = new GameObject("Claw").AddComponent<Animation>();
+			claw.transform.parent = handObject.transform;
+			claw.AddClip(new AnimationClip { name = "Closing", length = 0.3f }, "Closing");
+			hand.grappleModule = grapple;
+			handObject.SetActive(true);
+
+			EngineLoop.Run(3);
+			Assert.True(hand._RopeLaunchAnimation.gameObject.activeSelf);
+			Assert.NotNull(hand._RopeLaunchAnimation.CurrentClip);
+			hand.InitializeGrapple(2f);
+			Assert.Equal(0.5f, hand._RopeLaunchAnimation.DefaultClip.fps);
+			hand.SetSpriteScale(10f);
+			Assert.Equal(2.5f, hand._RopeHitAnimation.transform.localScale.x);
+
+			hand.GrappleReturn(false);
+			Assert.False(grapple.abilityActive);
+			Assert.False(hand._RopeLaunchAnimation.gameObject.activeSelf);
+			Assert.True(hand._RopeHitAnimation.gameObject.activeSelf);
+			grapple.ActivateAbility();
+			hand.GrappleReturn(false);
+			Assert.True(grapple.abilityActive);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
