@@ -39,6 +39,19 @@ namespace Zennolia.Tests
 			return focuser;
 		}
 
+		/// <summary>
+		/// As the inspector leaves a serialized object: every array and list field it shows is empty
+		/// rather than missing.
+		/// </summary>
+		private static T Serialized<T>(T value)
+		{
+			foreach (System.Reflection.FieldInfo field in typeof(T).GetFields())
+			{
+				if (field.GetValue(value) == null && field.FieldType.IsArray) field.SetValue(value, System.Array.CreateInstance(field.FieldType.GetElementType(), 0));
+			}
+			return value;
+		}
+
 		[Fact]
 		public void EnergySpentOverADurationDrainsTheBarThenCoolsAndRecharges()
 		{
@@ -920,7 +933,7 @@ namespace Zennolia.Tests
 			sporeObject.AddComponent<Rigidbody>().useGravity = false;
 			SporeScript spore = sporeObject.AddComponent<SporeScript>();
 			spore._lookupKey = "Spore";
-			spore._damageData = new DirectDamage();
+			spore._damageData = Serialized(new DirectDamage());
 			spore._statusEffectDuration = 2f;
 			spore._dragFadeCurve = AnimationCurve.Linear(0f, 1f, 1f, 0f);
 			Entity ship = Pilot<Entity>(new Vector3(0f, 0f, 10f));
@@ -991,6 +1004,67 @@ namespace Zennolia.Tests
 			grapple.ActivateAbility();
 			hand.GrappleReturn(false);
 			Assert.True(grapple.abilityActive);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ACaveSpiderMovesThroughItsMountAndGrabsAShipThatComesInReach()
+		{
+			Units.Setup();
+			GameObject body = Units.Body();
+			BodyModule bodyModule = body.GetComponent<BodyModule>();
+			bodyModule.modelSpaceRoot = bodyModule.model.transform;
+			TransformPositionMarkerSocket markers = new GameObject("Markers").AddComponent<TransformPositionMarkerSocket>();
+			markers.transform.parent = body.transform;
+			markers.inputType = Socket.InputType.TransformPositionMarker;
+			GameObject mount = new GameObject("Mount");
+			mount.transform.parent = markers.transform;
+			mount.AddComponent<Rigidbody>().useGravity = false;
+			markers.referenceTransforms.Add(mount.transform);
+			BodyAnimationSequencerSocket animationSocket = new GameObject("Animation").AddComponent<BodyAnimationSequencerSocket>();
+			animationSocket.transform.parent = body.transform;
+			animationSocket.inputType = Socket.InputType.BodyAnimationSequencer;
+			animationSocket.bodyModule = bodyModule;
+			BodyAnimationSequencer sequencer = animationSocket.gameObject.AddComponent<BodyAnimationSequencer>();
+			sequencer.triggerParameters = sequencer.floatParameters = sequencer.intParameters = new string[0];
+			sequencer.boolParameters = new[] { "HasTarget" };
+			sequencer.states = new BodyAnimationSequencer.SequencerState[0];
+			sequencer.textureSets = new BodyAnimationSequencer.BodyTextureSet[0];
+			FrontFiringWeaponSocket jaws = new GameObject("Jaws").AddComponent<FrontFiringWeaponSocket>();
+			jaws.transform.parent = body.transform;
+			jaws.inputType = Socket.InputType.FrontFiringWeapon;
+			jaws.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			jaws.gameObject.AddComponent<TriggerCollisionSubHandler>();
+
+			GameObject grab = Units.Prefab<CaveSpiderGrabModule>("Grab");
+			grab.AddComponent<TriggerCollisionRootHandler>();
+			CaveSpiderGrabModule grabPrefab = grab.GetComponent<CaveSpiderGrabModule>();
+			grabPrefab.playerDamageInfo = Serialized(new DirectDamage());
+			grabPrefab.initialDamageInfo = Serialized(new DirectDamage { _damageValue = 10f, _damageTypes = new[] { DamageTypes.Impact } });
+			grabPrefab.periodicDamageInfo = Serialized(new DirectDamage());
+			GameObject damage = Units.Prefab<DamageModule>("Damage");
+			damage.AddComponent<DamageModuleStatusEffectHandler>()._handledStatusEffects = new StatusEffectProperties[0];
+			Entity spider = Units.Unit<AIEntity>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Mobility, Units.Prefab<CaveSpiderMobilityModule>("Legs") }, { Entity.ModuleType.Damage, damage } });
+			spider.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			spider.abilityDefs.Add(new Entity.ModuleDefinition { prefab = grab });
+			spider.gameObject.AddComponent<Rigidbody>().useGravity = false;
+			Units.Start(spider);
+			GameObject fly = Units.Prefab<MobilityModule>("Flight");
+			Entity ship = Units.Unit<Entity>(new Vector3(0f, 0f, 3f), new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Mobility, fly } });
+			ship.gameObject.AddComponent<Rigidbody>().useGravity = false;
+			Units.Start(ship);
+
+			Transform spiderMount = spider.body.GetComponentInChildren<TransformPositionMarkerSocket>().referenceTransforms[0];
+			Assert.Same(spiderMount.GetComponent<Rigidbody>(), ((MobilityModule)spider.mobility).entityRigidbody);
+			Assert.False(spider.mobility.IsGrabbable());
+
+			CaveSpiderGrabModule jawsModule = (CaveSpiderGrabModule)spider.abilities[0];
+			jawsModule.ActivateAbility();
+			Touch(ship, jawsModule);
+			EngineLoop.Run(2);
+			Assert.True(jawsModule.hasTarget);
+			Assert.Same(spiderMount, ship.transform.parent);
+			Assert.True(ship.mobility.isHeld);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 	}
