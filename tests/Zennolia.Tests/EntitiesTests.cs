@@ -1067,5 +1067,64 @@ namespace Zennolia.Tests
 			Assert.True(ship.mobility.isHeld);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+		private static CharacterAnimationController.CharacterAnimationState PortraitState(CharacterAnimationStates state, string prefix, int priority, Animation body, Animation mouth, Animation face)
+		{
+			CharacterAnimationController.CharacterAnimationClipSequence sequence = new CharacterAnimationController.CharacterAnimationClipSequence();
+			AnimationClip Clip(Animation animation, string name, WrapMode mode)
+			{
+				AnimationClip clip = new AnimationClip { name = prefix + name, length = 0.5f, wrapMode = mode };
+				animation.AddClip(clip, clip.name);
+				return clip;
+			}
+			sequence.introClip = Clip(body, "Intro", WrapMode.Once);
+			sequence.idleClip = Clip(body, "Idle", WrapMode.Loop);
+			sequence.outroClip = Clip(body, "Outro", WrapMode.Once);
+			sequence.mouthIntroClip = Clip(mouth, "MouthIntro", WrapMode.Once);
+			sequence.mouthLoopClip = Clip(mouth, "MouthLoop", WrapMode.Loop);
+			sequence.mouthOutroClip = Clip(mouth, "MouthOutro", WrapMode.Once);
+			sequence.faceIntroClip = Clip(face, "FaceIntro", WrapMode.Once);
+			sequence.faceLoopClip = Clip(face, "FaceLoop", WrapMode.Loop);
+			sequence.faceOutroClip = Clip(face, "FaceOutro", WrapMode.Once);
+			return new CharacterAnimationController.CharacterAnimationState { stateName = prefix, state = state, bodyPriority = priority, mouthPriority = priority, eyePriority = priority, possibleClips = new[] { sequence }, possibleClips_lowHealth = new[] { sequence } };
+		}
+
+		private static string Playing(Animation animation)
+		{
+			string playing = "";
+			foreach (AnimationState state in animation) if (animation.IsPlaying(state.name)) playing += state.name;
+			return playing;
+		}
+
+		[Fact]
+		public void APortraitTalksForTheGivenTimeThenGoesBackToIdle()
+		{
+			Units.Setup();
+			GameObject portrait = new GameObject("Portrait");
+			portrait.SetActive(false);
+			CharacterAnimationController character = portrait.AddComponent<CharacterAnimationController>();
+			character.bodyAnim = new GameObject("Body").AddComponent<Animation>();
+			character.mouthAnim = new GameObject("Mouth").AddComponent<Animation>();
+			character.faceAnim = new GameObject("Face").AddComponent<Animation>();
+			character._backgroundStates = new[]
+			{
+				PortraitState(CharacterAnimationStates.Idle, "Calm", 0, character.bodyAnim, character.mouthAnim, character.faceAnim),
+				PortraitState(CharacterAnimationStates.Talking, "Talk", 1, character.bodyAnim, character.mouthAnim, character.faceAnim)
+			};
+			portrait.SetActive(true);
+			EngineLoop.Run(15);
+			Assert.Equal("CalmMouthIntro", Playing(character.mouthAnim));
+			EngineLoop.Run(60);
+			Assert.Equal("CalmMouthLoop", Playing(character.mouthAnim));
+
+			// The talking state comes over the idle one; its mouth flap is cut each frame by
+			// Update, so the mouth goes straight to the talking outro and back to idle.
+			character.TalkForTime(0f, 2f, 0f);
+			EngineLoop.Run(15);
+			Assert.StartsWith("Talk", Playing(character.mouthAnim));
+			EngineLoop.Run(150);
+			Assert.Equal("CalmMouthLoop", Playing(character.mouthAnim));
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
