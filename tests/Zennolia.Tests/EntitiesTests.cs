@@ -355,8 +355,15 @@ namespace Zennolia.Tests
 			Entity ship = Pilot<Entity>(Vector3.zero);
 			EntityOverlayHUDController hud = EntityOverlayHUDController.Instance;
 
+			beaconObject.AddComponent<NoLockedModulesCondition>();
+			ship.body.ApplyState(ModuleStates.Locked);
+
+			// A locked module (a juke in progress) holds the beacon back until it clears.
 			Touch(ship, beacon);
-			EngineLoop.Run(180);
+			EngineLoop.Run(30);
+			Assert.Null(hud.warpBeaconBarTarget);
+			ship.body.UnApplyState(ModuleStates.Locked);
+			EngineLoop.Run(181);
 			Assert.InRange(hud.warpBeaconBarFill, 0.55f, 0.65f);
 			Assert.Same(beaconObject, hud.warpBeaconBarTarget);
 			ship.damage.DealDamage(Units.Hit(1, 5f));
