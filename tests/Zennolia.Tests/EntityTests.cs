@@ -16,6 +16,7 @@ namespace Zennolia.Tests
 		public static void Setup(string stats = "\"maxHealth\":100")
 		{
 			EngineLoop.Reset();
+			Random.InitState(7);
 			CYTagsManager.Setup(Resources.Load<TextAsset>("CYTags"));
 			Singleton<EntityStatManager>.Instance.LoadStatTables(new JSON("{\"TestUnit\":{" + stats + "},\"Hazard\":{\"areaDamage\":5}}"));
 			_prefabs = new GameObject("Prefabs");
