@@ -26,11 +26,6 @@ public class AbilityModule : Module, IAbilityModule
 		get { return _abilityActive; }
 	}
 
-	public int abilityIndex
-	{
-		get { return _abilityIndex; }
-	}
-
 	public void SetAbilityModuleIndex(int index)
 	{
 		_abilityIndex = index;

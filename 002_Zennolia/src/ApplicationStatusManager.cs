@@ -12,7 +12,11 @@ public class ApplicationStatusManager : Singleton<ApplicationStatusManager>
 	{
 		get
 		{
-			if (!_applicationHasQuit && !Exists) Instance.enabled = true;
+			if (!_applicationHasQuit && !Exists)
+			{
+				// Created on the first question, so it is there to hear the application quit.
+				ApplicationStatusManager manager = Instance;
+			}
 			return _applicationHasQuit;
 		}
 	}

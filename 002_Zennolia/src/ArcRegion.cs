@@ -17,14 +17,4 @@ public class ArcRegion
 	{
 		get { return owner ? distance * owner.lossyScale.z : distance; }
 	}
-
-	public bool Contains(Vector3 point)
-	{
-		Vector3 origin = owner ? owner.position : Vector3.zero;
-		Vector3 forward = owner ? owner.forward : Vector3.forward;
-		Vector3 offset = point - origin;
-		offset.y = 0f;
-		forward.y = 0f;
-		return offset.magnitude <= lengthActual && Vector3.Angle(forward, offset) <= angle * 0.5f;
-	}
 }

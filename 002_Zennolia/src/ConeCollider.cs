@@ -6,5 +6,4 @@ using UnityEngine;
 public class ConeCollider : MonoBehaviour
 {
 	public float coneLength = 20f;
-	public float coneAngle = 45f;
 }

@@ -9,12 +9,6 @@ public static class DroidEffectsHandler
 {
 	private static Dictionary<Entity, HashSet<DroidAbilityType>> _activeEffects = new Dictionary<Entity, HashSet<DroidAbilityType>>();
 
-	public static bool IsEffectActive(Entity entity, DroidAbilityType type)
-	{
-		HashSet<DroidAbilityType> effects;
-		return entity != null && _activeEffects.TryGetValue(entity, out effects) && effects.Contains(type);
-	}
-
 	public static void TriggerEffect(Entity entity, DroidAbilityType type, Transform effectTransform, bool persistent = false)
 	{
 		if (entity == null) return;

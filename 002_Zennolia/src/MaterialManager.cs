@@ -8,11 +8,6 @@ public static class MaterialManager
 {
 	private static HashSet<Material> _instanceMaterials = new HashSet<Material>();
 
-	public static IEnumerable<Material> instanceMaterials
-	{
-		get { return _instanceMaterials; }
-	}
-
 	public static void RegisterInstanceMaterial(Material material)
 	{
 		_instanceMaterials.Add(material);

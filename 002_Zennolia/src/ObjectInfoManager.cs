@@ -11,11 +11,6 @@ public class ObjectInfoManager : Singleton<ObjectInfoManager>
 	private List<ObjectInfoItem> _items = new List<ObjectInfoItem>();
 	private Dictionary<ObjectInfoItem, float> _expiry = new Dictionary<ObjectInfoItem, float>();
 
-	public List<ObjectInfoItem> items
-	{
-		get { return _items; }
-	}
-
 	public void AddInfoItem(GameObject owner, ObjectInfoItem item)
 	{
 		item.owner = owner;
