@@ -2,5 +2,6 @@ public enum InputDeviceType
 {
 	KeyboardAndMouse,
 	Touchscreen,
-	GamepadTouchscreen
+	GamepadTouchscreen,
+	Gamepad
 }
