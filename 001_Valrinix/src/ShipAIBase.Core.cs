@@ -112,6 +112,7 @@ public partial class ShipAIBase : MonoBehaviour
 	private CYShipData CurrentProfile { get { return CYShipData.Find(CurrentTacticalType.ToString()); } }
 	private bool _startBarracuda, _outOfPosition, _doStandoff;
 	private AttackEnum _attackPhase;
+	private CYSoldierSquad _attackingSquad;
 	private bool _newAttackPhase;
 	internal AttackEnum AttackPhase { get { return _attackPhase; } set { _attackPhase = value; } }
 	internal bool NewAttackPhase { get { return _newAttackPhase; } set { _newAttackPhase = value; } }
@@ -434,6 +435,8 @@ public partial class ShipAIBase : MonoBehaviour
 			_simpleAIRequested = !CY.IsVisible;
 			Squad.RequestSimpleAI(this, _simpleAIRequested);
 		}
+		if (CurrentAction != ActionEnum.attack)
+			SetAttacking(false);
 		_localThreats.Clear();
 		foreach (ThreatRecord r in Threats)
 			if (r.Threat != null && r.Valid && (r.Threat.Wait || r.Threat.Hurry) && MyPosition.Distance(r.Threat.MyPosition) < 30f)
@@ -507,9 +510,12 @@ public partial class ShipAIBase : MonoBehaviour
 
 	private void Attack()
 	{
+		// A lag delay runs the action chosen before, whose target may be gone by now.
+		if (Target == null)
+			return;
+		SetAttacking(true);
 		if (_previousAction != ActionEnum.attack)
 		{
-			Squad.Attacking = true;
 			SetBrakeSpeed(0.5f, 1f);
 			SkipFrames = false;
 			_useBoost = true;
@@ -616,9 +622,27 @@ public partial class ShipAIBase : MonoBehaviour
 			Squad.EndBarracudaPhase(this, _attackPhase);
 	}
 
+	/// <summary>
+	/// Counts the ship in its squad's attack while it attacks, and out again however the attack
+	/// ended (a reset or a move to another squad included).
+	/// </summary>
+	private void SetAttacking(bool on)
+	{
+		if (_attackingSquad != null && (!on || _attackingSquad != Squad))
+		{
+			_attackingSquad.Attacking = false;
+			_attackingSquad = null;
+		}
+		if (on && _attackingSquad == null)
+		{
+			_attackingSquad = Squad;
+			Squad.Attacking = true;
+		}
+	}
+
 	private void AttackReset()
 	{
-		Squad.Attacking = false;
+		SetAttacking(false);
 		if (CurrentTacticalType == ShipTypeEnum.barracuda)
 			Squad.ResetBarracudaPositions(Rank);
 		_attackPhase = AttackEnum.none;
@@ -631,6 +655,8 @@ public partial class ShipAIBase : MonoBehaviour
 	/// </summary>
 	private void Watch()
 	{
+		if (Target == null)
+			return;
 		if (_previousAction != ActionEnum.watch)
 			SendCommEvent("Watching", Target.gameObject);
 		PickTactics();
@@ -649,6 +675,8 @@ public partial class ShipAIBase : MonoBehaviour
 	/// </summary>
 	private void Defend()
 	{
+		if (Target == null)
+			return;
 		SetFiringAngle();
 		Vector3 position = GetDefendPosition();
 		MOVER.MoveTo(position, ChaseSpeed, _brakeSpeed);
@@ -666,6 +694,8 @@ public partial class ShipAIBase : MonoBehaviour
 	/// </summary>
 	private void Disengage()
 	{
+		if (Target == null)
+			return;
 		if (_previousAction != ActionEnum.disengage)
 			SendCommEvent("Disengaging", Target.gameObject);
 		if (CheckReengage())
@@ -788,14 +818,14 @@ public partial class ShipAIBase : MonoBehaviour
 	/// </summary>
 	private void Flee()
 	{
+		if (Target == null)
+			return;
 		if (_previousAction != ActionEnum.flee)
 		{
 			SendCommEvent("Fleeing", Target.gameObject);
 			Squad.CreateFleeSquad(this);
 			_useBoost = true;
 		}
-		if (Target == null)
-			return;
 		Vector3 away = MyPosition - Target.position;
 		away.y = 0f;
 		MOVER.MoveTo(TrimPosition(AdjustForThreat(Target.position + away.normalized * (ViewRange + RetreatRange)), MyPosition), 1f, _brakeSpeed);
@@ -970,7 +1000,7 @@ public partial class ShipAIBase : MonoBehaviour
 		if (_coverPosition == Vector3.zero)
 		{
 			CYCoverPoint point = Squad.CurrentCoverPoint;
-			if (point != null && point.Full)
+			if (point != null && point.Full && point.NextOpen != null)
 				point = Squad.CurrentCoverPoint = point.NextOpen;
 			if (point != null)
 			{
@@ -1019,7 +1049,6 @@ public partial class ShipAIBase : MonoBehaviour
 		{
 			SetBrakeSpeed(0.5f, 1f);
 			SkipFrames = false;
-			_pickedHidingPoints = false;
 		}
 		Lookout();
 		if (LeaderIsMe)
@@ -1056,7 +1085,9 @@ public partial class ShipAIBase : MonoBehaviour
 
 	private void StartSearch()
 	{
-		if (!Squad.SearchIsAssigned)
+		_pickedHidingPoints = false;
+		// An assigned search keeps the time it was handed, if any is left.
+		if (!Squad.SearchIsAssigned || CYTimer.Done(Squad.SearchTimer))
 			CYTimer.Set(ref Squad.SearchTimer, Squad.SearchTimeLimit);
 		Vector3 lastPosition = Squad.SearchLocation != Vector3.zero ? Squad.SearchLocation : LastTargetPosition;
 		if (Squad.SearchPhase == SearchEnum.none)
@@ -1106,7 +1137,6 @@ public partial class ShipAIBase : MonoBehaviour
 
 	private void SearchReset()
 	{
-		_pickedHidingPoints = false;
 		ResetSearchLight();
 	}
 
@@ -1159,6 +1189,8 @@ public partial class ShipAIBase : MonoBehaviour
 	/// </summary>
 	private void Curious()
 	{
+		if (_sensorList.Count == 0)
+			return;
 		SensorEntry entry = _sensorList[0];
 		if (_previousAction != ActionEnum.curious)
 		{
@@ -1184,6 +1216,8 @@ public partial class ShipAIBase : MonoBehaviour
 	/// </summary>
 	private void Aware()
 	{
+		if (_sensorList.Count == 0)
+			return;
 		SensorEntry entry = _sensorList[0];
 		if (_previousAction != ActionEnum.aware)
 		{
