@@ -209,6 +209,24 @@ public class CYGameInterface : MonoBehaviour
 
 	public void FirePrimaryWeapon(Vector3 direction) { FireWeapon(0, direction); }
 
+	/// <summary>
+	/// The game's own primary weapon starts or ends firing (a charged shot); other ships see it
+	/// shooting while it fires.
+	/// </summary>
+	public bool PrimaryWeaponFiring { get; private set; }
+
+	public void InitiatePrimaryWeaponFire()
+	{
+		PrimaryWeaponFiring = true;
+		_lastShot[0] = Time.time;
+	}
+
+	public void EndFirePrimaryWeapon()
+	{
+		PrimaryWeaponFiring = false;
+		_lastShot[0] = Time.time;
+	}
+
 	public void FireMissiles(Vector3 direction)
 	{
 		if (!Missiles)

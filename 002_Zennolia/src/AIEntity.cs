@@ -1,7 +1,7 @@
 /// <summary>
 /// A unit driven by the CY AI; its game interface lets the game take over engines and abilities.
 /// </summary>
-public class AIEntity : Entity
+public class AIEntity : Entity, IAIEntity
 {
 	public bool isMiniboss;
 

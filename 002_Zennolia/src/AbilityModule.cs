@@ -26,6 +26,11 @@ public class AbilityModule : Module, IAbilityModule
 		get { return _abilityActive; }
 	}
 
+	public bool IsActivated
+	{
+		get { return _abilityActive; }
+	}
+
 	public int abilityIndex
 	{
 		get { return _abilityIndex; }

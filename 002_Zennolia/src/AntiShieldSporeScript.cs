@@ -27,7 +27,7 @@ public class AntiShieldSporeScript : LaunchedObjectScript {
 			AudioSourceManager.PlayClipAtPoint(_impactSound, transform.position);
 			// Zero damage: the hit only applies the electrified status, with chance and duration
 			// from the stat table.
-			StatusEffectDamageData statusEffect = new StatusEffectDamageData(StatusEffects.Electrified, 0, _statusEffectDuration, _statusEffectChance);
+			StatusEffectDamageData statusEffect = new StatusEffectDamageData(StatusEffects.Electrified, 0, _statusEffectDuration, _statusEffectChance, 0);
 			entity.damage.InflictStatusEffect(statusEffect.GenerateStatusEffectData(Vector3.zero));
 		}
 	}

@@ -13,6 +13,14 @@ public class AudioClipReference
 		get { return _collection != null ? _collection.currClip : null; }
 	}
 
+	/// <summary>
+	/// True when the reference names any clip.
+	/// </summary>
+	public bool keySet
+	{
+		get { return _collection != null && _collection._sounds.Length > 0; }
+	}
+
 	public static implicit operator AudioClipCollection(AudioClipReference reference)
 	{
 		return reference != null ? reference._collection : null;

@@ -10,6 +10,7 @@ public class AudioSourceClipReference : MonoBehaviour
 
 	private AudioSource _source;
 	private float _volume = 1f;
+	private float _pitch = 1f;
 
 	/// <summary>The source's volume; kept until the source exists.</summary>
 	public float volume
@@ -20,6 +21,21 @@ public class AudioSourceClipReference : MonoBehaviour
 			_volume = value;
 			if (_source) _source.volume = value;
 		}
+	}
+
+	public float pitch
+	{
+		get { return _pitch; }
+		set
+		{
+			_pitch = value;
+			if (_source) _source.pitch = value;
+		}
+	}
+
+	public AudioClipCollection clipCollection
+	{
+		get { return clip; }
 	}
 
 	public bool isPlaying
@@ -33,6 +49,7 @@ public class AudioSourceClipReference : MonoBehaviour
 		_source.clip = clip != null ? clip.currClip : null;
 		_source.loop = loop;
 		_source.volume = _volume;
+		_source.pitch = _pitch;
 		_source.Play();
 	}
 

@@ -1,8 +1,8 @@
 using UnityEngine;
 using System.Collections;
-using CustomExtensions.EntityGameObjectExtensions;
-using CustomExtensions.ObjectPoolExtensions;
-using CustomExtensions.RootParentExtensions;
+using static CustomExtensions.EntityGameObjectExtensions;
+using static CustomExtensions.ObjectPoolExtensions;
+using static CustomExtensions.RootParentExtensions;
 
 /// <summary>
 /// Bomb that explodes after _bombTimer seconds, or on first contact when _explodeOnContact is set.

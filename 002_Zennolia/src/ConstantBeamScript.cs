@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using CustomBase;
 using UnityEngine;
-using CustomExtensions.EntityGameObjectExtensions;
-using CustomExtensions.ObjectPoolExtensions;
+using static CustomExtensions.EntityGameObjectExtensions;
+using static CustomExtensions.ObjectPoolExtensions;
 
 /// <summary>
 /// A beam that stays on and is re-cast every beamRecalculateInterval seconds, or every FixedUpdate

@@ -99,6 +99,18 @@ public class DamageCollider : MonoBehaviour, IDamageCollider
 		effect.transform.parent = point;
 	}
 
+	public float shockbackDuration = 1f;
+
+	/// <summary>
+	/// An attack parried by this part: the attacker is stunned and thrown back (shockback).
+	/// </summary>
+	public void ShockbackReceived(Entity attacker)
+	{
+		ShockbackStatusEffectData shockback = ShockbackStatusEffectData.NewObject();
+		shockback._lifetime = shockbackDuration;
+		attacker.damage.InflictStatusEffect(shockback);
+	}
+
 	public void PlayDroidEffect(DroidAbilityType type)
 	{
 		if (entity) DroidEffectsHandler.TriggerEffect(entity, type, transform);

@@ -1,3 +1,4 @@
+using CustomExtensions;
 using UnityEngine;
 
 /// <summary>

@@ -22,6 +22,14 @@ public class GameObjectReference : IAssetBundleManifestEntry
 		_contentID = contentID;
 	}
 
+	/// <summary>
+	/// True when the reference names a prefab that loads.
+	/// </summary>
+	public static implicit operator bool(GameObjectReference reference)
+	{
+		return (GameObject)reference != null;
+	}
+
 	public static implicit operator GameObject(GameObjectReference reference)
 	{
 		if (reference == null)

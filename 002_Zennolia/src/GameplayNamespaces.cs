@@ -1,4 +1,5 @@
 // Namespaces the game's files import that hold nothing they use.
+namespace CustomBase { }
 namespace Valrinix.Stores.Entity { }
 namespace Stores { }
 namespace CYE.LOD { }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -34,6 +35,29 @@ public static class LOSHelper
 		{
 			if (collider) collider.gameObject.layer = _originalLayer;
 		}
+	}
+
+	/// <summary>
+	/// Casts from the origin along the direction (its length is the reach) and returns the first
+	/// collider of the target it meets, with the point; an empty result when a collider on the
+	/// blocking mask comes first or the target is out of reach. Ignored colliders never block.
+	/// </summary>
+	public static LoSObjectsCollection.IntersectionInfo GetDistanceToTarget(Vector3 origin, GameObject target, Vector3 direction, int blockingMask, List<Collider> ignoredColliders = null)
+	{
+		RaycastHit[] hits = Physics.RaycastAll(origin, direction.normalized, direction.magnitude);
+		System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
+		foreach (RaycastHit hit in hits)
+		{
+			if (hit.collider.transform.IsChildOf(target.transform))
+			{
+				return new LoSObjectsCollection.IntersectionInfo { closestCollider = hit.collider, intersectionPoint = hit.point };
+			}
+			if ((blockingMask & (1 << hit.collider.gameObject.layer)) != 0 && (ignoredColliders == null || !ignoredColliders.Contains(hit.collider)))
+			{
+				break;
+			}
+		}
+		return new LoSObjectsCollection.IntersectionInfo();
 	}
 
 	public static int GetLayer(RaycastMode mode, int normalLayer)

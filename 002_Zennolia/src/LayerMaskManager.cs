@@ -12,7 +12,7 @@ public static class LayerMaskManager
 		ShallowTerrainWall
 	}
 
-	public static int GetMask(Masks mask)
+	public static int GetMask(this Masks mask)
 	{
 		switch (mask)
 		{

@@ -47,6 +47,14 @@ public class MaterialColorPropertyAnimator : MonoBehaviour, IAnimatedShaderPrope
 		if (duration <= 0f) Apply(value);
 	}
 
+	/// <summary>
+	/// Sets the colour at once, ending any change under way.
+	/// </summary>
+	public void SetColor(Color value)
+	{
+		SetTargetValue(value, 0f);
+	}
+
 	private void Update()
 	{
 		if (_lerpTime >= _lerpDuration) return;

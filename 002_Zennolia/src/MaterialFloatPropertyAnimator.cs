@@ -45,6 +45,14 @@ public class MaterialFloatPropertyAnimator : MonoBehaviour, IAnimatedShaderPrope
 		if (duration <= 0f) Apply(value);
 	}
 
+	/// <summary>
+	/// Sets the value at once, ending any change under way.
+	/// </summary>
+	public void SetFloat(float value)
+	{
+		SetTargetValue(value, 0f);
+	}
+
 	private void Update()
 	{
 		if (_lerpTime >= _lerpDuration) return;

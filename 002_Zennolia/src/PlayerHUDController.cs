@@ -72,6 +72,14 @@ public class PlayerHUDController : Singleton<PlayerHUDController>
 		portraitLeft = state;
 	}
 
+	/// <summary>
+	/// Back to the idle portrait.
+	/// </summary>
+	public void ResetPortraitLeft()
+	{
+		portraitLeft = PortraitState.Idle;
+	}
+
 	public void UpdatePortraitRight(AnimatorOverrideController animator, PortraitState state)
 	{
 		portraitRightAnimator = animator;

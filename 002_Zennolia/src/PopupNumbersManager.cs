@@ -12,6 +12,7 @@ public class PopupNumbersManager : Singleton<PopupNumbersManager>
 		public float value;
 		public string text;
 		public DamageNumberTypes type;
+		public float percentage;
 	}
 
 	public List<Popup> popups = new List<Popup>();
@@ -24,6 +25,19 @@ public class PopupNumbersManager : Singleton<PopupNumbersManager>
 	public void CreateDamageNumber(Vector3 position, float value, DamageTypes damageType, Vector3 direction, bool isPlayer)
 	{
 		popups.Add(new Popup { position = position, value = value, type = damageType == DamageTypes.Healing ? DamageNumberTypes.Health : DamageNumberTypes.NormalDamage });
+	}
+
+	/// <summary>
+	/// A number over an object, with the fraction (0 to 1) of its life or shield left.
+	/// </summary>
+	public void CreateDamageNumber(GameObject target, float value, DamageNumberTypes type, Vector3 direction, bool isPlayer, float percentage)
+	{
+		popups.Add(new Popup { position = target.transform.position, value = value, type = type, percentage = percentage });
+	}
+
+	public void CreateParryPopupText(Vector3 position)
+	{
+		popups.Add(new Popup { position = position, text = "Parry" });
 	}
 
 	public void CreateResistPopupText(Vector3 position, StatusEffects effect)

@@ -25,6 +25,15 @@ public class PracticeTargetScript : MonoBehaviour
 		UpdateIndicator();
 	}
 
+	/// <summary>
+	/// A lock from something other than a reticle (a targeting beam).
+	/// </summary>
+	public void AddLockOn()
+	{
+		_lockOns.Add(null);
+		UpdateIndicator();
+	}
+
 	/// <summary>Releases the oldest lock.</summary>
 	public void RemoveLockOn()
 	{

@@ -99,7 +99,7 @@ public class ProjectileEffectDieWithTarget : ProjectileEffect
         if (entity != _ownerEntity)
         {
             entity.damage.OnCollisionEnterEvent -= OnCollisionEnterEntity;
-            _parentProjectile.KillProjectile();
+            _parentProjectile.KillProjectile(null);
 
             AudioSourceManager.HaltClip(_soundEffectID);
         }
@@ -109,7 +109,7 @@ public class ProjectileEffectDieWithTarget : ProjectileEffect
     {
         // Any collision with the object unsubscribes the handler and kills the projectile.
         obj.OnCollisionEnterEvent -= OnCollisionEnterSimpleObject;
-        _parentProjectile.KillProjectile();
+        _parentProjectile.KillProjectile(null);
 
         AudioSourceManager.HaltClip(_soundEffectID);
     }

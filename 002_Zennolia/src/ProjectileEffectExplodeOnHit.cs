@@ -1,3 +1,4 @@
+using CustomExtensions;
 using UnityEngine;
 
 public class ProjectileEffectExplodeOnHit : ProjectileEffect

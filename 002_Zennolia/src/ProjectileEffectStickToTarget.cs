@@ -1,3 +1,4 @@
+using CustomExtensions;
 using UnityEngine;
 
 /// <summary>
@@ -76,7 +77,7 @@ public class ProjectileEffectStickToTarget : ProjectileEffect, IMagnetListener
             transform.position = _stickyAnchor.position;
         else if (_stuck && _stickyAnchor == null && _killIfStuckObjectDies)
         {
-            _parentProjectile.KillProjectile();
+            _parentProjectile.KillProjectile(null);
         }
     }
 

@@ -1,3 +1,4 @@
+using CustomExtensions;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -61,7 +62,7 @@ public class ProjectileEffectWallReflection : ProjectileEffect
                         newReflecteffect.transform.parent = otherObjParent.transform;
                     }
 
-                    _parentProjectile.AccurateReflect(otherCollider, otherObjParent);
+                    _parentProjectile.AccurateReflect(otherCollider, otherObjParent, false);
                     GameplayEventManager.SendGameplayEvent(ReusableObjectBase<ProjectileDeflectedEvent>.NewObject().Init(
                         ProjectileDeflectedEvent.DeflectionType.Bounce, _parentProjectile, otherCollider,
                         otherObjParent));

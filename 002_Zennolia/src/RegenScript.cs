@@ -1,3 +1,4 @@
+using CustomExtensions;
 using UnityEngine;
 using System.Collections;
 using System;

@@ -12,6 +12,16 @@ public class tk2DAnimationHooks : MonoBehaviour
 	/// </summary>
 	public int eventFrame = -1;
 
+	/// <summary>
+	/// Clips SetRandomAnimation picks from.
+	/// </summary>
+	public tk2dSpriteAnimationClip[] randomClips = new tk2dSpriteAnimationClip[0];
+
+	/// <summary>
+	/// Hides the sprite when the playing clip completes.
+	/// </summary>
+	public bool hideSpriteWhenFinished;
+
 	public event Action<tk2dSpriteAnimator, tk2dSpriteAnimationClip, int> animationEventTriggered;
 
 	public event Action<tk2dSpriteAnimator, tk2dSpriteAnimationClip> animationComplete;
@@ -59,6 +69,35 @@ public class tk2DAnimationHooks : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// Shows the sprite and plays one of the random clips from its start (the default clip when
+	/// there are none).
+	/// </summary>
+	public void SetRandomAnimation()
+	{
+		if (randomClips.Length > 0)
+		{
+			animator.DefaultClip = randomClips[UnityEngine.Random.Range(0, randomClips.Length)];
+		}
+		SetVisible(true);
+		PlayDefault(true);
+	}
+
+	public void Stop()
+	{
+		animator.Stop();
+		_playingClip = null;
+	}
+
+	public void SetVisible(bool visible)
+	{
+		tk2dBaseSprite sprite = GetComponent<tk2dBaseSprite>();
+		if (sprite)
+		{
+			sprite.enabled = visible;
+		}
+	}
+
 	private void Update()
 	{
 		if (_playingClip == null)
@@ -75,6 +114,10 @@ public class tk2DAnimationHooks : MonoBehaviour
 		{
 			tk2dSpriteAnimationClip clip = _playingClip;
 			_playingClip = null;
+			if (hideSpriteWhenFinished)
+			{
+				SetVisible(false);
+			}
 			animationComplete?.Invoke(animator, clip);
 		}
 	}

@@ -1,10 +1,11 @@
-// Stands in for the tk2d sprite toolkit: a sprite holds its colour and sprite id and draws nothing.
+// Stands in for the tk2d sprite toolkit: a sprite holds its colour, scale and sprite id and draws nothing.
 using UnityEngine;
 
 public class tk2dBaseSprite : MonoBehaviour
 {
 	public Color color = Color.white;
 	public int spriteId;
+	public Vector3 scale = Vector3.one;
 
 	public void SetSprite(int newSpriteId)
 	{

@@ -114,6 +114,14 @@ namespace CustomExtensions
             }
         }
 
+        /// <summary>
+        /// Hands the object itself back to the pool.
+        /// </summary>
+        public static void DestroyPooled(this GameObject gameObject)
+        {
+            DestroyPooled(gameObject, gameObject);
+        }
+
         public static void DestroyPooled(this GameObject gameObject, GameObject obj, float delay)
         {
             if (Application.isPlaying)

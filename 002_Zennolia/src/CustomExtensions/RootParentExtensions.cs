@@ -21,5 +21,13 @@ namespace CustomExtensions
 			}
 			return current.root;
 		}
+
+		/// <summary>
+		/// Forgets the root recorded for a child moved to another hierarchy. Roots are found afresh
+		/// on each call, so there is nothing recorded to forget.
+		/// </summary>
+		public static void RemoveChildFromLookup(Transform child)
+		{
+		}
 	}
 }
