@@ -1,4 +1,3 @@
-using CustomExtensions;
 using System.Collections.Generic;
 using CustomExtensions;
 using UnityEngine;

@@ -1,0 +1,212 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+namespace Zennolia.Tests
+{
+	/// <summary>
+	/// Weapons, projectiles, area damage, ports, shields, passives and death scripts, run by the
+	/// frame loop on units built as the game builds them.
+	/// </summary>
+	public class CombatTests
+	{
+		/// <summary>
+		/// A started unit with a hull damage collider, a damage module (with shields when asked, and
+		/// a death system) and a brain with a passives controller; setup edits the body, damage and
+		/// brain prefabs first.
+		/// </summary>
+		private static Entity Ship(Vector3 position, bool shields = false, System.Action<GameObject, GameObject, GameObject> setup = null)
+		{
+			GameObject body = Units.Body();
+			Units.Socket(body, "Hull", Socket.InputType.DamageCollider | Socket.InputType.Collider).gameObject.AddComponent<DamageCollider>();
+			GameObject damage = Units.Prefab<DamageModule>("Damage");
+			damage.AddComponent<DamageModuleStatusEffectHandler>()._handledStatusEffects = new StatusEffectProperties[0];
+			if (shields) damage.AddComponent<ShipShields>();
+			GameObject brain = Units.Prefab<Brain>("Brain");
+			brain.AddComponent<PassivesController>();
+			if (setup != null) setup(body, damage, brain);
+			if (!damage.GetComponent<UnitDeathBase>()) damage.AddComponent<UnitDeathBase>();
+			Entity entity = Units.Unit<Entity>(position, new Dictionary<Entity.ModuleType, GameObject>
+			{
+				{ Entity.ModuleType.Damage, damage },
+				{ Entity.ModuleType.Mobility, Units.Prefab<MobilityModule>("Mobility") },
+				{ Entity.ModuleType.Brain, brain }
+			});
+			entity.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			entity.gameObject.AddComponent<Rigidbody>();
+			return Units.Start(entity);
+		}
+
+		private static GameObject Child<T>(GameObject parent, string name) where T : Component
+		{
+			GameObject child = new GameObject(name);
+			child.transform.parent = parent.transform;
+			child.AddComponent<T>();
+			return child;
+		}
+
+		/// <summary>
+		/// A reference to an effect prefab that carries a GenericShieldEffect of the given kind.
+		/// </summary>
+		private static GameObjectReference Effect(ShieldEffects type)
+		{
+			GameObject prefab = Units.Prefab<GenericShieldEffect>(type + "Effect");
+			prefab.GetComponent<GenericShieldEffect>().effectType = type;
+			return new GameObjectReference(type.ToString()) { Reference = prefab };
+		}
+
+		private static int Effects(Transform parent, ShieldEffects type)
+		{
+			int count = 0;
+			foreach (GenericShieldEffect effect in parent.GetComponentsInChildren<GenericShieldEffect>())
+			{
+				if (effect.effectType == type) count++;
+			}
+			return count;
+		}
+
+		private static ShieldEffectsScript ShieldVisuals(GameObject holder)
+		{
+			holder.AddComponent<ShieldRadiusScript>()._radius = 4f;
+			ShieldEffectsScript visuals = holder.AddComponent<ShieldEffectsScript>();
+			visuals.shieldPopEffect = Effect(ShieldEffects.Pop);
+			visuals.shieldDownEffect = Effect(ShieldEffects.Down);
+			visuals.shieldRechargeStartEffect = Effect(ShieldEffects.Recharge);
+			visuals.shieldRechargeCompleteEffect = new GameObjectReference("none");
+			visuals.directionalHitEffect = Effect(ShieldEffects.DirectionalHit);
+			visuals.directionalHitEffectClips = new AnimationClip[0];
+			return visuals;
+		}
+
+		[Fact]
+		public void TheLegacyHealthScriptCyclesInDebugAndDiesOfARealHit()
+		{
+			Units.Setup();
+			GameObject ship = new GameObject("OldShip");
+			HealthScript health = ship.AddComponent<HealthScript>();
+			health._maxHealth = health._curHealth = 3;
+			ship.AddComponent<UnitDeathBase>();
+
+			EngineLoop.Step();
+			Assert.Equal(2, health._curHealth);
+			Assert.Equal(2f / 3f, health._healthPercentage, 3);
+			EngineLoop.Run(2);
+			Assert.Equal(3, health._curHealth);
+			health.debugHealthCycle = false;
+			health.UpdateHealth(5);
+			EngineLoop.Step();
+
+			Assert.Equal(0, health._curHealth);
+			Assert.False(health._alive);
+			Assert.True(ship == null);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void TheLegacyShieldPopsThroughItsEffectsAndRechargesAfterCooling()
+		{
+			Units.Setup();
+			GameObject ship = new GameObject("OldShip");
+			ShieldScript shield = ship.AddComponent<ShieldScript>();
+			shield._maxShield = 100f;
+			shield._rechargeRate = 50f;
+			shield._coolDownRate = 1f;
+			GameObject shieldCollider = new GameObject("ShieldCollider");
+			shieldCollider.transform.parent = ship.transform;
+			ShieldVisuals(shieldCollider);
+			EngineLoop.Step();
+
+			shield.DamageShields(30, Vector3.forward);
+			Assert.Equal(70f, shield._curShield);
+			shield.DamageShields(100, Vector3.forward);
+			EngineLoop.Step();
+			Assert.True(shield.ShieldsDown());
+			Assert.Equal(0f, shield._curShield);
+			Assert.Equal(1, Effects(shieldCollider.transform, ShieldEffects.Pop));
+			Assert.Equal(1, Effects(shieldCollider.transform, ShieldEffects.Down));
+
+			EngineLoop.RunUntil(() => Time.time > 1.2f, 200);
+			Assert.False(shield.ShieldsDown());
+			Assert.True(shield._curShield > 0f && shield._curShield < 100f);
+			Assert.Equal(0, Effects(shieldCollider.transform, ShieldEffects.Down));
+			Assert.Equal(1, Effects(shieldCollider.transform, ShieldEffects.Recharge));
+			EngineLoop.RunUntil(() => shield.ShieldsFull(), 400);
+			Assert.Equal(100f, shield._curShield);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ShipShieldsDriveTheVisualsOnTheShieldSocket()
+		{
+			Units.Setup("\"maxHealth\":100,\"maxShield\":100,\"shieldRegenSpeed\":50,\"shieldsRestoreWaitTime\":1");
+			Entity unit = Ship(Vector3.zero, true, (body, damage, brain) => Units.Socket(body, "Shield", Socket.InputType.ShipShield));
+			Transform socket = unit.body.GetSockets(Socket.InputType.ShipShield)[0].transform;
+			ShieldVisuals(socket.gameObject);
+
+			unit.damage.DealDamage(Units.Hit(1, 150f, DamageTypes.Laser));
+			EngineLoop.Run(2);
+			Assert.Equal(0f, unit.damage.currentShields);
+			Assert.Equal(100f, unit.damage.currentEffectiveHealth);
+			Assert.Equal(1, Effects(socket, ShieldEffects.Pop));
+			Assert.Equal(1, Effects(socket, ShieldEffects.Down));
+
+			EngineLoop.RunUntil(() => unit.damage.currentShields > 0f, 200);
+			Assert.Equal(0, Effects(socket, ShieldEffects.Down));
+			Assert.Equal(1, Effects(socket, ShieldEffects.Recharge));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void RegenHealsAPointAtItsRateAfterTheCooldownAndAHitStopsIt()
+		{
+			Units.Setup();
+			GameObject glow = Units.Prefab<Transform>("RegenGlow");
+			Entity unit = Ship(Vector3.zero, false, (body, damage, brain) =>
+			{
+				Units.Socket(body, "Status", Socket.InputType.StatusEffect);
+				RegenScript regen = damage.AddComponent<RegenScript>();
+				regen.healthRegenPerSecond = 4f;
+				regen.cooldownBeforeRegen = 2f;
+				regen.regenParticle = glow;
+			});
+			float start = Time.time;
+
+			unit.damage.DealDamage(Units.Hit(1, 10f, DamageTypes.Laser));
+			EngineLoop.RunUntil(() => Time.time - start > 2.4f, 400);
+			Assert.Equal(90f, unit.damage.currentEffectiveHealth);
+			Assert.Single(unit.body.GetSockets(Socket.InputType.StatusEffect)[0].GetComponentsInChildren<Transform>(), t => t.name.StartsWith("RegenGlow"));
+			EngineLoop.RunUntil(() => Time.time - start > 2.6f, 400);
+			Assert.Equal(91f, unit.damage.currentEffectiveHealth);
+			EngineLoop.RunUntil(() => Time.time - start > 3.1f, 400);
+			Assert.Equal(93f, unit.damage.currentEffectiveHealth);
+
+			unit.damage.DealDamage(Units.Hit(2, 10f, DamageTypes.Laser));
+			EngineLoop.RunUntil(() => Time.time - start > 5f, 400);
+			// The point whose wait was under way when the hit came still lands.
+			Assert.Equal(84f, unit.damage.currentEffectiveHealth);
+			EngineLoop.RunUntil(() => unit.damage.currentEffectiveHealth >= 100f, 1000);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ShieldVampireRestoresShieldsWhenItsUnitKills()
+		{
+			Units.Setup("\"maxHealth\":100,\"maxShield\":100,\"shieldRegenSpeed\":1000,\"shieldsRestoreWaitTime\":100,\"shieldRechargeOnEnemyKillChance\":2");
+			Entity vampire = Ship(Vector3.zero, true, (body, damage, brain) => Child<PassiveAbilityShieldVampire>(brain, "Vampire"));
+			Entity victim = Ship(new Vector3(10f, 0f, 0f));
+			vampire.damage.DealDamage(Units.Hit(1, 150f, DamageTypes.Laser));
+			EngineLoop.Run(5);
+			Assert.Equal(0f, vampire.damage.currentShields);
+
+			DamageInfo kill = Units.Hit(2, 500f, DamageTypes.Laser);
+			kill._damageDealingEntity = vampire;
+			kill._damageDealingObject = vampire.gameObject;
+			victim.damage.DealDamage(kill);
+			EngineLoop.Run(10);
+
+			Assert.True(victim == null);
+			Assert.Equal(100f, vampire.damage.currentShields);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+	}
+}
