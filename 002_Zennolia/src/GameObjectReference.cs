@@ -17,6 +17,10 @@ public class GameObjectReference : IAssetBundleManifestEntry
 	public string GUID { get { return _guid; } set { _guid = value; } }
 	public Object Reference { get { return _reference; } set { _reference = value; } }
 
+	public GameObjectReference()
+	{
+	}
+
 	public GameObjectReference(string contentID)
 	{
 		_contentID = contentID;

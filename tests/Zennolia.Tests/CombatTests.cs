@@ -15,7 +15,7 @@ namespace Zennolia.Tests
 		/// a death system) and a brain with a passives controller; setup edits the body, damage and
 		/// brain prefabs first.
 		/// </summary>
-		private static Entity Ship(Vector3 position, bool shields = false, System.Action<GameObject, GameObject, GameObject> setup = null)
+		private static Entity Ship(Vector3 position, bool shields = false, System.Action<GameObject, GameObject, GameObject> setup = null, params GameObject[] abilities)
 		{
 			GameObject body = Units.Body();
 			Units.Socket(body, "Hull", Socket.InputType.DamageCollider | Socket.InputType.Collider).gameObject.AddComponent<DamageCollider>();
@@ -33,6 +33,7 @@ namespace Zennolia.Tests
 				{ Entity.ModuleType.Brain, brain }
 			});
 			entity.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			foreach (GameObject ability in abilities) entity.abilityDefs.Add(new Entity.ModuleDefinition { prefab = ability });
 			entity.gameObject.AddComponent<Rigidbody>();
 			return Units.Start(entity);
 		}
@@ -206,6 +207,184 @@ namespace Zennolia.Tests
 
 			Assert.True(victim == null);
 			Assert.Equal(100f, vampire.damage.currentShields);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		private static GameObject Spore()
+		{
+			GameObject spore = Units.Prefab<Rigidbody>("Spore");
+			spore.AddComponent<SphereCollider>();
+			spore.AddComponent<LaunchedObjectScript>();
+			return spore;
+		}
+
+		private static int Launched()
+		{
+			int count = 0;
+			foreach (LaunchedObjectScript spore in Object.FindObjectsOfType<LaunchedObjectScript>())
+			{
+				if (spore.GetComponent<Rigidbody>().velocity.sqrMagnitude > 0f) count++;
+			}
+			return count;
+		}
+
+		[Fact]
+		public void SporeMissilesLaunchThreeSporesFromAnExplodingMissile()
+		{
+			Units.Setup("\"maxHealth\":100,\"secondaryMakesStickySpores\":1");
+			Entity owner = Ship(new Vector3(-50f, 0f, 0f), false, (body, damage, brain) => Child<PassiveAbilitySporeMissiles>(brain, "Spores").GetComponent<PassiveAbilitySporeMissiles>()._missileSporeObject = Spore());
+			Entity target = Ship(new Vector3(0f, 0f, 1f));
+			GameObject missileObj = new GameObject("Missile");
+			missileObj.AddComponent<SphereCollider>();
+			MissileProperties missile = missileObj.AddComponent<MissileProperties>();
+			missile._explosion._minDamage = missile._explosion._maxDamage = 20f;
+			missile._explosion._pushRadius = 5f;
+			EngineLoop.Step();
+			missile.SetOwner(owner);
+
+			missileObj.SendMessage("OnTriggerEnter", target.body.GetComponentInChildren<Collider>());
+			EngineLoop.Run(5);
+
+			Assert.True(missileObj == null);
+			Assert.Equal(3, Launched());
+			Assert.Equal(80f, target.damage.currentEffectiveHealth);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AGrappleMineStuckToAReleasedUnitBlowsUpWithItAndSporesFollow()
+		{
+			Units.Setup("\"maxHealth\":100,\"secondaryMakesStickySpores\":1,\"areaDamage\":30,\"primaryAttackRange\":100,\"rangedVelocity\":1");
+			GameObject mine = Units.Prefab<ProjectileEffectDieWithTarget>("GrappleMine");
+			ProjectileEffectExplodeOnDeath explode = mine.AddComponent<ProjectileEffectExplodeOnDeath>();
+			explode._explosionProperties = new DamageExplosionBase { _minDamage = 30f, _pushRadius = 6f };
+			explode._explosionEffectObj = new GameObjectReference();
+			explode._damageData = new DirectDamage { _statLookupAttackCategory = AttackCategories.Area, _damageTypes = new DamageTypes[0] };
+			mine.AddComponent<ProjectileScript>()._hitTagTargets = new ProjectileScript.HitTagTarget[0];
+			mine.AddComponent<ProjectileWeaponModule>();
+			Entity owner = Ship(new Vector3(-50f, 0f, 0f), false, (body, damage, brain) =>
+			{
+				Child<PassiveAbilityGrappleMineStick>(brain, "Mine").GetComponent<PassiveAbilityGrappleMineStick>()._grappleMine = mine;
+				Child<PassiveAbilitySporeGrappleBomb>(brain, "Spores").GetComponent<PassiveAbilitySporeGrappleBomb>()._bombSporeObject = Spore();
+			});
+			Entity held = Ship(Vector3.zero);
+			Entity bystander = Ship(new Vector3(2f, 0f, 0f));
+
+			owner.brain.GetPassivesController().OnForcefulGrappleRelease(held.gameObject, null);
+			EngineLoop.Run(3);
+			Assert.Same(owner, held.damage.LastThrownByEntity);
+			Assert.Equal(100f, bystander.damage.currentEffectiveHealth);
+
+			held.damage.DealDamage(Units.Hit(1, 500f, DamageTypes.Laser));
+			EngineLoop.Run(10);
+
+			Assert.True(held == null);
+			Assert.Equal(70f, bystander.damage.currentEffectiveHealth);
+			Assert.Equal(6, Launched());
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AnEmbeddedCrystalDropsItsPickupsAndGoes()
+		{
+			Units.Setup();
+			GameObject shard = Units.Prefab<Transform>("Shard");
+			Entity crystal = Ship(new Vector3(3f, 2f, 3f), false, (body, damage, brain) =>
+			{
+				damage.AddComponent<PickupDropScript>()._pickups.Add(shard);
+				damage.AddComponent<EmbeddedCrystalDeathScript>()._deathEffectRef = new GameObjectReference();
+			});
+
+			crystal.damage.DealDamage(Units.Hit(1, 500f, DamageTypes.Laser));
+			EngineLoop.Run(3);
+
+			Assert.True(crystal == null);
+			Transform dropped = GameObject.Find("Shard(Clone)").transform;
+			Assert.Equal(0f, dropped.position.y);
+			Assert.True(Vector3.Distance(new Vector3(3f, 0f, 3f), dropped.position) <= 1f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ThePirateKingExplodesOverItsMarkersThenShedsItsPartsAndDies()
+		{
+			Units.Setup();
+			GameObject blast = Units.Prefab<Transform>("Blast");
+			GameObject subBlast = Units.Prefab<Transform>("SubBlast");
+			Entity king = Ship(Vector3.zero, false, (body, damage, brain) =>
+			{
+				Socket markers = Units.Socket(body, "Markers", Socket.InputType.TransformPositionMarker);
+				for (int i = 0; i < 3; i++) markers.referenceTransforms.Add(Child<Transform>(markers.gameObject, "Point" + i).transform);
+				GameObject wing = Units.Socket(body, "Wing", Socket.InputType.DamageCollider | Socket.InputType.Collider).gameObject;
+				wing.transform.localPosition = new Vector3(3f, 0f, 0f);
+				wing.AddComponent<DestructibleDamageCollider>().maxHealth = 50f;
+				PirateKingDeath death = damage.AddComponent<PirateKingDeath>();
+				death.explosions = new[] { blast };
+				death._subExplosionEffect = subBlast;
+			});
+			Transform wing = king.GetComponentInChildren<DestructibleDamageCollider>().transform;
+
+			king.damage.DealDamage(Units.Hit(1, 500f, DamageTypes.Laser));
+			EngineLoop.Run(3);
+			Assert.True(king != null);
+			EngineLoop.RunUntil(() => king == null, 600);
+
+			Assert.True(king == null);
+			Assert.Equal(3, CountNamed("Blast(Clone)"));
+			// One over the plain hull collider, one on the wing as it flies off.
+			Assert.Equal(2, CountNamed("SubBlast(Clone)"));
+			Assert.Equal("BrokenPieces", wing.parent.name);
+			Assert.Null(wing.GetComponent<DestructibleDamageCollider>());
+			Assert.True(wing.GetComponent<Rigidbody>().velocity.x > 0f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		private static int CountNamed(string name)
+		{
+			int count = 0;
+			foreach (Transform t in Object.FindObjectsOfType<Transform>())
+			{
+				if (t.name == name) count++;
+			}
+			return count;
+		}
+
+		[Fact]
+		public void AutoDefenceRaisesTheShieldWhileIdleAndDropsItWhenAModuleLocks()
+		{
+			Units.Setup();
+			GameObject shieldModule = Units.Prefab<DirectionalShieldModule>("Guard");
+			shieldModule.GetComponent<DirectionalShieldModule>().shieldPrefab = Units.Prefab<DirectionalShieldProperties>("GuardShield");
+			Entity unit = Ship(Vector3.zero, false, (body, damage, brain) => brain.AddComponent<AutoDefenseScript>(),
+				Units.Prefab<CrashSwordModule>("Sword"), Units.Prefab<AbilityModule>("Secondary"), shieldModule);
+			DirectionalShieldModule guard = (DirectionalShieldModule)unit.abilityDefs[2].instance;
+
+			EngineLoop.Step();
+			Assert.True(guard.abilityActive);
+			Assert.NotNull(guard.GetComponentInChildren<DirectionalShieldProperties>());
+
+			unit.abilityDefs[1].instance.AddModuleState(ModuleStates.Locked);
+			EngineLoop.Run(2);
+			Assert.False(guard.abilityActive);
+			Assert.Null(guard.GetComponentInChildren<DirectionalShieldProperties>());
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void TheCrashShieldPutsAnOwnerlessShieldAheadWithItsEnergyCost()
+		{
+			Units.Setup();
+			GameObject ship = new GameObject("Ship");
+			CrashShieldForwardScript crash = ship.AddComponent<CrashShieldForwardScript>();
+			crash._childObjPrefab = Units.Prefab<DirectionalShieldProperties>("CrashShield");
+			crash._forwardDistance = 3f;
+			crash._shieldEnergyCostPerSecond = 12f;
+
+			EngineLoop.Step();
+
+			DirectionalShieldProperties shield = ship.GetComponentInChildren<DirectionalShieldProperties>();
+			Assert.Equal(12f, shield.shieldEnergyCost);
+			Assert.Equal(new Vector3(0f, 0f, 3f), shield.transform.position);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 	}
