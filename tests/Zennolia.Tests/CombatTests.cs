@@ -387,5 +387,227 @@ namespace Zennolia.Tests
 			Assert.Equal(new Vector3(0f, 0f, 3f), shield.transform.position);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+		private const string GunStats = "\"maxHealth\":100,\"primaryDamage\":20,\"primaryAttackRange\":100,\"rangedVelocity\":25,\"primaryAttackSize\":1";
+
+		private static DirectDamage Damage(AttackCategories category)
+		{
+			return new DirectDamage { _statLookupAttackCategory = category, _damageTypes = new DamageTypes[0], _extraDamagePerTag = new DamageInfo.ExtraDamagePerTag[0] };
+		}
+
+		/// <summary>
+		/// A shot prefab: a trigger box with a rigidbody, the given effects, then the projectile
+		/// script. setup edits the effects.
+		/// </summary>
+		private static GameObject Shot(System.Action<GameObject> setup, params System.Type[] effects)
+		{
+			GameObject shot = Units.Prefab<Rigidbody>("Shot");
+			shot.GetComponent<Rigidbody>().useGravity = false;
+			shot.AddComponent<BoxCollider>().isTrigger = true;
+			foreach (System.Type effect in effects) shot.AddComponent(effect);
+			if (setup != null) setup(shot);
+			shot.AddComponent<ProjectileScript>()._hitTagTargets = new ProjectileScript.HitTagTarget[0];
+			return shot;
+		}
+
+		/// <summary>
+		/// A unit at (0,0,-10) facing +z whose first ability is a gun of the shot; fires once.
+		/// </summary>
+		private static ProjectileScript Fire(GameObject shot, out ProjectileWeaponModule gun)
+		{
+			GameObject weapon = Units.Prefab<ProjectileWeaponModule>("Gun");
+			weapon.GetComponent<ProjectileWeaponModule>().projectilePrefab = shot;
+			weapon.GetComponent<ProjectileWeaponModule>().MuzzleVelocity = 10f;
+			Entity shooter = Ship(new Vector3(0f, 0f, -10f), false, null, weapon);
+			gun = (ProjectileWeaponModule)shooter.abilityDefs[0].instance;
+			gun.FireProjectile();
+			return Object.FindObjectOfType<ProjectileScript>();
+		}
+
+		private static ProjectileScript Fire(GameObject shot)
+		{
+			ProjectileWeaponModule gun;
+			return Fire(shot, out gun);
+		}
+
+		private static Collider Hull(Entity unit)
+		{
+			return unit.body.GetComponentInChildren<DamageCollider>().GetComponent<Collider>();
+		}
+
+		[Fact]
+		public void AGunShotDealsItsShootersPrimaryDamageOnceAndDies()
+		{
+			Units.Setup(GunStats);
+			Entity target = Units.Fighter(Vector3.zero);
+			ProjectileWeaponModule gun;
+			ProjectileScript shot = Fire(Shot(s => s.GetComponent<ProjectileEffectDamageOnHit>()._damageData = Damage(AttackCategories.Ranged), typeof(ProjectileEffectDamageOnHit)), out gun);
+			Assert.Equal(new Vector3(0f, 0f, 10f), shot.GetComponent<Rigidbody>().velocity);
+			Assert.Equal(10f, shot.GetLifetime());
+
+			shot.SendMessage("OnTriggerEnter", Hull(target));
+			shot.SendMessage("OnTriggerEnter", Hull(target));
+			EngineLoop.Run(2);
+
+			Assert.Equal(80f, target.damage.currentEffectiveHealth);
+			Assert.Equal(20f, gun.damageDealt);
+			Assert.Equal(1, gun.shotsFired);
+			Assert.False(shot.gameObject.activeSelf);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ElementShotsHurtAndInflictFireIceAndShock()
+		{
+			Units.Setup(GunStats + ",\"resistFireEffectTimeModifier\":1,\"resistFrozenEffectTimeModifier\":1,\"resistElecEffectTimeModifier\":1");
+			StatusEffectProperties[] effects = { Handles(StatusEffects.Fire), Handles(StatusEffects.Frozen), Handles(StatusEffects.Electrified) };
+			Entity target = Units.Fighter(Vector3.zero, effects: effects);
+			ProjectileScript shot = Fire(Shot(s =>
+			{
+				ProjectileEffectElementFireOnHit fire = s.GetComponent<ProjectileEffectElementFireOnHit>();
+				fire._damageData = Damage(AttackCategories.Ranged);
+				fire._fireEffectNormalDamage = 5f;
+				fire._fireEffectLifetime = 3f;
+				fire._inflictChance = 1f;
+				ProjectileEffectElementIceOnHit ice = s.GetComponent<ProjectileEffectElementIceOnHit>();
+				ice._damageData = Damage(AttackCategories.Ranged);
+				ice._iceEffectNormalDamage = 5f;
+				ice._iceEffectLifetime = 3f;
+				ice._inflictChance = 1f;
+				ProjectileEffectElementElecOnHit elec = s.GetComponent<ProjectileEffectElementElecOnHit>();
+				elec._damageData = Damage(AttackCategories.Ranged);
+				elec._elecEffectNormalDamage = 5f;
+				elec._elecEffectLifetime = 3f;
+				elec._inflictChance = 1f;
+			}, typeof(ProjectileEffectElementFireOnHit), typeof(ProjectileEffectElementIceOnHit), typeof(ProjectileEffectElementElecOnHit)));
+			// Freezing and shocking wait out a short gap counted from the last expiry (time 0 at start).
+			EngineLoop.RunUntil(() => Time.time > 3f, 400);
+
+			shot.SendMessage("OnTriggerEnter", Hull(target));
+			EngineLoop.Step();
+
+			Assert.Equal(85f, target.damage.currentEffectiveHealth);
+			Assert.True(target.damage.StatusEffectActive(StatusEffects.Fire));
+			Assert.True(target.damage.StatusEffectActive(StatusEffects.Frozen));
+			Assert.True(target.damage.StatusEffectActive(StatusEffects.Electrified));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		private static StatusEffectProperties Handles(StatusEffects type)
+		{
+			return new StatusEffectProperties { _effectType = type, _lifetimeScalar = 1f, _impactScalar = 1f, _maxImpact = 100f, _altLifetime = 1f };
+		}
+
+		[Fact]
+		public void AGunkShotSlowsItsTargetWithGunk()
+		{
+			Units.Setup(GunStats);
+			Entity target = Units.Fighter(Vector3.zero, effects: new[] { Handles(StatusEffects.Gunk) });
+			ProjectileScript shot = Fire(Shot(s =>
+			{
+				ProjectileEffectGunkStatusEffectOnHit gunk = s.GetComponent<ProjectileEffectGunkStatusEffectOnHit>();
+				gunk._lookupKey = "TestUnit";
+				gunk._statusEffectDuration = 2f;
+			}, typeof(ProjectileEffectGunkStatusEffectOnHit)));
+			shot.GetComponent<ProjectileEffectGunkStatusEffectOnHit>()._dragFadeCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+
+			shot.SendMessage("OnTriggerEnter", Hull(target));
+			EngineLoop.Step();
+
+			Assert.True(target.damage.StatusEffectActive(StatusEffects.Gunk));
+			EngineLoop.RunUntil(() => Time.time > 3f, 400);
+			Assert.False(target.damage.StatusEffectActive(StatusEffects.Gunk));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AnExplodingShotBlastsEverythingAroundItsHitButNotTwiceInAQuarterSecond()
+		{
+			Units.Setup(GunStats + ",\"areaDamage\":10");
+			Entity target = Units.Fighter(Vector3.zero);
+			Entity bystander = Units.Fighter(new Vector3(1f, 0f, 0f));
+			ProjectileScript shot = Fire(Shot(s =>
+			{
+				ProjectileEffectExplodeOnHit explode = s.GetComponent<ProjectileEffectExplodeOnHit>();
+				explode._explosionProperties = new DamageExplosionBase { _minDamage = 10f, _pushRadius = 5f };
+				explode._explosionEffectObj = new GameObjectReference();
+			}, typeof(ProjectileEffectExplodeOnHit)));
+			shot.piercing = true;
+			shot.transform.position = new Vector3(0f, 0f, -0.5f);
+
+			shot.SendMessage("OnTriggerEnter", Hull(target));
+			shot._hitTargets.Clear();
+			shot.SendMessage("OnTriggerEnter", Hull(target));
+			EngineLoop.Step();
+
+			Assert.Equal(90f, target.damage.currentEffectiveHealth);
+			Assert.Equal(90f, bystander.damage.currentEffectiveHealth);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AWallReflectingShotBouncesOffWallsUntilItsBouncesRunOut()
+		{
+			Units.Setup(GunStats);
+			GameObject wall = new GameObject("Wall");
+			wall.transform.position = new Vector3(0f, 0f, -5f);
+			wall.AddComponent<BoxCollider>().size = new Vector3(10f, 1f, 1f);
+			CYTagsManager.SetTag(wall, "wall");
+			GameObject otherWall = Object.Instantiate(wall, new Vector3(0f, 0f, -25f), Quaternion.identity);
+			CYTagsManager.SetTag(otherWall, "wall");
+			ProjectileScript shot = Fire(Shot(s => s.GetComponent<ProjectileEffectWallReflection>()._reflections = 1, typeof(ProjectileEffectWallReflection)));
+			// A bounce within 0.06 s of the last one (time 0 at start) is free; this one is counted.
+			EngineLoop.RunUntil(() => Time.time > 0.5f, 100);
+			shot.transform.position = new Vector3(0f, 0f, -6f);
+
+			shot.SendMessage("OnTriggerEnter", wall.GetComponent<Collider>());
+			Assert.Equal(-10f, shot.GetComponent<Rigidbody>().velocity.z, 1);
+			Assert.True(shot.gameObject.activeSelf);
+			EngineLoop.RunUntil(() => Time.time > 1f, 200);
+			shot.SendMessage("OnTriggerEnter", otherWall.GetComponent<Collider>());
+			EngineLoop.Run(2);
+
+			Assert.False(shot.gameObject.activeSelf);
+			// Only the pool's value-less OnPoolEnable broadcast, which the stand-in hands to the
+			// effect's one-parameter hook with null.
+			Assert.All(EngineLoop.exceptions, e => Assert.Contains("OnPoolEnable", e.StackTrace));
+		}
+
+		[Fact]
+		public void AWavingShotSwaysSidewaysAlongItsPath()
+		{
+			Units.Setup(GunStats);
+			ProjectileScript shot = Fire(Shot(null, typeof(ProjectileEffectAddWaveMotion)));
+			shot.GetComponent<ProjectileEffectAddWaveMotion>().waveMotionCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.25f, 5f), new Keyframe(0.5f, 0f), new Keyframe(0.75f, -5f), new Keyframe(1f, 0f));
+			float maxSideways = 0f;
+			for (int i = 0; i < 30; i++)
+			{
+				EngineLoop.Step();
+				maxSideways = Mathf.Max(maxSideways, Mathf.Abs(shot.GetComponent<Rigidbody>().velocity.x));
+			}
+
+			Assert.True(maxSideways > 1f);
+			Assert.Equal(10f, shot.GetComponent<Rigidbody>().velocity.z, 3);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ACurvedShotTakesItsSpeedFromTheMovementCurves()
+		{
+			Units.Setup(GunStats);
+			CurvesManager.Instance._projectileMovementCurves = new[] { AnimationCurve.Linear(0f, 40f, 1f, 20f), AnimationCurve.Linear(0f, 40f, 1f, 20f) };
+			ProjectileScript shot = Fire(Shot(s =>
+			{
+				ProjectileEffectMovementByCurve curve = s.GetComponent<ProjectileEffectMovementByCurve>();
+				curve._sizeRandomScalarMin = curve._sizeRandomScalarMax = Vector3.one;
+			}, typeof(ProjectileEffectMovementByCurve)));
+			float start = Time.time;
+
+			EngineLoop.RunUntil(() => Time.time - start >= 0.5f, 200);
+
+			Assert.Equal(30f, shot.GetComponent<Rigidbody>().velocity.magnitude, 0);
+			Assert.True(shot.GetComponent<Rigidbody>().velocity.z > 0f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
