@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using WyrmTale;
 using Xunit;
@@ -30,6 +31,7 @@ namespace Zennolia.Tests
 			GameObject model = new GameObject("Model");
 			model.transform.parent = body.transform;
 			body.GetComponent<BodyModule>().model = model;
+			body.GetComponent<BodyModule>().modelSpaceRoot = body.transform;
 			return body;
 		}
 
@@ -37,8 +39,25 @@ namespace Zennolia.Tests
 		{
 			GameObject prefab = new GameObject(name);
 			prefab.transform.parent = _prefabs.transform;
-			prefab.AddComponent<T>();
+			Defaults(prefab.AddComponent<T>());
 			return prefab;
+		}
+
+		/// <summary>
+		/// What a component loaded from a prefab holds where the inspector was left alone: empty
+		/// curves, arrays and lists, and default instances of serializable classes.
+		/// </summary>
+		public static T Defaults<T>(T component) where T : Component
+		{
+			foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+			{
+				if (field.GetValue(component) != null || field.IsInitOnly) continue;
+				System.Type type = field.FieldType;
+				if (type.IsArray) field.SetValue(component, System.Array.CreateInstance(type.GetElementType(), 0));
+				else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) field.SetValue(component, System.Activator.CreateInstance(type));
+				else if (type.IsClass && !typeof(Object).IsAssignableFrom(type) && type.IsDefined(typeof(System.SerializableAttribute), false) && type.GetConstructor(System.Type.EmptyTypes) != null) field.SetValue(component, System.Activator.CreateInstance(type));
+			}
+			return component;
 		}
 
 		/// <summary>
@@ -76,7 +95,7 @@ namespace Zennolia.Tests
 		public static T Start<T>(T entity) where T : Entity
 		{
 			entity.gameObject.SetActive(true);
-			EngineLoop.Step();
+			EngineLoop.Run(2);
 			return entity;
 		}
 
@@ -94,8 +113,24 @@ namespace Zennolia.Tests
 			GameObject mobility = Prefab<MobilityModule>("Mobility");
 			Entity entity = Unit<Entity>(position, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Damage, damage }, { Entity.ModuleType.Mobility, mobility } });
 			entity.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
-			entity.gameObject.AddComponent<Rigidbody>();
+			entity.gameObject.AddComponent<Rigidbody>().useGravity = false;
 			return Start(entity);
+		}
+
+		/// <summary>
+		/// The game camera rig, looking straight down with its top toward +z.
+		/// </summary>
+		public static GameCameraController CameraRig(bool focuser = false)
+		{
+			GameObject rig = new GameObject("GameCamera");
+			rig.SetActive(false);
+			rig.transform.position = new Vector3(0f, 50f, 0f);
+			rig.transform.rotation = Quaternion.LookRotation(-Vector3.up, Vector3.forward);
+			rig.AddComponent<Camera>();
+			GameCameraController controller = rig.AddComponent<GameCameraController>();
+			if (focuser) rig.AddComponent<DynamicCameraFocuser>();
+			rig.SetActive(true);
+			return controller;
 		}
 
 		public static DamageInfo Hit(int id, float value, params DamageTypes[] types)
@@ -283,6 +318,118 @@ namespace Zennolia.Tests
 			unit.ReleaseObject();
 			Assert.False(mobility.HasState(ModuleStates.Grabbed));
 			Assert.Equal(mass, mobility.baseMass);
+		}
+		[Fact]
+		public void MobilityCapsTheSpeedAndSpreadsASustainedForceOverItsDuration()
+		{
+			Units.Setup();
+			Entity unit = Units.Fighter(Vector3.zero);
+
+			unit.mobility.velocity = new Vector3(0f, 0f, 300f);
+			EngineLoop.Step();
+			Assert.Equal(200f, unit.mobility.velocity.magnitude, 3);
+
+			unit.mobility.velocity = Vector3.zero;
+			unit.mobility.ApplyForce(new Vector3(10f, 0f, 0f), Vector3.zero, ForceMode.VelocityChange, 0.05f);
+			EngineLoop.Run(10);
+			Assert.Equal(0.5f, unit.mobility.velocity.x, 3);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+		[Fact]
+		public void ASeenTargetHeatsUpThroughCuriosityAndAwarenessToVisible()
+		{
+			Units.Setup();
+			GameObject body = Units.Body();
+			Units.Socket(body, "Eye", Socket.InputType.PrimarySensorField).GetComponent<BoxCollider>().enabled = false;
+			GameObject sensorsPrefab = Units.Prefab<AISensorsModule>("Sensors");
+			sensorsPrefab.GetComponent<AISensorsModule>().heatGainCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+			sensorsPrefab.AddComponent<SphereCollider>().isTrigger = true;
+			sensorsPrefab.layer = LayerMask.NameToLayer("Ignore Raycast");
+			sensorsPrefab.GetComponent<AISensorsModule>().sightMask = ~(1 << sensorsPrefab.layer);
+			sensorsPrefab.AddComponent<TriggerCollisionRootHandler>();
+			Entity watcher = Units.Unit<Entity>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Sensors, sensorsPrefab } });
+			watcher.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			Units.Start(watcher);
+			Entity target = Units.Fighter(new Vector3(0f, 0f, 10f));
+			GameObject feeler = new GameObject("Feeler");
+			feeler.transform.parent = target.body.transform;
+			EntityTriggerCollider trigger = feeler.AddComponent<EntityTriggerCollider>();
+			AISensorsModule sensors = (AISensorsModule)watcher.sensors;
+			target.gameObject.AddComponent<CYGameInterface>().Faction = 1;
+			CYTagsManager.SetTag(target.gameObject, "validTarget");
+
+			trigger.SendMessage("OnTriggerEnter", sensors.GetComponent<Collider>());
+			SightReference seen = sensors.InRangeList[target.gameObject.GetInstanceID()];
+			// The entry is checked at once and again by the check loop it starts: 0.5 skips curiosity.
+			Assert.Equal(0.5f, seen.curHeat, 3);
+			Assert.Equal(VisibilityStates.AwareTriggered, seen.visibilityState);
+			EngineLoop.RunUntil(() => seen.curHeat > 0.9f, 60);
+			Assert.Equal(0.5f + 0.25f * 2f, seen.curHeat, 3);
+			Assert.Equal(VisibilityStates.VisibleTriggered, seen.visibilityState);
+			Assert.True(sensors.HaveObjectsOfInterest);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+		[Fact]
+		public void TheSequencerKeepsParametersSetWhileHiddenAndFollowsBodyStates()
+		{
+			Units.Setup();
+			GameObject body = Units.Body();
+			GameObject rig = Units.Socket(body, "Rig", Socket.InputType.BodyAnimationSequencer).gameObject;
+			rig.AddComponent<Animator>();
+			BodyAnimationSequencer rigSequencer = rig.AddComponent<BodyAnimationSequencer>();
+			rigSequencer.triggerParameters = new string[0];
+			rigSequencer.boolParameters = new[] { "HasTarget" };
+			rigSequencer.floatParameters = new[] { "Lean" };
+			rigSequencer.intParameters = new string[0];
+			rigSequencer.states = new BodyAnimationSequencer.SequencerState[0];
+			rigSequencer.textureSets = new BodyAnimationSequencer.BodyTextureSet[0];
+			Entity unit = Units.Unit<Entity>(Vector3.zero);
+			unit.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			Units.Start(unit);
+			BodyAnimationSequencer sequencer = unit.body.GetComponentInChildren<BodyAnimationSequencer>();
+			Animator animator = sequencer.GetComponent<Animator>();
+
+			unit.SetEntityActive(false);
+			EngineLoop.Run(2);
+			sequencer.SetBool("HasTarget", true);
+			sequencer.SetFloat("Lean", 0.5f);
+			sequencer.SetBool("Unknown", true);
+			Assert.False(animator.GetBool("HasTarget"));
+			unit.SetEntityActive(true);
+			EngineLoop.Step();
+			Assert.True(animator.GetBool("HasTarget"));
+			Assert.Equal(0.5f, animator.GetFloat("Lean"));
+			Assert.False(animator.GetBool("Unknown"));
+
+			unit.AddEntityState(ModuleStates.Frozen);
+			Assert.Equal(0.5f, animator.speed);
+			unit.RemoveEntityState(ModuleStates.Frozen);
+			Assert.Equal(1f, animator.speed);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+		[Fact]
+		public void AShipThrustsToItsTopSpeedAndTurnsToItsHeading()
+		{
+			Units.Setup("\"maxHealth\":100,\"engineAcceleration\":50,\"engineMaxSpeed\":50,\"engineBoostSpeed\":100,\"rotationSpeed\":180");
+			Units.CameraRig();
+			Entity ship = Units.Unit<Entity>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Mobility, Units.Prefab<ShipEngineModule>("Engine") } });
+			ship.gameObject.AddComponent<Rigidbody>().useGravity = false;
+			Units.Start(ship);
+			ShipEngineModule engine = (ShipEngineModule)ship.mobility;
+
+			engine.SetThrustThrottle(1f);
+			EngineLoop.Run(30);
+			float early = ship.mobility.velocity.z;
+			EngineLoop.Run(600);
+			Assert.True(early > 0f);
+			Assert.InRange(ship.mobility.velocity.magnitude, 15f, 20.5f);
+			Assert.True(ship.transform.position.z > 50f);
+
+			engine.SetHeading(Vector3.right);
+			EngineLoop.Run(120);
+			Assert.True(Vector3.Angle(Vector3.right, ship.body.forward) < 5f);
+			Assert.True(ship.mobility.velocity.x > 10f);
+			Assert.Empty(EngineLoop.exceptions);
 		}
 	}
 }
