@@ -3,8 +3,8 @@ using UnityEngine;
 using CustomExtensions;
 
 /// <summary>
-/// A hitscan beam: once fired it casts along its forward for its range and hits what it passes, in
-/// order, up to the first thing that blocks it (a damage receiver or the environment, unless the
+/// A hitscan beam: once fired it casts along its forward for its range and hits what it passes
+/// (never its shooter), in order, up to the first thing that blocks it (a damage receiver or the environment, unless the
 /// shot pierces). A "reflects" surface bounces it into a child beam. Its animations are fitted to
 /// its lifetime.
 /// </summary>
@@ -50,11 +50,11 @@ public class InstantLaserScript : ProjectileScript
 		foreach (RaycastHit hit in hits)
 		{
 			Transform hitTransform = hit.collider.transform;
-			if (hitTransform.IsChildOf(transform) || IsParent(hitTransform) || IsSiblingProjectile(hitTransform))
+			GameObject hitRoot = hitTransform.GetRootParent().gameObject;
+			if (hitTransform.IsChildOf(transform) || hitRoot == _parent || IsSiblingProjectile(hitTransform))
 			{
 				continue;
 			}
-			GameObject hitRoot = hitTransform.GetRootParent().gameObject;
 			if (CYTagsManager.CheckTag(hitRoot, "reflects"))
 			{
 				length = hit.distance;

@@ -3,7 +3,8 @@ using CustomExtensions;
 
 /// <summary>
 /// Pulls its object toward the first thing that enters one of its MagnetColliders, and tells the
-/// IMagnetListener beside it about targets and contacts. A disabled magnet neither pulls nor tells.
+/// IMagnetListener beside it about targets and contacts. A magnet starts enabled; a disabled one
+/// neither pulls nor tells.
 /// </summary>
 [RequireComponent(typeof(Rigidbody))]
 public class ObjectMagnet : MonoBehaviour
@@ -12,7 +13,7 @@ public class ObjectMagnet : MonoBehaviour
 
 	private IMagnetListener _listener;
 
-	private bool _enabled;
+	private bool _enabled = true;
 
 	private GameObject _target;
 
@@ -25,6 +26,12 @@ public class ObjectMagnet : MonoBehaviour
 	{
 		_listener = gameObject.GetInterfaceComponent(typeof(IMagnetListener)) as IMagnetListener;
 		if (_listener != null) _listener.magnetHandler = this;
+	}
+
+	private void OnPoolEnable()
+	{
+		_enabled = true;
+		_target = null;
 	}
 
 	public void EnableMagnet()

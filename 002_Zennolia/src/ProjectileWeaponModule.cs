@@ -119,9 +119,9 @@ public class ProjectileWeaponModule : AbilityModule
 	/// </summary>
 	public void FireProjectile(bool initialShot, bool firstShotInBurst)
 	{
-		if (!projectilePrefab || _launchPointGroups.Count == 0 || maxAmmo >= 0 && _ammoCount <= 0) return;
+		if (!projectilePrefab || _launchPointGroups.Count == 0 || _maxAmmo >= 0 && _ammoCount <= 0) return;
 		shotsFired++;
-		if (maxAmmo >= 0) _ammoCount--;
+		if (_maxAmmo >= 0) _ammoCount--;
 		foreach (Transform point in GetCurrentMuzzlePoints())
 		{
 			Quaternion rotation = point.rotation * Quaternion.Euler(0f, Random.Range(-_currentSpread, _currentSpread) * 0.5f, 0f);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using CustomExtensions;
 using UnityEngine;
 using Xunit;
 
@@ -607,6 +608,182 @@ namespace Zennolia.Tests
 
 			Assert.Equal(30f, shot.GetComponent<Rigidbody>().velocity.magnitude, 0);
 			Assert.True(shot.GetComponent<Rigidbody>().velocity.z > 0f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		private static GameObject Bomb<T>(float timer) where T : BombProperties
+		{
+			GameObject bomb = Units.Prefab<Rigidbody>("Bomb");
+			bomb.GetComponent<Rigidbody>().useGravity = false;
+			bomb.AddComponent<SphereCollider>();
+			Child<MeshRenderer>(bomb, "Model");
+			T properties = bomb.AddComponent<T>();
+			properties._explosionProperties = new DamageExplosionBase { _minDamage = 20f, _maxDamage = 20f, _pushRadius = 5f };
+			properties._explosionEffect = Units.Prefab<Transform>("Boom");
+			properties._preExplodeSound = new AudioClipCollection();
+			properties._bombTimer = timer;
+			return bomb;
+		}
+
+		[Fact]
+		public void ABombGoesOffOnItsFuseHurtingAllButItsThrower()
+		{
+			Units.Setup();
+			Entity thrower = Units.Fighter(new Vector3(-2f, 0f, 0f));
+			Entity target = Units.Fighter(new Vector3(2f, 0f, 0f));
+			GameObject bomb = thrower.gameObject.InstantiatePooled(Bomb<BombProperties>(1f), Vector3.zero, Quaternion.identity);
+			bomb.GetComponent<BombProperties>().SetParent(thrower.gameObject);
+
+			EngineLoop.RunUntil(() => Time.time > 0.9f, 200);
+			Assert.Equal(100f, target.damage.currentEffectiveHealth);
+			EngineLoop.RunUntil(() => Time.time > 1.2f, 200);
+
+			Assert.Equal(80f, target.damage.currentEffectiveHealth);
+			Assert.Equal(100f, thrower.damage.currentEffectiveHealth);
+			Assert.False(bomb.activeSelf);
+			Assert.NotNull(GameObject.Find("Boom(Clone)"));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AStickyBombRidesWhatItTouchesUntilItsFuseRunsOut()
+		{
+			Units.Setup();
+			GameObject prefab = Bomb<StickyBombProperties>(1f);
+			prefab.AddComponent<ObjectMagnet>();
+			prefab.GetComponent<StickyBombProperties>()._stickSound = new AudioClipCollection();
+			Entity target = Units.Fighter(new Vector3(0f, 0f, 1f));
+			GameObject bomb = target.gameObject.InstantiatePooled(prefab, Vector3.zero, Quaternion.identity);
+			EngineLoop.Step();
+
+			bomb.SendMessage("OnCollisionEnter", new Collision { collider = Hull(target) });
+			EngineLoop.Step();
+			Assert.True(bomb.activeSelf);
+			Assert.Null(bomb.GetComponent<Rigidbody>());
+			target.transform.position += new Vector3(3f, 0f, 0f);
+			EngineLoop.Step();
+			Assert.Equal(new Vector3(3f, 0f, 0f), bomb.transform.position);
+
+			EngineLoop.RunUntil(() => !bomb.activeSelf, 200);
+			Assert.True(Time.time >= 1f);
+			Assert.Equal(80f, target.damage.currentEffectiveHealth);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AShotFuelTankCountsDownThenBlowsUpAndScattersItsLoad()
+		{
+			Units.Setup();
+			Entity target = Units.Fighter(new Vector3(3f, 0f, 0f));
+			GameObject tankObj = new GameObject("FuelTank");
+			tankObj.SetActive(false);
+			tankObj.AddComponent<BoxCollider>();
+			Animation animation = tankObj.AddComponent<Animation>();
+			AnimationClip buildup = new AnimationClip { name = "Buildup", length = 1f };
+			AnimationClip hit = new AnimationClip { name = "Hit", length = 0.2f };
+			animation.AddClip(buildup, buildup.name);
+			animation.AddClip(hit, hit.name);
+			FuelTankExplosiveEmit tank = tankObj.AddComponent<FuelTankExplosiveEmit>();
+			tank.maxHealth = 30f;
+			tank.animationRoot = animation;
+			tank.buildupAnimClip = buildup;
+			tank.hitAnimClip = hit;
+			tank.objectCenter = tank.hitEffectPoint = tankObj.transform;
+			tank.hitEffect = Units.Prefab<Transform>("Sparks");
+			tank.explosionEffect = Units.Prefab<Transform>("Boom");
+			tank.explosionProperties = new DamageExplosionBase { _minDamage = 25f, _maxDamage = 25f, _pushRadius = 5f };
+			tank._delayTimeToExplode = 1f;
+			tank._emissionPrefab = Spore();
+			tank._emitCount = 4;
+			tankObj.SetActive(true);
+			EngineLoop.Step();
+
+			Assert.True(tank.DealDamage(Units.Hit(1, 10f, DamageTypes.Laser), true));
+			Assert.Equal(1f / 3f, animation["Buildup"].normalizedTime, 3);
+			EngineLoop.RunUntil(() => tankObj == null || !tankObj.activeSelf, 200);
+
+			Assert.True(Time.time >= 1f);
+			Assert.Equal(75f, target.damage.currentEffectiveHealth);
+			Assert.Equal(4, Launched());
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AnAntiShieldSporeShocksTheUnitItLandsOn()
+		{
+			Units.Setup("\"maxHealth\":100,\"primaryElecElementChance\":1,\"primaryElecElementStunTime\":2,\"resistElecEffectTimeModifier\":1");
+			Entity target = Units.Fighter(Vector3.zero, effects: new[] { Handles(StatusEffects.Electrified) });
+			GameObject prefab = Units.Prefab<Rigidbody>("AntiShieldSpore");
+			prefab.AddComponent<SphereCollider>();
+			AntiShieldSporeScript script = prefab.AddComponent<AntiShieldSporeScript>();
+			script._lookupKey = "TestUnit";
+			script._damageData = Damage(AttackCategories.Ranged);
+			EngineLoop.RunUntil(() => Time.time > 2f, 200);
+			GameObject spore = target.gameObject.InstantiatePooled(prefab, new Vector3(0f, 0f, -3f), Quaternion.identity);
+			spore.GetComponent<LaunchedObjectScript>().Launch(new Vector3(0f, 0f, 5f), 0f, null, null);
+			EngineLoop.Step();
+
+			spore.SendMessage("OnCollisionEnter", new Collision { collider = Hull(target) });
+			EngineLoop.Step();
+
+			Assert.True(target.damage.StatusEffectActive(StatusEffects.Electrified));
+			Assert.False(spore.GetComponent<Collider>().enabled);
+			Assert.True(spore.GetComponent<Rigidbody>().isKinematic);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void TheATakLaserHitsAlongItsLineAndReadsItsSpreadAsAmmo()
+		{
+			Units.Setup(GunStats);
+			Entity target = Units.Fighter(Vector3.zero);
+			Entity behind = Units.Fighter(new Vector3(0f, 0f, 5f));
+			GameObject laser = Units.Prefab<ProjectileEffectDamageOnHit>("Laser");
+			laser.GetComponent<ProjectileEffectDamageOnHit>()._damageData = Damage(AttackCategories.Ranged);
+			laser.AddComponent<InstantLaserScript>()._hitTagTargets = new ProjectileScript.HitTagTarget[0];
+			GameObject weapon = Units.Prefab<ATakLaserModule>("ATak");
+			ATakLaserModule atak = weapon.GetComponent<ATakLaserModule>();
+			atak.projectilePrefab = laser;
+			atak.MaxSpreadAngle = 10f;
+			atak.spreadPerShot = 5f;
+			Entity shooter = Ship(new Vector3(0f, 0f, -10f), false, null, weapon);
+			atak = (ATakLaserModule)shooter.abilityDefs[0].instance;
+
+			atak.FireProjectile();
+			EngineLoop.Run(3);
+
+			Assert.Equal(80f, target.damage.currentEffectiveHealth);
+			Assert.Equal(100f, behind.damage.currentEffectiveHealth);
+			Assert.Equal(100f, shooter.damage.currentEffectiveHealth);
+			Assert.Equal(50, atak.ammoCount);
+			Assert.Equal(100, atak.maxAmmo);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AConstantBeamRecastsAndHitsEachTargetOncePerInterval()
+		{
+			Units.Setup(GunStats + ",\"rangedPierceCount\":1");
+			Entity target = Units.Fighter(Vector3.zero);
+			GameObject beamPrefab = Units.Prefab<ProjectileEffectDamageOnHit>("Beam");
+			beamPrefab.GetComponent<ProjectileEffectDamageOnHit>()._damageData = Damage(AttackCategories.Ranged);
+			ConstantBeamScript beam = beamPrefab.AddComponent<ConstantBeamScript>();
+			beam._hitTagTargets = new ProjectileScript.HitTagTarget[0];
+			beam._startAnimation = new AnimationClip { name = "Start", length = 0.1f };
+			beam._deathAnimation = new AnimationClip { name = "End", length = 0.1f };
+			beam.beamRecalculateInterval = 0.1f;
+			beam.damageIntervalPerObject = 0.5f;
+			beam.piercing = true;
+			ProjectileScript shot = Fire(beamPrefab);
+			float start = Time.time;
+
+			EngineLoop.RunUntil(() => Time.time - start > 0.15f, 100);
+			Assert.Equal(80f, target.damage.currentEffectiveHealth);
+			EngineLoop.RunUntil(() => Time.time - start > 0.55f, 100);
+			Assert.Equal(80f, target.damage.currentEffectiveHealth);
+			EngineLoop.RunUntil(() => Time.time - start > 0.75f, 100);
+			Assert.Equal(60f, target.damage.currentEffectiveHealth);
+			Assert.True(shot.gameObject.activeSelf);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 	}
