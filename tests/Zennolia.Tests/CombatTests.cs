@@ -786,5 +786,114 @@ namespace Zennolia.Tests
 			Assert.True(shot.gameObject.activeSelf);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+		[Fact]
+		public void ADamageStreamHitsWhatItsRayMeetsOncePerIntervalAndStretchesToIt()
+		{
+			Units.Setup();
+			Entity target = Units.Fighter(new Vector3(0f, 0f, 6f));
+			GameObject particles = Units.Prefab<ParticleStream>("Spray");
+			GameObject prefab = Units.Prefab<DamageStream>("Stream");
+			DamageStream stream = prefab.GetComponent<DamageStream>();
+			stream._lookupKey = "Hazard";
+			stream.lifetime = -1f;
+			stream.damageIntervalPerObject = 0.5f;
+			stream.damageData = Damage(AttackCategories.Area);
+			stream.stunCameraShake = new SimpleCameraShakeEvent();
+			stream.raycastLayerMask = -1;
+			stream.streamParticles = particles;
+			stream.collisionMaxLength = 20f;
+			stream.lengthPositionCoefficient = 20f;
+			stream.lengthSpeedCoefficient = 20f;
+			stream.impactDistanceChangeRate = 1000f;
+			BoxCollider scaled = prefab.AddComponent<BoxCollider>();
+			scaled.isTrigger = true;
+			stream.scaledColliders.Add(scaled);
+			stream = target.gameObject.InstantiatePooled(prefab, Vector3.zero, Quaternion.identity).GetComponent<DamageStream>();
+			scaled = stream.GetComponent<BoxCollider>();
+			stream.raycastLayerMask = 1;
+			scaled.enabled = false;
+
+			EngineLoop.RunUntil(() => Time.time > 0.3f, 100);
+			Assert.Equal(95f, target.damage.currentEffectiveHealth);
+			Assert.Equal(5.5f, scaled.size.z, 1);
+			EngineLoop.RunUntil(() => Time.time > 0.7f, 100);
+			Assert.Equal(90f, target.damage.currentEffectiveHealth);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AStickingShotRidesItsTargetLeavesItsMarkAndDiesWithIt()
+		{
+			Units.Setup(GunStats);
+			Entity target = Units.Fighter(Vector3.zero, death: true);
+			GameObject mark = Units.Prefab<Transform>("Mark");
+			ProjectileScript shot = Fire(Shot(s =>
+			{
+				ProjectileEffectStickToTarget stick = s.GetComponent<ProjectileEffectStickToTarget>();
+				stick._onStickCreatedObject = mark;
+				stick._setNewObjLifetime = new ToggleableFloat();
+				stick._stickSound = new AudioClipCollection();
+				stick._killIfStuckObjectDies = true;
+			}, typeof(ObjectMagnet), typeof(ProjectileEffectStickToTarget)));
+			EngineLoop.Step();
+			shot.transform.position = new Vector3(0f, 1f, -0.5f);
+
+			Collider hull = Hull(target);
+			shot.SendMessage("OnCollisionEnter", new Collision { collider = hull, contacts = new[] { new ContactPoint(new Vector3(0f, 1f, -0.5f), -Vector3.forward, shot.GetComponent<Collider>(), hull) } });
+			EngineLoop.Step();
+			Assert.Null(shot.GetComponent<Rigidbody>());
+			Transform placed = GameObject.Find("Mark(Clone)").transform;
+			Assert.Same(target.transform, placed.parent);
+			Assert.Equal(0f, placed.position.y);
+			target.transform.position += new Vector3(4f, 0f, 0f);
+			EngineLoop.Step();
+			Assert.Equal(new Vector3(4f, 1f, -0.5f), shot.transform.position);
+
+			target.damage.DealDamage(Units.Hit(1, 500f, DamageTypes.Laser));
+			EngineLoop.Run(4);
+			Assert.False(shot.gameObject.activeSelf);
+			Assert.All(EngineLoop.exceptions, e => Assert.Contains("OnPoolEnable", e.StackTrace));
+		}
+
+		[Fact]
+		public void ABreakablePartTakesHitsThenBreaksOffAsDebrisThatShotsFinish()
+		{
+			Units.Setup();
+			MainCameraManager.Instance.mainCamera = new GameObject("Camera").AddComponent<Camera>();
+			GameObject debris = Units.Prefab<Rigidbody>("Debris");
+			debris.AddComponent<ExplosionDebrisScript>();
+			GameObject sound = Units.Prefab<MountWithoutRotationScript>("BreakSound");
+			Entity unit = Ship(Vector3.zero, false, (body, damage, brain) =>
+			{
+				GameObject wing = Units.Socket(body, "Wing", Socket.InputType.DamageCollider | Socket.InputType.Collider).gameObject;
+				wing.transform.localPosition = new Vector3(2f, 0f, 0f);
+				DestructibleDamageCollider part = wing.AddComponent<DestructibleDamageCollider>();
+				part.maxHealth = 100f;
+				part._breakoffParentPrefab = debris;
+				part._breakoffSoundObj = sound;
+				part._debrisExplodePrefab = Units.Prefab<Transform>("DebrisBlast");
+				part._breakForceYCurve = AnimationCurve.Linear(0f, 0f, 1f, 0f);
+			});
+			DestructibleDamageCollider wingPart = unit.GetComponentInChildren<DestructibleDamageCollider>();
+			Transform wingObj = wingPart.transform;
+
+			Assert.True(wingPart.DealDamage(Units.Hit(1, 30f, DamageTypes.Laser)));
+			Assert.Equal(0.7f, PopupNumbersManager.Instance.popups[PopupNumbersManager.Instance.popups.Count - 1].percentage, 3);
+			wingPart.DealDamage(Units.Hit(2, 80f, DamageTypes.Laser));
+			EngineLoop.Step();
+
+			Assert.Equal(100f, unit.damage.currentEffectiveHealth);
+			Assert.True(wingPart == null);
+			ExplosionDebrisScript piece = wingObj.parent.GetComponent<ExplosionDebrisScript>();
+			Assert.NotNull(piece);
+			Assert.Single(unit.body.GetSockets(Socket.InputType.DamageCollider));
+			Assert.Equal(RigidbodyConstraints.FreezePositionY, piece.GetComponent<Rigidbody>().constraints);
+
+			piece.DealDamage(Units.Hit(3, 5f, DamageTypes.Laser));
+			EngineLoop.Step();
+			Assert.False(piece != null && piece.gameObject.activeSelf);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
