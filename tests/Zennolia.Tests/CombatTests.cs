@@ -895,5 +895,81 @@ namespace Zennolia.Tests
 			Assert.False(piece != null && piece.gameObject.activeSelf);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+		private static EffectPort Port(GameObject holder)
+		{
+			EffectPort port = holder.AddComponent<EffectPort>();
+			port.startParticles = new[] { Child<ParticleSystem>(holder, "Flare").GetComponent<ParticleSystem>() };
+			port.delayParticles = new[] { Child<ParticleSystem>(holder, "Glow").GetComponent<ParticleSystem>() };
+			port.constantParticles = new ParticleSystem[0];
+			port.startSprites = port.constantSprites = port.delaySprites = new GameObject[0];
+			port.startAudio = port.constantAudio = port.delayedAudio = port.stopAudio = new AudioSourceClipReference[0];
+			port.foleyAudio = new Audio17Foley[0];
+			return port;
+		}
+
+		[Fact]
+		public void AnEffectPortPlaysItsDelayedEffectsAfterItsStartOnesAndSpawnsOnTheGround()
+		{
+			Units.Setup();
+			GameObject holder = new GameObject("Port");
+			holder.SetActive(false);
+			holder.transform.position = new Vector3(1f, 3f, 2f);
+			EffectPortObjectSpawner spawner = holder.AddComponent<EffectPortObjectSpawner>();
+			spawner.spawnedObject = Units.Prefab<Transform>("Puddle");
+			spawner.spawnInterval = 0.1f;
+			EffectPort port = Port(holder);
+			holder.SetActive(true);
+
+			port.ActivatePort();
+			EngineLoop.Run(2);
+			Assert.True(port.portActive);
+			Assert.True(port.startParticles[0].isPlaying);
+			Assert.False(port.delayParticles[0].isPlaying);
+			port.startParticles[0].Stop();
+			EngineLoop.Run(2);
+			Assert.True(port.delayParticles[0].isPlaying);
+
+			EngineLoop.RunUntil(() => Time.time > 0.5f, 100);
+			Assert.True(CountNamed("Puddle(Clone)") >= 3);
+			Assert.Equal(new Vector3(1f, 0f, 2f), GameObject.Find("Puddle(Clone)").transform.position);
+			port.DeactivatePort();
+			EngineLoop.Step();
+			int spawned = CountNamed("Puddle(Clone)");
+			EngineLoop.Run(20);
+			Assert.Equal(spawned, CountNamed("Puddle(Clone)"));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AKnockbackPortPushesUnitsInsideItsRegionAwayFromIt()
+		{
+			Units.Setup("\"maxHealth\":100,\"areaKnockback\":20,\"resistKnockbackEffectTimeModifier\":1");
+			GameObject region = Units.Prefab<TriggerCollisionRootHandler>("Region");
+			region.AddComponent<SphereCollider>().isTrigger = true;
+			region.AddComponent<ArcTriggerCollider>().arcRegion = new ArcRegion { angle = 360f, distance = 8f };
+			Entity owner = Ship(new Vector3(0f, 0f, -4f));
+			GameObject holder = new GameObject("KnockbackPort");
+			holder.SetActive(false);
+			holder.transform.parent = owner.transform;
+			holder.transform.localPosition = Vector3.zero;
+			EffectPortKnockback knockback = holder.AddComponent<EffectPortKnockback>();
+			knockback.effectRegionColliderObj = region;
+			knockback._statusEffectMode = EffectPortStatusEffect.StatusEffectMode.OnTriggerEntry;
+			knockback.knockbackProperties = Damage(AttackCategories.Area);
+			knockback.knockbackDistanceCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+			EffectPort port = Port(holder);
+			holder.SetActive(true);
+			Entity target = Units.Fighter(Vector3.zero, effects: new[] { Handles(StatusEffects.Knockback) });
+
+			port.ActivatePort();
+			EngineLoop.Step();
+			knockback.OnEntityTriggerEnter(target);
+			EngineLoop.Run(5);
+
+			Assert.True(target.mobility.velocity.z > 0f);
+			Assert.Equal(100f, target.damage.currentEffectiveHealth);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
