@@ -971,5 +971,40 @@ namespace Zennolia.Tests
 			Assert.Equal(100f, target.damage.currentEffectiveHealth);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+		[Fact]
+		public void APunchLandsOnceAndAParryingPartThrowsTheAttackerBack()
+		{
+			Units.Setup("\"maxHealth\":100,\"primaryDamage\":30");
+			Entity attacker = Ship(new Vector3(0f, 0f, -3f));
+			Entity target = Units.Fighter(Vector3.zero);
+			GameObject planeObj = new GameObject("PunchPlane");
+			planeObj.SetActive(false);
+			planeObj.transform.parent = attacker.transform;
+			planeObj.transform.localPosition = new Vector3(0f, 0f, 2f);
+			planeObj.AddComponent<BoxCollider>().isTrigger = true;
+			PunchPlaneProperties plane = planeObj.AddComponent<PunchPlaneProperties>();
+			plane._damageTypes = new DamageTypes[0];
+			plane._damageData = Damage(AttackCategories.Melee);
+			plane._siblingPunchPlanes = new PunchPlaneProperties[0];
+			planeObj.SetActive(true);
+			plane.Initialize(attacker);
+
+			plane.SendMessage("OnTriggerEnter", Hull(target));
+			EngineLoop.Step();
+			plane.SendMessage("OnTriggerEnter", Hull(target));
+			EngineLoop.Step();
+			Assert.Equal(70f, target.damage.currentEffectiveHealth);
+
+			plane.ResetPunchedList();
+			target.body.GetComponentInChildren<DamageCollider>().canParry = true;
+			plane.SendMessage("OnTriggerEnter", Hull(target));
+			EngineLoop.Run(3);
+
+			Assert.Equal(70f, target.damage.currentEffectiveHealth);
+			Assert.Contains(PopupNumbersManager.Instance.popups, p => p.text == "Parry");
+			Assert.True(attacker.mobility.velocity.z < 0f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
