@@ -1006,5 +1006,25 @@ namespace Zennolia.Tests
 			Assert.True(attacker.mobility.velocity.z < 0f);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+		[Fact]
+		public void ADestroyedObjectNotifiesItsListenersButNotWhileTheGameQuits()
+		{
+			Units.Setup();
+			List<GameObject> notified = new List<GameObject>();
+			GameObject rock = new GameObject("Rock");
+			rock.AddComponent<OnDeathNotify>().OnDestroyNotify += notified.Add;
+			GameObject quitting = new GameObject("Quitting");
+			quitting.AddComponent<OnDeathNotify>().OnDestroyNotify += notified.Add;
+			EngineLoop.Step();
+
+			quitting.SendMessage("OnApplicationQuit");
+			Object.Destroy(rock);
+			Object.Destroy(quitting);
+			EngineLoop.Step();
+
+			Assert.Equal(new List<GameObject> { rock }, notified);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
