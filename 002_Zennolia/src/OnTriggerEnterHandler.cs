@@ -2,37 +2,17 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Hands the engine's OnTriggerEnter on its object to the callbacks registered through UseHandler; it is
-/// added with the first callback and removed with the last.
+/// Hands OnTriggerEnter of its GameObject to every handler registered through UseHandler.
 /// </summary>
-public class OnTriggerEnterHandler : MonoBehaviour
+public class OnTriggerEnterHandler : GameObjectArgumentEventHandlerBase<Collider>
 {
-	private Action<Collider> _callbacks;
-
-	public static void UseHandler(GameObject target, bool active, Action<Collider> callback)
+	public static void UseHandler(GameObject go, bool useHandler, Action<Collider> onHandler)
 	{
-		OnTriggerEnterHandler handler = target.GetComponent<OnTriggerEnterHandler>();
-		if (active)
-		{
-			if (!handler)
-			{
-				handler = target.AddComponent<OnTriggerEnterHandler>();
-			}
-			handler._callbacks -= callback;
-			handler._callbacks += callback;
-		}
-		else if (handler)
-		{
-			handler._callbacks -= callback;
-			if (handler._callbacks == null)
-			{
-				Destroy(handler);
-			}
-		}
+		UseEventHandler<OnTriggerEnterHandler, Collider>(go, useHandler, onHandler);
 	}
 
-	private void OnTriggerEnter(Collider other)
+	void OnTriggerEnter(Collider collider)
 	{
-		_callbacks?.Invoke(other);
+		SendEvent(collider);
 	}
 }

@@ -2,37 +2,17 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Hands the engine's OnTriggerExit on its object to the callbacks registered through UseHandler; it is
-/// added with the first callback and removed with the last.
+/// Hands OnTriggerExit of its GameObject to every handler registered through UseHandler.
 /// </summary>
-public class OnTriggerExitHandler : MonoBehaviour
+public class OnTriggerExitHandler : GameObjectArgumentEventHandlerBase<Collider>
 {
-	private Action<Collider> _callbacks;
-
-	public static void UseHandler(GameObject target, bool active, Action<Collider> callback)
+	public static void UseHandler(GameObject go, bool useHandler, Action<Collider> onHandler)
 	{
-		OnTriggerExitHandler handler = target.GetComponent<OnTriggerExitHandler>();
-		if (active)
-		{
-			if (!handler)
-			{
-				handler = target.AddComponent<OnTriggerExitHandler>();
-			}
-			handler._callbacks -= callback;
-			handler._callbacks += callback;
-		}
-		else if (handler)
-		{
-			handler._callbacks -= callback;
-			if (handler._callbacks == null)
-			{
-				Destroy(handler);
-			}
-		}
+		UseEventHandler<OnTriggerExitHandler, Collider>(go, useHandler, onHandler);
 	}
 
-	private void OnTriggerExit(Collider other)
+	void OnTriggerExit(Collider collider)
 	{
-		_callbacks?.Invoke(other);
+		SendEvent(collider);
 	}
 }

@@ -21,6 +21,7 @@ public class PlayerHUDController : Singleton<PlayerHUDController>
 	public PortraitState portraitLeft;
 	public PortraitState portraitRight;
 	public AnimatorOverrideController portraitRightAnimator;
+	public AnimatorOverrideController portraitLeftAnimator;
 	public HashSet<StatusEffects> statusEffectWarnings = new HashSet<StatusEffects>();
 	public Dictionary<Entity, float> enemyDroidLifeBars = new Dictionary<Entity, float>();
 
@@ -67,6 +68,12 @@ public class PlayerHUDController : Singleton<PlayerHUDController>
 		portraitLeftShown = shown;
 	}
 
+	/// <summary>The animations the left (player) portrait plays.</summary>
+	public void SetPortraitLeft(AnimatorOverrideController animator)
+	{
+		portraitLeftAnimator = animator;
+	}
+
 	public void UpdatePortraitLeft(PortraitState state)
 	{
 		portraitLeft = state;
@@ -106,14 +113,7 @@ public class PlayerHUDController : Singleton<PlayerHUDController>
 		enemyDroidLifeBars.Remove(droid);
 	}
 
-	public AnimatorOverrideController portraitLeftAnimator;
-
 	public int salvageCount;
-
-	public void SetPortraitLeft(AnimatorOverrideController animator)
-	{
-		portraitLeftAnimator = animator;
-	}
 
 	public void UpdateSalvageCounter(int spaceBucks)
 	{

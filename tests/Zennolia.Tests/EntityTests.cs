@@ -128,9 +128,59 @@ namespace Zennolia.Tests
 			rig.transform.rotation = Quaternion.LookRotation(-Vector3.up, Vector3.forward);
 			rig.AddComponent<Camera>();
 			GameCameraController controller = rig.AddComponent<GameCameraController>();
-			if (focuser) rig.AddComponent<DynamicCameraFocuser>();
+			if (focuser)
+			{
+				Transform skybox = new GameObject("SkyboxCamera").transform;
+				skybox.parent = rig.transform;
+				Defaults(rig.AddComponent<DynamicCameraFocuser>()).skyboxCamera = skybox;
+			}
 			rig.SetActive(true);
 			return controller;
+		}
+
+		/// <summary>
+		/// A bug that hunts by sight: a brain of type T, a ship engine, sensors and an animated body.
+		/// </summary>
+		public static Entity Bug<T>(Vector3 position, Transform parent = null) where T : Brain
+		{
+			GameObject body = Body();
+			Socket(body, "Eye", global::Socket.InputType.PrimarySensorField).GetComponent<BoxCollider>().enabled = false;
+			GameObject rig = Socket(body, "Rig", global::Socket.InputType.BodyAnimationSequencer).gameObject;
+			rig.GetComponent<BoxCollider>().enabled = false;
+			rig.AddComponent<Animator>();
+			Defaults(rig.AddComponent<BodyAnimationSequencer>()).boolParameters = new[] { "Awake" };
+			GameObject sensors = Prefab<AISensorsModule>("Sensors");
+			sensors.GetComponent<AISensorsModule>().heatGainCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+			sensors.AddComponent<SphereCollider>().isTrigger = true;
+			sensors.AddComponent<TriggerCollisionRootHandler>();
+			sensors.layer = LayerMask.NameToLayer("Ignore Raycast");
+			sensors.GetComponent<AISensorsModule>().sightMask = ~(1 << sensors.layer);
+			GameObject brain = Prefab<T>("Brain");
+			if (typeof(T) == typeof(HomingFlockBrain)) brain.AddComponent<ObjectPathHandler>();
+			Entity bug = Unit<Entity>(position, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Brain, brain }, { Entity.ModuleType.Mobility, Prefab<ShipEngineModule>("Engine") }, { Entity.ModuleType.Sensors, sensors } });
+			bug.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			bug.transform.parent = parent;
+			bug.gameObject.AddComponent<Rigidbody>().useGravity = false;
+			bug.gameObject.AddComponent<TrackableObject>();
+			return bug;
+		}
+
+		/// <summary>
+		/// Lets a bug see a unit: the unit is made a valid target of another faction and its trigger
+		/// touches the bug's sensor field.
+		/// </summary>
+		public static void Sees(Entity bug, Entity prey)
+		{
+			if (!prey.GetComponent<CYGameInterface>()) prey.gameObject.AddComponent<CYGameInterface>().Faction = 1;
+			CYTagsManager.SetTag(prey.gameObject, "validTarget");
+			EntityTriggerCollider feeler = prey.body.GetComponentInChildren<EntityTriggerCollider>();
+			if (!feeler)
+			{
+				GameObject feelerObj = new GameObject("Feeler");
+				feelerObj.transform.parent = prey.body.transform;
+				feeler = feelerObj.AddComponent<EntityTriggerCollider>();
+			}
+			feeler.SendMessage("OnTriggerEnter", ((Component)bug.sensors).GetComponent<Collider>());
 		}
 
 		public static DamageInfo Hit(int id, float value, params DamageTypes[] types)
@@ -429,6 +479,96 @@ namespace Zennolia.Tests
 			EngineLoop.Run(120);
 			Assert.True(Vector3.Angle(Vector3.right, ship.body.forward) < 5f);
 			Assert.True(ship.mobility.velocity.x > 10f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+		[Fact]
+		public void TheCameraFollowsTheRegisteredPlayerShakesAndCorrectsForRotation()
+		{
+			Units.Setup();
+			GameCameraController rig = Units.CameraRig(true);
+			EngineLoop.Step();
+			Entity player = Units.Unit<PlayerEntity>(new Vector3(10f, 0f, 20f), new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Mobility, Units.Prefab<MobilityModule>("Mobility") } });
+			player.gameObject.AddComponent<Rigidbody>().useGravity = false;
+			Units.Start(player);
+			Transform camera = rig.transform;
+			Assert.Equal(10f, camera.position.x, 1);
+			Assert.Equal(20f, camera.position.z, 1);
+			EngineLoop.Run(600);
+			Assert.Equal(10f, camera.position.x, 1);
+			Assert.InRange(camera.position.y, 60f, 90f);
+
+			player.mobility.velocity = new Vector3(0f, 0f, 10f);
+			EngineLoop.Run(240);
+			Assert.InRange(camera.position.z, player.transform.position.z - 10f, player.transform.position.z + 10f);
+
+			player.mobility.velocity = Vector3.zero;
+			GameObject enemy = new GameObject("Enemy");
+			enemy.transform.position = player.transform.position + new Vector3(48f, 0f, 0f);
+			CYTagsManager.SetTag(enemy, "cameraTarget");
+			enemy.AddComponent<TrackableObject>();
+			EngineLoop.Run(10);
+			Assert.Contains(enemy, rig.cameraFocuser._trackedObjects);
+			int tracked = rig.cameraFocuser._trackedObjects.Count;
+			DynamicCameraFocuser.AddCameraObjectTarget(enemy.GetComponent<TrackableObject>());
+			Assert.Equal(tracked, rig.cameraFocuser._trackedObjects.Count);
+
+			CameraShakeEvent shake = CameraShakeEvent.NewCameraShakeEvent();
+			shake.startingShakeIntensity = 0.5f;
+			DynamicCameraFocuser.AddCameraShakeEvent(shake);
+			List<ControllerRumbleEvent> rumbles = Singleton<InputManager>.Instance._PlayerInputManagers[(int)PlayerNumber.ONE].rumbleEvents;
+			Assert.Equal(0.325f, rumbles[rumbles.Count - 1].startingLargeMotorIntensity, 3);
+			EngineLoop.RunUntil(() => !shake.inUse, 120);
+			Assert.False(shake.inUse);
+
+			rig.cameraFocuser.SetRotationEnabled(true);
+			camera.rotation = Quaternion.LookRotation(-Vector3.up, Vector3.right);
+			Vector2 heading = DynamicCameraFocuser.CorrectVec2ForRotation(new Vector2(0f, 1f));
+			Assert.Equal(1f, heading.x, 3);
+			Assert.Equal(0f, heading.y, 3);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+		[Fact]
+		public void AHomingBugChasesTheTargetItSees()
+		{
+			Units.Setup("\"maxHealth\":100,\"engineAcceleration\":50,\"engineMaxSpeed\":50,\"engineBoostSpeed\":100,\"rotationSpeed\":360");
+			Units.CameraRig();
+			Entity bug = Units.Start(Units.Bug<SimpleHomingBrain>(Vector3.zero));
+			Entity prey = Units.Fighter(new Vector3(30f, 0f, 30f));
+			EngineLoop.Run(5);
+
+			Units.Sees(bug, prey);
+			float start = Vector3.Distance(bug.transform.position, prey.transform.position);
+			EngineLoop.Run(180);
+
+			Assert.Same(prey.gameObject, ((SimpleHomingBrain)bug.brain).target.gameObject);
+			Assert.True(Vector3.Distance(bug.transform.position, prey.transform.position) < start - 10f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+		[Fact]
+		public void AFlockChasesTogetherWithoutCrowding()
+		{
+			Units.Setup("\"maxHealth\":100,\"engineAcceleration\":50,\"engineMaxSpeed\":50,\"engineBoostSpeed\":100,\"rotationSpeed\":360");
+			Units.CameraRig();
+			Transform flock = new GameObject("Flock").transform;
+			Entity[] bugs = { Units.Bug<HomingFlockBrain>(new Vector3(-1f, 0f, 0f), flock), Units.Bug<HomingFlockBrain>(Vector3.zero, flock), Units.Bug<HomingFlockBrain>(new Vector3(1f, 0f, 0f), flock) };
+			foreach (Entity bug in bugs)
+			{
+				HomingFlockBrain brain = bug.moduleDefs[(int)Entity.ModuleType.Brain].prefab.GetComponent<HomingFlockBrain>();
+				brain.minProximityToOthers = 6f;
+				brain.maxSeperationInfluence = 1f;
+				brain.maxTargetRange = 100f;
+				brain.maxTargetHeadingInfluence = 1f;
+				brain.maxDistanceFromCenter = 10f;
+				Units.Start(bug);
+			}
+			Entity prey = Units.Fighter(new Vector3(0f, 0f, 40f));
+			EngineLoop.Run(5);
+
+			foreach (Entity bug in bugs) Units.Sees(bug, prey);
+			EngineLoop.Run(120);
+
+			foreach (Entity bug in bugs) Assert.True(bug.transform.position.z > 5f);
+			Assert.True(Vector3.Distance(bugs[0].transform.position, bugs[2].transform.position) > 3f);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 	}
