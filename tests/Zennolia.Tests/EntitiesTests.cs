@@ -468,7 +468,7 @@ namespace Zennolia.Tests
 		/// <summary>
 		/// A started ship of type T flying on the engine module E, with a damage module.
 		/// </summary>
-		private static E Ship<T, E>(out T ship) where T : Entity where E : ShipEngineModule
+		private static E Ship<T, E>(out T ship, System.Action<E> configure = null) where T : Entity where E : ShipEngineModule
 		{
 			CameraRig();
 			GameObject damage = Units.Prefab<DamageModule>("Damage");
@@ -476,6 +476,7 @@ namespace Zennolia.Tests
 			GameObject engine = Units.Prefab<E>("Engine");
 			E prefab = engine.GetComponent<E>();
 			prefab._StrafeImpactCurve = prefab.thrustRumbleCurve = prefab.explicitRollCurve = prefab.rollSpeedCurve = prefab.rollSpeedDampenCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+			configure?.Invoke(prefab);
 			ship = Units.Unit<T>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Mobility, engine }, { Entity.ModuleType.Damage, damage } });
 			BodyModule body = ship.moduleDefs[(int)Entity.ModuleType.Body].prefab.GetComponent<BodyModule>();
 			body.modelSpaceRoot = body.model.transform;
@@ -506,6 +507,328 @@ namespace Zennolia.Tests
 			EngineLoop.Run(30);
 			Assert.InRange(engine.strafeThrottle, 0.4f, 0.6f);
 			Assert.Equal(0.5f, engine.thrustThrottle);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AJukeLocksTheEngineAndShieldsTheShipThenWaitsOutItsCooldown()
+		{
+			Units.Setup(kEngineStats);
+			Entity ship;
+			JukeEngineModule engine = Ship<Entity, JukeEngineModule>(out ship, juke => juke._jukeRollCurve = juke._jukeHeightCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
+			Assert.Equal(1f, engine.jukeCooldownDuration);
+
+			Assert.True(engine.AttemptJuke());
+			Assert.True(engine.HasState(ModuleStates.Locked));
+			Assert.False(engine.AttemptJuke());
+			ship.damage.DealDamage(Units.Hit(1, 10f, DamageTypes.Impact));
+			EngineLoop.Step();
+			Assert.Equal(100f, ship.damage.currentEffectiveHealth);
+			EngineLoop.Run(40);
+			Assert.False(engine.HasState(ModuleStates.Locked));
+			Assert.False(engine.AttemptJuke());
+			ship.damage.DealDamage(Units.Hit(2, 10f, DamageTypes.Impact));
+			EngineLoop.Step();
+			Assert.Equal(90f, ship.damage.currentEffectiveHealth);
+			EngineLoop.Run(60);
+			Assert.True(engine.AttemptJuke());
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ASwarmBugAcceleratesAlongItsHeadingNotItsFacing()
+		{
+			Units.Setup("\"maxHealth\":100,\"engineAcceleration\":0.1,\"engineMaxSpeed\":20,\"rotationSpeed\":10");
+			Entity bug;
+			SwarmBugEngineModule engine = Ship<Entity, SwarmBugEngineModule>(out bug);
+			Entity fighter;
+			ShipEngineModule fighterEngine = Ship<Entity, ShipEngineModule>(out fighter);
+			foreach (ShipEngineModule each in new[] { engine, fighterEngine })
+			{
+				each.SetHeading(Vector3.right);
+				each.SetThrustThrottle(1f);
+			}
+			EngineLoop.Run(3);
+			Assert.InRange(Vector3.Angle(engine.velocity, Vector3.right), 0f, 1f);
+			Assert.True(Vector3.Angle(fighterEngine.velocity, Vector3.right) > 45f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ScrapPickupsTallyForTheMissionAndRaiseThePitchWhileTheComboLasts()
+		{
+			Units.Setup();
+			GameObject brain = Units.Prefab<Brain>("Brain");
+			PlayerResourcesScript prefab = brain.AddComponent<PlayerResourcesScript>();
+			prefab._spaceBucksPickupSound = new AudioClipReference();
+			prefab._spaceBucksPickupSound._collection._sounds = new[] { new AudioClip { name = "Coin", length = 1f } };
+			PlayerEntity player = Units.Start(Units.Unit<PlayerEntity>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Brain, brain } }));
+			PlayerResourcesScript resources = ((Brain)player.brain).GetComponent<PlayerResourcesScript>();
+
+			List<float> pitches = new List<float>();
+			EngineLoop.Run(40);
+			for (int i = 0; i < 3; i++)
+			{
+				resources.PickupSpaceBucks(5, null);
+				EngineLoop.Step();
+				foreach (AudioSource source in Object.FindObjectsOfType<AudioSource>()) if (source.isPlaying && !pitches.Contains(source.pitch)) pitches.Add(source.pitch);
+				EngineLoop.Run(5);
+			}
+			Assert.Equal(new List<float> { 1f, 1.01f, 1.02f }, pitches);
+			Assert.Equal(15, Singleton<MissionManager>.Instance.missionStats.spaceBucks);
+			Assert.Equal(15, PlayerHUDController.Instance.salvageCount);
+			Assert.Equal(3, Singleton<PopupNumbersManager>.Instance.popups.Count);
+
+			// Slower than the 0.5 s timeout: the combo starts over.
+			EngineLoop.Run(40);
+			resources.PickupSpaceBucks(5, null);
+			EngineLoop.Step();
+			Assert.Contains(Object.FindObjectsOfType<AudioSource>(), source => source.isPlaying && source.pitch == 1f);
+			Assert.Equal(20, resources._spaceBucksCount);
+		}
+
+		[Fact]
+		public void DamagedPropsBreakOrReleaseTheirEffectOnceEnoughDamageBuildsUp()
+		{
+			Units.Setup();
+			GameObject effect = Units.Prefab<Transform>("Burst");
+			GameObject crate = new GameObject("Crate");
+			GenericDestructibleInteractable destructible = crate.AddComponent<GenericDestructibleInteractable>();
+			destructible.destructible = true;
+			destructible.destroyedEffect = effect;
+			destructible.effectSpawnPoint = crate.transform;
+			Assert.True(destructible.DealDamage(Units.Hit(1, 0.1f), true));
+			EngineLoop.Step();
+			Assert.False(crate.activeSelf && crate);
+			Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Burst") && t.gameObject.activeInHierarchy);
+
+			GameObject tank = new GameObject("Tank");
+			GenericEffectTriggerInteractable valve = tank.AddComponent<GenericEffectTriggerInteractable>();
+			valve.effectObj = effect;
+			valve.effectPoint = valve.objCenter = tank.transform;
+			valve.damageToTrigger = 50f;
+			valve.cooldownTime = 1f;
+			EngineLoop.Step();
+			valve.DealDamage(Units.Hit(2, 30f), true);
+			Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Burst") && t.gameObject.activeInHierarchy);
+			valve.DealDamage(Units.Hit(3, 30f), true);
+			Assert.Equal(2, System.Array.FindAll(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Burst") && t.gameObject.activeInHierarchy).Length);
+			// Damage during the cooldown is not banked.
+			valve.DealDamage(Units.Hit(4, 60f), true);
+			EngineLoop.Run(70);
+			valve.DealDamage(Units.Hit(5, 30f), true);
+			Assert.Equal(2, System.Array.FindAll(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Burst") && t.gameObject.activeInHierarchy).Length);
+		}
+
+		[Fact]
+		public void HidingGrassHidesThePlayerWhileItIsInsideAndRadioWavesKeepFlashing()
+		{
+			Units.Setup();
+			GameObject grass = new GameObject("Grass");
+			grass.AddComponent<BoxCollider>().isTrigger = true;
+			grass.AddComponent<HideableGrassScript>();
+			grass.AddComponent<TriggerCollisionRootHandler>();
+			GameObject brain = Units.Prefab<PlayerBrain>("Brain");
+			PlayerEntity player = Units.Start(Units.Unit<PlayerEntity>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Brain, brain } }));
+			CYTagsManager.SetTag(player.gameObject, "player");
+			Entity crab = Pilot<Entity>(Vector3.zero);
+
+			Touch(crab, grass.GetComponent<HideableGrassScript>());
+			Touch(player, grass.GetComponent<HideableGrassScript>());
+			Assert.True(((PlayerBrain)player.brain).isHiding);
+			Touch(player, grass.GetComponent<HideableGrassScript>(), false);
+			Assert.False(((PlayerBrain)player.brain).isHiding);
+
+			GameObject wave = new GameObject("Wave");
+			wave.AddComponent<RadioWave>();
+			GameObject ring = new GameObject("Ring");
+			ring.transform.parent = wave.transform;
+			Renderer renderer = ring.AddComponent<MeshRenderer>();
+			renderer.enabled = false;
+			EngineLoop.Step();
+			Assert.True(renderer.enabled);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		private static GameObject ChainSegment(string name, string part = null)
+		{
+			GameObject segment = Units.Prefab<ObjectChainSegment>(name);
+			GameObject shifter = new GameObject("Shifter");
+			shifter.transform.parent = segment.transform;
+			segment.GetComponent<ObjectChainSegment>().visualShifter = shifter.transform;
+			segment.GetComponent<ObjectChainSegment>().segmentRadius = 1f;
+			if (part != null) new GameObject(part).transform.parent = segment.transform;
+			return segment;
+		}
+
+		[Fact]
+		public void AChainCreatureBuildsItsSegmentsWithEnginesAtIntervalsAndTheyFollowTheHead()
+		{
+			Units.Setup();
+			GameObject head = new GameObject("Head");
+			head.SetActive(false);
+			ObjectChainController chain = head.AddComponent<ObjectChainController>();
+			chain.visualShifter = new GameObject("HeadShifter").transform;
+			chain.visualShifter.parent = head.transform;
+			chain.segmentRadius = 1f;
+			chain.segmentCount = 20;
+			chain.sizeScalar = 1f;
+			chain.maxRadiusReduction = 0.5f;
+			chain.bigBodySegmentPrefab = ChainSegment("Big");
+			chain.smallBodySegmentPrefab = ChainSegment("Small");
+			chain.engineSegmentPrefab = ChainSegment("Engine", "Thruster");
+			chain.penultimateTailSegmentPrefab = ChainSegment("Penultimate");
+			chain.tailSegmentPrefab = ChainSegment("Tail", "Stinger");
+			head.SetActive(true);
+			EngineLoop.Step();
+
+			Assert.Equal(20, chain.segmentList.Count);
+			List<int> engines = new List<int>();
+			for (int i = 1; i < 20; i++) if (chain.segmentList[i].transform.Find("Thruster")) engines.Add(i);
+			Assert.Equal(new List<int> { 5, 10, 15 }, engines);
+			Assert.NotNull(chain.segmentList[19].transform.Find("Stinger"));
+			Assert.Equal(0.5f, chain.segmentList[19].segmentRadius, 3);
+
+			float before = chain.segmentList[1].transform.position.z;
+			head.transform.position = new Vector3(0f, 0f, 10f);
+			EngineLoop.Step();
+			Assert.True(chain.segmentList[1].transform.position.z > before + 5f);
+			// Each segment keeps its spacing behind the one ahead (about two radii).
+			for (int i = 1; i < 20; i++)
+			{
+				Assert.InRange(Vector3.Distance(chain.segmentList[i].transform.position, chain.segmentList[i - 1].transform.position), 0.9f, 2f);
+			}
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ASpawnerLaunchesPooledObjectsOnItsTimerThatRandomizeAndExpire()
+		{
+			Units.Setup();
+			GameObject spore = Units.Prefab<Rigidbody>("Drifter");
+			spore.GetComponent<Rigidbody>().useGravity = false;
+			DestroyAfterTime lifetime = spore.AddComponent<DestroyAfterTime>();
+			lifetime.lifetime = 1f;
+			lifetime.destroyAsPooled = true;
+			RandomizeTransformPropertiesScript randomize = spore.AddComponent<RandomizeTransformPropertiesScript>();
+			randomize._randomizeOnPoolEnable = true;
+			randomize._randomizeLocalPosition = new RandomizeTransformPropertiesScript.XYZRange();
+			randomize._randomizeLocalRotation = new RandomizeTransformPropertiesScript.XYZRange();
+			randomize._randomizeLocalScale = new RandomizeTransformPropertiesScript.XYZRange { _enabled = true, _min = new Vector3(2f, 2f, 2f), _max = new Vector3(3f, 3f, 3f) };
+			GameObject vent = new GameObject("Vent");
+			vent.SetActive(false);
+			PrefabSpawnOverTime spawner = vent.AddComponent<PrefabSpawnOverTime>();
+			spawner._prefabToSpawn = spore;
+			spawner._timeBetweenSpawns = 2f;
+			spawner._adjustedScale = 1f;
+			spawner._addObjectForce = new ToggleableVector3 { _active = true, _data = new Vector3(0f, 0f, 5f) };
+			vent.SetActive(true);
+			System.Func<Rigidbody[]> live = () => System.Array.FindAll(Object.FindObjectsOfType<Rigidbody>(), body => body.name.StartsWith("Drifter") && body.gameObject.activeInHierarchy);
+
+			EngineLoop.Run(2);
+			Rigidbody first = Assert.Single(live());
+			Assert.Equal(new Vector3(0f, 0f, 5f), first.velocity);
+			Assert.InRange(first.transform.localScale.x, 2f, 3f);
+			EngineLoop.Run(70);
+			Assert.Empty(live());
+			EngineLoop.Run(60);
+			Assert.Single(live());
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ARandomChildPickerPlacesDistinctChildren()
+		{
+			Units.Setup();
+			GameObject rock = new GameObject("Rock");
+			rock.SetActive(false);
+			InstantiateRandomChildPrefabs picker = rock.AddComponent<InstantiateRandomChildPrefabs>();
+			picker._numChildrenToInstantiate = 2;
+			picker._childPrefabsList = new InstantiateRandomChildPrefabs.ChildToInstantiate[5];
+			for (int i = 0; i < 5; i++) picker._childPrefabsList[i] = new InstantiateRandomChildPrefabs.ChildToInstantiate { _childPrefab = Units.Prefab<Transform>("Crystal" + i), _localPosition = new Vector3(i, 0f, 0f) };
+			rock.SetActive(true);
+
+			Assert.Equal(2, rock.transform.childCount);
+			Transform a = rock.transform.GetChild(0), b = rock.transform.GetChild(1);
+			Assert.NotEqual(a.name, b.name);
+			Assert.Equal((float)(a.name[7] - '0'), a.localPosition.x);
+		}
+
+		[Fact]
+		public void AnAvoidableObjectGivesItsEntityTheAreaPathFindingAvoids()
+		{
+			Units.Setup();
+			GameObject body = Units.Body();
+			EntityAvoidableObject avoid = body.AddComponent<EntityAvoidableObject>();
+			avoid.areaType = CYCollisionInfo.AreaEnum.Ellipse;
+			avoid.radiusWidth = 4f;
+			avoid.radiusLength = 6f;
+			avoid.lengthOffset = 1f;
+			avoid.priority = 2f;
+			avoid.useTransformScale = true;
+			Entity pool = Units.Unit<Entity>(new Vector3(10f, 0f, 0f));
+			pool.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			pool.transform.localScale = new Vector3(2f, 1f, 3f);
+			Units.Start(pool);
+			EntityAvoidableObject placed = pool.body.GetComponent<EntityAvoidableObject>();
+			placed.Initialize();
+
+			CYCollisionInfo area = pool.GetComponent<CYCollisionInfo>();
+			Assert.Equal(8f, area.ExtentX);
+			Assert.Equal(18f, area.ExtentZ);
+			Assert.Equal(3f, area.OffsetZ, 3);
+
+			placed.areaType = CYCollisionInfo.AreaEnum.Circle;
+			placed.radius = 5f;
+			placed.SetProperties();
+			Assert.Equal(10f, area.Radius);
+			placed.Uninitialize();
+			EngineLoop.Step();
+			Assert.Null(pool.GetComponent<CYCollisionInfo>());
+		}
+
+		[Fact]
+		public void DisablingComponentsSavesTheRigidbodyAndObjectsAreEnabledAFewPerFrame()
+		{
+			Units.Setup();
+			GameObject crate = new GameObject("Crate");
+			Rigidbody body = crate.AddComponent<Rigidbody>();
+			body.mass = 3f;
+			Light lamp = crate.AddComponent<Light>();
+			GameObject sparks = new GameObject("Sparks");
+			sparks.transform.parent = crate.transform;
+			DisableComponentsScript disabler = crate.AddComponent<DisableComponentsScript>();
+			disabler._componentsToDisable = new List<Component> { body, lamp };
+			disabler._childObjectsToDisable = new List<GameObject> { sparks };
+
+			disabler.SetEnabledState(false);
+			EngineLoop.Step();
+			Assert.Null(crate.GetComponent<Rigidbody>());
+			Assert.False(lamp.enabled || sparks.activeSelf);
+			disabler.SetEnabledState(true);
+			Assert.Equal(3f, crate.GetComponent<Rigidbody>().mass);
+			Assert.True(lamp.enabled && sparks.activeSelf);
+
+			GameObject field = new GameObject("Field");
+			field.SetActive(false);
+			DistributedObjectEnable enabler = field.AddComponent<DistributedObjectEnable>();
+			enabler.enableMode = DistributedObjectEnable.DistributedEnableMode.TotalFrames;
+			enabler.interval = 4f;
+			enabler.enableAsteroidRegions = false;
+			for (int i = 0; i < 100; i++)
+			{
+				GameObject rock = new GameObject("Rock" + i);
+				rock.SetActive(false);
+				enabler.objects.Add(rock);
+			}
+			field.SetActive(true);
+			List<int> counts = new List<int>();
+			for (int frame = 0; frame < 5; frame++)
+			{
+				counts.Add(enabler.objects.FindAll(rock => rock.activeSelf).Count);
+				EngineLoop.Step();
+			}
+			Assert.Equal(new List<int> { 0, 25, 50, 75, 100 }, counts);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 	}
