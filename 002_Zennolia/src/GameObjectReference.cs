@@ -17,9 +17,21 @@ public class GameObjectReference : IAssetBundleManifestEntry
 	public string GUID { get { return _guid; } set { _guid = value; } }
 	public Object Reference { get { return _reference; } set { _reference = value; } }
 
+	public GameObjectReference()
+	{
+	}
+
 	public GameObjectReference(string contentID)
 	{
 		_contentID = contentID;
+	}
+
+	/// <summary>
+	/// True when the reference names a prefab that loads.
+	/// </summary>
+	public static implicit operator bool(GameObjectReference reference)
+	{
+		return (GameObject)reference != null;
 	}
 
 	public static implicit operator GameObject(GameObjectReference reference)
