@@ -54,6 +54,10 @@ public class GameServer
 		{
 			reply = Change(player, update => ClaimCrystal(player, update, (int)request["slot"], (long)request["crashCoin"]));
 		}
+		else if (route == "claimQuest")
+		{
+			reply = Change(player, update => ClaimQuest(player, update));
+		}
 		else if (route == "rankings")
 		{
 			reply = Rankings(player);
@@ -154,6 +158,40 @@ public class GameServer
 		var items = update["inventory"] as JsonArray ?? new JsonArray();
 		update["inventory"] = items;
 		items.Add(stack);
+	}
+
+	/// <summary>
+	/// Grants the loot of a completed, unclaimed active quest (its template in the client's
+	/// Resources/GameData.json "QuestData") and makes the next template in that list the new active quest.
+	/// </summary>
+	static string ClaimQuest(JsonObject player, JsonObject update)
+	{
+		var quest = player["activeQuest"];
+		string file = Path.Combine(AppContext.BaseDirectory, "Resources", "GameData.json");
+		var templates = File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file))["QuestData"]?.AsObject() : null;
+		if (quest == null || !((bool?)quest["completed"] ?? false) || ((bool?)quest["claimed"] ?? false) || templates == null || !templates.ContainsKey((string)quest["questKey"] ?? string.Empty))
+		{
+			return "invalidData";
+		}
+		var keys = new List<string>();
+		foreach (var entry in templates)
+		{
+			keys.Add(entry.Key);
+		}
+		string key = (string)quest["questKey"];
+		foreach (var reward in templates[key]["loot"]?.AsArray() ?? new JsonArray())
+		{
+			Give(player, update, (string)reward["item"], (long)reward["amount"]);
+		}
+		string nextKey = keys[(keys.IndexOf(key) + 1) % keys.Count];
+		var next = templates[nextKey];
+		string difficulty = (string)next["difficulty"] ?? "easy";
+		update["activeQuest"] = new JsonObject
+		{
+			["questKey"] = nextKey, ["statName"] = next["stat"]?.DeepClone(), ["difficulty"] = char.ToUpper(difficulty[0]) + difficulty.Substring(1).ToLower(),
+			["quantity"] = 0, ["sector"] = 0, ["active"] = true, ["completed"] = false, ["claimed"] = false, ["unlocked"] = true
+		};
+		return "successful";
 	}
 
 	static JsonNode FindCrystal(JsonObject player, int slot)

@@ -190,6 +190,11 @@ namespace Shell
 				MissionStateUtility.ParseMissionStates(val.ToJSON(PlayerDataConstants.MissionStates), delta.missionStates);
 				change.Changes |= PlayerChangeMask.MissionStates;
 			}
+			if (val.ContainsKey("activeQuest"))
+			{
+				pd.ActiveQuest = delta.ActiveQuest = (QuestData)val.ToJSON("activeQuest");
+				change.Changes |= PlayerChangeMask.ActiveQuest;
+			}
 			if (val.ContainsKey("settings"))
 			{
 				pd.Settings = delta.Settings = (PlayerDataSettings)val.ToJSON("settings");
