@@ -354,6 +354,35 @@ namespace Zennolia.Tests
 			Assert.False(tab.Validate());
 		}
 
+		[Fact]
+		public void ClaimedQuestGrantsItsLootAndTheNextQuest()
+		{
+			var service = Boot();
+			ServerUpdate(service, "{\"freeSalvage\":5,\"paidSalvage\":0,\"activeQuest\":{\"questKey\":\"kill_bugs_easy\",\"statName\":\"bugs-killed\",\"difficulty\":\"Easy\",\"quantity\":20,\"active\":true,\"completed\":true}}");
+			var changes = new List<PlayerChangeMask>();
+			service.OnPlayerDataDidChange += change => changes.Add(change.Changes);
+			service.ClaimQuest();
+			Assert.Equal(55, service.GetTotalSalvage());
+			var quest = service.playerData.ActiveQuest;
+			Assert.Equal(new object[] { "win_dogfight_hard", "offense-battles-won", QuestDifficulty.Hard, 0L, false }, new object[] { quest.QuestKey, quest.StatName, quest.Difficulty, quest.Quantity, quest.Completed });
+			Assert.Equal(PlayerChangeMask.Salvage | PlayerChangeMask.ActiveQuest, Assert.Single(changes));
+			// The new quest is not completed, so a second claim is refused and grants nothing.
+			service.ClaimQuest();
+			Assert.Equal(55, service.GetTotalSalvage());
+			Assert.Single(changes);
+		}
+
+		[Fact]
+		public void TheValrinixServiceSetsUpTheTagRegistryAtStart()
+		{
+			CYTagsManager.Clear();
+			Boot();
+			Assert.True(CYTagsManager.TagExists("intelligentFaction"));
+			var ship = new GameObject("ship");
+			Assert.True(CYTagsManager.SetTag(ship, "enemy"));
+			Assert.True(CYTagsManager.CheckTag(ship, "intelligentFaction"));
+		}
+
 		// J22
 		[Fact]
 		public void SeededRngRepeats()
