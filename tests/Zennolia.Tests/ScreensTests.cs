@@ -38,6 +38,11 @@ namespace Zennolia.Tests
 		static GameObject _root;
 
 		/// <summary>
+		/// A profile with 5 salvage whose active quest is completed and not yet claimed.
+		/// </summary>
+		const string kCompletedQuest = "{\"freeSalvage\":5,\"paidSalvage\":0,\"activeQuest\":{\"questKey\":\"kill_bugs_easy\",\"statName\":\"bugs-killed\",\"difficulty\":\"Easy\",\"quantity\":20,\"active\":true,\"completed\":true}}";
+
+		/// <summary>
 		/// Creates the root GameObject as the first scene does and runs until the services have
 		/// started.
 		/// </summary>
@@ -257,8 +262,7 @@ namespace Zennolia.Tests
 			var dispatcher = Boot();
 			var playerData = ServicesManager.playerDataService;
 			Network.Instance.Post("update", new JSON("{\"player\":{\"offensiveShipId\":1,\"inventory\":[{\"id\":1,\"type\":\"Ship\",\"gameData\":\"fighter_01\",\"level\":1,\"tier\":1,\"health\":150}]}}"), (ok, response) => playerData.HandlePlayerUpdated(response));
-			// The server stand-in keeps no quests yet, so the completed quest is put in the profile.
-			playerData.playerData.ActiveQuest = new QuestData { QuestKey = "kill_bugs_easy", Quantity = 20, Completed = true };
+			Network.Instance.Post("update", new JSON("{\"player\":" + kCompletedQuest + "}"), (ok, response) => playerData.HandlePlayerUpdated(response));
 			var rewardView = NewResourceRewardView();
 			var shipLevelUp = Add<ShipLevelUpView>(_root.transform);
 			shipLevelUp.frame = Frame(shipLevelUp);
@@ -384,8 +388,10 @@ namespace Zennolia.Tests
 			view.questEntryAnchor = view.frame.transform;
 			view.amountLabel = NewText(view.frame.transform);
 			Wake(view);
-			var quest = ServicesManager.gameDataService.GetQuestTemplate("kill_bugs_easy");
-			var questData = new QuestData { QuestKey = quest.Id, Quantity = 20, Completed = true };
+			var playerData = ServicesManager.playerDataService;
+			Network.Instance.Post("update", new JSON("{\"player\":" + kCompletedQuest + "}"), (ok, response) => playerData.HandlePlayerUpdated(response));
+			var questData = playerData.playerData.ActiveQuest;
+			var quest = ServicesManager.gameDataService.GetQuestTemplate(questData.QuestKey);
 			bool done = false;
 			bool shownOnDone = true;
 
@@ -398,6 +404,9 @@ namespace Zennolia.Tests
 			EngineLoop.Step();
 			Assert.True(done);
 			Assert.False(shownOnDone);
+			// The claim reached the server: the quest's 50 salvage, and the next quest is active.
+			Assert.Equal(55, playerData.GetTotalSalvage());
+			Assert.Equal("win_dogfight_hard", playerData.playerData.ActiveQuest.QuestKey);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
