@@ -36,6 +36,8 @@ namespace Zennolia.Tests
 		{
 			EngineLoop.Reset();
 			ServicesManagerStatics.Clear();
+			// Each test logs in as a new player, so no profile of an earlier test is left on the server.
+			Network.Instance.clientToken = null;
 			_root = new GameObject("RootContextView", typeof(RootContextView));
 			Assert.True(EngineLoop.RunUntil(() => ServicesManager.servicesDidStart, 200));
 			EngineLoop.Step();

@@ -40,7 +40,7 @@ namespace Zennolia.Tests
 		/// <summary>
 		/// A profile with 5 salvage whose active quest is completed and not yet claimed.
 		/// </summary>
-		const string kCompletedQuest = "{\"freeSalvage\":5,\"paidSalvage\":0,\"activeQuest\":{\"questKey\":\"kill_bugs_easy\",\"statName\":\"bugs-killed\",\"difficulty\":\"Easy\",\"quantity\":20,\"active\":true,\"completed\":true}}";
+		const string kCompletedQuest = "{\"freeSalvage\":5,\"activeQuest\":{\"questKey\":\"kill_bugs_easy\",\"statName\":\"bugs-killed\",\"difficulty\":\"Easy\",\"quantity\":20,\"active\":true,\"completed\":true}}";
 
 		/// <summary>
 		/// Creates the root GameObject as the first scene does and runs until the services have
@@ -50,6 +50,8 @@ namespace Zennolia.Tests
 		{
 			EngineLoop.Reset();
 			ServicesManagerStatics.Clear();
+			// Each test logs in as a new player, so no profile of an earlier test is left on the server.
+			Network.Instance.clientToken = null;
 			_root = new GameObject("RootContextView", typeof(RootContextView));
 			Assert.True(EngineLoop.RunUntil(() => ServicesManager.servicesDidStart, 200));
 			EngineLoop.Step();

@@ -28,6 +28,8 @@ namespace Zennolia.Tests
 		{
 			EngineLoop.Reset();
 			ServicesManagerStatics.Clear();
+			// Each test logs in as a new player, so no profile of an earlier test is left on the server.
+			Network.Instance.clientToken = null;
 			new GameObject("RootContextView", typeof(RootContextView));
 			Assert.True(EngineLoop.RunUntil(() => ServicesManager.servicesDidStart, 200));
 			return ServicesManager.playerDataService;
@@ -358,7 +360,7 @@ namespace Zennolia.Tests
 		public void ClaimedQuestGrantsItsLootAndTheNextQuest()
 		{
 			var service = Boot();
-			ServerUpdate(service, "{\"freeSalvage\":5,\"paidSalvage\":0,\"activeQuest\":{\"questKey\":\"kill_bugs_easy\",\"statName\":\"bugs-killed\",\"difficulty\":\"Easy\",\"quantity\":20,\"active\":true,\"completed\":true}}");
+			ServerUpdate(service, "{\"freeSalvage\":5,\"activeQuest\":{\"questKey\":\"kill_bugs_easy\",\"statName\":\"bugs-killed\",\"difficulty\":\"Easy\",\"quantity\":20,\"active\":true,\"completed\":true}}");
 			var changes = new List<PlayerChangeMask>();
 			service.OnPlayerDataDidChange += change => changes.Add(change.Changes);
 			service.ClaimQuest();
