@@ -229,5 +229,71 @@ namespace Zennolia.Tests
 			Assert.Equal(new Vector3(0f, 0f, 10f), knockback._knockbackForce);
 			Assert.Equal(StatusEffects.Fire, hit._statusEffects[0]._type);
 		}
+		[Fact]
+		public void AFiredProjectileFliesAndDiesOnItsFirstHit()
+		{
+			Units.Setup("\"maxHealth\":100,\"primaryAttackRange\":20,\"rangedVelocity\":25,\"primaryAttackSize\":1");
+			GameObject shot = Units.Prefab<Rigidbody>("Shot");
+			shot.AddComponent<SphereCollider>().isTrigger = true;
+			shot.AddComponent<ProjectileScript>()._hitTagTargets = new ProjectileScript.HitTagTarget[0];
+			GameObject gun = Units.Prefab<ProjectileWeaponModule>("Gun");
+			gun.GetComponent<ProjectileWeaponModule>().projectilePrefab = shot;
+			gun.GetComponent<ProjectileWeaponModule>().MuzzleVelocity = 10f;
+			gun.GetComponent<ProjectileWeaponModule>().fireInterval = 10f;
+			Entity shooter = Units.Unit<Entity>(Vector3.zero);
+			shooter.abilityDefs.Add(new Entity.ModuleDefinition { prefab = gun });
+			Units.Start(shooter);
+			Entity target = Units.Fighter(new Vector3(0f, 0f, 5f));
+			List<GameObject> hits = new List<GameObject>();
+			System.Action<ProjectileDestroyedEvent> onDestroyed = e => hits.Add(e.hitObject);
+			GameplayEventManager.AddListener(onDestroyed);
+
+			shooter.abilities[0].ActivateAbility();
+			EngineLoop.Run(30);
+			ProjectileScript projectile = Object.FindObjectOfType<ProjectileScript>();
+			Assert.Equal(2f, projectile.GetLifetime());
+			Assert.InRange(projectile.transform.position.z, 3f, 6f);
+			Collider hull = target.body.GetSockets(Socket.InputType.DamageCollider)[0].GetComponent<Collider>();
+			projectile.SendMessage("OnTriggerEnter", hull);
+			EngineLoop.Step();
+			GameplayEventManager.RemoveListener(onDestroyed);
+
+			Assert.Equal(new List<GameObject> { hull.gameObject }, hits);
+			Assert.False(projectile.gameObject.activeSelf);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+		[Fact]
+		public void AnAcidPoolBurnsWhatIsSubmergedOncePerInterval()
+		{
+			Units.Setup();
+			GameObject poolObj = new GameObject("AcidPool");
+			poolObj.SetActive(false);
+			poolObj.AddComponent<BoxCollider>().size = new Vector3(10f, 1f, 10f);
+			SphereCollider submersion = poolObj.AddComponent<SphereCollider>();
+			submersion.isTrigger = true;
+			poolObj.AddComponent<TriggerCollisionRootHandler>();
+			AcidPool pool = Units.Defaults(poolObj.AddComponent<AcidPool>());
+			pool.submersionCollider = submersion;
+			pool.threatTriggerSpacing = 100f;
+			pool._lookupKey = "Hazard";
+			pool._damageIntervalPerObject = 0.5f;
+			pool._submersionDamage = new DirectDamage { _statLookupAttackCategory = AttackCategories.Area, _damageTypes = new[] { DamageTypes.Fire } };
+			poolObj.SetActive(true);
+			EngineLoop.Run(5);
+			Entity unit = Units.Fighter(Vector3.zero);
+			GameObject feeler = new GameObject("Feeler");
+			feeler.transform.parent = unit.body.transform;
+			EntityTriggerCollider trigger = feeler.AddComponent<EntityTriggerCollider>();
+
+			float entered = Time.time;
+			trigger.SendMessage("OnTriggerEnter", (Collider)submersion);
+			EngineLoop.RunUntil(() => Time.time > entered + 1.2f, 200);
+			Assert.Equal(85f, unit.damage.currentEffectiveHealth);
+
+			trigger.SendMessage("OnTriggerExit", (Collider)submersion);
+			EngineLoop.Run(120);
+			Assert.Equal(85f, unit.damage.currentEffectiveHealth);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
