@@ -104,4 +104,11 @@ public class PlayerHUDController : Singleton<PlayerHUDController>
 	{
 		enemyDroidLifeBars.Remove(droid);
 	}
+
+	public int salvageCount;
+
+	public void UpdateSalvageCounter(int spaceBucks)
+	{
+		salvageCount = spaceBucks;
+	}
 }

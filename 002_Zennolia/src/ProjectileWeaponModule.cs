@@ -25,6 +25,16 @@ public class ProjectileWeaponModule : AbilityModule
 		get { return _damageDealt; }
 	}
 
+	/// <summary>
+	/// Bodies this gun's projectiles pass through.
+	/// </summary>
+	public System.Collections.Generic.List<BodyModule> friendlyBodies = new System.Collections.Generic.List<BodyModule>();
+
+	public void AddFriendlyBody(BodyModule body)
+	{
+		if (!friendlyBodies.Contains(body)) friendlyBodies.Add(body);
+	}
+
 	public override void ActivateAbility()
 	{
 		base.ActivateAbility();
@@ -53,8 +63,14 @@ public class ProjectileWeaponModule : AbilityModule
 			if (!projectile) continue;
 			ProjectileScript script = projectile.GetComponent<ProjectileScript>();
 			if (script) script.SetupOnFired(entity.gameObject, MuzzleVelocity, this);
-			Rigidbody body = projectile.GetComponent<Rigidbody>();
-			if (body) body.velocity = point.forward * MuzzleVelocity;
+			Rigidbody rigidbody = projectile.GetComponent<Rigidbody>();
+			if (rigidbody) rigidbody.velocity = point.forward * MuzzleVelocity;
+			Collider projectileCollider = projectile.GetComponent<Collider>();
+			if (!projectileCollider) continue;
+			foreach (BodyModule body in friendlyBodies)
+			{
+				foreach (Collider bodyCollider in body.GetComponentsInChildren<Collider>()) Physics.IgnoreCollision(projectileCollider, bodyCollider);
+			}
 		}
 	}
 
