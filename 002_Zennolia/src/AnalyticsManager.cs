@@ -26,6 +26,26 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
 		Log("expert_mission_reward", levelPackId, episodeNumber, droidTemplate != null ? droidTemplate.Id : null);
 	}
 
+	public void MissionStartEvent(Mission mission, ShipData shipData, float startingShipHealth, long[] consumables)
+	{
+		Log("mission_start", mission.name, shipData.TemplateId, startingShipHealth, consumables == null ? 0 : consumables.Length);
+	}
+
+	public void TutorialMissionStartedEvent(int tutorialId)
+	{
+		Log("tutorial_mission_started", tutorialId);
+	}
+
+	public void MissionEndEvent(Mission mission, ShipData shipData, Zennolia.MissionCompleteContent content)
+	{
+		Log("mission_end", content.levelId, shipData.TemplateId, content.wasSuccessful, content.clearTimeSeconds, content.salvageGained);
+	}
+
+	public void CrystalGainEvent(Mission mission)
+	{
+		Log("crystal_gain", mission.name);
+	}
+
 	protected void Log(string eventName, params object[] values)
 	{
 		Debug.Log(string.Format("[AnalyticsManager] {0} {1}", eventName, string.Join(", ", values)));

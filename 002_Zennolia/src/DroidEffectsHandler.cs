@@ -9,6 +9,14 @@ public static class DroidEffectsHandler
 {
 	private static Dictionary<Entity, HashSet<DroidAbilityType>> _activeEffects = new Dictionary<Entity, HashSet<DroidAbilityType>>();
 
+	/// <summary>
+	/// Starts a mission with no droid effect showing.
+	/// </summary>
+	public static void Initalize()
+	{
+		_activeEffects.Clear();
+	}
+
 	public static bool IsEffectActive(Entity entity, DroidAbilityType type)
 	{
 		HashSet<DroidAbilityType> effects;

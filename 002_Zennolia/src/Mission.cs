@@ -11,7 +11,23 @@ public class Mission : MonoBehaviour
 	/// </summary>
 	public class Objective
 	{
+		public ObjectiveData data;
+
 		public bool hasBeenSpotted;
+
+		/// <summary>
+		/// How many of the objective's quantity are done.
+		/// </summary>
+		public int progress;
+
+		public Objective()
+		{
+		}
+
+		public Objective(ObjectiveData data)
+		{
+			this.data = data;
+		}
 
 		public bool isCompleted { get; private set; }
 
@@ -31,6 +47,30 @@ public class Mission : MonoBehaviour
 	}
 
 	public System.Collections.Generic.List<Objective> objectives = new System.Collections.Generic.List<Objective>();
+
+	public Level level;
+
+	public long[] consumableIds;
+
+	/// <summary>
+	/// True once every objective is completed.
+	/// </summary>
+	public bool isCompleted
+	{
+		get { return objectives.TrueForAll(objective => objective.isCompleted); }
+	}
+
+	/// <summary>
+	/// Readies the objectives for play: nothing spotted or done yet.
+	/// </summary>
+	public void Prepare()
+	{
+		foreach (Objective objective in objectives)
+		{
+			objective.hasBeenSpotted = false;
+			objective.progress = 0;
+		}
+	}
 
 	public enum ObjectiveActionType
 	{

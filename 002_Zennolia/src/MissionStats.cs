@@ -1,16 +1,20 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// What happened in the mission being played: kills, salvage, and who killed the player.
+/// What happened in the mission being played: kills, salvage, the blue crystal, time, the player's
+/// health, and who killed the player.
 /// </summary>
 public class MissionStats
 {
-	public int kills;
+	public List<KillRecord> kills = new List<KillRecord>();
 	public int spaceBucks;
+	public bool blueCrystalCollected;
+	public float duration;
+	public float playerHealth;
 	public string killedBy;
 
 	/// <summary>
-	/// Counts a killed unit; a killed player records the last unit that hurt it.
+	/// Counts a killed unit by its prefab name; a killed player records the last unit that hurt it.
 	/// </summary>
 	public void RegisterKill(Entity entity, List<DamageRecord> damageRecords)
 	{
@@ -20,7 +24,7 @@ public class MissionStats
 		}
 		else
 		{
-			kills++;
+			kills.Add(new KillRecord(entity.name.Replace("(Clone)", string.Empty)));
 		}
 	}
 }

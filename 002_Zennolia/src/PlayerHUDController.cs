@@ -107,6 +107,18 @@ public class PlayerHUDController : Singleton<PlayerHUDController>
 
 	public int salvageCount;
 
+	/// <summary>
+	/// Readies the HUD for a new mission: no salvage, warnings or enemy droid bars yet.
+	/// </summary>
+	public void InitializeMissionHUD()
+	{
+		salvageCount = 0;
+		healthWarning = false;
+		shieldsWarning = false;
+		statusEffectWarnings.Clear();
+		enemyDroidLifeBars.Clear();
+	}
+
 	public void UpdateSalvageCounter(int spaceBucks)
 	{
 		salvageCount = spaceBucks;

@@ -57,14 +57,14 @@ namespace Zennolia.Tests
 			List<Entity> destroyed = new List<Entity>();
 			System.Action<EntityDestroyedEvent> onDestroyed = e => destroyed.Add(e.entity);
 			GameplayEventManager.AddListener(onDestroyed);
-			int kills = Singleton<MissionManager>.Instance.missionStats.kills;
+			int kills = Singleton<MissionManager>.Instance.missionStats.kills.Count;
 
 			unit.damage.DealDamage(Units.Hit(1, 30f, DamageTypes.Laser));
 			EngineLoop.Step();
 			GameplayEventManager.RemoveListener(onDestroyed);
 
 			Assert.Equal(new List<Entity> { unit }, destroyed);
-			Assert.Equal(kills + 1, Singleton<MissionManager>.Instance.missionStats.kills);
+			Assert.Equal(kills + 1, Singleton<MissionManager>.Instance.missionStats.kills.Count);
 			Assert.True(damage.HasState(ModuleStates.Locked));
 			Assert.True(unit == null);
 			Assert.Empty(EngineLoop.exceptions);

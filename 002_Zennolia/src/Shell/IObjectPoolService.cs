@@ -2,5 +2,6 @@ namespace Shell
 {
 	public interface IObjectPoolService : IService
 	{
+		void Precache();
 	}
 }

@@ -2,5 +2,6 @@ namespace Shell
 {
 	public interface IValrinixService : IService
 	{
+		void CreateValrinixManager();
 	}
 }

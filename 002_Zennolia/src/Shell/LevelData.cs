@@ -21,6 +21,11 @@ namespace Shell
 		public string upgradeBlueprintId;
 		public string crystalRewardId;
 
+		/// <summary>
+		/// The mission played in the level; null when the level data has none.
+		/// </summary>
+		public MissionData mission;
+
 		public bool isTutorialLevel
 		{
 			get { return tutorialId != kNonTutorialMissionId; }
@@ -37,7 +42,8 @@ namespace Shell
 				postTutorialKey = json.ToString("postTutorialKey", string.Empty),
 				expReward = json.ToInt("expReward", 0),
 				upgradeBlueprintId = json.ToString("upgradeBlueprintId", string.Empty),
-				crystalRewardId = json.ToString("crystalRewardId", string.Empty)
+				crystalRewardId = json.ToString("crystalRewardId", string.Empty),
+				mission = json.ContainsKey("mission") ? (MissionData)json.ToJSON("mission") : null
 			};
 		}
 	}

@@ -8,8 +8,8 @@ namespace Shell
 {
 	/// <summary>
 	/// Builds a mission's dungeon: the dungeon template keyed by the level's id, or any playable
-	/// one when there is none, is built under a new GameObject, then LevelEvent.FinishedBuilding is
-	/// dispatched with the built Level.
+	/// one when there is none, is built under a new GameObject; the LevelDirector takes it and brings
+	/// the player in, then LevelEvent.FinishedBuilding is dispatched with the built Level.
 	/// </summary>
 	public class LevelDirectorService : BaseService, ILevelDirectorService
 	{
@@ -25,12 +25,15 @@ namespace Shell
 			}
 			DungeonBuilder builder = new GameObject("Level " + levelData.id).AddComponent<DungeonBuilder>();
 			builder.dungeonDef = new DungeonDefinition { level = new Level(), template = template, builder = builder };
-			builder.StartCoroutine(Build(builder));
+			builder.StartCoroutine(Build(builder, levelData));
 		}
 
-		protected IEnumerator Build(DungeonBuilder builder)
+		protected IEnumerator Build(DungeonBuilder builder, LevelData levelData)
 		{
 			yield return builder.StartCoroutine(builder.Build(new RNG().Next()));
+			// The player's ship comes in at the entrance and starts before the level is reported built.
+			LevelDirector.Instance.StartLevel(builder.dungeonDef.level, levelData.mission, builder.entrance.edge);
+			yield return null;
 			dispatcher.Dispatch(LevelEvent.FinishedBuilding, builder.dungeonDef.level);
 		}
 	}

@@ -127,6 +127,9 @@ namespace Shell
 			mediationBinder.Bind<ShipLevelUpView>().To<ShipLevelUpController>();
 
 			commandBinder.Bind(ContextEvent.START).To<StartServicesCommand>().Once();
+			commandBinder.Bind(ShellEvent.PlayMission).To<BeginMissionCommand>();
+			commandBinder.Bind(ShellEvent.MissionComplete).To<ShowMissionResultsCommand>();
+			commandBinder.Bind(ShellEvent.MissionFail).To<ShowMissionResultsCommand>();
 		}
 	}
 }

@@ -18,6 +18,8 @@ namespace Zennolia
 		public float clearTimeSeconds;
 		public bool didFindCrystal;
 		public bool expertMissionRewardObtained;
+		public string killedBy;
+		public long[] consumableIds;
 
 		public MissionCompleteContent(bool wasSuccessful, string levelId, long playerLevel, long playerExpOld, int playerExpGained, long shipLevel, long shipExpOld, int shipExpGained, int salvageGained, float clearTimeSeconds, bool didFindCrystal)
 		{
