@@ -1,5 +1,6 @@
 // Stands in for the game's server, the far end of Shell.Network: it keeps each player's profile
-// as JSON, made empty at the first login, changes it only as the requests ask, and answers from it.
+// as JSON, made empty at the first login, changes it only as the requests ask (profile updates, settings,
+// the start and end of a story mission), and answers from it.
 // A store purchase is never received here, so purchase checks answer noPurchaseMade.
 using System;
 using System.Collections.Generic;
@@ -40,6 +41,32 @@ public class GameServer
 			player["settings"] = settings.DeepClone();
 			reply = Reply("successful", new JsonObject { ["settings"] = settings.DeepClone() });
 		}
+		else if (route == "startMission")
+		{
+			// The consumables are spent; the ship starts with the health it has.
+			var deleted = request["consumables"]?.DeepClone() ?? new JsonArray();
+			Merge(player, new JsonObject { ["deleted"] = deleted.DeepClone() });
+			var mission = new JsonObject { ["levelId"] = request["levelId"]?.DeepClone(), ["storyMissionDetails"] = new JsonObject { ["startingShipHealth"] = OffensiveShip(player)?["health"]?.DeepClone() ?? 0 } };
+			player["currentMission"] = mission;
+			reply = Reply("successful", new JsonObject { ["currentMission"] = mission.DeepClone(), ["deleted"] = deleted });
+		}
+		else if (route == "endMission")
+		{
+			// The ship keeps the health it ended with; salvage rewards are added to the free salvage.
+			long salvage = 0;
+			foreach (var reward in request["rewards"]?.AsArray() ?? new JsonArray())
+			{
+				if ((string)reward["item"] == "salvage") salvage += (long)reward["amount"];
+			}
+			player["freeSalvage"] = ((long?)player["freeSalvage"] ?? 0) + salvage;
+			var ship = OffensiveShip(player);
+			if (ship != null) ship["health"] = (long)(double)request["health"];
+			player.Remove("currentMission");
+			var changes = new JsonObject { ["freeSalvage"] = player["freeSalvage"].DeepClone(), ["inventory"] = new JsonArray(ship?.DeepClone()) };
+			reply = Reply("successful", changes);
+			reply["salvageGain"] = salvage;
+			reply["crystalObtained"] = request["crystalObtained"]?.DeepClone();
+		}
 		else if (route == "purchase")
 		{
 			reply = Reply("noPurchaseMade", null);
@@ -49,6 +76,15 @@ public class GameServer
 			reply = Reply("error", null);
 		}
 		return reply.ToJsonString();
+	}
+
+	static JsonObject OffensiveShip(JsonObject player)
+	{
+		foreach (var item in player["inventory"] as JsonArray ?? new JsonArray())
+		{
+			if ((string)item["type"] == "Ship" && (long?)item["id"] == (long?)player["offensiveShipId"]) return item.AsObject();
+		}
+		return null;
 	}
 
 	static JsonObject Reply(string status, JsonNode player)
