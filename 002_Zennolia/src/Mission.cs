@@ -53,11 +53,11 @@ public class Mission : MonoBehaviour
 	public long[] consumableIds;
 
 	/// <summary>
-	/// True once every objective is completed.
+	/// True once every objective is completed; a mission with no objectives never completes.
 	/// </summary>
 	public bool isCompleted
 	{
-		get { return objectives.TrueForAll(objective => objective.isCompleted); }
+		get { return objectives.Count > 0 && objectives.TrueForAll(objective => objective.isCompleted); }
 	}
 
 	/// <summary>

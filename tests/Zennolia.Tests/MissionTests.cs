@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using Shell;
 using strange.extensions.dispatcher.eventdispatcher.api;
 using TMPro;
@@ -46,6 +48,8 @@ namespace Zennolia.Tests
 		{
 			EngineLoop.Reset();
 			ServicesManagerStatics.Clear();
+			// The commands of earlier tests' missions never leave the player's initialisation event.
+			typeof(PlayerEntity).GetField("onWillInitializeEntity", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 			_root = new GameObject("RootContextView", typeof(RootContextView));
 			Assert.True(EngineLoop.RunUntil(() => ServicesManager.servicesDidStart, 300));
 			EngineLoop.Step();
@@ -126,7 +130,7 @@ namespace Zennolia.Tests
 		static long ServerShipHealth()
 		{
 			long health = -1;
-			Network.Instance.Post("login", new JSON(), (ok, response) => health = response.ToJSON("player").ToArray<JSON>("inventory")[0].ToLong("health"));
+			Network.Instance.Post("login", new JSON(), (ok, response) => health = response.ToJSON("player").ToArray<JSON>("inventory").First(item => item.ToString("type") == "Ship" && item.ToLong("id") == 1).ToLong("health"));
 			return health;
 		}
 
@@ -152,6 +156,10 @@ namespace Zennolia.Tests
 			Assert.Equal(180f, player.damage.maximumHealth);
 			Assert.Equal(150f, player.damage.currentEffectiveHealth);
 			Assert.Equal(1, _playerData.GetAchievementStat(AchievementStatKeys.BoltonsUsed));
+			// The ship's modifiers come before the consumables'.
+			var modifiers = (List<EntityStatModifier>)typeof(ModifiedStatTable).GetField("_modifiers", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(player.statTable);
+			var expected = _playerData.GetShipStatModifiers(_playerData.GetActiveShip()).Concat(new[] { new EntityStatModifier("maxHealth", 30f), new EntityStatModifier("primaryDamage", 5f) });
+			Assert.Equal(expected.Select(m => m.statKey + m.value), modifiers.Select(m => m.statKey + m.value));
 			Mission mission = MissionManager.Instance.activeMission;
 			Assert.Equal(Mission.ObjectiveActionType.Kill, mission.objectives[0].data.actionType);
 			Assert.Single(mission.objectives);
