@@ -21,6 +21,24 @@ namespace Zennolia.Tests
 			return (EnergyModule)unit.energy;
 		}
 
+		/// <summary>
+		/// The game camera rig looking down on the field; its focuser (which follows the player)
+		/// stays asleep, only its heights are read.
+		/// </summary>
+		private static DynamicCameraFocuser CameraRig()
+		{
+			GameObject rig = new GameObject("CameraRig");
+			Camera camera = new GameObject("Camera").AddComponent<Camera>();
+			camera.transform.parent = rig.transform;
+			camera.transform.rotation = Quaternion.LookRotation(-Vector3.up, Vector3.forward);
+			GameObject focuserObject = new GameObject("Focuser");
+			focuserObject.SetActive(false);
+			DynamicCameraFocuser focuser = focuserObject.AddComponent<DynamicCameraFocuser>();
+			focuser._maxCameraHeightDesired = 90f;
+			rig.AddComponent<GameCameraController>().cameraFocuser = focuser;
+			return focuser;
+		}
+
 		[Fact]
 		public void EnergySpentOverADurationDrainsTheBarThenCoolsAndRecharges()
 		{
@@ -217,14 +235,7 @@ namespace Zennolia.Tests
 		{
 			Units.Setup();
 			Singleton<MusicManager>.Instance._curMusicTheme = MusicManager.MusicThemes.Cave;
-			// The camera rig; its focuser (which follows the player) stays asleep, only its heights are read.
-			GameObject rig = new GameObject("CameraRig");
-			new GameObject("Camera").AddComponent<Camera>().transform.parent = rig.transform;
-			GameObject focuserObject = new GameObject("Focuser");
-			focuserObject.SetActive(false);
-			DynamicCameraFocuser focuser = focuserObject.AddComponent<DynamicCameraFocuser>();
-			focuser._maxCameraHeightDesired = 90f;
-			rig.AddComponent<GameCameraController>().cameraFocuser = focuser;
+			DynamicCameraFocuser focuser = CameraRig();
 			float maxHeight = focuser._maxCameraHeightDesired;
 
 			GameObject coreObject = new GameObject("Core");
@@ -296,6 +307,347 @@ namespace Zennolia.Tests
 		private class Grabber : MonoBehaviour, IGrabbingObject
 		{
 			public GameObject rootObject => gameObject;
+		}
+
+		/// <summary>
+		/// A started unit with a brain, a damage module and a hull that takes hits.
+		/// </summary>
+		private static T Pilot<T>(Vector3 position) where T : Entity
+		{
+			GameObject body = Units.Body();
+			Units.Socket(body, "Hull", Socket.InputType.DamageCollider | Socket.InputType.Collider).gameObject.AddComponent<DamageCollider>();
+			GameObject damage = Units.Prefab<DamageModule>("Damage");
+			damage.AddComponent<DamageModuleStatusEffectHandler>()._handledStatusEffects = new StatusEffectProperties[0];
+			T unit = Units.Unit<T>(position, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Damage, damage }, { Entity.ModuleType.Brain, Units.Prefab<Brain>("Brain") } });
+			unit.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			unit.gameObject.AddComponent<Rigidbody>();
+			return Units.Start(unit);
+		}
+
+		[Fact]
+		public void AWarpBeaconCountsDownWhileTheShipStaysUndamagedThenWarpsItOut()
+		{
+			Units.Setup();
+			GameObject beaconObject = new GameObject("Beacon");
+			beaconObject.SetActive(false);
+			beaconObject.AddComponent<BoxCollider>().isTrigger = true;
+			CountdownContextTrigger beacon = beaconObject.AddComponent<CountdownContextTrigger>();
+			beaconObject.AddComponent<TriggerCollisionRootHandler>();
+			beacon._idleAnims = beacon._onEnterAnims = beacon._onEnterIdleAnims = beacon._onExitAnims = beacon._countdownAnims = beacon._disruptedAnims = beacon._completedAnims = new AnimationController.AnimationCollection.AnimationObject[0];
+			beacon._countdownSound = beacon._disruptedSound = beacon._completedSound = new AudioClipReference();
+			beacon._rumbleCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+			beaconObject.SetActive(true);
+			bool triggered = false;
+			beacon.OnTriggered += trigger => triggered = true;
+			Entity ship = Pilot<Entity>(Vector3.zero);
+			EntityOverlayHUDController hud = EntityOverlayHUDController.Instance;
+
+			Touch(ship, beacon);
+			EngineLoop.Run(180);
+			Assert.InRange(hud.warpBeaconBarFill, 0.55f, 0.65f);
+			Assert.Same(beaconObject, hud.warpBeaconBarTarget);
+			ship.damage.DealDamage(Units.Hit(1, 5f));
+			EngineLoop.Step();
+			Assert.InRange(hud.warpBeaconBarFill, 0f, 0.05f);
+			EngineLoop.Run(240);
+			Assert.False(triggered);
+			EngineLoop.Run(70);
+			Assert.True(triggered);
+			Assert.True(Singleton<MissionManager>.Instance._isMissionCompleteWarpedOut);
+			Assert.False(hud.warpBeaconBarRegistered);
+			Assert.True(ship == null && beacon == null);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AReturnedKeyUnlocksItsDoorAndADestroyedKeyUnlocksOnItsDestruction()
+		{
+			Units.Setup();
+			DoorLock[] locks = new DoorLock[2];
+			GameObject[] barriers = new GameObject[2];
+			for (int i = 0; i < 2; i++)
+			{
+				GameObject lockObject = new GameObject("Lock" + i);
+				lockObject.SetActive(false);
+				barriers[i] = new GameObject("Barrier" + i);
+				locks[i] = lockObject.AddComponent<DoorLock>();
+				locks[i].onLocked = new DoorLock.ToggledItemsCollection { colliders = new Collider[0], gameObjects = new[] { barriers[i] }, animations = new Animation[0] };
+				locks[i].onUnlocked = new DoorLock.ToggledItemsCollection { colliders = new[] { barriers[i].AddComponent<BoxCollider>() }, gameObjects = new[] { barriers[i] }, animations = new Animation[0] };
+				lockObject.SetActive(true);
+			}
+			DoorKey returned = new GameObject("Key").AddComponent<DoorKey>();
+			returned.keyType = DoorKey.KeyType.Return;
+			returned.matchingLock = locks[0];
+			DoorKey destroyed = new GameObject("Crystal").AddComponent<DoorKey>();
+			destroyed.keyType = DoorKey.KeyType.Destroy;
+			destroyed.matchingLock = locks[1];
+			Assert.True(locks[0].isLocked && barriers[0].activeSelf);
+
+			returned.SendMessage("OnTriggerEnter", new GameObject("Socket").AddComponent<BoxCollider>());
+			EngineLoop.Step();
+			Assert.False(locks[0].isLocked);
+			Assert.False(barriers[0].activeSelf || barriers[0].GetComponent<BoxCollider>().enabled);
+			Assert.True(returned == null);
+			Assert.True(locks[1].isLocked);
+
+			Object.Destroy(destroyed.gameObject);
+			EngineLoop.Step();
+			Assert.False(locks[1].isLocked);
+			locks[1].Lock();
+			Assert.True(barriers[1].activeSelf);
+		}
+
+		[Fact]
+		public void AMinibossShowsTheMissionsPortraitAndThePlayerPushesItsOwnToTheHud()
+		{
+			Units.Setup();
+			AnimatorOverrideController own = new AnimatorOverrideController { name = "Own" };
+			AnimatorOverrideController miniboss = new AnimatorOverrideController { name = "Miniboss" };
+			Singleton<MissionManager>.Instance.minibossPortraitAnims = miniboss;
+			System.Reflection.FieldInfo portrait = typeof(HUDRendererModule).GetField("_hudPortraitAnimator", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			GameObject hud = Units.Prefab<HUDRendererModule>("Hud");
+			portrait.SetValue(hud.GetComponent<HUDRendererModule>(), own);
+			GameObject playerHud = Units.Prefab<PlayerHUDRendererModule>("PlayerHud");
+			portrait.SetValue(playerHud.GetComponent<HUDRendererModule>(), own);
+
+			AIEntity grunt = Units.Start(Units.Unit<AIEntity>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.HUDRenderer, hud } }));
+			AIEntity boss = Units.Unit<AIEntity>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.HUDRenderer, hud } });
+			boss.isMiniboss = true;
+			Units.Start(boss);
+			Units.Start(Units.Unit<PlayerEntity>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.HUDRenderer, playerHud } }));
+
+			Assert.Same(own, grunt.hudRenderer.GetHudPortraitAnimator());
+			Assert.Same(miniboss, boss.hudRenderer.GetHudPortraitAnimator());
+			Assert.Same(own, PlayerHUDController.Instance.portraitLeftAnimator);
+		}
+
+		/// <summary>
+		/// Clears the start flag a boot of an earlier test left set (its setter is protected).
+		/// </summary>
+		private class ServicesManagerStatics : Shell.ServicesManager
+		{
+			public static void Clear()
+			{
+				servicesDidStart = false;
+			}
+		}
+
+		[Fact]
+		public void AShipBodyShowsTheMeshOfThePlayersShipTier()
+		{
+			Units.Setup();
+			ServicesManagerStatics.Clear();
+			new GameObject("RootContextView", typeof(Shell.RootContextView));
+			Assert.True(EngineLoop.RunUntil(() => Shell.ServicesManager.servicesDidStart, 200));
+			Shell.IPlayerDataService service = Shell.ServicesManager.playerDataService;
+			Shell.Network.Instance.Post("update", new WyrmTale.JSON { { "player", new WyrmTale.JSON("{\"offensiveShipId\":1,\"inventory\":[{\"id\":1,\"type\":\"Ship\",\"gameData\":\"fighter_01\",\"level\":1,\"tier\":3}]}") } }, (ok, response) => service.HandlePlayerUpdated(response));
+			Assert.Equal(3, service.GetActiveShip().Tier);
+
+			Mesh[] meshes = { new Mesh { name = "T1" }, new Mesh { name = "T2" }, new Mesh { name = "T3" }, new Mesh { name = "T4" } };
+			GameObject body = Units.Prefab<ShipBodyModule>("ShipBody");
+			GameObject model = new GameObject("Model");
+			model.transform.parent = body.transform;
+			model.AddComponent<MeshFilter>();
+			body.GetComponent<ShipBodyModule>().model = model;
+			body.GetComponent<ShipBodyModule>()._shipTierMeshes = meshes;
+			PlayerEntity ship = Units.Unit<PlayerEntity>(Vector3.zero);
+			ship.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			Units.Start(ship);
+			EngineLoop.Step();
+			Assert.Same(meshes[2], ship.body.model.GetComponent<MeshFilter>().mesh);
+
+			body.GetComponent<ShipBodyModule>()._shipTierMeshes = new[] { meshes[0] };
+			PlayerEntity other = Units.Unit<PlayerEntity>(Vector3.zero);
+			other.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			Units.Start(other);
+			EngineLoop.Step();
+			Assert.Null(other.body.model.GetComponent<MeshFilter>().sharedMesh);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		/// <summary>
+		/// A started ship of type T flying on the engine module E, with a damage module.
+		/// </summary>
+		private static E Ship<T, E>(out T ship, System.Action<E> configure = null) where T : Entity where E : ShipEngineModule
+		{
+			CameraRig();
+			GameObject damage = Units.Prefab<DamageModule>("Damage");
+			damage.AddComponent<DamageModuleStatusEffectHandler>()._handledStatusEffects = new StatusEffectProperties[0];
+			GameObject engine = Units.Prefab<E>("Engine");
+			E prefab = engine.GetComponent<E>();
+			prefab._StrafeImpactCurve = prefab.thrustRumbleCurve = prefab.explicitRollCurve = prefab.rollSpeedCurve = prefab.rollSpeedDampenCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+			configure?.Invoke(prefab);
+			ship = Units.Unit<T>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Mobility, engine }, { Entity.ModuleType.Damage, damage } });
+			BodyModule body = ship.moduleDefs[(int)Entity.ModuleType.Body].prefab.GetComponent<BodyModule>();
+			body.modelSpaceRoot = body.model.transform;
+			ship.gameObject.AddComponent<Rigidbody>().useGravity = false;
+			Units.Start(ship);
+			return (E)ship.mobility;
+		}
+
+		private const string kEngineStats = "\"maxHealth\":100,\"engineAcceleration\":40,\"engineMaxSpeed\":20,\"engineBoostSpeed\":40,\"rotationSpeed\":360,\"dodgeCooldownTime\":1";
+
+		[Fact]
+		public void AnAIEngineHoldsEachCommandForItsDurationThenDropsIt()
+		{
+			Units.Setup(kEngineStats);
+			Entity ship;
+			AIShipEngineModule engine = Ship<Entity, AIShipEngineModule>(out ship);
+			engine.SetThrustThrottle(1f, 0.5f);
+			engine.SetHeading(Vector3.forward, 0.5f);
+			EngineLoop.Run(20);
+			Assert.Equal(1f, engine.thrustThrottle);
+			Assert.True(ship.transform.position.z > 0.5f);
+			EngineLoop.Run(30);
+			Assert.Equal(0f, engine.thrustThrottle);
+
+			// A ramp follows its curve; without one the command goes straight to its end value.
+			engine.SetStrafeThrottle(0f, 1f, 1f, AnimationCurve.Linear(0f, 0f, 1f, 1f));
+			engine.SetThrustThrottle(0f, 0.5f, 1f);
+			EngineLoop.Run(30);
+			Assert.InRange(engine.strafeThrottle, 0.4f, 0.6f);
+			Assert.Equal(0.5f, engine.thrustThrottle);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AJukeLocksTheEngineAndShieldsTheShipThenWaitsOutItsCooldown()
+		{
+			Units.Setup(kEngineStats);
+			Entity ship;
+			JukeEngineModule engine = Ship<Entity, JukeEngineModule>(out ship, juke => juke._jukeRollCurve = juke._jukeHeightCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
+			Assert.Equal(1f, engine.jukeCooldownDuration);
+
+			Assert.True(engine.AttemptJuke());
+			Assert.True(engine.HasState(ModuleStates.Locked));
+			Assert.False(engine.AttemptJuke());
+			ship.damage.DealDamage(Units.Hit(1, 10f, DamageTypes.Impact));
+			EngineLoop.Step();
+			Assert.Equal(100f, ship.damage.currentEffectiveHealth);
+			EngineLoop.Run(40);
+			Assert.False(engine.HasState(ModuleStates.Locked));
+			Assert.False(engine.AttemptJuke());
+			ship.damage.DealDamage(Units.Hit(2, 10f, DamageTypes.Impact));
+			EngineLoop.Step();
+			Assert.Equal(90f, ship.damage.currentEffectiveHealth);
+			EngineLoop.Run(60);
+			Assert.True(engine.AttemptJuke());
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ASwarmBugAcceleratesAlongItsHeadingNotItsFacing()
+		{
+			Units.Setup("\"maxHealth\":100,\"engineAcceleration\":0.1,\"engineMaxSpeed\":20,\"rotationSpeed\":10");
+			Entity bug;
+			SwarmBugEngineModule engine = Ship<Entity, SwarmBugEngineModule>(out bug);
+			Entity fighter;
+			ShipEngineModule fighterEngine = Ship<Entity, ShipEngineModule>(out fighter);
+			foreach (ShipEngineModule each in new[] { engine, fighterEngine })
+			{
+				each.SetHeading(Vector3.right);
+				each.SetThrustThrottle(1f);
+			}
+			EngineLoop.Run(3);
+			Assert.InRange(Vector3.Angle(engine.velocity, Vector3.right), 0f, 1f);
+			Assert.True(Vector3.Angle(fighterEngine.velocity, Vector3.right) > 45f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ScrapPickupsTallyForTheMissionAndRaiseThePitchWhileTheComboLasts()
+		{
+			Units.Setup();
+			GameObject brain = Units.Prefab<Brain>("Brain");
+			PlayerResourcesScript prefab = brain.AddComponent<PlayerResourcesScript>();
+			prefab._spaceBucksPickupSound = new AudioClipReference();
+			prefab._spaceBucksPickupSound._collection._sounds = new[] { new AudioClip { name = "Coin", length = 1f } };
+			PlayerEntity player = Units.Start(Units.Unit<PlayerEntity>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Brain, brain } }));
+			PlayerResourcesScript resources = ((Brain)player.brain).GetComponent<PlayerResourcesScript>();
+
+			List<float> pitches = new List<float>();
+			EngineLoop.Run(40);
+			for (int i = 0; i < 3; i++)
+			{
+				resources.PickupSpaceBucks(5, null);
+				EngineLoop.Step();
+				foreach (AudioSource source in Object.FindObjectsOfType<AudioSource>()) if (source.isPlaying && !pitches.Contains(source.pitch)) pitches.Add(source.pitch);
+				EngineLoop.Run(5);
+			}
+			Assert.Equal(new List<float> { 1f, 1.01f, 1.02f }, pitches);
+			Assert.Equal(15, Singleton<MissionManager>.Instance.missionStats.spaceBucks);
+			Assert.Equal(15, PlayerHUDController.Instance.salvageCount);
+			Assert.Equal(3, Singleton<PopupNumbersManager>.Instance.popups.Count);
+
+			// Slower than the 0.5 s timeout: the combo starts over.
+			EngineLoop.Run(40);
+			resources.PickupSpaceBucks(5, null);
+			EngineLoop.Step();
+			Assert.Contains(Object.FindObjectsOfType<AudioSource>(), source => source.isPlaying && source.pitch == 1f);
+			Assert.Equal(20, resources._spaceBucksCount);
+		}
+
+		[Fact]
+		public void DamagedPropsBreakOrReleaseTheirEffectOnceEnoughDamageBuildsUp()
+		{
+			Units.Setup();
+			GameObject effect = Units.Prefab<Transform>("Burst");
+			GameObject crate = new GameObject("Crate");
+			GenericDestructibleInteractable destructible = crate.AddComponent<GenericDestructibleInteractable>();
+			destructible.destructible = true;
+			destructible.destroyedEffect = effect;
+			destructible.effectSpawnPoint = crate.transform;
+			Assert.True(destructible.DealDamage(Units.Hit(1, 0.1f), true));
+			EngineLoop.Step();
+			Assert.False(crate.activeSelf && crate);
+			Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Burst") && t.gameObject.activeInHierarchy);
+
+			GameObject tank = new GameObject("Tank");
+			GenericEffectTriggerInteractable valve = tank.AddComponent<GenericEffectTriggerInteractable>();
+			valve.effectObj = effect;
+			valve.effectPoint = valve.objCenter = tank.transform;
+			valve.damageToTrigger = 50f;
+			valve.cooldownTime = 1f;
+			EngineLoop.Step();
+			valve.DealDamage(Units.Hit(2, 30f), true);
+			Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Burst") && t.gameObject.activeInHierarchy);
+			valve.DealDamage(Units.Hit(3, 30f), true);
+			Assert.Equal(2, System.Array.FindAll(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Burst") && t.gameObject.activeInHierarchy).Length);
+			// Damage during the cooldown is not banked.
+			valve.DealDamage(Units.Hit(4, 60f), true);
+			EngineLoop.Run(70);
+			valve.DealDamage(Units.Hit(5, 30f), true);
+			Assert.Equal(2, System.Array.FindAll(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Burst") && t.gameObject.activeInHierarchy).Length);
+		}
+
+		[Fact]
+		public void HidingGrassHidesThePlayerWhileItIsInsideAndRadioWavesKeepFlashing()
+		{
+			Units.Setup();
+			GameObject grass = new GameObject("Grass");
+			grass.AddComponent<BoxCollider>().isTrigger = true;
+			grass.AddComponent<HideableGrassScript>();
+			grass.AddComponent<TriggerCollisionRootHandler>();
+			GameObject brain = Units.Prefab<PlayerBrain>("Brain");
+			PlayerEntity player = Units.Start(Units.Unit<PlayerEntity>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Brain, brain } }));
+			CYTagsManager.SetTag(player.gameObject, "player");
+			Entity crab = Pilot<Entity>(Vector3.zero);
+
+			Touch(crab, grass.GetComponent<HideableGrassScript>());
+			Touch(player, grass.GetComponent<HideableGrassScript>());
+			Assert.True(((PlayerBrain)player.brain).isHiding);
+			Touch(player, grass.GetComponent<HideableGrassScript>(), false);
+			Assert.False(((PlayerBrain)player.brain).isHiding);
+
+			GameObject wave = new GameObject("Wave");
+			wave.AddComponent<RadioWave>();
+			GameObject ring = new GameObject("Ring");
+			ring.transform.parent = wave.transform;
+			Renderer renderer = ring.AddComponent<MeshRenderer>();
+			renderer.enabled = false;
+			EngineLoop.Step();
+			Assert.True(renderer.enabled);
+			Assert.Empty(EngineLoop.exceptions);
 		}
 	}
 }
