@@ -31,9 +31,9 @@ namespace Zennolia.Tests
 			"{\"id\":7,\"type\":\"Consumable\",\"gameData\":\"bolton_health\",\"amount\":1},{\"id\":8,\"type\":\"Consumable\",\"gameData\":\"boost_damage\",\"amount\":1}]}";
 
 		/// <summary>
-		/// Story level of the dungeon template HulkRun: kill one Bug.
+		/// Story level of the dungeon template HulkRun: kill one Bug, then warp out.
 		/// </summary>
-		const string kLevel = "{\"id\":\"HulkRun\",\"expReward\":50,\"mission\":{\"objectives\":[{\"action\":\"Kill\",\"target\":\"Bug\",\"quantity\":1}]}}";
+		const string kLevel = "{\"id\":\"HulkRun\",\"expReward\":50,\"mission\":{\"objectives\":[{\"action\":\"Kill\",\"target\":\"Bug\",\"quantity\":1}],\"warp\":{\"action\":\"Warp\",\"quantity\":1}}}";
 
 		static GameObject _root;
 		static IEventDispatcher _dispatcher;
@@ -162,7 +162,7 @@ namespace Zennolia.Tests
 			Assert.Equal(expected.Select(m => m.statKey + m.value), modifiers.Select(m => m.statKey + m.value));
 			Mission mission = MissionManager.Instance.activeMission;
 			Assert.Equal(Mission.ObjectiveActionType.Kill, mission.objectives[0].data.actionType);
-			Assert.Single(mission.objectives);
+			Assert.Equal(Mission.ObjectiveActionType.Warp, mission.objectives[1].data.actionType);
 
 			player.damage.SetCurHealth(42.5f);
 			GameObject bug = new GameObject("Bug(Clone)");
@@ -170,6 +170,10 @@ namespace Zennolia.Tests
 			MissionManager.Instance.missionStats.RegisterKill(bug.AddComponent<Entity>(), null);
 			EngineLoop.Run(120);
 			Assert.True(mission.objectives[0].isCompleted);
+			Assert.Same(mission, MissionManager.Instance.activeMission);
+			// The warp beacon's countdown ends as CountdownContextTrigger ends it.
+			MissionManager.Instance._isMissionCompleteWarpedOut = true;
+			EngineLoop.Step();
 			Assert.Null(MissionManager.Instance.activeMission);
 
 			Assert.True(content.wasSuccessful);

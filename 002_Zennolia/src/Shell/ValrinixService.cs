@@ -4,7 +4,7 @@ namespace Shell
 {
 	/// <summary>
 	/// Creates the scene object of the CY ship AI for a level: one "ValrinixManager" root, made anew
-	/// for each mission, that the level's AI squads are parented under.
+	/// for each mission.
 	/// </summary>
 	public class ValrinixService : BaseService, IValrinixService
 	{
