@@ -468,7 +468,7 @@ namespace Zennolia.Tests
 		/// <summary>
 		/// A started ship of type T flying on the engine module E, with a damage module.
 		/// </summary>
-		private static E Ship<T, E>(out T ship, System.Action<E> configure = null) where T : Entity where E : ShipEngineModule
+		private static E Ship<T, E>(out T ship, System.Action<E> configure = null, System.Action<GameObject> bodySetup = null) where T : Entity where E : ShipEngineModule
 		{
 			CameraRig();
 			GameObject damage = Units.Prefab<DamageModule>("Damage");
@@ -480,6 +480,7 @@ namespace Zennolia.Tests
 			ship = Units.Unit<T>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Mobility, engine }, { Entity.ModuleType.Damage, damage } });
 			BodyModule body = ship.moduleDefs[(int)Entity.ModuleType.Body].prefab.GetComponent<BodyModule>();
 			body.modelSpaceRoot = body.model.transform;
+			bodySetup?.Invoke(body.gameObject);
 			ship.gameObject.AddComponent<Rigidbody>().useGravity = false;
 			Units.Start(ship);
 			return (E)ship.mobility;
@@ -647,6 +648,233 @@ namespace Zennolia.Tests
 			renderer.enabled = false;
 			EngineLoop.Step();
 			Assert.True(renderer.enabled);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		private static GameObject ChainSegment(string name, string part = null)
+		{
+			GameObject segment = Units.Prefab<ObjectChainSegment>(name);
+			GameObject shifter = new GameObject("Shifter");
+			shifter.transform.parent = segment.transform;
+			segment.GetComponent<ObjectChainSegment>().visualShifter = shifter.transform;
+			segment.GetComponent<ObjectChainSegment>().segmentRadius = 1f;
+			if (part != null) new GameObject(part).transform.parent = segment.transform;
+			return segment;
+		}
+
+		[Fact]
+		public void AChainCreatureBuildsItsSegmentsWithEnginesAtIntervalsAndTheyFollowTheHead()
+		{
+			Units.Setup();
+			GameObject head = new GameObject("Head");
+			head.SetActive(false);
+			ObjectChainController chain = head.AddComponent<ObjectChainController>();
+			chain.visualShifter = new GameObject("HeadShifter").transform;
+			chain.visualShifter.parent = head.transform;
+			chain.segmentRadius = 1f;
+			chain.segmentCount = 20;
+			chain.sizeScalar = 1f;
+			chain.maxRadiusReduction = 0.5f;
+			chain.bigBodySegmentPrefab = ChainSegment("Big");
+			chain.smallBodySegmentPrefab = ChainSegment("Small");
+			chain.engineSegmentPrefab = ChainSegment("Engine", "Thruster");
+			chain.penultimateTailSegmentPrefab = ChainSegment("Penultimate");
+			chain.tailSegmentPrefab = ChainSegment("Tail", "Stinger");
+			head.SetActive(true);
+			EngineLoop.Step();
+
+			Assert.Equal(20, chain.segmentList.Count);
+			List<int> engines = new List<int>();
+			for (int i = 1; i < 20; i++) if (chain.segmentList[i].transform.Find("Thruster")) engines.Add(i);
+			Assert.Equal(new List<int> { 5, 10, 15 }, engines);
+			Assert.NotNull(chain.segmentList[19].transform.Find("Stinger"));
+			Assert.Equal(0.5f, chain.segmentList[19].segmentRadius, 3);
+
+			float before = chain.segmentList[1].transform.position.z;
+			head.transform.position = new Vector3(0f, 0f, 10f);
+			EngineLoop.Step();
+			Assert.True(chain.segmentList[1].transform.position.z > before + 5f);
+			// Each segment keeps its spacing behind the one ahead (about two radii).
+			for (int i = 1; i < 20; i++)
+			{
+				Assert.InRange(Vector3.Distance(chain.segmentList[i].transform.position, chain.segmentList[i - 1].transform.position), 0.9f, 2f);
+			}
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ASpawnerLaunchesPooledObjectsOnItsTimerThatRandomizeAndExpire()
+		{
+			Units.Setup();
+			GameObject spore = Units.Prefab<Rigidbody>("Drifter");
+			spore.GetComponent<Rigidbody>().useGravity = false;
+			DestroyAfterTime lifetime = spore.AddComponent<DestroyAfterTime>();
+			lifetime.lifetime = 1f;
+			lifetime.destroyAsPooled = true;
+			RandomizeTransformPropertiesScript randomize = spore.AddComponent<RandomizeTransformPropertiesScript>();
+			randomize._randomizeOnPoolEnable = true;
+			randomize._randomizeLocalPosition = new RandomizeTransformPropertiesScript.XYZRange();
+			randomize._randomizeLocalRotation = new RandomizeTransformPropertiesScript.XYZRange();
+			randomize._randomizeLocalScale = new RandomizeTransformPropertiesScript.XYZRange { _enabled = true, _min = new Vector3(2f, 2f, 2f), _max = new Vector3(3f, 3f, 3f) };
+			GameObject vent = new GameObject("Vent");
+			vent.SetActive(false);
+			PrefabSpawnOverTime spawner = vent.AddComponent<PrefabSpawnOverTime>();
+			spawner._prefabToSpawn = spore;
+			spawner._timeBetweenSpawns = 2f;
+			spawner._adjustedScale = 1f;
+			spawner._addObjectForce = new ToggleableVector3 { _active = true, _data = new Vector3(0f, 0f, 5f) };
+			vent.SetActive(true);
+			System.Func<Rigidbody[]> live = () => System.Array.FindAll(Object.FindObjectsOfType<Rigidbody>(), body => body.name.StartsWith("Drifter") && body.gameObject.activeInHierarchy);
+
+			EngineLoop.Run(2);
+			Rigidbody first = Assert.Single(live());
+			Assert.Equal(new Vector3(0f, 0f, 5f), first.velocity);
+			Assert.InRange(first.transform.localScale.x, 2f, 3f);
+			EngineLoop.Run(70);
+			Assert.Empty(live());
+			EngineLoop.Run(60);
+			Assert.Single(live());
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ARandomChildPickerPlacesDistinctChildren()
+		{
+			Units.Setup();
+			GameObject rock = new GameObject("Rock");
+			rock.SetActive(false);
+			InstantiateRandomChildPrefabs picker = rock.AddComponent<InstantiateRandomChildPrefabs>();
+			picker._numChildrenToInstantiate = 2;
+			picker._childPrefabsList = new InstantiateRandomChildPrefabs.ChildToInstantiate[5];
+			for (int i = 0; i < 5; i++) picker._childPrefabsList[i] = new InstantiateRandomChildPrefabs.ChildToInstantiate { _childPrefab = Units.Prefab<Transform>("Crystal" + i), _localPosition = new Vector3(i, 0f, 0f) };
+			rock.SetActive(true);
+
+			Assert.Equal(2, rock.transform.childCount);
+			Transform a = rock.transform.GetChild(0), b = rock.transform.GetChild(1);
+			Assert.NotEqual(a.name, b.name);
+			Assert.Equal((float)(a.name[7] - '0'), a.localPosition.x);
+		}
+
+		[Fact]
+		public void AnAvoidableObjectGivesItsEntityTheAreaPathFindingAvoids()
+		{
+			Units.Setup();
+			GameObject body = Units.Body();
+			EntityAvoidableObject avoid = body.AddComponent<EntityAvoidableObject>();
+			avoid.areaType = CYCollisionInfo.AreaEnum.Ellipse;
+			avoid.radiusWidth = 4f;
+			avoid.radiusLength = 6f;
+			avoid.lengthOffset = 1f;
+			avoid.priority = 2f;
+			avoid.useTransformScale = true;
+			Entity pool = Units.Unit<Entity>(new Vector3(10f, 0f, 0f));
+			pool.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			pool.transform.localScale = new Vector3(2f, 1f, 3f);
+			Units.Start(pool);
+			EntityAvoidableObject placed = pool.body.GetComponent<EntityAvoidableObject>();
+			placed.Initialize();
+
+			CYCollisionInfo area = pool.GetComponent<CYCollisionInfo>();
+			Assert.Equal(8f, area.ExtentX);
+			Assert.Equal(18f, area.ExtentZ);
+			Assert.Equal(3f, area.OffsetZ, 3);
+
+			placed.areaType = CYCollisionInfo.AreaEnum.Circle;
+			placed.radius = 5f;
+			placed.SetProperties();
+			Assert.Equal(10f, area.Radius);
+			placed.Uninitialize();
+			EngineLoop.Step();
+			Assert.Null(pool.GetComponent<CYCollisionInfo>());
+		}
+
+		[Fact]
+		public void DisablingComponentsSavesTheRigidbodyAndObjectsAreEnabledAFewPerFrame()
+		{
+			Units.Setup();
+			GameObject crate = new GameObject("Crate");
+			Rigidbody body = crate.AddComponent<Rigidbody>();
+			body.mass = 3f;
+			Light lamp = crate.AddComponent<Light>();
+			GameObject sparks = new GameObject("Sparks");
+			sparks.transform.parent = crate.transform;
+			DisableComponentsScript disabler = crate.AddComponent<DisableComponentsScript>();
+			disabler._componentsToDisable = new List<Component> { body, lamp };
+			disabler._childObjectsToDisable = new List<GameObject> { sparks };
+
+			disabler.SetEnabledState(false);
+			EngineLoop.Step();
+			Assert.Null(crate.GetComponent<Rigidbody>());
+			Assert.False(lamp.enabled || sparks.activeSelf);
+			disabler.SetEnabledState(true);
+			Assert.Equal(3f, crate.GetComponent<Rigidbody>().mass);
+			Assert.True(lamp.enabled && sparks.activeSelf);
+
+			GameObject field = new GameObject("Field");
+			field.SetActive(false);
+			DistributedObjectEnable enabler = field.AddComponent<DistributedObjectEnable>();
+			enabler.enableMode = DistributedObjectEnable.DistributedEnableMode.TotalFrames;
+			enabler.interval = 4f;
+			enabler.enableAsteroidRegions = false;
+			for (int i = 0; i < 100; i++)
+			{
+				GameObject rock = new GameObject("Rock" + i);
+				rock.SetActive(false);
+				enabler.objects.Add(rock);
+			}
+			field.SetActive(true);
+			List<int> counts = new List<int>();
+			for (int frame = 0; frame < 5; frame++)
+			{
+				counts.Add(enabler.objects.FindAll(rock => rock.activeSelf).Count);
+				EngineLoop.Step();
+			}
+			Assert.Equal(new List<int> { 0, 25, 50, 75, 100 }, counts);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AnimationEventsReachEveryReceiverAndABeetleIsCounteredWhenStunnedMidAttack()
+		{
+			Units.Setup(kEngineStats);
+			Entity beetle;
+			ShipEngineModule engine = Ship<Entity, ShipEngineModule>(out beetle, null, body =>
+			{
+				Socket socket = Units.Socket(body, "Animation", Socket.InputType.BodyAnimationSequencer);
+				socket.bodyModule = body.GetComponent<BodyModule>();
+				socket.gameObject.AddComponent<AnimationEventHandler>();
+				BeetleAnimationSequencer prefab = socket.gameObject.AddComponent<BeetleAnimationSequencer>();
+				prefab.triggerParameters = new[] { "Attack", "Countered", "MeleeStrike" };
+				prefab.boolParameters = new[] { "Awake", "Stunned" };
+				prefab.floatParameters = prefab.intParameters = new string[0];
+				prefab.states = new BodyAnimationSequencer.SequencerState[0];
+				prefab.textureSets = new BodyAnimationSequencer.BodyTextureSet[0];
+				prefab._takeOffAudioQueuer = new GameObject("TakeOff").AddComponent<AudioSourceClipReference>();
+				prefab._takeOffAudioQueuer.transform.parent = socket.transform;
+				prefab._attackAudioQueuer = new GameObject("Attack").AddComponent<AudioSourceClipReference>();
+				prefab._attackAudioQueuer.transform.parent = socket.transform;
+			});
+			BeetleAnimationSequencer sequencer = beetle.body.GetComponentInChildren<BeetleAnimationSequencer>();
+			AnimationEventHandler events = sequencer.GetComponent<AnimationEventHandler>();
+			Assert.Contains(sequencer, events.eventReceivers);
+
+			sequencer.SetBool("Awake", true);
+			Assert.True(sequencer._takeOffAudioQueuer.isPlaying);
+			sequencer.SetTrigger("Attack");
+			Assert.True(sequencer._attackAudioQueuer.isPlaying);
+			engine.SetThrustThrottle(1f);
+			EngineLoop.Run(2);
+			Assert.Equal(1f, engine.thrustThrottle);
+
+			// Stunned before the attack is ready: no counter. Once the clip says it is ready, it is.
+			sequencer.SetBool("Stunned", true);
+			EngineLoop.Run(2);
+			Assert.Equal(1f, engine.thrustThrottle);
+			sequencer.SetBool("Stunned", false);
+			events.AnimationStringEvent("AttackReady");
+			sequencer.SetBool("Stunned", true);
+			EngineLoop.Run(2);
+			Assert.Equal(0f, engine.thrustThrottle);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 	}
