@@ -1,5 +1,6 @@
 // Stands in for the game's server, the far end of Shell.Network: it keeps each player's profile
-// as JSON, made empty at the first login, changes it only as the requests ask, and answers from it.
+// as JSON, made empty at the first login, changes it only as the requests ask (the start and end of a
+// story mission among them), and answers from it.
 // A store purchase is never received here, so purchase checks answer noPurchaseMade. The shop's
 // catalogue is the client's Resources/ShopData.json; its prices and rewards are charged and given here.
 using System;
@@ -61,6 +62,32 @@ public class GameServer
 		else if (route == "rankings")
 		{
 			reply = Rankings(player);
+		}
+		else if (route == "startMission")
+		{
+			// The consumables are spent; the ship starts with the health it has.
+			var deleted = request["consumables"]?.DeepClone() ?? new JsonArray();
+			Merge(player, new JsonObject { ["deleted"] = deleted.DeepClone() });
+			var mission = new JsonObject { ["levelId"] = request["levelId"]?.DeepClone(), ["storyMissionDetails"] = new JsonObject { ["startingShipHealth"] = OffensiveShip(player)?["health"]?.DeepClone() ?? 0 } };
+			player["currentMission"] = mission;
+			reply = Reply("successful", new JsonObject { ["currentMission"] = mission.DeepClone(), ["deleted"] = deleted });
+		}
+		else if (route == "endMission")
+		{
+			// The ship keeps the health it ended with; salvage rewards are added to the free salvage.
+			long salvage = 0;
+			foreach (var reward in request["rewards"]?.AsArray() ?? new JsonArray())
+			{
+				if ((string)reward["item"] == "salvage") salvage += (long)reward["amount"];
+			}
+			player["freeSalvage"] = ((long?)player["freeSalvage"] ?? 0) + salvage;
+			var ship = OffensiveShip(player);
+			if (ship != null) ship["health"] = (long)(double)request["health"];
+			player.Remove("currentMission");
+			var changes = new JsonObject { ["freeSalvage"] = player["freeSalvage"].DeepClone(), ["inventory"] = new JsonArray(ship?.DeepClone()) };
+			reply = Reply("successful", changes);
+			reply["salvageGain"] = salvage;
+			reply["crystalObtained"] = request["crystalObtained"]?.DeepClone();
 		}
 		else if (route == "purchase")
 		{
@@ -287,6 +314,15 @@ public class GameServer
 			reply[side + "Score"] = (long?)player[side + "Score"] ?? 0;
 		}
 		return reply;
+	}
+
+	static JsonObject OffensiveShip(JsonObject player)
+	{
+		foreach (var item in player["inventory"] as JsonArray ?? new JsonArray())
+		{
+			if ((string)item["type"] == "Ship" && (long?)item["id"] == (long?)player["offensiveShipId"]) return item.AsObject();
+		}
+		return null;
 	}
 
 	static JsonObject Reply(string status, JsonNode player)
