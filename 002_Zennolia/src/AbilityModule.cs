@@ -26,6 +26,16 @@ public class AbilityModule : Module, IAbilityModule
 		get { return _abilityActive; }
 	}
 
+	public bool IsActivated
+	{
+		get { return _abilityActive; }
+	}
+
+	public int abilityIndex
+	{
+		get { return _abilityIndex; }
+	}
+
 	public void SetAbilityModuleIndex(int index)
 	{
 		_abilityIndex = index;

@@ -13,6 +13,8 @@ public class Brain : Module, IBrain
 
 	protected PassivesController _passivesController;
 
+	protected List<ContextTrigger> _contextTriggers = new List<ContextTrigger>();
+
 	public virtual object aiBase
 	{
 		get { return null; }
@@ -87,5 +89,30 @@ public class Brain : Module, IBrain
 
 	public virtual void NotifyOnDestroyObject(GameObject destroyedObject)
 	{
+	}
+
+	/// <summary>
+	/// A context trigger the entity stands in. From the next frame on, it is activated for the
+	/// entity as soon as its conditions pass, for as long as the entity stays registered.
+	/// </summary>
+	public virtual void RegisterContextTrigger(ContextTrigger trigger)
+	{
+		if (_contextTriggers.Contains(trigger)) return;
+		_contextTriggers.Add(trigger);
+		StartCoroutine(ActivateWhenSatisfied(trigger));
+	}
+
+	private System.Collections.IEnumerator ActivateWhenSatisfied(ContextTrigger trigger)
+	{
+		do
+		{
+			yield return null;
+		}
+		while (trigger && _contextTriggers.Contains(trigger) && !trigger.ActivateContextTrigger(entity));
+	}
+
+	public virtual void DeRegisterContextTrigger(ContextTrigger trigger)
+	{
+		_contextTriggers.Remove(trigger);
 	}
 }

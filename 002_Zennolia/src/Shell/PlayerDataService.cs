@@ -190,6 +190,11 @@ namespace Shell
 				MissionStateUtility.ParseMissionStates(val.ToJSON(PlayerDataConstants.MissionStates), delta.missionStates);
 				change.Changes |= PlayerChangeMask.MissionStates;
 			}
+			if (val.ContainsKey("activeQuest"))
+			{
+				pd.ActiveQuest = delta.ActiveQuest = (QuestData)val.ToJSON("activeQuest");
+				change.Changes |= PlayerChangeMask.ActiveQuest;
+			}
 			if (val.ContainsKey("settings"))
 			{
 				pd.Settings = delta.Settings = (PlayerDataSettings)val.ToJSON("settings");
@@ -261,6 +266,7 @@ namespace Shell
 					var crystals = new List<CrystalData>(pd.Crystals);
 					crystals.RemoveAll(c => c.Id == id);
 					crystals.Add(crystal);
+					crystals.Sort((a, b) => a.Slot.CompareTo(b.Slot));
 					pd.Crystals = crystals.ToArray();
 					return PlayerChangeMask.Crystals;
 				default:
