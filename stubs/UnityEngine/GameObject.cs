@@ -370,9 +370,12 @@ namespace UnityEngine
 		}
 
 		//	Messages
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+		/// <summary>Marks a message sent with no value: only methods without a parameter receive it, as in Unity.</summary>
+		static readonly object NoValue = new object();
+
+		public void SendMessage(string methodName) { SendMessage(methodName, NoValue, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
+		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, NoValue, options); }
 
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
@@ -385,7 +388,7 @@ namespace UnityEngine
 			{
 				if (c is MonoBehaviour mb && !mb._destroyed)
 				{
-					received |= EngineLoop.Call(mb, methodName, true, value);
+					received |= EngineLoop.Call(mb, methodName, value != NoValue, value == NoValue ? null : value);
 				}
 			}
 			if (!received && options == SendMessageOptions.RequireReceiver)
@@ -394,9 +397,9 @@ namespace UnityEngine
 			}
 		}
 
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, NoValue, SendMessageOptions.RequireReceiver); }
 		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
+		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, NoValue, options); }
 
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
 		{

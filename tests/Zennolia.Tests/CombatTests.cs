@@ -569,9 +569,7 @@ namespace Zennolia.Tests
 			EngineLoop.Run(2);
 
 			Assert.False(shot.gameObject.activeSelf);
-			// Only the pool's value-less OnPoolEnable broadcast, which the stand-in hands to the
-			// effect's one-parameter hook with null.
-			Assert.All(EngineLoop.exceptions, e => Assert.Contains("OnPoolEnable", e.StackTrace));
+			Assert.Empty(EngineLoop.exceptions);
 		}
 
 		[Fact]
@@ -853,7 +851,7 @@ namespace Zennolia.Tests
 			target.damage.DealDamage(Units.Hit(1, 500f, DamageTypes.Laser));
 			EngineLoop.Run(4);
 			Assert.False(shot.gameObject.activeSelf);
-			Assert.All(EngineLoop.exceptions, e => Assert.Contains("OnPoolEnable", e.StackTrace));
+			Assert.Empty(EngineLoop.exceptions);
 		}
 
 		[Fact]
