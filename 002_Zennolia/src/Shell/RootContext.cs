@@ -135,6 +135,9 @@ namespace Shell
 			mediationBinder.Bind<CrossDeviceSelectionView>().To<CrossDeviceSelectionController>();
 
 			commandBinder.Bind(ContextEvent.START).To<StartServicesCommand>().Once();
+			commandBinder.Bind(ShellEvent.PlayMission).To<BeginMissionCommand>();
+			commandBinder.Bind(ShellEvent.MissionComplete).To<ShowMissionResultsCommand>();
+			commandBinder.Bind(ShellEvent.MissionFail).To<ShowMissionResultsCommand>();
 		}
 	}
 }
