@@ -44,7 +44,11 @@ public class CYGameInterface : MonoBehaviour
 		_rotate = Vector3.zero;
 	}
 
-	public void Thrust(float value) { _thrust = Mathf.Clamp(value, -1f, 1f); }
+	/// <summary>
+	/// Any forward thrust the AI asks for is full thrust.
+	/// </summary>
+	public bool autoMaxThrust;
+	public void Thrust(float value) { _thrust = autoMaxThrust && value > 0f ? 1f : Mathf.Clamp(value, -1f, 1f); }
 	public void ThrustFixed(float value) { Thrust(value); }
 	public void Strafe(float value) { _strafe = Mathf.Clamp(value, -1f, 1f); }
 	public void StrafeFixed(float value) { Strafe(value); }
@@ -63,7 +67,12 @@ public class CYGameInterface : MonoBehaviour
 	public void SetShipRoll(float value) { Roll = value; }
 
 	public bool AbilityActive(int i) { return i >= 0 && i < _abilities.Length && _abilities[i]; }
-	public void ActivateAbility(int i) { if (i >= 0 && i < _abilities.Length) _abilities[i] = true; }
+	private readonly bool[] _abilityOverrides = new bool[8];
+	/// <summary>
+	/// While an ability is overridden the game drives it and the AI can't switch it on.
+	/// </summary>
+	public void SetAbilityOverride(int i, bool value) { if (i >= 0 && i < _abilities.Length) { _abilityOverrides[i] = value; if (value) _abilities[i] = false; } }
+	public void ActivateAbility(int i) { if (i >= 0 && i < _abilities.Length && !_abilityOverrides[i]) _abilities[i] = true; }
 	public void DeactivateAbility(int i) { if (i >= 0 && i < _abilities.Length) _abilities[i] = false; }
 
 	void FixedUpdate()
@@ -132,10 +141,21 @@ public class CYGameInterface : MonoBehaviour
 	private static CYGameInterface Of(Transform t) { return t == null ? null : t.GetComponent<CYGameInterface>(); }
 
 	/// <summary>
-	/// The nearest ship of my faction tagged ReportToMe, not of my own squad.
+	/// The nearest ship of my faction tagged ReportToMe, not of my own squad; for a game entity the
+	/// game's FindReportTarget ranks them.
 	/// </summary>
 	public Transform GetReportTarget()
 	{
+		Entity self = GetComponent<Entity>();
+		if (self && self.trackableObject)
+		{
+			FindReportTarget.TargetPriority.ReportTarget selfTarget = FindReportTarget.TargetPriority.ReportTarget.NewObject();
+			selfTarget.targetObj = gameObject;
+			selfTarget.targetTrackable = self.trackableObject;
+			selfTarget.targetEntity = self;
+			selfTarget.testPosition = self.body.position;
+			return FindReportTarget.GetClosestShipFromSpace(selfTarget, null);
+		}
 		List<GameObject> found = CYTagsManager.FindByTag("ReportToMe");
 		ShipAIBase me = GetComponent<ShipAIBase>();
 		Transform best = null;

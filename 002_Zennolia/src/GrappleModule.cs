@@ -6,6 +6,14 @@ public class GrappleModule : AbilityModule
 	public Module _otherModule;
 
 	/// <summary>
+	/// Launches the grapple: the ability stays active until it comes back.
+	/// </summary>
+	public void TriggerGrapple()
+	{
+		ActivateAbility();
+	}
+
+	/// <summary>
 	/// The grapple came back empty: the ability ends.
 	/// </summary>
 	public void GrappleRelease()

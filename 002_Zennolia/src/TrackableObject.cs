@@ -21,6 +21,8 @@ public class TrackableObject : MonoBehaviour
 	public float angleToCenter;
 
 	public event System.Action<TrackableObject> OnCameOnscreen;
+	public event System.Action<int> OnDungeonChanged;
+	public event System.Action<TrackableObject, int, int, int> OnCellChanged;
 	public bool isOnscreen { get; private set; }
 	public bool isActive { get; private set; } = true;
 	public bool isTracking { get; private set; } = true;

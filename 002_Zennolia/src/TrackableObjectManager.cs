@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 public class TrackableObjectManager : Singleton<TrackableObjectManager>
@@ -6,6 +7,17 @@ public class TrackableObjectManager : Singleton<TrackableObjectManager>
 	/// True while the path-finding grid is being rebuilt; objects wait before changing it.
 	/// </summary>
 	public static bool gridGraphUpdating;
+
+	/// <summary>
+	/// Adds the tracked objects driven by the CY AI in the dungeon (-1: open space), only the active
+	/// ones when activeOnly.
+	/// </summary>
+	public static void GetTrackedValrinixObjects(List<TrackableObject> found, bool activeOnly, int dungeonID)
+	{
+		foreach (TrackableObject trackable in Object.FindObjectsOfType<TrackableObject>())
+			if (trackable.dungeonID == dungeonID && (!activeOnly || trackable.isActive) && trackable.GetComponent<ShipAIBase>())
+				found.Add(trackable);
+	}
 
 	/// <summary>
 	/// How far outside the screen a point lies, in world units along the screen's x and y (zero on

@@ -4,5 +4,7 @@ namespace DungeonGenerator {
     /// </summary>
     public class PreparedPath {
         public SquadPatrolPath.PatrolPathType pathType;
+        public CYWayPoint firstWaypoint;
+        public CYWayPoint lastWaypoint;
     }
 }
