@@ -1133,5 +1133,55 @@ namespace Zennolia.Tests
 			Assert.Equal("CalmMouthLoop", Playing(character.mouthAnim));
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+		[Fact]
+		public void ABlastDoorOpensAtStartClosesOnceThePlayerLeavesAndTakesDamageOnlyWhileClosed()
+		{
+			Units.Setup();
+			AnimationClip open, close;
+			Animation animation = Door("BlastDoor", out open, out close);
+			GameObject doorObject = animation.gameObject;
+			doorObject.SetActive(false);
+			doorObject.AddComponent<BoxCollider>().isTrigger = true;
+			doorObject.AddComponent<TriggerCollisionRootHandler>();
+			BlastDoor door = Units.Defaults(doorObject.AddComponent<BlastDoor>());
+			door.openDoorClip = open;
+			door.closeDoorClip = close;
+			door.openSound = new AudioClipReference();
+			door.closeSound = new AudioClipReference();
+			door.maxDamage = 100f;
+			door.controlBoxCollider = new GameObject("ControlBox").AddComponent<BoxCollider>();
+			Animation control = Door("Control", out door.controlOpen, out door.controlClose);
+			door.controlAnimator = control;
+			door.pinchColliders.Add(new GameObject("Pinch").AddComponent<BoxCollider>());
+			door.colorAnimators.Add(new GameObject("Lamp").AddComponent<MaterialColorAnimatorHelper>());
+			doorObject.SetActive(true);
+			EngineLoop.Step();
+			Assert.True(animation.IsPlaying("Open"));
+			Assert.False(door.controlBoxCollider.enabled);
+			Assert.False(door.pinchColliders[0].enabled);
+
+			// Damage to the open door is dropped.
+			door.DealDamage(Units.Hit(1, 60f), true);
+			Entity player = Target<PlayerEntity>(Vector3.zero);
+			CYTagsManager.SetTag(player.gameObject, "player");
+			Touch(player, door);
+			door.CloseDoorWaitForPlayer();
+			EngineLoop.Run(45);
+			Assert.False(door.controlBoxCollider.enabled);
+			Touch(player, door, false);
+			EngineLoop.Step();
+			Assert.True(animation.IsPlaying("Close"));
+			Assert.True(door.controlBoxCollider.enabled);
+			Assert.True(door.pinchColliders[0].enabled);
+
+			door.DealDamage(Units.Hit(2, 60f), true);
+			Assert.Equal(Color.Lerp(Color.red, Color.cyan, 0.6f), door.colorAnimators[0].colorAnimationTarget);
+			Assert.False(animation.IsPlaying("Open"));
+			door.DealDamage(Units.Hit(3, 40f), true);
+			Assert.True(animation.IsPlaying("Open"));
+			Assert.False(door.controlBoxCollider.enabled);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
