@@ -146,11 +146,11 @@ public class CYGameInterface : MonoBehaviour
 	/// </summary>
 	public Transform GetReportTarget()
 	{
-		Entity self = GetComponent<Entity>();
+		Entity self = GetComponentInParent<Entity>();
 		if (self && self.trackableObject)
 		{
 			FindReportTarget.TargetPriority.ReportTarget selfTarget = FindReportTarget.TargetPriority.ReportTarget.NewObject();
-			selfTarget.targetObj = gameObject;
+			selfTarget.targetObj = self.gameObject;
 			selfTarget.targetTrackable = self.trackableObject;
 			selfTarget.targetEntity = self;
 			selfTarget.testPosition = self.body.position;

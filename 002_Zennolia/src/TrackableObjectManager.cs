@@ -15,7 +15,7 @@ public class TrackableObjectManager : Singleton<TrackableObjectManager>
 	public static void GetTrackedValrinixObjects(List<TrackableObject> found, bool activeOnly, int dungeonID)
 	{
 		foreach (TrackableObject trackable in Object.FindObjectsOfType<TrackableObject>())
-			if (trackable.dungeonID == dungeonID && (!activeOnly || trackable.isActive) && trackable.GetComponent<ShipAIBase>())
+			if (trackable.dungeonID == dungeonID && (!activeOnly || trackable.isActive) && trackable.GetComponentInChildren<ShipAIBase>())
 				found.Add(trackable);
 	}
 

@@ -1183,5 +1183,37 @@ namespace Zennolia.Tests
 			Assert.False(door.controlBoxCollider.enabled);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+		/// <summary>
+		/// A started AI ship of the faction: its brain carries the CY AI and the game interface, and
+		/// it is tracked in open space.
+		/// </summary>
+		private static AIEntity Scout(Vector3 position, Faction.Id faction, bool reportToMe)
+		{
+			GameObject brain = Units.Prefab<AIBrain>("Brain");
+			brain.AddComponent<CYGameInterface>();
+			brain.AddComponent<ShipAIBase>();
+			AIEntity scout = Units.Unit<AIEntity>(position, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Brain, brain } });
+			scout.gameObject.AddComponent<TagsComponent>().Faction = faction;
+			scout.gameObject.AddComponent<TrackableObject>().dungeonID = -1;
+			if (reportToMe) CYTagsManager.SetTag(scout.gameObject, "ReportToMe");
+			return Units.Start(scout);
+		}
+
+		[Fact]
+		public void AShipReportsToTheNearestShipOfItsFactionThatTakesReports()
+		{
+			Units.Setup();
+			AIEntity self = Scout(Vector3.zero, Faction.Id.Raider, false);
+			GameObject squadObject = new GameObject("Squad");
+			squadObject.SetActive(false);
+			((AIBrain)self.brain).shipAiBase.Squad = squadObject.AddComponent<CYSoldierSquad>();
+			AIEntity commander = Scout(new Vector3(0f, 0f, 30f), Faction.Id.Raider, true);
+			Scout(new Vector3(0f, 0f, 50f), Faction.Id.Raider, true);
+			Scout(new Vector3(10f, 0f, 0f), Faction.Id.Imperial, true);
+			Scout(new Vector3(5f, 0f, 0f), Faction.Id.Raider, false);
+			Assert.Same(commander.transform, ((AIBrain)self.brain).aiGameInterface.GetReportTarget());
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
