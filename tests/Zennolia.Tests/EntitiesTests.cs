@@ -1215,5 +1215,68 @@ namespace Zennolia.Tests
 			Assert.Same(commander.transform, ((AIBrain)self.brain).aiGameInterface.GetReportTarget());
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+		/// <summary>
+		/// A started Reaper: its brain with the CY AI in a squad, a ship engine, a damage module, an
+		/// animated body and two abilities.
+		/// </summary>
+		private static ReaperBrain Reaper(Vector3 position)
+		{
+			Units.CameraRig();
+			GameObject brainPrefab = Units.Prefab<ReaperBrain>("Brain");
+			brainPrefab.AddComponent<ShipAIBase>();
+			brainPrefab.GetComponent<ReaperBrain>().activatedSound = new AudioClipReference();
+			GameObject damage = Units.Prefab<ReaperDamageModule>("Damage");
+			damage.AddComponent<DamageModuleStatusEffectHandler>()._handledStatusEffects = new StatusEffectProperties[0];
+			GameObject engine = Units.Prefab<ShipEngineModule>("Engine");
+			ShipEngineModule enginePrefab = engine.GetComponent<ShipEngineModule>();
+			enginePrefab._StrafeImpactCurve = enginePrefab.thrustRumbleCurve = enginePrefab.explicitRollCurve = enginePrefab.rollSpeedCurve = enginePrefab.rollSpeedDampenCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+			AIEntity reaper = Units.Unit<AIEntity>(position, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Brain, brainPrefab }, { Entity.ModuleType.Mobility, engine }, { Entity.ModuleType.Damage, damage } });
+			GameObject body = reaper.moduleDefs[(int)Entity.ModuleType.Body].prefab;
+			body.GetComponent<BodyModule>().modelSpaceRoot = body.GetComponent<BodyModule>().model.transform;
+			Socket socket = Units.Socket(body, "Rig", Socket.InputType.BodyAnimationSequencer);
+			socket.GetComponent<BoxCollider>().enabled = false;
+			socket.gameObject.AddComponent<Animator>();
+			Units.Defaults(socket.gameObject.AddComponent<BodyAnimationSequencer>()).boolParameters = new[] { "Activated", "Invisible" };
+			body.GetComponent<BodyModule>().model.AddComponent<Renderer>();
+			foreach (string ability in new[] { "Ram", "Dash" }) reaper.abilityDefs.Add(new Entity.ModuleDefinition { prefab = Units.Prefab<AbilityModule>(ability) });
+			reaper.gameObject.AddComponent<Rigidbody>().useGravity = false;
+			reaper.gameObject.AddComponent<CYGameInterface>();
+			reaper.gameObject.AddComponent<TrackableObject>();
+			Units.Start(reaper);
+			GameObject squadObject = new GameObject("Squad");
+			squadObject.SetActive(false);
+			((AIBrain)reaper.brain).shipAiBase.Squad = squadObject.AddComponent<CYSoldierSquad>();
+			return (ReaperBrain)reaper.brain;
+		}
+
+		[Fact]
+		public void TheReaperWakesHiddenAndHeldThenTheFirstObjectiveActivatesItOnce()
+		{
+			Units.Setup(kEngineStats);
+			Mission mission = new GameObject("Mission").AddComponent<Mission>();
+			mission.objectives.Add(new Mission.Objective());
+			Singleton<MissionManager>.Instance.ActivateMission(mission);
+			ReaperBrain reaper = Reaper(new Vector3(0f, 0f, 40f));
+			PlayerEntity player = Units.Unit<PlayerEntity>(Vector3.zero);
+			player.gameObject.AddComponent<TrackableObject>();
+			Units.Start(player);
+			BodyAnimationSequencer sequencer = reaper.entity.body.GetComponentInChildren<BodyAnimationSequencer>();
+			Assert.True(((DamageModule)reaper.entity.damage).forcedInvincible);
+			Assert.True(((MobilityModule)reaper.entity.mobility).forceKinematic);
+			Assert.True(reaper.aiGameInterface.EngineOverride);
+			Assert.False(reaper.entity.trackableObject.isVisible);
+			Assert.All(reaper.entity.abilityDefs, ability => Assert.False(ability.instance.enabled));
+
+			mission.objectives[0].Complete();
+			Assert.Equal(MusicManager.MusicTrigger.BossFightIntensify, Singleton<MusicManager>.Instance._curProgram);
+			Assert.True(sequencer.GetComponent<Animator>().GetBool("Activated"));
+			Assert.True(reaper.entity.trackableObject.isVisible);
+			Singleton<MusicManager>.Instance._curProgram = null;
+			reaper.ActivateReaper(mission.objectives[0]);
+			Assert.Null(Singleton<MusicManager>.Instance._curProgram);
+			EngineLoop.Run(5);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
