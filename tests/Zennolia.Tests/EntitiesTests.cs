@@ -1278,5 +1278,66 @@ namespace Zennolia.Tests
 			EngineLoop.Run(5);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+		private static BazookaSentinelAnimationSequencer.AttackObject.AttackAction.AttackColliderSet PunchSet(Transform parent, string name)
+		{
+			GameObject set = new GameObject(name);
+			set.transform.parent = parent;
+			GameObject punch = new GameObject(name + "Punch");
+			punch.transform.parent = set.transform;
+			punch.AddComponent<BoxCollider>().isTrigger = true;
+			Units.Defaults(punch.AddComponent<PunchPlaneProperties>());
+			return new BazookaSentinelAnimationSequencer.AttackObject.AttackAction.AttackColliderSet { _attackObject = set };
+		}
+
+		[Fact]
+		public void ASentinelSwingsAtATargetInReachAndDropsTheSwingWhenItGetsAway()
+		{
+			Units.Setup(kEngineStats);
+			Units.CameraRig();
+			GameObject brain = Units.Prefab<AIBrain>("Brain");
+			brain.AddComponent<ShipAIBase>();
+			GameObject engine = Units.Prefab<ShipEngineModule>("Engine");
+			ShipEngineModule enginePrefab = engine.GetComponent<ShipEngineModule>();
+			enginePrefab._StrafeImpactCurve = enginePrefab.thrustRumbleCurve = enginePrefab.explicitRollCurve = enginePrefab.rollSpeedCurve = enginePrefab.rollSpeedDampenCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+			AIEntity sentinel = Units.Unit<AIEntity>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Brain, brain }, { Entity.ModuleType.Mobility, engine } });
+			GameObject body = sentinel.moduleDefs[(int)Entity.ModuleType.Body].prefab;
+			body.GetComponent<BodyModule>().modelSpaceRoot = body.GetComponent<BodyModule>().model.transform;
+			Socket socket = Units.Socket(body, "Rig", Socket.InputType.BodyAnimationSequencer);
+			socket.GetComponent<BoxCollider>().enabled = false;
+			socket.bodyModule = body.GetComponent<BodyModule>();
+			socket.gameObject.AddComponent<Animator>();
+			socket.gameObject.AddComponent<AnimationEventHandler>();
+			BazookaSentinelAnimationSequencer prefab = Units.Defaults(socket.gameObject.AddComponent<BazookaSentinelAnimationSequencer>());
+			prefab.triggerParameters = new[] { "MeleeAttack", "Countered" };
+			prefab.boolParameters = new[] { "Stunned", "Alerted" };
+			prefab.rotationSpeedCurve = prefab.profileCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+			BazookaSentinelAnimationSequencer.AttackObject.AttackAction swing = new BazookaSentinelAnimationSequencer.AttackObject.AttackAction { _normalAttackObject = PunchSet(socket.transform, "Normal"), _mirrorAttackObject = PunchSet(socket.transform, "Mirror") };
+			prefab._attacks.Add(new BazookaSentinelAnimationSequencer.AttackObject { _attackActions = { swing } });
+			sentinel.gameObject.AddComponent<Rigidbody>().useGravity = false;
+			sentinel.gameObject.AddComponent<CYGameInterface>();
+			Units.Start(sentinel);
+			GameObject squadObject = new GameObject("Squad");
+			squadObject.SetActive(false);
+			CYSoldierSquad squad = squadObject.AddComponent<CYSoldierSquad>();
+			((AIBrain)sentinel.brain).shipAiBase.Squad = squad;
+			BazookaSentinelAnimationSequencer sequencer = sentinel.body.GetComponentInChildren<BazookaSentinelAnimationSequencer>();
+			GameObject[] punches = { sequencer.transform.Find("Normal").GetChild(0).gameObject, sequencer.transform.Find("Mirror").GetChild(0).gameObject };
+			Assert.All(punches, punch => Assert.False(punch.activeSelf));
+
+			GameObject target = new GameObject("Target");
+			target.transform.position = new Vector3(0f, 0f, 10f);
+			squad.SetTarget(target);
+			EngineLoop.Step();
+			Assert.True(sentinel.body.HasState(ModuleStates.Locked));
+			sequencer.GetComponent<AnimationEventHandler>().AnimationStringEvent("meleeAttackReady");
+			Assert.Single(punches, punch => punch.activeSelf);
+
+			target.transform.position = new Vector3(0f, 0f, 30f);
+			EngineLoop.Step();
+			Assert.All(punches, punch => Assert.False(punch.activeSelf));
+			Assert.False(sentinel.body.HasState(ModuleStates.Locked));
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
