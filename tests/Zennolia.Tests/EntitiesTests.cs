@@ -1339,5 +1339,36 @@ namespace Zennolia.Tests
 			Assert.False(sentinel.body.HasState(ModuleStates.Locked));
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+		[Fact]
+		public void AnActiveReaperRamsWhatBlocksItsWayButNotAWall()
+		{
+			Units.Setup(kEngineStats);
+			Mission mission = new GameObject("Mission").AddComponent<Mission>();
+			mission.objectives.Add(new Mission.Objective());
+			Singleton<MissionManager>.Instance.ActivateMission(mission);
+			ReaperBrain reaper = Reaper(Vector3.zero);
+			reaper.obstructionMask = ~0;
+			PlayerEntity player = Units.Unit<PlayerEntity>(new Vector3(0f, 0f, -60f));
+			player.gameObject.AddComponent<TrackableObject>();
+			Units.Start(player);
+			GameObject wall = new GameObject("Wall");
+			wall.transform.position = new Vector3(0f, 0f, 10f);
+			wall.AddComponent<BoxCollider>().size = new Vector3(20f, 4f, 2f);
+			CYTagsManager.SetTag(wall, "wall");
+			reaper.shipAiBase.Squad.SetTarget(new GameObject("Prey"));
+			reaper.GetComponentInParent<Rigidbody>().velocity = new Vector3(0f, 0f, 5f);
+			mission.objectives[0].Complete();
+			EngineLoop.Step();
+			Assert.False(reaper.entity.abilities[0].abilityActive);
+
+			wall.transform.position = new Vector3(0f, 0f, 200f);
+			GameObject crate = new GameObject("Crate");
+			crate.transform.position = new Vector3(0f, 0f, 10f);
+			crate.AddComponent<BoxCollider>();
+			EngineLoop.Step();
+			Assert.True(reaper.entity.abilities[0].abilityActive);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
