@@ -210,7 +210,7 @@ public partial class ShipAIBase : MonoBehaviour
 		CY = GetComponent<CYGameInterface>();
 		MOVER = GetComponent<CYMover>();
 		LOS = GetComponent<CYLineOfSight>();
-		SENSORS = GetComponent(typeof(IShipSensors)) as IShipSensors;
+		SENSORS = GetComponent<AIBrain>().entity.sensors as IShipSensors;
 		CINFO = GetComponent<CYCollisionInfo>() ?? gameObject.AddComponent<CYCollisionInfo>();
 		RADIAL = new RadialAnalysis(0, false);
 		_eventManager = CYEventManager.Register(gameObject);

@@ -12,7 +12,7 @@ using UnityEngine;
 /// is currently visible. Heat per entry rises while the object is visible and decays otherwise.
 /// Crossing a threshold fires a behavior hook once.
 /// </summary>
-public abstract class SensorsModule : Module, ISensorsModule, IEntityTriggerCollisionListener
+public abstract class SensorsModule : Module, ISensorsModule, IEntityTriggerCollisionListener, IShipSensors
 {
 	private static string typename = typeof(SensorsModule).Name;
 	public static ISensorsModule dummyModule = new DummySensorsModule();

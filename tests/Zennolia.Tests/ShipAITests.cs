@@ -1,33 +1,17 @@
-using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
 namespace Zennolia.Tests
 {
-	/// <summary>
-	/// Stands in for the ship's sensors module (the Zennolia entity code): what it senses is put in
-	/// InRangeList, as its sensor cones would.
-	/// </summary>
-	public class TestSensors : MonoBehaviour, IShipSensors
-	{
-		public Dictionary<int, SightReference> InRangeList { get; } = new Dictionary<int, SightReference>();
-		public bool Active;
-		public Vector3 Heading;
-		public void ToggleSensorsManager(bool state) { Active = state; }
-		public void SetSensorsHeading(Vector3 heading, bool snapToHeading = true) { Heading = heading; }
-		public void ClearSensors() { InRangeList.Clear(); }
-	}
-
 	public class ShipAITests
 	{
 		private static GameObject _prefabs;
 
 		private static void Setup()
 		{
-			EngineLoop.Reset();
+			Units.Setup();
 			Random.InitState(7);
 			CYSoldierSquad.LevelOver();
-			CYTagsManager.Setup(Resources.Load<TextAsset>("CYTags"));
 			CYTraceManager.Lines.Clear();
 			CYTraceManager.Tracing = true;
 			CYTraceManager.TraceLevel = 1;
@@ -49,20 +33,47 @@ namespace Zennolia.Tests
 			return squad;
 		}
 
+		/// <summary>
+		/// A ship placed in the scene: an entity holding its body, its AI brain (the ship AI and its
+		/// game interface) and its sensors as child modules, started by the frame loop.
+		/// </summary>
 		private static ShipAIBase Ship(CYSoldierSquad squad, string name, Vector3 position, int rank = 0, int faction = 0)
 		{
 			GameObject go = new GameObject(name);
+			go.SetActive(false);
 			go.transform.parent = squad.transform;
 			go.transform.position = position;
-			go.layer = LayerMask.NameToLayer("Enemies");
-			go.AddComponent<BoxCollider>();
-			go.AddComponent<CYGameInterface>().Faction = faction;
-			go.AddComponent<CYMover>();
-			go.AddComponent<CYLineOfSight>();
-			go.AddComponent<TestSensors>();
-			ShipAIBase ship = go.AddComponent<ShipAIBase>();
+			Entity entity = go.AddComponent<Entity>();
+			entity.DataLookupKey = "TestUnit";
+			entity.isStatic = true;
+			for (int i = 0; i < entity.moduleDefs.Length; i++) entity.moduleDefs[i] = new Entity.ModuleDefinition();
+			GameObject body = Module(entity, Entity.ModuleType.Body, Units.Body());
+			Units.Socket(body, "Eye", Socket.InputType.PrimarySensorField).GetComponent<BoxCollider>().enabled = false;
+			GameObject sensors = Module(entity, Entity.ModuleType.Sensors, Units.Prefab<AISensorsModule>("Sensors"));
+			sensors.GetComponent<AISensorsModule>().heatGainCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+			sensors.AddComponent<SphereCollider>().isTrigger = true;
+			sensors.AddComponent<TriggerCollisionRootHandler>();
+			sensors.layer = LayerMask.NameToLayer("Ignore Raycast");
+			GameObject brain = Module(entity, Entity.ModuleType.Brain, Units.Prefab<AIBrain>("Brain"));
+			brain.layer = LayerMask.NameToLayer("Enemies");
+			// The sensors look past their own field and the ships' hulls.
+			sensors.GetComponent<AISensorsModule>().sightMask = ~((1 << sensors.layer) | (1 << brain.layer));
+			brain.AddComponent<BoxCollider>();
+			brain.AddComponent<CYGameInterface>().Faction = faction;
+			brain.AddComponent<CYMover>();
+			brain.AddComponent<CYLineOfSight>();
+			ShipAIBase ship = brain.AddComponent<ShipAIBase>();
 			ship.Rank = rank;
+			go.SetActive(true);
 			return ship;
+		}
+
+		private static GameObject Module(Entity entity, Entity.ModuleType type, GameObject module)
+		{
+			module.transform.parent = entity.transform;
+			module.transform.localPosition = Vector3.zero;
+			entity.moduleDefs[(int)type].instance = module.GetComponent<Module>();
+			return module;
 		}
 
 		private static GameObject Player(Vector3 position, string name = "Player1")
@@ -75,6 +86,21 @@ namespace Zennolia.Tests
 			cy.Health = cy.MaxHealth = 1000f;
 			CYTagsManager.SetTag(player, "player");
 			return player;
+		}
+
+		/// <summary>
+		/// An enemy ship that a ship's sensors see: its trigger touches their sensor field.
+		/// </summary>
+		private static GameObject Sighted(ShipAIBase ship, Vector3 position)
+		{
+			Entity intruder = Units.Fighter(position);
+			intruder.name = "Intruder";
+			CYGameInterface cy = intruder.gameObject.AddComponent<CYGameInterface>();
+			cy.Faction = 1;
+			cy.Health = cy.MaxHealth = 1e6f;
+			CYTagsManager.SetTag(intruder.gameObject, "player");
+			Units.Sees(ship.GetComponent<AIBrain>().entity, intruder);
+			return intruder.gameObject;
 		}
 
 		private static CYWayPoint WayPoint(string name, Vector3 position)
@@ -201,11 +227,9 @@ namespace Zennolia.Tests
 			Setup();
 			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
 			ShipAIBase a = Ship(squad, "A", Vector3.zero);
-			GameObject player = Player(new Vector3(0f, 0f, 30f), "Intruder");
 			EngineLoop.Run(60);
-			a.GetComponent<TestSensors>().InRangeList[player.GetInstanceID()] = new SightReference(ReferenceTypeEnum.DirectSight, player) { visibilityState = VisibilityStates.IDENTIFIED };
-			EngineLoop.Run(10);
-			Assert.Equal(player.transform, squad.Target);
+			GameObject player = Sighted(a, new Vector3(0f, 0f, 30f));
+			Assert.True(EngineLoop.RunUntil(() => squad.Target == player.transform, 60));
 			Assert.Equal(ShipAIBase.TargetStatusEnum.clear, a.TargetStatus);
 			Assert.True(Comm("NewTarget"));
 			Assert.True(EngineLoop.RunUntil(() => a.CurrentAction == ShipAIBase.ActionEnum.attack, 30));
@@ -258,9 +282,8 @@ namespace Zennolia.Tests
 			ShipAIBase ship = Ship(squad, "A", Vector3.zero);
 			ship.ReportsTarget = true;
 			ship.ShipAttacks = false;
-			GameObject player = Player(new Vector3(0f, 0f, 2000f));
 			EngineLoop.Run(60);
-			ship.GetComponent<TestSensors>().InRangeList[player.GetInstanceID()] = new SightReference(ReferenceTypeEnum.DirectSight, player) { visibilityState = VisibilityStates.IDENTIFIED };
+			Sighted(ship, new Vector3(0f, 0f, 30f));
 			Assert.True(EngineLoop.RunUntil(() => ship.CurrentAction == ShipAIBase.ActionEnum.report, 60));
 			ship.PathFailure();
 			Assert.Equal(ShipAIBase.TargetStatusEnum.unsure, squad.TargetStatus);
@@ -537,10 +560,8 @@ namespace Zennolia.Tests
 			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
 			ShipAIBase leader = Ship(squad, "Leader", new Vector3(-3f, 0f, 0f)), scout = Ship(squad, "Scout", new Vector3(3f, 0f, 0f), 1);
 			scout.ReportsTarget = true;
-			GameObject enemy = Player(new Vector3(0f, 0f, 30f), "Intruder");
-			enemy.GetComponent<CYGameInterface>().Health = 1e6f;
 			EngineLoop.Run(60);
-			leader.GetComponent<TestSensors>().InRangeList[enemy.GetInstanceID()] = new SightReference(ReferenceTypeEnum.DirectSight, enemy) { visibilityState = VisibilityStates.IDENTIFIED };
+			GameObject enemy = Sighted(leader, new Vector3(0f, 0f, 30f));
 			Assert.True(EngineLoop.RunUntil(() => scout.Squad != squad && scout.CurrentAction == ShipAIBase.ActionEnum.report, 60));
 			Object.Destroy(enemy);
 			Assert.True(EngineLoop.RunUntil(() => scout.Squad == squad, 60));
