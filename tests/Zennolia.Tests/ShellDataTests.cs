@@ -398,5 +398,17 @@ namespace Zennolia.Tests
 			Assert.InRange(value, 2f, 3f);
 			Assert.NotEqual(3f, value);
 		}
+
+		// J23
+		[Fact]
+		public void RandomAssetTablePicksOnlyAssetsWithAnIncludedTag()
+		{
+			var a = new DungeonGenerator.FloaterAsset { tags = new List<string> { "a" } };
+			var b = new DungeonGenerator.FloaterAsset { tags = new List<string> { "b" } };
+			var table = new RandomAssetTable<DungeonGenerator.FloaterAsset>(new[] { a, b }, new DungeonAssetInstanceLimiter(), new RNG(7));
+			Assert.All(Enumerable.Range(0, 20), i => Assert.Same(a, table.GetRandomAsset(new[] { "a" })));
+			Assert.Same(b, table.GetRandomAsset(null, new[] { "a" }));
+			Assert.Null(table.GetRandomAsset(new string[0]));
+		}
 	}
 }
