@@ -1024,5 +1024,70 @@ namespace Zennolia.Tests
 			Assert.Equal(new List<GameObject> { rock }, notified);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+
+		[Fact]
+		public void AChargedShotFiresWhenItsChargeIsUpAndALeftAimCancelsTheCharge()
+		{
+			Units.Setup(GunStats);
+			Entity target = Units.Fighter(Vector3.zero);
+			GameObject glowPrefab = Units.Prefab<ParticleSystem>("ChargeGlow");
+			glowPrefab.AddComponent<ChargeScript>().chargeParticles = glowPrefab.GetComponent<ParticleSystem>();
+			GameObject weapon = Units.Prefab<ChargingWeaponModule>("ChargeGun");
+			ChargingWeaponModule gun = weapon.GetComponent<ChargingWeaponModule>();
+			gun.projectilePrefab = Shot(s => s.GetComponent<ProjectileEffectDamageOnHit>()._damageData = Damage(AttackCategories.Ranged), typeof(ProjectileEffectDamageOnHit));
+			gun.MuzzleVelocity = 10f;
+			gun.chargeEffect = glowPrefab;
+			gun.chargeDuration = 0.5f;
+			GameObject body = Units.Body();
+			GameObject rig = Units.Socket(body, "Rig", Socket.InputType.BodyAnimationSequencer).gameObject;
+			rig.AddComponent<Animator>();
+			rig.AddComponent<AnimationEventHandler>();
+			Units.Defaults(rig.AddComponent<BodyAnimationSequencer>()).boolParameters = new[] { "ChargeAttack" };
+			Units.Socket(body, "Charge", Socket.InputType.ChargeEffect);
+			AIEntity shooter = Units.Unit<AIEntity>(new Vector3(0f, 0f, -10f), new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Mobility, Units.Prefab<MobilityModule>("Mobility") } });
+			shooter.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			shooter.abilityDefs.Add(new Entity.ModuleDefinition { prefab = weapon });
+			shooter.gameObject.AddComponent<CYGameInterface>();
+			Units.Start(shooter);
+			gun = (ChargingWeaponModule)shooter.abilityDefs[0].instance;
+			Animator animator = shooter.body.GetComponentInChildren<Animator>();
+			ParticleSystem glow = shooter.body.GetComponentInChildren<ChargeScript>().chargeParticles;
+
+			gun.ActivateAbility();
+			Assert.True(animator.GetBool("ChargeAttack"));
+			// The animator reaches its aim state, whose clip raises StartCharge.
+			animator.Play("AimWeapon");
+			animator.SendMessage("AnimationStringEvent", "StartCharge");
+			float start = Time.time;
+			EngineLoop.Step();
+			Assert.True(glow.isPlaying);
+			Assert.True(shooter.CYGameInterfaceComponent.PrimaryWeaponFiring);
+			Assert.Single(shooter.GetModulesWithState(ModuleStates.Locked));
+			Assert.Null(Object.FindObjectOfType<ProjectileScript>());
+
+			EngineLoop.RunUntil(() => Time.time - start > 0.55f, 100);
+			ProjectileScript shot = Object.FindObjectOfType<ProjectileScript>();
+			Assert.False(glow.isPlaying);
+			Assert.Equal(1, gun.shotsFired);
+			Assert.Equal(new Vector3(0f, 0f, 10f), shot.GetComponent<Rigidbody>().velocity);
+			shot.SendMessage("OnTriggerEnter", Hull(target));
+			animator.Play("Idle");
+			EngineLoop.Run(2);
+			Assert.Equal(80f, target.damage.currentEffectiveHealth);
+			Assert.Empty(shooter.GetModulesWithState(ModuleStates.Locked));
+
+			animator.Play("AimWeapon");
+			animator.SendMessage("AnimationStringEvent", "StartCharge");
+			EngineLoop.Step();
+			Assert.True(glow.isPlaying);
+			animator.Play("Idle");
+			EngineLoop.Step();
+			Assert.False(glow.isPlaying);
+			Assert.Empty(shooter.GetModulesWithState(ModuleStates.Locked));
+			EngineLoop.RunUntil(() => Time.time - start > 1.5f, 200);
+			Assert.Equal(1, gun.shotsFired);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
