@@ -1089,5 +1089,94 @@ namespace Zennolia.Tests
 			Assert.Equal(1, gun.shotsFired);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+
+		[Fact]
+		public void TheStunHandlerStunsAndSpinsItsUnitAndARepeatStunRestartsTheTimer()
+		{
+			Units.Setup();
+			Entity unit = Ship(Vector3.zero, false, (body, damage, brain) =>
+			{
+				EntityStunHandler handler = damage.AddComponent<EntityStunHandler>();
+				handler.stunDurationOverride = 1f;
+				handler.spinForce = 10f;
+			});
+			EntityStunHandler stun = unit.GetComponentInChildren<EntityStunHandler>();
+			float start = Time.time;
+
+			stun.Stun(0f, true);
+			Assert.True(stun.isStunned && stun.isWeakened);
+			Assert.NotEmpty(unit.GetModulesWithState(ModuleStates.Stunned));
+			Assert.Equal(new Vector3(1f, 10f, 1f), unit.mobility.angularVelocity);
+			EngineLoop.RunUntil(() => Time.time - start > 0.6f, 100);
+			stun.Stun(0f, false);
+			EngineLoop.RunUntil(() => Time.time - start > 1.3f, 100);
+			Assert.True(stun.isStunned);
+			EngineLoop.RunUntil(() => Time.time - start > 1.7f, 100);
+
+			Assert.False(stun.isStunned);
+			Assert.Empty(unit.GetModulesWithState(ModuleStates.Stunned));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ADeathDropLeavesItsPickupsBesideTheWreckOnTheGround()
+		{
+			Units.Setup();
+			GameObject wreck = new GameObject("Wreck");
+			wreck.transform.position = new Vector3(2f, 3f, 4f);
+			EnemyDeathDrop drop = wreck.AddComponent<EnemyDeathDrop>();
+			drop._pickupList = new[] { Units.Prefab<Transform>("Crate") };
+			EngineLoop.Step();
+			Random.InitState(DropSeed);
+
+			// The wreck's death clip raises DropDeath as an animation event.
+			wreck.SendMessage("DropDeath");
+
+			Assert.Equal(2, CountNamed("Crate(Clone)"));
+			List<Vector3> spots = new List<Vector3>();
+			foreach (Transform t in Object.FindObjectsOfType<Transform>())
+			{
+				if (t.name == "Crate(Clone)") spots.Add(t.position);
+			}
+			Assert.Contains(new Vector3(3.2f, 0f, 5.2f), spots);
+			Assert.Contains(new Vector3(2.6f, 0f, 4.6f), spots);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		/// <summary>
+		/// A seed whose first integer draw in [0, 3) is 2.
+		/// </summary>
+		private const int DropSeed = 7;
+
+		[Fact]
+		public void APracticeBeamLocksOntoTargetsItTouchesAndPlaysItsEndBeforeGoing()
+		{
+			Units.Setup();
+			GameObject target = new GameObject("PracticeTarget");
+			target.AddComponent<PracticeTargetScript>();
+			GameObject targetCollider = Child<BoxCollider>(target, "Hitbox");
+			GameObject beamObj = new GameObject("Beam");
+			beamObj.AddComponent<BoxCollider>().isTrigger = true;
+			Animation animation = Child<Animation>(beamObj, "Model").GetComponent<Animation>();
+			AnimationClip end = new AnimationClip { name = "End", length = 0.5f };
+			animation.AddClip(end, end.name);
+			PracticeTargetingBeamScript beam = beamObj.AddComponent<PracticeTargetingBeamScript>();
+			beam._endAnim = end;
+			EngineLoop.Step();
+
+			beamObj.SendMessage("OnTriggerEnter", targetCollider.GetComponent<Collider>());
+			Assert.True(target.GetComponent<PracticeTargetScript>().isLockedOn);
+			beam.Kill();
+			beam.Kill();
+			beamObj.SendMessage("OnTriggerExit", targetCollider.GetComponent<Collider>());
+
+			Assert.True(target.GetComponent<PracticeTargetScript>().isLockedOn);
+			Assert.True(animation.IsPlaying("End"));
+			Assert.False(beamObj.GetComponent<Collider>().enabled);
+			EngineLoop.RunUntil(() => beamObj == null || !beamObj.activeSelf, 100);
+			Assert.True(Time.time >= 0.5f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
