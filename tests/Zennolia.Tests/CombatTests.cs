@@ -1178,5 +1178,36 @@ namespace Zennolia.Tests
 			Assert.True(Time.time >= 0.5f);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+
+		[Fact]
+		public void AStaticDischargeShotZapsTaggedUnitsAroundItOncePerCooldown()
+		{
+			Units.Setup(GunStats);
+			Entity target = Units.Fighter(new Vector3(3f, 0f, -10f));
+			CYTagsManager.SetTag(target.gameObject, "entity");
+			ProjectileScript shot = Fire(Shot(s =>
+			{
+				StaticDischargeScript zap = s.GetComponent<StaticDischargeScript>();
+				zap._damageData = Damage(AttackCategories.Ranged);
+				zap._damageData._damageValue = 7f;
+				zap._tagsToHit.Add("entity");
+				zap._contactRadius = 5f;
+				zap._contactCheckRate = 0.1f;
+				zap._minTimeBetweenDischargesOnTarget = 0.5f;
+				zap._dischargeBoltEffect = Units.Prefab<Transform>("Bolt");
+				zap._dischargeImpactEffect = Units.Prefab<Transform>("Spark");
+				zap._dischargeSound = new AudioClipReference();
+			}, typeof(StaticDischargeScript)));
+			shot.GetComponent<Rigidbody>().velocity = Vector3.zero;
+			float start = Time.time;
+
+			EngineLoop.RunUntil(() => Time.time - start > 0.3f, 100);
+			Assert.Equal(93f, target.damage.currentEffectiveHealth);
+			Assert.Equal(0.3f, GameObject.Find("Bolt(Clone)").transform.localScale.z, 3);
+			EngineLoop.RunUntil(() => Time.time - start > 0.65f, 100);
+			Assert.Equal(86f, target.damage.currentEffectiveHealth);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
