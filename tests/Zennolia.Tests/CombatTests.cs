@@ -1209,5 +1209,77 @@ namespace Zennolia.Tests
 			Assert.Equal(86f, target.damage.currentEffectiveHealth);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+
+		[Fact]
+		public void BrokenPiecesGoOnceEveryPieceRecordedUnderThemIsGone()
+		{
+			Units.Setup();
+			GameObject broken = new GameObject("BrokenPieces");
+			broken.SetActive(false);
+			GameObject wing = Child<Transform>(broken, "Wing");
+			GameObject tip = Child<Transform>(wing, "Tip");
+			GameObject tail = Child<Transform>(broken, "Tail");
+			Units.Defaults(broken.AddComponent<BrokenEnemyMaterialAssign>());
+			broken.SetActive(true);
+			EngineLoop.Step();
+
+			Object.Destroy(wing);
+			EngineLoop.Run(2);
+			Assert.True(broken != null && broken.activeSelf);
+			Object.Destroy(tail);
+			EngineLoop.Run(2);
+
+			Assert.True(broken == null || !broken.activeSelf);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ASustainedPortKeepsPushingWhatStaysInItsRegionAndStopsWhenItLeaves()
+		{
+			Units.Setup("\"maxHealth\":100,\"areaKnockback\":20");
+			GameObject region = Units.Prefab<TriggerCollisionRootHandler>("Region");
+			region.AddComponent<SphereCollider>().isTrigger = true;
+			region.AddComponent<ArcTriggerCollider>().arcRegion = new ArcRegion { angle = 360f, distance = 8f };
+			Entity owner = Ship(new Vector3(0f, 0f, -4f));
+			GameObject holder = new GameObject("KnockbackPort");
+			holder.SetActive(false);
+			holder.transform.parent = owner.transform;
+			holder.transform.localPosition = Vector3.zero;
+			EffectPortKnockback knockback = holder.AddComponent<EffectPortKnockback>();
+			knockback.effectRegionColliderObj = region;
+			knockback._statusEffectMode = EffectPortStatusEffect.StatusEffectMode.Sustained;
+			knockback.knockbackProperties = Damage(AttackCategories.Area);
+			knockback.knockbackDistanceCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+			EffectPort port = Port(holder);
+			holder.SetActive(true);
+			GameObject rock = new GameObject("Rock");
+			rock.AddComponent<Rigidbody>().useGravity = false;
+			rock.AddComponent<SphereCollider>();
+			rock.AddComponent<SimpleCollisionObject>();
+
+			port.ActivatePort();
+			EngineLoop.Step();
+			Collider regionCollider = holder.GetComponentInChildren<ArcTriggerCollider>().GetComponent<Collider>();
+			Assert.Same(port.referencePoint, regionCollider.transform.parent);
+			rock.SendMessage("OnTriggerEnter", regionCollider);
+			EngineLoop.Run(3);
+			float early = rock.GetComponent<Rigidbody>().velocity.z;
+			EngineLoop.Run(3);
+			float later = rock.GetComponent<Rigidbody>().velocity.z;
+			Assert.True(early > 0f && later > early);
+
+			rock.SendMessage("OnTriggerExit", regionCollider);
+			// The last push is spread over the knockback's lifetime.
+			float exit = Time.time;
+			EngineLoop.RunUntil(() => Time.time - exit > 2f, 200);
+			float left = rock.GetComponent<Rigidbody>().velocity.z;
+			EngineLoop.Run(3);
+			Assert.Equal(left, rock.GetComponent<Rigidbody>().velocity.z, 4);
+			port.DeactivatePort();
+			EngineLoop.Step();
+			Assert.False(regionCollider.gameObject.activeInHierarchy);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
