@@ -1281,5 +1281,34 @@ namespace Zennolia.Tests
 			Assert.False(regionCollider.gameObject.activeInHierarchy);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+
+		[Fact]
+		public void AShipOnScreenHittingAWallHardTakesScrapeDamageButNotFromABump()
+		{
+			Units.Setup();
+			Units.CameraRig().gameObject.tag = "MainCamera";
+			Entity ship = Units.Fighter(Vector3.zero);
+			ship.gameObject.tag = "scout";
+			ship.gameObject.AddComponent<TakeDamage>();
+			EnvironmentDamage scrape = ship.gameObject.AddComponent<EnvironmentDamage>();
+			scrape._sparks = scrape._largesparks = Units.Prefab<Transform>("Sparks");
+			GameObject wall = new GameObject("Wall");
+			wall.tag = "wall";
+			Collider wallCollider = wall.AddComponent<BoxCollider>();
+			EngineLoop.Step();
+			ContactPoint[] contact = { new ContactPoint(new Vector3(0f, 0f, 1f), -Vector3.forward, Hull(ship), wallCollider) };
+
+			ship.SendMessage("OnCollisionEnter", new Collision { collider = wallCollider, contacts = contact, relativeVelocity = new Vector3(0f, 0f, 20f) });
+			EngineLoop.Step();
+			Assert.Equal(100f, ship.damage.currentEffectiveHealth);
+			ship.SendMessage("OnCollisionEnter", new Collision { collider = wallCollider, contacts = contact, relativeVelocity = new Vector3(0f, 0f, 80f) });
+			EngineLoop.Step();
+
+			// A quarter of the speed, halved against a wall.
+			Assert.Equal(90f, ship.damage.currentEffectiveHealth);
+			Assert.Equal(new Vector3(0f, 0f, 1f), GameObject.Find("Sparks(Clone)").transform.position);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
