@@ -1310,5 +1310,41 @@ namespace Zennolia.Tests
 			Assert.Equal(new Vector3(0f, 0f, 1f), GameObject.Find("Sparks(Clone)").transform.position);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+
+		[Fact]
+		public void ABoostingShipsDeflectorPushesAsteroidsAheadAsideButNotAtCruisingSpeed()
+		{
+			Units.Setup();
+			GameObject ship = new GameObject("OldShip");
+			ship.SetActive(false);
+			ship.AddComponent<Rigidbody>().useGravity = false;
+			ship.AddComponent<RigidShipController>();
+			BeamDeflectorShieldScript deflector = ship.AddComponent<BeamDeflectorShieldScript>();
+			deflector._minDeflectionRange = 5f;
+			deflector._maxDeflectionRange = 20f;
+			deflector._deflectionRangeCurve = deflector._deflectionForceCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+			deflector._minDeflectionForce = 1f;
+			deflector._maxDeflectionForce = 2f;
+			deflector._raycastOriginPoints = new[] { ship.transform };
+			ship.SetActive(true);
+			GameObject rock = new GameObject("Asteroid");
+			rock.layer = LayerMask.NameToLayer("Asteroids");
+			rock.transform.position = new Vector3(1f, 0f, 10f);
+			rock.AddComponent<SphereCollider>().radius = 1.5f;
+			rock.AddComponent<Rigidbody>().useGravity = false;
+			ship.GetComponent<Rigidbody>().velocity = new Vector3(0f, 0f, 20f);
+			EngineLoop.Step();
+			ship.transform.position = Vector3.zero;
+			EngineLoop.Step();
+			Assert.Equal(Vector3.zero, rock.GetComponent<Rigidbody>().velocity);
+
+			ship.transform.position = Vector3.zero;
+			ship.GetComponent<Rigidbody>().velocity = new Vector3(0f, 0f, 40f);
+			EngineLoop.Step();
+
+			Assert.True(rock.GetComponent<Rigidbody>().velocity.x > 0f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
