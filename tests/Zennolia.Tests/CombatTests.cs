@@ -1346,5 +1346,31 @@ namespace Zennolia.Tests
 			Assert.True(rock.GetComponent<Rigidbody>().velocity.x > 0f);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+
+		[Fact]
+		public void TheMuzzleFlashesOnTheShotsItsSyncingAsksFor()
+		{
+			Units.Setup(GunStats);
+			GameObject weapon = Units.Prefab<ProjectileWeaponModule>("Gun");
+			weapon.GetComponent<ProjectileWeaponModule>().projectilePrefab = Shot(null);
+			GameObject flash = Child<ParticleSystem>(weapon, "Flash");
+			MuzzleScript muzzle = Units.Defaults(weapon.AddComponent<MuzzleScript>());
+			muzzle.SpriteSyncing = MuzzleScript.EffectSyncing.StartOnEachBurst;
+			muzzle.MuzzleEffects.Add(new MuzzleScript.MuzzleEffect { EffectType = MuzzleScript.MuzzleEffectType.OnFire, MuzzleParticles = flash.GetComponent<ParticleSystem>() });
+			Entity shooter = Ship(new Vector3(0f, 0f, -10f), false, null, weapon);
+			ProjectileWeaponModule gun = (ProjectileWeaponModule)shooter.abilityDefs[0].instance;
+			ParticleSystem particles = gun.GetComponentInChildren<ParticleSystem>();
+
+			gun.FireProjectile(true, true);
+			Assert.True(particles.isPlaying);
+			gun.GetComponent<MuzzleScript>().HaltMuzzleFireEffects();
+			Assert.False(particles.isPlaying);
+			gun.FireProjectile(false, false);
+			Assert.False(particles.isPlaying);
+			gun.FireProjectile(false, true);
+			Assert.True(particles.isPlaying);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
