@@ -1372,5 +1372,41 @@ namespace Zennolia.Tests
 			Assert.True(particles.isPlaying);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+
+		[Fact]
+		public void AnEnginePortFiresWhileItsShipThrustsAndStopsWhenItCoasts()
+		{
+			Units.Setup("\"maxHealth\":100,\"engineAcceleration\":50,\"engineMaxSpeed\":50,\"engineBoostSpeed\":100,\"rotationSpeed\":180");
+			Units.CameraRig();
+			GameObject body = Units.Body();
+			GameObject exhaust = Units.Socket(body, "Exhaust", Socket.InputType.EngineEffectPort).gameObject;
+			EngineEffectPort port = exhaust.AddComponent<EngineEffectPort>();
+			port.statesUsedBy.Add(EngineStates.Thrust);
+			port.startParticles = new[] { Child<ParticleSystem>(exhaust, "Flame").GetComponent<ParticleSystem>() };
+			port.delayParticles = port.constantParticles = new ParticleSystem[0];
+			port.startSprites = port.constantSprites = port.delaySprites = new GameObject[0];
+			port.startAudio = port.constantAudio = port.delayedAudio = port.stopAudio = new AudioSourceClipReference[0];
+			port.foleyAudio = new Audio17Foley[0];
+			GameObject engine = Units.Prefab<ShipEngineModule>("Engine");
+			engine.AddComponent<ShipEngineEffects>().effectStates = new[] { new ShipEngineEffects.EngineEffectState { state = EngineStates.Thrust, interpolationAxes = new ParticleInterpolationAxes[0] } };
+			Entity ship = Units.Unit<Entity>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Mobility, engine } });
+			ship.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			ship.gameObject.AddComponent<Rigidbody>().useGravity = false;
+			Units.Start(ship);
+			ShipEngineModule engines = (ShipEngineModule)ship.mobility;
+			port = ship.body.GetComponentInChildren<EngineEffectPort>();
+			Assert.False(port.portActive);
+
+			engines.SetThrustThrottle(1f);
+			EngineLoop.Run(3);
+			Assert.True(port.portActive);
+			Assert.True(port.startParticles[0].isPlaying);
+			engines.SetThrustThrottle(0f);
+			EngineLoop.Run(3);
+
+			Assert.False(port.portActive);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
