@@ -1408,5 +1408,38 @@ namespace Zennolia.Tests
 			Assert.False(port.portActive);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+
+		[Fact]
+		public void AGunkShotOnAPartWithTheLegacyDispatcherDragsItsUnitUntilTheGunkFades()
+		{
+			Units.Setup(GunStats + ",\"secondaryMakesStickySporesDrag\":2");
+			Entity target = Ship(Vector3.zero, false, (body, damage, brain) =>
+			{
+				// A part of its own (marked root) beside the damage module, gunked through the old
+				// dispatcher.
+				damage.AddComponent<RootParentScript>();
+				damage.AddComponent<BoxCollider>();
+				damage.AddComponent<StatusEffectScript>()._handledStatusEffects = new[] { Handles(StatusEffects.Gunk) };
+			});
+			Rigidbody rigidbody = target.GetComponent<Rigidbody>();
+			float baseDrag = rigidbody.drag;
+			ProjectileScript shot = Fire(Shot(s =>
+			{
+				ProjectileEffectGunkStatusEffectOnHit gunk = s.GetComponent<ProjectileEffectGunkStatusEffectOnHit>();
+				gunk._lookupKey = "TestUnit";
+				gunk._statusEffectDuration = 1f;
+			}, typeof(ProjectileEffectGunkStatusEffectOnHit)));
+			shot.GetComponent<ProjectileEffectGunkStatusEffectOnHit>()._dragFadeCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+
+			shot.SendMessage("OnTriggerEnter", target.GetComponentInChildren<StatusEffectScript>().GetComponent<Collider>());
+			EngineLoop.Run(2);
+			Assert.Equal(baseDrag + 2f, rigidbody.drag, 3);
+			Assert.False(target.damage.StatusEffectActive(StatusEffects.Gunk));
+			EngineLoop.RunUntil(() => Time.time > 3f, 400);
+
+			Assert.Equal(baseDrag, rigidbody.drag, 3);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
