@@ -1330,7 +1330,7 @@ namespace Zennolia.Tests
 			ship.SetActive(true);
 			GameObject rock = new GameObject("Asteroid");
 			rock.layer = LayerMask.NameToLayer("Asteroids");
-			rock.transform.position = new Vector3(1f, 0f, 10f);
+			rock.transform.position = new Vector3(1f, 0f, 4f);
 			rock.AddComponent<SphereCollider>().radius = 1.5f;
 			rock.AddComponent<Rigidbody>().useGravity = false;
 			ship.GetComponent<Rigidbody>().velocity = new Vector3(0f, 0f, 20f);
