@@ -39,6 +39,19 @@ namespace Zennolia.Tests
 			return focuser;
 		}
 
+		/// <summary>
+		/// As the inspector leaves a serialized object: every array and list field it shows is empty
+		/// rather than missing.
+		/// </summary>
+		private static T Serialized<T>(T value)
+		{
+			foreach (System.Reflection.FieldInfo field in typeof(T).GetFields())
+			{
+				if (field.GetValue(value) == null && field.FieldType.IsArray) field.SetValue(value, System.Array.CreateInstance(field.FieldType.GetElementType(), 0));
+			}
+			return value;
+		}
+
 		[Fact]
 		public void EnergySpentOverADurationDrainsTheBarThenCoolsAndRecharges()
 		{
@@ -342,8 +355,15 @@ namespace Zennolia.Tests
 			Entity ship = Pilot<Entity>(Vector3.zero);
 			EntityOverlayHUDController hud = EntityOverlayHUDController.Instance;
 
+			beaconObject.AddComponent<NoLockedModulesCondition>();
+			ship.body.ApplyState(ModuleStates.Locked);
+
+			// A locked module (a juke in progress) holds the beacon back until it clears.
 			Touch(ship, beacon);
-			EngineLoop.Run(180);
+			EngineLoop.Run(30);
+			Assert.Null(hud.warpBeaconBarTarget);
+			ship.body.UnApplyState(ModuleStates.Locked);
+			EngineLoop.Run(181);
 			Assert.InRange(hud.warpBeaconBarFill, 0.55f, 0.65f);
 			Assert.Same(beaconObject, hud.warpBeaconBarTarget);
 			ship.damage.DealDamage(Units.Hit(1, 5f));
@@ -875,6 +895,242 @@ namespace Zennolia.Tests
 			sequencer.SetBool("Stunned", true);
 			EngineLoop.Run(2);
 			Assert.Equal(0f, engine.thrustThrottle);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AnEmitterReleasesBubblesWhileOnscreenThatPopWhenHit()
+		{
+			Units.Setup();
+			GameObject bubble = Units.Prefab<Rigidbody>("Bubble");
+			bubble.GetComponent<Rigidbody>().useGravity = false;
+			bubble.AddComponent<MeshRenderer>();
+			Bubble prefab = bubble.AddComponent<Bubble>();
+			prefab.lifetime = 30f;
+			prefab.popEffect = Units.Prefab<Transform>("Pop");
+			GameObject vent = new GameObject("Vent");
+			BubbleEmitter emitter = vent.AddComponent<BubbleEmitter>();
+			emitter.bubblePrefab = bubble;
+			emitter.emissionPoint = vent.transform;
+			emitter.spreadDriftCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+			System.Func<Bubble[]> live = () => System.Array.FindAll(Object.FindObjectsOfType<Bubble>(), b => b.gameObject.activeInHierarchy);
+
+			EngineLoop.Run(180);
+			Assert.Empty(live());
+			emitter.ToggleTrackableObjectActive(true);
+			Assert.True(EngineLoop.RunUntil(() => live().Length > 0, 10));
+			Bubble first = live()[0];
+			Assert.InRange(first.GetComponent<Rigidbody>().velocity.magnitude, 4.4f, 5.6f);
+			Assert.InRange(Vector3.Angle(first.GetComponent<Rigidbody>().velocity, Vector3.forward), 0f, 10.01f);
+
+			Assert.True(first.DealDamage(Units.Hit(1, 1f), true));
+			Assert.False(first.CanReceiveDamage(Vector3.forward));
+			EngineLoop.Step();
+			Assert.DoesNotContain(first, live());
+			Assert.Contains(Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("Pop") && t.gameObject.activeInHierarchy);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ALaunchedSporeSticksToTheFirstShipItHits()
+		{
+			Units.Setup("\"maxHealth\":100},\"Spore\":{\"secondaryMakesStickySporesDrag\":0.5");
+			GameObject sporeObject = new GameObject("Spore");
+			sporeObject.AddComponent<SphereCollider>();
+			sporeObject.AddComponent<Rigidbody>().useGravity = false;
+			SporeScript spore = sporeObject.AddComponent<SporeScript>();
+			spore._lookupKey = "Spore";
+			spore._damageData = Serialized(new DirectDamage());
+			spore._statusEffectDuration = 2f;
+			spore._dragFadeCurve = AnimationCurve.Linear(0f, 1f, 1f, 0f);
+			Entity ship = Pilot<Entity>(new Vector3(0f, 0f, 10f));
+			EngineLoop.Step();
+
+			spore.Launch(new Vector3(0f, 0f, 20f), 1f, null, null);
+			Assert.Equal(new Vector3(0f, 0f, 20f), sporeObject.GetComponent<Rigidbody>().velocity);
+			Collider hull = ship.body.GetComponentInChildren<DamageCollider>().GetComponent<Collider>();
+			sporeObject.SendMessage("OnCollisionEnter", new Collision { collider = hull });
+			Assert.Same(ship.transform, sporeObject.transform.parent);
+			Assert.True(sporeObject.GetComponent<Rigidbody>().isKinematic);
+			Assert.False(sporeObject.GetComponent<Collider>().enabled);
+			// It falls off once the slow it applied has run out.
+			EngineLoop.Run(100);
+			Assert.True(sporeObject && sporeObject.activeInHierarchy);
+			EngineLoop.Run(100);
+			Assert.True(sporeObject == null || !sporeObject.activeInHierarchy);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AGrappleHandLaunchesItsRopeStretchesToTheTargetAndReturns()
+		{
+			Units.Setup();
+			Entity ship = Units.Unit<Entity>(Vector3.zero);
+			BodyModule body = ship.moduleDefs[(int)Entity.ModuleType.Body].prefab.GetComponent<BodyModule>();
+			body.modelSpaceRoot = body.model.transform;
+			ship.abilityDefs.Add(new Entity.ModuleDefinition { prefab = Units.Prefab<GrappleModule>("Grapple") });
+			Units.Start(ship);
+			GrappleModule grapple = (GrappleModule)ship.abilities[0];
+			grapple.ActivateAbility();
+
+			GameObject handObject = new GameObject("Hand");
+			handObject.SetActive(false);
+			GrappleHandScript hand = handObject.AddComponent<GrappleHandScript>();
+			hand._SpriteParent = new GameObject("Sprites").transform;
+			hand._SpriteParent.parent = handObject.transform;
+			hand._RopeLaunchAnimation = new GameObject("Launch").AddComponent<tk2dSpriteAnimator>();
+			hand._RopeLaunchAnimation.transform.parent = hand._SpriteParent;
+			hand._RopeLaunchAnimation.gameObject.AddComponent<tk2DAnimationHooks>();
+			hand._RopeLaunchAnimation.gameObject.SetActive(false);
+			hand._RopeHitAnimation = new GameObject("Hit").AddComponent<tk2dSpriteAnimator>();
+			hand._RopeHitAnimation.transform.parent = hand._SpriteParent;
+			hand._RopeHitAnimation.gameObject.SetActive(false);
+			hand._OriginPoint = handObject.transform;
+			hand._EndPoint = new GameObject("End").transform;
+			hand._EndPoint.parent = handObject.transform;
+			hand._EndPoint.localPosition = new Vector3(0f, 0f, 4f);
+			new GameObject("Sparks").AddComponent<ParticleSystem>().transform.parent = handObject.transform;
+			Animation claw = new GameObject("Claw").AddComponent<Animation>();
+			claw.transform.parent = handObject.transform;
+			claw.AddClip(new AnimationClip { name = "Closing", length = 0.3f }, "Closing");
+			hand.grappleModule = grapple;
+			handObject.SetActive(true);
+
+			EngineLoop.Run(3);
+			Assert.True(hand._RopeLaunchAnimation.gameObject.activeSelf);
+			Assert.NotNull(hand._RopeLaunchAnimation.CurrentClip);
+			hand.InitializeGrapple(2f);
+			Assert.Equal(0.5f, hand._RopeLaunchAnimation.DefaultClip.fps);
+			hand.SetSpriteScale(10f);
+			Assert.Equal(2.5f, hand._RopeHitAnimation.transform.localScale.x);
+
+			hand.GrappleReturn(false);
+			Assert.False(grapple.abilityActive);
+			Assert.False(hand._RopeLaunchAnimation.gameObject.activeSelf);
+			Assert.True(hand._RopeHitAnimation.gameObject.activeSelf);
+			grapple.ActivateAbility();
+			hand.GrappleReturn(false);
+			Assert.True(grapple.abilityActive);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ACaveSpiderMovesThroughItsMountAndGrabsAShipThatComesInReach()
+		{
+			Units.Setup();
+			GameObject body = Units.Body();
+			BodyModule bodyModule = body.GetComponent<BodyModule>();
+			bodyModule.modelSpaceRoot = bodyModule.model.transform;
+			TransformPositionMarkerSocket markers = new GameObject("Markers").AddComponent<TransformPositionMarkerSocket>();
+			markers.transform.parent = body.transform;
+			markers.inputType = Socket.InputType.TransformPositionMarker;
+			GameObject mount = new GameObject("Mount");
+			mount.transform.parent = markers.transform;
+			mount.AddComponent<Rigidbody>().useGravity = false;
+			markers.referenceTransforms.Add(mount.transform);
+			BodyAnimationSequencerSocket animationSocket = new GameObject("Animation").AddComponent<BodyAnimationSequencerSocket>();
+			animationSocket.transform.parent = body.transform;
+			animationSocket.inputType = Socket.InputType.BodyAnimationSequencer;
+			animationSocket.bodyModule = bodyModule;
+			BodyAnimationSequencer sequencer = animationSocket.gameObject.AddComponent<BodyAnimationSequencer>();
+			sequencer.triggerParameters = sequencer.floatParameters = sequencer.intParameters = new string[0];
+			sequencer.boolParameters = new[] { "HasTarget" };
+			sequencer.states = new BodyAnimationSequencer.SequencerState[0];
+			sequencer.textureSets = new BodyAnimationSequencer.BodyTextureSet[0];
+			FrontFiringWeaponSocket jaws = new GameObject("Jaws").AddComponent<FrontFiringWeaponSocket>();
+			jaws.transform.parent = body.transform;
+			jaws.inputType = Socket.InputType.FrontFiringWeapon;
+			jaws.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			jaws.gameObject.AddComponent<TriggerCollisionSubHandler>();
+
+			GameObject grab = Units.Prefab<CaveSpiderGrabModule>("Grab");
+			grab.AddComponent<TriggerCollisionRootHandler>();
+			CaveSpiderGrabModule grabPrefab = grab.GetComponent<CaveSpiderGrabModule>();
+			grabPrefab.playerDamageInfo = Serialized(new DirectDamage());
+			grabPrefab.initialDamageInfo = Serialized(new DirectDamage { _damageValue = 10f, _damageTypes = new[] { DamageTypes.Impact } });
+			grabPrefab.periodicDamageInfo = Serialized(new DirectDamage());
+			GameObject damage = Units.Prefab<DamageModule>("Damage");
+			damage.AddComponent<DamageModuleStatusEffectHandler>()._handledStatusEffects = new StatusEffectProperties[0];
+			Entity spider = Units.Unit<AIEntity>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Mobility, Units.Prefab<CaveSpiderMobilityModule>("Legs") }, { Entity.ModuleType.Damage, damage } });
+			spider.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			spider.abilityDefs.Add(new Entity.ModuleDefinition { prefab = grab });
+			spider.gameObject.AddComponent<Rigidbody>().useGravity = false;
+			Units.Start(spider);
+			GameObject fly = Units.Prefab<MobilityModule>("Flight");
+			Entity ship = Units.Unit<Entity>(new Vector3(0f, 0f, 3f), new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Mobility, fly } });
+			ship.gameObject.AddComponent<Rigidbody>().useGravity = false;
+			Units.Start(ship);
+
+			Transform spiderMount = spider.body.GetComponentInChildren<TransformPositionMarkerSocket>().referenceTransforms[0];
+			Assert.Same(spiderMount.GetComponent<Rigidbody>(), ((MobilityModule)spider.mobility).entityRigidbody);
+			Assert.False(spider.mobility.IsGrabbable());
+
+			CaveSpiderGrabModule jawsModule = (CaveSpiderGrabModule)spider.abilities[0];
+			jawsModule.ActivateAbility();
+			Touch(ship, jawsModule);
+			EngineLoop.Run(2);
+			Assert.True(jawsModule.hasTarget);
+			Assert.Same(spiderMount, ship.transform.parent);
+			Assert.True(ship.mobility.isHeld);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		private static CharacterAnimationController.CharacterAnimationState PortraitState(CharacterAnimationStates state, string prefix, int priority, Animation body, Animation mouth, Animation face)
+		{
+			CharacterAnimationController.CharacterAnimationClipSequence sequence = new CharacterAnimationController.CharacterAnimationClipSequence();
+			AnimationClip Clip(Animation animation, string name, WrapMode mode)
+			{
+				AnimationClip clip = new AnimationClip { name = prefix + name, length = 0.5f, wrapMode = mode };
+				animation.AddClip(clip, clip.name);
+				return clip;
+			}
+			sequence.introClip = Clip(body, "Intro", WrapMode.Once);
+			sequence.idleClip = Clip(body, "Idle", WrapMode.Loop);
+			sequence.outroClip = Clip(body, "Outro", WrapMode.Once);
+			sequence.mouthIntroClip = Clip(mouth, "MouthIntro", WrapMode.Once);
+			sequence.mouthLoopClip = Clip(mouth, "MouthLoop", WrapMode.Loop);
+			sequence.mouthOutroClip = Clip(mouth, "MouthOutro", WrapMode.Once);
+			sequence.faceIntroClip = Clip(face, "FaceIntro", WrapMode.Once);
+			sequence.faceLoopClip = Clip(face, "FaceLoop", WrapMode.Loop);
+			sequence.faceOutroClip = Clip(face, "FaceOutro", WrapMode.Once);
+			return new CharacterAnimationController.CharacterAnimationState { stateName = prefix, state = state, bodyPriority = priority, mouthPriority = priority, eyePriority = priority, possibleClips = new[] { sequence }, possibleClips_lowHealth = new[] { sequence } };
+		}
+
+		private static string Playing(Animation animation)
+		{
+			string playing = "";
+			foreach (AnimationState state in animation) if (animation.IsPlaying(state.name)) playing += state.name;
+			return playing;
+		}
+
+		[Fact]
+		public void APortraitTalksForTheGivenTimeThenGoesBackToIdle()
+		{
+			Units.Setup();
+			GameObject portrait = new GameObject("Portrait");
+			portrait.SetActive(false);
+			CharacterAnimationController character = portrait.AddComponent<CharacterAnimationController>();
+			character.bodyAnim = new GameObject("Body").AddComponent<Animation>();
+			character.mouthAnim = new GameObject("Mouth").AddComponent<Animation>();
+			character.faceAnim = new GameObject("Face").AddComponent<Animation>();
+			character._backgroundStates = new[]
+			{
+				PortraitState(CharacterAnimationStates.Idle, "Calm", 0, character.bodyAnim, character.mouthAnim, character.faceAnim),
+				PortraitState(CharacterAnimationStates.Talking, "Talk", 1, character.bodyAnim, character.mouthAnim, character.faceAnim)
+			};
+			portrait.SetActive(true);
+			EngineLoop.Run(15);
+			Assert.Equal("CalmMouthIntro", Playing(character.mouthAnim));
+			EngineLoop.Run(60);
+			Assert.Equal("CalmMouthLoop", Playing(character.mouthAnim));
+
+			// The talking state comes over the idle one; its mouth flap is cut each frame by
+			// Update, so the mouth goes straight to the talking outro and back to idle.
+			character.TalkForTime(0f, 2f, 0f);
+			EngineLoop.Run(15);
+			Assert.StartsWith("Talk", Playing(character.mouthAnim));
+			EngineLoop.Run(150);
+			Assert.Equal("CalmMouthLoop", Playing(character.mouthAnim));
 			Assert.Empty(EngineLoop.exceptions);
 		}
 	}
