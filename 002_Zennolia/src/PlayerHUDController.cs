@@ -79,6 +79,14 @@ public class PlayerHUDController : Singleton<PlayerHUDController>
 		portraitLeft = state;
 	}
 
+	/// <summary>
+	/// Back to the idle portrait.
+	/// </summary>
+	public void ResetPortraitLeft()
+	{
+		portraitLeft = PortraitState.Idle;
+	}
+
 	public void UpdatePortraitRight(AnimatorOverrideController animator, PortraitState state)
 	{
 		portraitRightAnimator = animator;
@@ -103,5 +111,24 @@ public class PlayerHUDController : Singleton<PlayerHUDController>
 	public void DeregisterEnemyDroidPortrait(Entity droid)
 	{
 		enemyDroidLifeBars.Remove(droid);
+	}
+
+	public int salvageCount;
+
+	/// <summary>
+	/// Readies the HUD for a new mission: no salvage, warnings or enemy droid bars yet.
+	/// </summary>
+	public void InitializeMissionHUD()
+	{
+		salvageCount = 0;
+		healthWarning = false;
+		shieldsWarning = false;
+		statusEffectWarnings.Clear();
+		enemyDroidLifeBars.Clear();
+	}
+
+	public void UpdateSalvageCounter(int spaceBucks)
+	{
+		salvageCount = spaceBucks;
 	}
 }

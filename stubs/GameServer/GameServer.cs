@@ -1,5 +1,6 @@
 // Stands in for the game's server, the far end of Shell.Network: it keeps each player's profile
-// as JSON, made empty at the first login, changes it only as the requests ask, and answers from it.
+// as JSON, made empty at the first login, changes it only as the requests ask (the start and end of a
+// story mission among them), and answers from it.
 // A store purchase is never received here, so purchase checks answer noPurchaseMade. The shop's
 // catalogue is the client's Resources/ShopData.json; its prices and rewards are charged and given here.
 using System;
@@ -54,9 +55,39 @@ public class GameServer
 		{
 			reply = Change(player, update => ClaimCrystal(player, update, (int)request["slot"], (long)request["crashCoin"]));
 		}
+		else if (route == "claimQuest")
+		{
+			reply = Change(player, update => ClaimQuest(player, update));
+		}
 		else if (route == "rankings")
 		{
 			reply = Rankings(player);
+		}
+		else if (route == "startMission")
+		{
+			// The consumables are spent; the ship starts with the health it has.
+			var deleted = request["consumables"]?.DeepClone() ?? new JsonArray();
+			Merge(player, new JsonObject { ["deleted"] = deleted.DeepClone() });
+			var mission = new JsonObject { ["levelId"] = request["levelId"]?.DeepClone(), ["storyMissionDetails"] = new JsonObject { ["startingShipHealth"] = OffensiveShip(player)?["health"]?.DeepClone() ?? 0 } };
+			player["currentMission"] = mission;
+			reply = Reply("successful", new JsonObject { ["currentMission"] = mission.DeepClone(), ["deleted"] = deleted });
+		}
+		else if (route == "endMission")
+		{
+			// The ship keeps the health it ended with; salvage rewards are added to the free salvage.
+			long salvage = 0;
+			foreach (var reward in request["rewards"]?.AsArray() ?? new JsonArray())
+			{
+				if ((string)reward["item"] == "salvage") salvage += (long)reward["amount"];
+			}
+			player["freeSalvage"] = ((long?)player["freeSalvage"] ?? 0) + salvage;
+			var ship = OffensiveShip(player);
+			if (ship != null) ship["health"] = (long)(double)request["health"];
+			player.Remove("currentMission");
+			var changes = new JsonObject { ["freeSalvage"] = player["freeSalvage"].DeepClone(), ["inventory"] = new JsonArray(ship?.DeepClone()) };
+			reply = Reply("successful", changes);
+			reply["salvageGain"] = salvage;
+			reply["crystalObtained"] = request["crystalObtained"]?.DeepClone();
 		}
 		else if (route == "purchase")
 		{
@@ -156,6 +187,40 @@ public class GameServer
 		items.Add(stack);
 	}
 
+	/// <summary>
+	/// Grants the loot of a completed, unclaimed active quest (its template in the client's
+	/// Resources/GameData.json "QuestData") and makes the next template in that list the new active quest.
+	/// </summary>
+	static string ClaimQuest(JsonObject player, JsonObject update)
+	{
+		var quest = player["activeQuest"];
+		string file = Path.Combine(AppContext.BaseDirectory, "Resources", "GameData.json");
+		var templates = File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file))["QuestData"]?.AsObject() : null;
+		if (quest == null || !((bool?)quest["completed"] ?? false) || ((bool?)quest["claimed"] ?? false) || templates == null || !templates.ContainsKey((string)quest["questKey"] ?? string.Empty))
+		{
+			return "invalidData";
+		}
+		var keys = new List<string>();
+		foreach (var entry in templates)
+		{
+			keys.Add(entry.Key);
+		}
+		string key = (string)quest["questKey"];
+		foreach (var reward in templates[key]["loot"]?.AsArray() ?? new JsonArray())
+		{
+			Give(player, update, (string)reward["item"], (long)reward["amount"]);
+		}
+		string nextKey = keys[(keys.IndexOf(key) + 1) % keys.Count];
+		var next = templates[nextKey];
+		string difficulty = (string)next["difficulty"] ?? "easy";
+		update["activeQuest"] = new JsonObject
+		{
+			["questKey"] = nextKey, ["statName"] = next["stat"]?.DeepClone(), ["difficulty"] = char.ToUpper(difficulty[0]) + difficulty.Substring(1).ToLower(),
+			["quantity"] = 0, ["sector"] = 0, ["active"] = true, ["completed"] = false, ["claimed"] = false, ["unlocked"] = true
+		};
+		return "successful";
+	}
+
 	static JsonNode FindCrystal(JsonObject player, int slot)
 	{
 		foreach (var entry in player["inventory"] as JsonArray ?? new JsonArray())
@@ -249,6 +314,15 @@ public class GameServer
 			reply[side + "Score"] = (long?)player[side + "Score"] ?? 0;
 		}
 		return reply;
+	}
+
+	static JsonObject OffensiveShip(JsonObject player)
+	{
+		foreach (var item in player["inventory"] as JsonArray ?? new JsonArray())
+		{
+			if ((string)item["type"] == "Ship" && (long?)item["id"] == (long?)player["offensiveShipId"]) return item.AsObject();
+		}
+		return null;
 	}
 
 	static JsonObject Reply(string status, JsonNode player)

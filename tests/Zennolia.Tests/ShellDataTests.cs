@@ -28,6 +28,8 @@ namespace Zennolia.Tests
 		{
 			EngineLoop.Reset();
 			ServicesManagerStatics.Clear();
+			// Each test logs in as a new player, so no profile of an earlier test is left on the server.
+			Network.Instance.clientToken = null;
 			new GameObject("RootContextView", typeof(RootContextView));
 			Assert.True(EngineLoop.RunUntil(() => ServicesManager.servicesDidStart, 200));
 			return ServicesManager.playerDataService;
@@ -354,6 +356,35 @@ namespace Zennolia.Tests
 			Assert.False(tab.Validate());
 		}
 
+		[Fact]
+		public void ClaimedQuestGrantsItsLootAndTheNextQuest()
+		{
+			var service = Boot();
+			ServerUpdate(service, "{\"freeSalvage\":5,\"activeQuest\":{\"questKey\":\"kill_bugs_easy\",\"statName\":\"bugs-killed\",\"difficulty\":\"Easy\",\"quantity\":20,\"active\":true,\"completed\":true}}");
+			var changes = new List<PlayerChangeMask>();
+			service.OnPlayerDataDidChange += change => changes.Add(change.Changes);
+			service.ClaimQuest();
+			Assert.Equal(55, service.GetTotalSalvage());
+			var quest = service.playerData.ActiveQuest;
+			Assert.Equal(new object[] { "win_dogfight_hard", "offense-battles-won", QuestDifficulty.Hard, 0L, false }, new object[] { quest.QuestKey, quest.StatName, quest.Difficulty, quest.Quantity, quest.Completed });
+			Assert.Equal(PlayerChangeMask.Salvage | PlayerChangeMask.ActiveQuest, Assert.Single(changes));
+			// The new quest is not completed, so a second claim is refused and grants nothing.
+			service.ClaimQuest();
+			Assert.Equal(55, service.GetTotalSalvage());
+			Assert.Single(changes);
+		}
+
+		[Fact]
+		public void TheValrinixServiceSetsUpTheTagRegistryAtStart()
+		{
+			CYTagsManager.Clear();
+			Boot();
+			Assert.True(CYTagsManager.TagExists("intelligentFaction"));
+			var ship = new GameObject("ship");
+			Assert.True(CYTagsManager.SetTag(ship, "enemy"));
+			Assert.True(CYTagsManager.CheckTag(ship, "intelligentFaction"));
+		}
+
 		// J22
 		[Fact]
 		public void SeededRngRepeats()
@@ -366,6 +397,18 @@ namespace Zennolia.Tests
 			var value = a.Range(2f, 3f);
 			Assert.InRange(value, 2f, 3f);
 			Assert.NotEqual(3f, value);
+		}
+
+		// J23
+		[Fact]
+		public void RandomAssetTablePicksOnlyAssetsWithAnIncludedTag()
+		{
+			var a = new DungeonGenerator.FloaterAsset { tags = new List<string> { "a" } };
+			var b = new DungeonGenerator.FloaterAsset { tags = new List<string> { "b" } };
+			var table = new RandomAssetTable<DungeonGenerator.FloaterAsset>(new[] { a, b }, new DungeonAssetInstanceLimiter(), new RNG(7));
+			Assert.All(Enumerable.Range(0, 20), i => Assert.Same(a, table.GetRandomAsset(new[] { "a" })));
+			Assert.Same(b, table.GetRandomAsset(null, new[] { "a" }));
+			Assert.Null(table.GetRandomAsset(new string[0]));
 		}
 	}
 }
