@@ -78,12 +78,13 @@ namespace UnityEngine
 					return false;
 				}
 			}
-			Vector3 normal = -d;
-			if (axis >= 0)
+			if (axis < 0)
 			{
-				normal = Vector3.zero;
-				normal[axis] = d[axis] > 0f ? -1f : 1f;
+				// As in Unity, a ray that starts inside a collider does not hit it.
+				return false;
 			}
+			Vector3 normal = Vector3.zero;
+			normal[axis] = d[axis] > 0f ? -1f : 1f;
 			hit = new RaycastHit { point = ray.GetPoint(near), normal = normal, distance = near, collider = c };
 			return true;
 		}
