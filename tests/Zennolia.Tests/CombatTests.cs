@@ -1024,5 +1024,422 @@ namespace Zennolia.Tests
 			Assert.Equal(new List<GameObject> { rock }, notified);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+
+		[Fact]
+		public void AChargedShotFiresWhenItsChargeIsUpAndALeftAimCancelsTheCharge()
+		{
+			Units.Setup(GunStats);
+			Entity target = Units.Fighter(Vector3.zero);
+			GameObject glowPrefab = Units.Prefab<ParticleSystem>("ChargeGlow");
+			glowPrefab.AddComponent<ChargeScript>().chargeParticles = glowPrefab.GetComponent<ParticleSystem>();
+			GameObject weapon = Units.Prefab<ChargingWeaponModule>("ChargeGun");
+			ChargingWeaponModule gun = weapon.GetComponent<ChargingWeaponModule>();
+			gun.projectilePrefab = Shot(s => s.GetComponent<ProjectileEffectDamageOnHit>()._damageData = Damage(AttackCategories.Ranged), typeof(ProjectileEffectDamageOnHit));
+			gun.MuzzleVelocity = 10f;
+			gun.chargeEffect = glowPrefab;
+			gun.chargeDuration = 0.5f;
+			GameObject body = Units.Body();
+			GameObject rig = Units.Socket(body, "Rig", Socket.InputType.BodyAnimationSequencer).gameObject;
+			rig.AddComponent<Animator>();
+			rig.AddComponent<AnimationEventHandler>();
+			Units.Defaults(rig.AddComponent<BodyAnimationSequencer>()).boolParameters = new[] { "ChargeAttack" };
+			Units.Socket(body, "Charge", Socket.InputType.ChargeEffect);
+			AIEntity shooter = Units.Unit<AIEntity>(new Vector3(0f, 0f, -10f), new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Mobility, Units.Prefab<MobilityModule>("Mobility") } });
+			shooter.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			shooter.abilityDefs.Add(new Entity.ModuleDefinition { prefab = weapon });
+			shooter.gameObject.AddComponent<CYGameInterface>();
+			Units.Start(shooter);
+			gun = (ChargingWeaponModule)shooter.abilityDefs[0].instance;
+			Animator animator = shooter.body.GetComponentInChildren<Animator>();
+			ParticleSystem glow = shooter.body.GetComponentInChildren<ChargeScript>().chargeParticles;
+
+			gun.ActivateAbility();
+			Assert.True(animator.GetBool("ChargeAttack"));
+			// The animator reaches its aim state, whose clip raises StartCharge.
+			animator.Play("AimWeapon");
+			animator.SendMessage("AnimationStringEvent", "StartCharge");
+			float start = Time.time;
+			EngineLoop.Step();
+			Assert.True(glow.isPlaying);
+			Assert.True(shooter.CYGameInterfaceComponent.PrimaryWeaponFiring);
+			Assert.Single(shooter.GetModulesWithState(ModuleStates.Locked));
+			Assert.Null(Object.FindObjectOfType<ProjectileScript>());
+
+			EngineLoop.RunUntil(() => Time.time - start > 0.55f, 100);
+			ProjectileScript shot = Object.FindObjectOfType<ProjectileScript>();
+			Assert.False(glow.isPlaying);
+			Assert.Equal(1, gun.shotsFired);
+			Assert.Equal(new Vector3(0f, 0f, 10f), shot.GetComponent<Rigidbody>().velocity);
+			shot.SendMessage("OnTriggerEnter", Hull(target));
+			animator.Play("Idle");
+			EngineLoop.Run(2);
+			Assert.Equal(80f, target.damage.currentEffectiveHealth);
+			Assert.Empty(shooter.GetModulesWithState(ModuleStates.Locked));
+
+			animator.Play("AimWeapon");
+			animator.SendMessage("AnimationStringEvent", "StartCharge");
+			EngineLoop.Step();
+			Assert.True(glow.isPlaying);
+			animator.Play("Idle");
+			EngineLoop.Step();
+			Assert.False(glow.isPlaying);
+			Assert.Empty(shooter.GetModulesWithState(ModuleStates.Locked));
+			EngineLoop.RunUntil(() => Time.time - start > 1.5f, 200);
+			Assert.Equal(1, gun.shotsFired);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+
+		[Fact]
+		public void TheStunHandlerStunsAndSpinsItsUnitAndARepeatStunRestartsTheTimer()
+		{
+			Units.Setup();
+			Entity unit = Ship(Vector3.zero, false, (body, damage, brain) =>
+			{
+				EntityStunHandler handler = damage.AddComponent<EntityStunHandler>();
+				handler.stunDurationOverride = 1f;
+				handler.spinForce = 10f;
+			});
+			EntityStunHandler stun = unit.GetComponentInChildren<EntityStunHandler>();
+			float start = Time.time;
+
+			stun.Stun(0f, true);
+			Assert.True(stun.isStunned && stun.isWeakened);
+			Assert.NotEmpty(unit.GetModulesWithState(ModuleStates.Stunned));
+			Assert.Equal(new Vector3(1f, 10f, 1f), unit.mobility.angularVelocity);
+			EngineLoop.RunUntil(() => Time.time - start > 0.6f, 100);
+			stun.Stun(0f, false);
+			EngineLoop.RunUntil(() => Time.time - start > 1.3f, 100);
+			Assert.True(stun.isStunned);
+			EngineLoop.RunUntil(() => Time.time - start > 1.7f, 100);
+
+			Assert.False(stun.isStunned);
+			Assert.Empty(unit.GetModulesWithState(ModuleStates.Stunned));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ADeathDropLeavesItsPickupsBesideTheWreckOnTheGround()
+		{
+			Units.Setup();
+			GameObject wreck = new GameObject("Wreck");
+			wreck.transform.position = new Vector3(2f, 3f, 4f);
+			EnemyDeathDrop drop = wreck.AddComponent<EnemyDeathDrop>();
+			drop._pickupList = new[] { Units.Prefab<Transform>("Crate") };
+			EngineLoop.Step();
+			Random.InitState(DropSeed);
+
+			// The wreck's death clip raises DropDeath as an animation event.
+			wreck.SendMessage("DropDeath");
+
+			Assert.Equal(2, CountNamed("Crate(Clone)"));
+			List<Vector3> spots = new List<Vector3>();
+			foreach (Transform t in Object.FindObjectsOfType<Transform>())
+			{
+				if (t.name == "Crate(Clone)") spots.Add(t.position);
+			}
+			Assert.Contains(new Vector3(3.2f, 0f, 5.2f), spots);
+			Assert.Contains(new Vector3(2.6f, 0f, 4.6f), spots);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		/// <summary>
+		/// A seed whose first integer draw in [0, 3) is 2.
+		/// </summary>
+		private const int DropSeed = 7;
+
+		[Fact]
+		public void APracticeBeamLocksOntoTargetsItTouchesAndPlaysItsEndBeforeGoing()
+		{
+			Units.Setup();
+			GameObject target = new GameObject("PracticeTarget");
+			target.AddComponent<PracticeTargetScript>();
+			GameObject targetCollider = Child<BoxCollider>(target, "Hitbox");
+			GameObject beamObj = new GameObject("Beam");
+			beamObj.AddComponent<BoxCollider>().isTrigger = true;
+			Animation animation = Child<Animation>(beamObj, "Model").GetComponent<Animation>();
+			AnimationClip end = new AnimationClip { name = "End", length = 0.5f };
+			animation.AddClip(end, end.name);
+			PracticeTargetingBeamScript beam = beamObj.AddComponent<PracticeTargetingBeamScript>();
+			beam._endAnim = end;
+			EngineLoop.Step();
+
+			beamObj.SendMessage("OnTriggerEnter", targetCollider.GetComponent<Collider>());
+			Assert.True(target.GetComponent<PracticeTargetScript>().isLockedOn);
+			beam.Kill();
+			beam.Kill();
+			beamObj.SendMessage("OnTriggerExit", targetCollider.GetComponent<Collider>());
+
+			Assert.True(target.GetComponent<PracticeTargetScript>().isLockedOn);
+			Assert.True(animation.IsPlaying("End"));
+			Assert.False(beamObj.GetComponent<Collider>().enabled);
+			EngineLoop.RunUntil(() => beamObj == null || !beamObj.activeSelf, 100);
+			Assert.True(Time.time >= 0.5f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+
+		[Fact]
+		public void AStaticDischargeShotZapsTaggedUnitsAroundItOncePerCooldown()
+		{
+			Units.Setup(GunStats);
+			Entity target = Units.Fighter(new Vector3(3f, 0f, -10f));
+			CYTagsManager.SetTag(target.gameObject, "entity");
+			ProjectileScript shot = Fire(Shot(s =>
+			{
+				StaticDischargeScript zap = s.GetComponent<StaticDischargeScript>();
+				zap._damageData = Damage(AttackCategories.Ranged);
+				zap._damageData._damageValue = 7f;
+				zap._tagsToHit.Add("entity");
+				zap._contactRadius = 5f;
+				zap._contactCheckRate = 0.1f;
+				zap._minTimeBetweenDischargesOnTarget = 0.5f;
+				zap._dischargeBoltEffect = Units.Prefab<Transform>("Bolt");
+				zap._dischargeImpactEffect = Units.Prefab<Transform>("Spark");
+				zap._dischargeSound = new AudioClipReference();
+			}, typeof(StaticDischargeScript)));
+			shot.GetComponent<Rigidbody>().velocity = Vector3.zero;
+			float start = Time.time;
+
+			EngineLoop.RunUntil(() => Time.time - start > 0.3f, 100);
+			Assert.Equal(93f, target.damage.currentEffectiveHealth);
+			Assert.Equal(0.3f, GameObject.Find("Bolt(Clone)").transform.localScale.z, 3);
+			EngineLoop.RunUntil(() => Time.time - start > 0.65f, 100);
+			Assert.Equal(86f, target.damage.currentEffectiveHealth);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+
+		[Fact]
+		public void BrokenPiecesGoOnceEveryPieceRecordedUnderThemIsGone()
+		{
+			Units.Setup();
+			GameObject broken = new GameObject("BrokenPieces");
+			broken.SetActive(false);
+			GameObject wing = Child<Transform>(broken, "Wing");
+			GameObject tip = Child<Transform>(wing, "Tip");
+			GameObject tail = Child<Transform>(broken, "Tail");
+			Units.Defaults(broken.AddComponent<BrokenEnemyMaterialAssign>());
+			broken.SetActive(true);
+			EngineLoop.Step();
+
+			Object.Destroy(wing);
+			EngineLoop.Run(2);
+			Assert.True(broken != null && broken.activeSelf);
+			Object.Destroy(tail);
+			EngineLoop.Run(2);
+
+			Assert.True(broken == null || !broken.activeSelf);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ASustainedPortKeepsPushingWhatStaysInItsRegionAndStopsWhenItLeaves()
+		{
+			Units.Setup("\"maxHealth\":100,\"areaKnockback\":20");
+			GameObject region = Units.Prefab<TriggerCollisionRootHandler>("Region");
+			region.AddComponent<SphereCollider>().isTrigger = true;
+			region.AddComponent<ArcTriggerCollider>().arcRegion = new ArcRegion { angle = 360f, distance = 8f };
+			Entity owner = Ship(new Vector3(0f, 0f, -4f));
+			GameObject holder = new GameObject("KnockbackPort");
+			holder.SetActive(false);
+			holder.transform.parent = owner.transform;
+			holder.transform.localPosition = Vector3.zero;
+			EffectPortKnockback knockback = holder.AddComponent<EffectPortKnockback>();
+			knockback.effectRegionColliderObj = region;
+			knockback._statusEffectMode = EffectPortStatusEffect.StatusEffectMode.Sustained;
+			knockback.knockbackProperties = Damage(AttackCategories.Area);
+			knockback.knockbackDistanceCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+			EffectPort port = Port(holder);
+			holder.SetActive(true);
+			GameObject rock = new GameObject("Rock");
+			rock.AddComponent<Rigidbody>().useGravity = false;
+			rock.AddComponent<SphereCollider>();
+			rock.AddComponent<SimpleCollisionObject>();
+
+			port.ActivatePort();
+			EngineLoop.Step();
+			Collider regionCollider = holder.GetComponentInChildren<ArcTriggerCollider>().GetComponent<Collider>();
+			Assert.Same(port.referencePoint, regionCollider.transform.parent);
+			rock.SendMessage("OnTriggerEnter", regionCollider);
+			EngineLoop.Run(3);
+			float early = rock.GetComponent<Rigidbody>().velocity.z;
+			EngineLoop.Run(3);
+			float later = rock.GetComponent<Rigidbody>().velocity.z;
+			Assert.True(early > 0f && later > early);
+
+			rock.SendMessage("OnTriggerExit", regionCollider);
+			// The last push is spread over the knockback's lifetime.
+			float exit = Time.time;
+			EngineLoop.RunUntil(() => Time.time - exit > 2f, 200);
+			float left = rock.GetComponent<Rigidbody>().velocity.z;
+			EngineLoop.Run(3);
+			Assert.Equal(left, rock.GetComponent<Rigidbody>().velocity.z, 4);
+			port.DeactivatePort();
+			EngineLoop.Step();
+			Assert.False(regionCollider.gameObject.activeInHierarchy);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+
+		[Fact]
+		public void AShipOnScreenHittingAWallHardTakesScrapeDamageButNotFromABump()
+		{
+			Units.Setup();
+			Units.CameraRig().gameObject.tag = "MainCamera";
+			Entity ship = Units.Fighter(Vector3.zero);
+			ship.gameObject.tag = "scout";
+			ship.gameObject.AddComponent<TakeDamage>();
+			EnvironmentDamage scrape = ship.gameObject.AddComponent<EnvironmentDamage>();
+			scrape._sparks = scrape._largesparks = Units.Prefab<Transform>("Sparks");
+			GameObject wall = new GameObject("Wall");
+			wall.tag = "wall";
+			Collider wallCollider = wall.AddComponent<BoxCollider>();
+			EngineLoop.Step();
+			ContactPoint[] contact = { new ContactPoint(new Vector3(0f, 0f, 1f), -Vector3.forward, Hull(ship), wallCollider) };
+
+			ship.SendMessage("OnCollisionEnter", new Collision { collider = wallCollider, contacts = contact, relativeVelocity = new Vector3(0f, 0f, 20f) });
+			EngineLoop.Step();
+			Assert.Equal(100f, ship.damage.currentEffectiveHealth);
+			ship.SendMessage("OnCollisionEnter", new Collision { collider = wallCollider, contacts = contact, relativeVelocity = new Vector3(0f, 0f, 80f) });
+			EngineLoop.Step();
+
+			// A quarter of the speed, halved against a wall.
+			Assert.Equal(90f, ship.damage.currentEffectiveHealth);
+			Assert.Equal(new Vector3(0f, 0f, 1f), GameObject.Find("Sparks(Clone)").transform.position);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+
+		[Fact]
+		public void ABoostingShipsDeflectorPushesAsteroidsAheadAsideButNotAtCruisingSpeed()
+		{
+			Units.Setup();
+			GameObject ship = new GameObject("OldShip");
+			ship.SetActive(false);
+			ship.AddComponent<Rigidbody>().useGravity = false;
+			ship.AddComponent<RigidShipController>();
+			BeamDeflectorShieldScript deflector = ship.AddComponent<BeamDeflectorShieldScript>();
+			deflector._minDeflectionRange = 5f;
+			deflector._maxDeflectionRange = 20f;
+			deflector._deflectionRangeCurve = deflector._deflectionForceCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+			deflector._minDeflectionForce = 1f;
+			deflector._maxDeflectionForce = 2f;
+			deflector._raycastOriginPoints = new[] { ship.transform };
+			ship.SetActive(true);
+			GameObject rock = new GameObject("Asteroid");
+			rock.layer = LayerMask.NameToLayer("Asteroids");
+			rock.transform.position = new Vector3(1f, 0f, 4f);
+			rock.AddComponent<SphereCollider>().radius = 1.5f;
+			rock.AddComponent<Rigidbody>().useGravity = false;
+			ship.GetComponent<Rigidbody>().velocity = new Vector3(0f, 0f, 20f);
+			EngineLoop.Step();
+			ship.transform.position = Vector3.zero;
+			EngineLoop.Step();
+			Assert.Equal(Vector3.zero, rock.GetComponent<Rigidbody>().velocity);
+
+			ship.transform.position = Vector3.zero;
+			ship.GetComponent<Rigidbody>().velocity = new Vector3(0f, 0f, 40f);
+			EngineLoop.Step();
+
+			Assert.True(rock.GetComponent<Rigidbody>().velocity.x > 0f);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+
+		[Fact]
+		public void TheMuzzleFlashesOnTheShotsItsSyncingAsksFor()
+		{
+			Units.Setup(GunStats);
+			GameObject weapon = Units.Prefab<ProjectileWeaponModule>("Gun");
+			weapon.GetComponent<ProjectileWeaponModule>().projectilePrefab = Shot(null);
+			GameObject flash = Child<ParticleSystem>(weapon, "Flash");
+			MuzzleScript muzzle = Units.Defaults(weapon.AddComponent<MuzzleScript>());
+			muzzle.SpriteSyncing = MuzzleScript.EffectSyncing.StartOnEachBurst;
+			muzzle.MuzzleEffects.Add(new MuzzleScript.MuzzleEffect { EffectType = MuzzleScript.MuzzleEffectType.OnFire, MuzzleParticles = flash.GetComponent<ParticleSystem>() });
+			Entity shooter = Ship(new Vector3(0f, 0f, -10f), false, null, weapon);
+			ProjectileWeaponModule gun = (ProjectileWeaponModule)shooter.abilityDefs[0].instance;
+			ParticleSystem particles = gun.GetComponentInChildren<ParticleSystem>();
+
+			gun.FireProjectile(true, true);
+			Assert.True(particles.isPlaying);
+			gun.GetComponent<MuzzleScript>().HaltMuzzleFireEffects();
+			Assert.False(particles.isPlaying);
+			gun.FireProjectile(false, false);
+			Assert.False(particles.isPlaying);
+			gun.FireProjectile(false, true);
+			Assert.True(particles.isPlaying);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+
+		[Fact]
+		public void AnEnginePortFiresWhileItsShipThrustsAndStopsWhenItCoasts()
+		{
+			Units.Setup("\"maxHealth\":100,\"engineAcceleration\":50,\"engineMaxSpeed\":50,\"engineBoostSpeed\":100,\"rotationSpeed\":180");
+			Units.CameraRig();
+			GameObject body = Units.Body();
+			GameObject exhaust = Units.Socket(body, "Exhaust", Socket.InputType.EngineEffectPort).gameObject;
+			EngineEffectPort port = exhaust.AddComponent<EngineEffectPort>();
+			port.statesUsedBy.Add(EngineStates.Thrust);
+			port.startParticles = new[] { Child<ParticleSystem>(exhaust, "Flame").GetComponent<ParticleSystem>() };
+			port.delayParticles = port.constantParticles = new ParticleSystem[0];
+			port.startSprites = port.constantSprites = port.delaySprites = new GameObject[0];
+			port.startAudio = port.constantAudio = port.delayedAudio = port.stopAudio = new AudioSourceClipReference[0];
+			port.foleyAudio = new Audio17Foley[0];
+			GameObject engine = Units.Prefab<ShipEngineModule>("Engine");
+			engine.AddComponent<ShipEngineEffects>().effectStates = new[] { new ShipEngineEffects.EngineEffectState { state = EngineStates.Thrust, interpolationAxes = new ParticleInterpolationAxes[0] } };
+			Entity ship = Units.Unit<Entity>(Vector3.zero, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Mobility, engine } });
+			ship.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			ship.gameObject.AddComponent<Rigidbody>().useGravity = false;
+			Units.Start(ship);
+			ShipEngineModule engines = (ShipEngineModule)ship.mobility;
+			port = ship.body.GetComponentInChildren<EngineEffectPort>();
+			Assert.False(port.portActive);
+
+			engines.SetThrustThrottle(1f);
+			EngineLoop.Run(3);
+			Assert.True(port.portActive);
+			Assert.True(port.startParticles[0].isPlaying);
+			engines.SetThrustThrottle(0f);
+			EngineLoop.Run(3);
+
+			Assert.False(port.portActive);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+
+		[Fact]
+		public void AGunkShotOnAPartWithTheLegacyDispatcherDragsItsUnitUntilTheGunkFades()
+		{
+			Units.Setup(GunStats + ",\"secondaryMakesStickySporesDrag\":2");
+			Entity target = Ship(Vector3.zero, false, (body, damage, brain) =>
+			{
+				// A part of its own (marked root) beside the damage module, gunked through the old
+				// dispatcher.
+				damage.AddComponent<RootParentScript>();
+				damage.AddComponent<BoxCollider>();
+				damage.AddComponent<StatusEffectScript>()._handledStatusEffects = new[] { Handles(StatusEffects.Gunk) };
+			});
+			Rigidbody rigidbody = target.GetComponent<Rigidbody>();
+			float baseDrag = rigidbody.drag;
+			ProjectileScript shot = Fire(Shot(s =>
+			{
+				ProjectileEffectGunkStatusEffectOnHit gunk = s.GetComponent<ProjectileEffectGunkStatusEffectOnHit>();
+				gunk._lookupKey = "TestUnit";
+				gunk._statusEffectDuration = 1f;
+			}, typeof(ProjectileEffectGunkStatusEffectOnHit)));
+			shot.GetComponent<ProjectileEffectGunkStatusEffectOnHit>()._dragFadeCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+
+			shot.SendMessage("OnTriggerEnter", target.GetComponentInChildren<StatusEffectScript>().GetComponent<Collider>());
+			EngineLoop.Run(2);
+			Assert.Equal(baseDrag + 2f, rigidbody.drag, 3);
+			Assert.False(target.damage.StatusEffectActive(StatusEffects.Gunk));
+			EngineLoop.RunUntil(() => Time.time > 3f, 400);
+
+			Assert.Equal(baseDrag, rigidbody.drag, 3);
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }
