@@ -1,6 +1,6 @@
 /// <summary>
-/// A built level: its theme and the grid of its cells, null where the path does not pass; and its
-/// mission: do missionAction to missionQuantity of missionTargetPrefab, then warp out if
+/// A built level: its theme, its dungeon and the grid of its cells, null where the path does not
+/// pass; and its mission: do missionAction to missionQuantity of missionTargetPrefab, then warp out if
 /// missionEndsWithWarp.
 /// </summary>
 public class Level
@@ -13,4 +13,5 @@ public class Level
 	public LevelCell[,] cells;
 	public int width;
 	public int height;
+	public DungeonGenerator.DungeonDefinition dungeon;
 }

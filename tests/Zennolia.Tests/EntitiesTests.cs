@@ -1370,5 +1370,44 @@ namespace Zennolia.Tests
 			Assert.True(reaper.entity.abilities[0].abilityActive);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+	
+
+		[Fact]
+		public void TheReaperIsFreedWhenThePlayerMovesIntoAnotherRoomOfTheDungeonAndOnlyThenHides()
+		{
+			Units.Setup(kEngineStats);
+			Mission mission = new GameObject("Mission").AddComponent<Mission>();
+			mission.objectives.Add(new Mission.Objective());
+			Singleton<MissionManager>.Instance.ActivateMission(mission);
+			Level level = new Level { width = 2, height = 1, cells = new LevelCell[2, 1] };
+			level.cells[0, 0] = new LevelCell(new LevelCellData(0, 0)) { worldRect = new Rect(-50f, -50f, 100f, 100f) };
+			level.cells[1, 0] = new LevelCell(new LevelCellData(1, 0)) { worldRect = new Rect(50f, -50f, 100f, 100f) };
+			level.dungeon = new DungeonGenerator.DungeonDefinition { level = level };
+			LevelDirector.Instance.level = level;
+			ReaperBrain reaper = Reaper(new Vector3(0f, 0f, 40f));
+			reaper.reaperWarpEffect = new GameObject("Warp");
+			reaper.warpOutSound = new AudioClipReference();
+			PlayerEntity player = Units.Unit<PlayerEntity>(Vector3.zero);
+			List<string> rooms = new List<string>();
+			player.gameObject.AddComponent<TrackableObject>().OnCellChanged += (trackable, dungeonID, x, y) => rooms.Add(dungeonID + ":" + x + "," + y);
+			Units.Start(player);
+			EngineLoop.Step();
+			mission.objectives[0].Complete();
+			reaper.shipAiBase.Squad.SetTarget(player.gameObject);
+			EngineLoop.Run(300);
+			Assert.Equal(new[] { "0:0,0" }, rooms);
+			Assert.All(reaper.entity.abilityDefs, ability => Assert.False(ability.instance.enabled));
+			Assert.True(reaper.entity.trackableObject.isVisible);
+
+			player.transform.position = new Vector3(100f, 0f, 0f);
+			EngineLoop.Step();
+			Assert.Equal(new[] { "0:0,0", "0:1,0" }, rooms);
+			Assert.All(reaper.entity.abilityDefs, ability => Assert.True(ability.instance.enabled));
+			Assert.False(((MobilityModule)reaper.entity.mobility).forceKinematic);
+			Assert.False(reaper.aiGameInterface.EngineOverride);
+			Assert.True(EngineLoop.RunUntil(() => !reaper.entity.trackableObject.isVisible, 600));
+			Assert.True(reaper.entity.body.GetComponentInChildren<Animator>().GetBool("Invisible"));
+			Assert.Empty(EngineLoop.exceptions);
+		}
 	}
 }

@@ -34,6 +34,7 @@ namespace DungeonGenerator {
         public IEnumerator Build(int seed) {
             DungeonTemplate template = dungeonDef.template;
             Level level = dungeonDef.level;
+            level.dungeon = dungeonDef;
             RNG rng = new RNG(template.fixedSeed != -1 ? template.fixedSeed : seed);
             layout = template.Randomize(seed);
 
