@@ -26,24 +26,22 @@ public class TrackableObject : MonoBehaviour
 	public bool isOnscreen { get; private set; }
 	public bool isActive { get; private set; } = true;
 	public bool isTracking { get; private set; } = true;
-	/// <summary>The level's dungeon while the object is in one of its cells (dungeonID 0), else null (-1).</summary>
-	public DungeonGenerator.DungeonDefinition dungeon { get; private set; }
-	public LevelCell cell { get; private set; }
+	/// <summary>The cell of the level's dungeon the object is in (dungeonID 0); null in open space (-1).</summary>
+	private LevelCell _cell;
 
 	private void Update()
 	{
 		Level level = Singleton<LevelDirector>.Exists ? LevelDirector.Instance.level : null;
 		LevelCell newCell = level != null && level.dungeon != null ? level.dungeon.GetCellFromPosition(transform.position) : null;
-		dungeon = newCell != null ? level.dungeon : null;
 		if (dungeonID != (newCell != null ? 0 : -1))
 		{
 			dungeonID = newCell != null ? 0 : -1;
 			if (OnDungeonChanged != null) OnDungeonChanged(dungeonID);
 		}
-		if (newCell != cell)
+		if (newCell != _cell)
 		{
-			cell = newCell;
-			if (OnCellChanged != null) OnCellChanged(this, dungeonID, cell != null ? cell.data.x : -1, cell != null ? cell.data.y : -1);
+			_cell = newCell;
+			if (OnCellChanged != null) OnCellChanged(this, dungeonID, _cell != null ? _cell.data.x : -1, _cell != null ? _cell.data.y : -1);
 		}
 		GameCameraController cameraController = GameCameraManager.GetGameCameraController();
 		if (!cameraController) return;
