@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// The ship's body, engines and weapons as the AI sees them. The AI sets control inputs (thrust,
-/// strafe, boost, brakes, rotation), which move the ship in the physics step; it fires weapons
+/// strafe, boost, brakes, rotation), which move the ship in the physics step: through the engine of
+/// the entity it belongs to, or by its own flight model for a ship with none; it fires weapons
 /// along a ray and reads the state of its own and other ships.
 /// </summary>
 public class CYGameInterface : MonoBehaviour
@@ -30,7 +31,27 @@ public class CYGameInterface : MonoBehaviour
 	internal ShipAIBase.ActionEnum Action;
 	internal ShipAIBase.TargetStatusEnum Status;
 
-	public Vector3 MyVelocity { get { return _velocity; } }
+	private ICYShipEngineModule _engine;
+
+	/// <summary>
+	/// The mobility of the entity this ship belongs to, when the AI can steer it.
+	/// </summary>
+	private ICYShipEngineModule Engine
+	{
+		get
+		{
+			if (_engine == null)
+			{
+				Entity entity = GetComponentInParent<Entity>();
+				_engine = entity == null ? null : entity.mobility as ICYShipEngineModule;
+				if (_engine != null)
+					_engine.SetExplicitMode(true);
+			}
+			return _engine;
+		}
+	}
+
+	public Vector3 MyVelocity { get { return Engine != null ? Engine.velocity : _velocity; } }
 	public bool NoShields { get { return Shields <= 0f; } }
 	public bool FullShields { get { return Shields >= MaxShields; } }
 	public float HealthPercentage { get { return MaxHealth > 0f ? 100f * Health / MaxHealth : 0f; } }
@@ -79,6 +100,21 @@ public class CYGameInterface : MonoBehaviour
 	{
 		float dt = Time.deltaTime;
 		Transform t = transform;
+		if (Engine != null)
+		{
+			// Each input holds for one step; the AI renews them every step. The engine's
+			// stabilizing stops thrust, so it brakes only when the AI neither thrusts nor strafes.
+			// While the game overrides the engine it drives it itself.
+			if (EngineOverride)
+				return;
+			_engine.SetThrustThrottle(_thrust, Time.fixedDeltaTime);
+			_engine.SetStrafeThrottle(_strafe, Time.fixedDeltaTime);
+			_engine.SetStabilizationThrottle(_thrust == 0f && _strafe == 0f ? _brake : 0f, Time.fixedDeltaTime);
+			_engine.SetHeading(_rotate, Time.fixedDeltaTime);
+			if (_boost)
+				_engine.SetBoost(true, Time.fixedDeltaTime);
+			return;
+		}
 		if (_rotate.sqrMagnitude > 0.0001f)
 		{
 			Vector3 flat = new Vector3(_rotate.x, 0f, _rotate.z);
@@ -186,7 +222,7 @@ public class CYGameInterface : MonoBehaviour
 	{
 		CYGameInterface cy = Of(t);
 		if (cy != null)
-			return cy._velocity;
+			return cy.MyVelocity;
 		Rigidbody rb = t == null ? null : t.GetComponent<Rigidbody>();
 		return rb == null ? Vector3.zero : rb.velocity;
 	}

@@ -7,9 +7,9 @@ namespace Zennolia.Tests
 	{
 		private static GameObject _prefabs;
 
-		private static void Setup()
+		private static void Setup(string stats = "\"maxHealth\":100")
 		{
-			Units.Setup();
+			Units.Setup(stats);
 			Random.InitState(7);
 			CYSoldierSquad.LevelOver();
 			CYTraceManager.Lines.Clear();
@@ -35,9 +35,10 @@ namespace Zennolia.Tests
 
 		/// <summary>
 		/// A ship placed in the scene: an entity holding its body, its AI brain (the ship AI and its
-		/// game interface) and its sensors as child modules, started by the frame loop.
+		/// game interface) and its sensors as child modules, started by the frame loop; with an engine
+		/// its mobility is an AI engine that the game interface steers.
 		/// </summary>
-		private static ShipAIBase Ship(CYSoldierSquad squad, string name, Vector3 position, int rank = 0, int faction = 0)
+		private static ShipAIBase Ship(CYSoldierSquad squad, string name, Vector3 position, int rank = 0, int faction = 0, bool engine = false)
 		{
 			GameObject go = new GameObject(name);
 			go.SetActive(false);
@@ -64,6 +65,12 @@ namespace Zennolia.Tests
 			brain.AddComponent<CYLineOfSight>();
 			ShipAIBase ship = brain.AddComponent<ShipAIBase>();
 			ship.Rank = rank;
+			if (engine)
+			{
+				AIShipEngineModule mobility = Module(entity, Entity.ModuleType.Mobility, Units.Prefab<AIShipEngineModule>("Engine")).GetComponent<AIShipEngineModule>();
+				mobility._StrafeImpactCurve = mobility.thrustRumbleCurve = mobility.explicitRollCurve = mobility.rollSpeedCurve = mobility.rollSpeedDampenCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+				go.AddComponent<Rigidbody>().useGravity = false;
+			}
 			go.SetActive(true);
 			return ship;
 		}
@@ -149,6 +156,28 @@ namespace Zennolia.Tests
 			Assert.Equal(player.transform, home.Target);
 			Assert.True(Comm("ReportingTarget"));
 			Assert.True(Comm("AcknowledgeNewTargetReport"));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AShipWithAnEngineMovesItsEntityNotItsBrain()
+		{
+			Setup("\"maxHealth\":100,\"engineAcceleration\":40,\"engineMaxSpeed\":20,\"engineBoostSpeed\":40,\"rotationSpeed\":360");
+			// The engine rolls the ship against the game camera.
+			Units.CameraRig();
+			CYWayPoint a = WayPoint("A", new Vector3(0f, 0f, 0f)), b = WayPoint("B", new Vector3(0f, 0f, 30f));
+			a.Forward = new[] { b };
+			b.Backward = new[] { a };
+			CYSoldierSquad alpha = Squad("Alpha", new Vector3(0f, 0f, -10f));
+			alpha.PatrolWayPoint = a;
+			ShipAIBase ship = Ship(alpha, "Leader", new Vector3(0f, 0f, -10f), engine: true);
+			Transform entity = ship.transform.parent;
+
+			EngineLoop.Run(120);
+			Assert.Equal(ShipAIBase.ActionEnum.patrol, ship.CurrentAction);
+			Assert.True(entity.position.z > -9f);
+			Assert.Equal(Vector3.zero, ship.transform.localPosition);
+			Assert.True(ship.GetComponent<CYGameInterface>().MyVelocity.magnitude > 0f);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 			[Fact]
