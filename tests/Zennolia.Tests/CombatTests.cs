@@ -894,6 +894,29 @@ namespace Zennolia.Tests
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
+		/// <summary>
+		/// A knockback port in the given mode on a ship at (0,0,-4), with a round region of radius 8.
+		/// </summary>
+		private static EffectPortKnockback KnockbackPort(EffectPortStatusEffect.StatusEffectMode mode)
+		{
+			GameObject region = Units.Prefab<TriggerCollisionRootHandler>("Region");
+			region.AddComponent<SphereCollider>().isTrigger = true;
+			region.AddComponent<ArcTriggerCollider>().arcRegion = new ArcRegion { angle = 360f, distance = 8f };
+			Entity owner = Ship(new Vector3(0f, 0f, -4f));
+			GameObject holder = new GameObject("KnockbackPort");
+			holder.SetActive(false);
+			holder.transform.parent = owner.transform;
+			holder.transform.localPosition = Vector3.zero;
+			EffectPortKnockback knockback = holder.AddComponent<EffectPortKnockback>();
+			knockback.effectRegionColliderObj = region;
+			knockback._statusEffectMode = mode;
+			knockback.knockbackProperties = Damage(AttackCategories.Area);
+			knockback.knockbackDistanceCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+			Port(holder);
+			holder.SetActive(true);
+			return knockback;
+		}
+
 		private static EffectPort Port(GameObject holder)
 		{
 			EffectPort port = holder.AddComponent<EffectPort>();
@@ -943,21 +966,8 @@ namespace Zennolia.Tests
 		public void AKnockbackPortPushesUnitsInsideItsRegionAwayFromIt()
 		{
 			Units.Setup("\"maxHealth\":100,\"areaKnockback\":20,\"resistKnockbackEffectTimeModifier\":1");
-			GameObject region = Units.Prefab<TriggerCollisionRootHandler>("Region");
-			region.AddComponent<SphereCollider>().isTrigger = true;
-			region.AddComponent<ArcTriggerCollider>().arcRegion = new ArcRegion { angle = 360f, distance = 8f };
-			Entity owner = Ship(new Vector3(0f, 0f, -4f));
-			GameObject holder = new GameObject("KnockbackPort");
-			holder.SetActive(false);
-			holder.transform.parent = owner.transform;
-			holder.transform.localPosition = Vector3.zero;
-			EffectPortKnockback knockback = holder.AddComponent<EffectPortKnockback>();
-			knockback.effectRegionColliderObj = region;
-			knockback._statusEffectMode = EffectPortStatusEffect.StatusEffectMode.OnTriggerEntry;
-			knockback.knockbackProperties = Damage(AttackCategories.Area);
-			knockback.knockbackDistanceCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
-			EffectPort port = Port(holder);
-			holder.SetActive(true);
+			EffectPortKnockback knockback = KnockbackPort(EffectPortStatusEffect.StatusEffectMode.OnTriggerEntry);
+			EffectPort port = knockback.GetComponent<EffectPort>();
 			Entity target = Units.Fighter(Vector3.zero, effects: new[] { Handles(StatusEffects.Knockback) });
 
 			port.ActivatePort();
@@ -1238,21 +1248,9 @@ namespace Zennolia.Tests
 		public void ASustainedPortKeepsPushingWhatStaysInItsRegionAndStopsWhenItLeaves()
 		{
 			Units.Setup("\"maxHealth\":100,\"areaKnockback\":20");
-			GameObject region = Units.Prefab<TriggerCollisionRootHandler>("Region");
-			region.AddComponent<SphereCollider>().isTrigger = true;
-			region.AddComponent<ArcTriggerCollider>().arcRegion = new ArcRegion { angle = 360f, distance = 8f };
-			Entity owner = Ship(new Vector3(0f, 0f, -4f));
-			GameObject holder = new GameObject("KnockbackPort");
-			holder.SetActive(false);
-			holder.transform.parent = owner.transform;
-			holder.transform.localPosition = Vector3.zero;
-			EffectPortKnockback knockback = holder.AddComponent<EffectPortKnockback>();
-			knockback.effectRegionColliderObj = region;
-			knockback._statusEffectMode = EffectPortStatusEffect.StatusEffectMode.Sustained;
-			knockback.knockbackProperties = Damage(AttackCategories.Area);
-			knockback.knockbackDistanceCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
-			EffectPort port = Port(holder);
-			holder.SetActive(true);
+			EffectPortKnockback knockback = KnockbackPort(EffectPortStatusEffect.StatusEffectMode.Sustained);
+			EffectPort port = knockback.GetComponent<EffectPort>();
+			GameObject holder = knockback.gameObject;
 			GameObject rock = new GameObject("Rock");
 			rock.AddComponent<Rigidbody>().useGravity = false;
 			rock.AddComponent<SphereCollider>();
