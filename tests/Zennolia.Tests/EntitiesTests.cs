@@ -282,6 +282,8 @@ namespace Zennolia.Tests
 			PoweredRoomTrigger inner = RoomDoor("InnerDoor", false);
 			outer.innerDoor = inner;
 			Entity player = Target<PlayerEntity>(new Vector3(5f, 0f, 20f));
+			plugs[0].gameObject.AddComponent<BoxCollider>();
+			GrappleModule grapple = Units.Grappler(new Vector3(0f, 0f, -10f));
 			EngineLoop.Step();
 
 			Touch(player, outer);
@@ -295,8 +297,8 @@ namespace Zennolia.Tests
 			EngineLoop.RunUntil(() => turrets[1].abilities[0].abilityActive, 180);
 			Assert.True(turrets[1].abilities[0].abilityActive);
 
-			// The plug resists for half a second, then the turret loses power and the other powers up.
-			plugs[0].GrabObject(new GameObject("Grapple").AddComponent<Grabber>());
+			// A ship's grapple pulls the plug: the turret loses power and the other powers up.
+			grapple.TriggerGrapple();
 			EngineLoop.Run(40);
 			Assert.Equal("Disabled", plugs[0].textureSet.currentState);
 			Assert.False(plugs[0].GetComponent<TrackableObject>().trackableByCamera);
@@ -315,14 +317,6 @@ namespace Zennolia.Tests
 		}
 
 		/// <summary>
-		/// The grapple that holds a prop (the grabbing ability is not in this code).
-		/// </summary>
-		private class Grabber : MonoBehaviour, IGrabbingObject
-		{
-			public GameObject rootObject => gameObject;
-		}
-
-		/// <summary>
 		/// A started unit with a brain, a damage module and a hull that takes hits.
 		/// </summary>
 		private static T Pilot<T>(Vector3 position) where T : Entity
@@ -337,10 +331,11 @@ namespace Zennolia.Tests
 			return Units.Start(unit);
 		}
 
-		[Fact]
-		public void AWarpBeaconCountsDownWhileTheShipStaysUndamagedThenWarpsItOut()
+		/// <summary>
+		/// A warp beacon, left inactive so that conditions can be set up before it wakes.
+		/// </summary>
+		private static CountdownContextTrigger Beacon()
 		{
-			Units.Setup();
 			GameObject beaconObject = new GameObject("Beacon");
 			beaconObject.SetActive(false);
 			beaconObject.AddComponent<BoxCollider>().isTrigger = true;
@@ -349,6 +344,15 @@ namespace Zennolia.Tests
 			beacon._idleAnims = beacon._onEnterAnims = beacon._onEnterIdleAnims = beacon._onExitAnims = beacon._countdownAnims = beacon._disruptedAnims = beacon._completedAnims = new AnimationController.AnimationCollection.AnimationObject[0];
 			beacon._countdownSound = beacon._disruptedSound = beacon._completedSound = new AudioClipReference();
 			beacon._rumbleCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+			return beacon;
+		}
+
+		[Fact]
+		public void AWarpBeaconCountsDownWhileTheShipStaysUndamagedThenWarpsItOut()
+		{
+			Units.Setup();
+			CountdownContextTrigger beacon = Beacon();
+			GameObject beaconObject = beacon.gameObject;
 			beaconObject.SetActive(true);
 			bool triggered = false;
 			beacon.OnTriggered += trigger => triggered = true;
@@ -962,55 +966,94 @@ namespace Zennolia.Tests
 		}
 
 		[Fact]
-		public void AGrappleHandLaunchesItsRopeStretchesToTheTargetAndReturns()
+		public void AGrappleThatReachesNothingReturnsItsHandAndEndsTheAbility()
 		{
 			Units.Setup();
-			Entity ship = Units.Unit<Entity>(Vector3.zero);
-			BodyModule body = ship.moduleDefs[(int)Entity.ModuleType.Body].prefab.GetComponent<BodyModule>();
-			body.modelSpaceRoot = body.model.transform;
-			ship.abilityDefs.Add(new Entity.ModuleDefinition { prefab = Units.Prefab<GrappleModule>("Grapple") });
-			Units.Start(ship);
-			GrappleModule grapple = (GrappleModule)ship.abilities[0];
-			grapple.ActivateAbility();
+			GrappleModule grapple = Units.Grappler(Vector3.zero);
+			Vector3 nose = new Vector3(0f, 0f, 2f);
 
-			GameObject handObject = new GameObject("Hand");
-			handObject.SetActive(false);
-			GrappleHandScript hand = handObject.AddComponent<GrappleHandScript>();
-			hand._SpriteParent = new GameObject("Sprites").transform;
-			hand._SpriteParent.parent = handObject.transform;
-			hand._RopeLaunchAnimation = new GameObject("Launch").AddComponent<tk2dSpriteAnimator>();
-			hand._RopeLaunchAnimation.transform.parent = hand._SpriteParent;
-			hand._RopeLaunchAnimation.gameObject.AddComponent<tk2DAnimationHooks>();
-			hand._RopeLaunchAnimation.gameObject.SetActive(false);
-			hand._RopeHitAnimation = new GameObject("Hit").AddComponent<tk2dSpriteAnimator>();
-			hand._RopeHitAnimation.transform.parent = hand._SpriteParent;
-			hand._RopeHitAnimation.gameObject.SetActive(false);
-			hand._OriginPoint = handObject.transform;
-			hand._EndPoint = new GameObject("End").transform;
-			hand._EndPoint.parent = handObject.transform;
-			hand._EndPoint.localPosition = new Vector3(0f, 0f, 4f);
-			new GameObject("Sparks").AddComponent<ParticleSystem>().transform.parent = handObject.transform;
-			Animation claw = new GameObject("Claw").AddComponent<Animation>();
-			claw.transform.parent = handObject.transform;
-			claw.AddClip(new AnimationClip { name = "Closing", length = 0.3f }, "Closing");
-			hand.grappleModule = grapple;
-			handObject.SetActive(true);
-
+			grapple.TriggerGrapple();
+			Assert.True(grapple.abilityActive);
+			GrappleHandScript hand = Object.FindObjectOfType<GrappleHandScript>();
+			Assert.Same(grapple, hand.grappleModule);
+			Assert.Equal(2f, hand._RopeLaunchAnimation.DefaultClip.fps);
 			EngineLoop.Run(3);
 			Assert.True(hand._RopeLaunchAnimation.gameObject.activeSelf);
 			Assert.NotNull(hand._RopeLaunchAnimation.CurrentClip);
-			hand.InitializeGrapple(2f);
-			Assert.Equal(0.5f, hand._RopeLaunchAnimation.DefaultClip.fps);
-			hand.SetSpriteScale(10f);
-			Assert.Equal(2.5f, hand._RopeHitAnimation.transform.localScale.x);
+			Assert.Equal(hand.transform.position.z - nose.z, hand._RopeHitAnimation.transform.localScale.x * 4f, 3);
 
-			hand.GrappleReturn(false);
+			// Half a second out at 40 a second: the hand has gone 20 and comes back empty.
+			EngineLoop.RunUntil(() => !grapple.abilityActive, 60);
 			Assert.False(grapple.abilityActive);
+			Assert.InRange(hand.transform.position.z - nose.z, 19f, 21f);
 			Assert.False(hand._RopeLaunchAnimation.gameObject.activeSelf);
 			Assert.True(hand._RopeHitAnimation.gameObject.activeSelf);
-			grapple.ActivateAbility();
-			hand.GrappleReturn(false);
+			EngineLoop.Run(40);
+			Assert.False(hand.gameObject.activeSelf);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AGrappleHoldsTheSparkTankItReachesAndABeaconThatNeedsTheTankFires()
+		{
+			Units.Setup();
+			GrappleModule grapple = Units.Grappler(Vector3.zero);
+			Entity ship = grapple.entity;
+			SparkTankInteractable tank = new GameObject("SparkTank").AddComponent<SparkTankInteractable>();
+			tank.gameObject.AddComponent<BoxCollider>();
+			tank.transform.position = new Vector3(0f, 0f, 12f);
+			CountdownContextTrigger beacon = Beacon();
+			beacon._timeToCountdown = 0.5f;
+			beacon.gameObject.AddComponent<HeldObjectContextTriggerCondition>().grabbableObject = tank.gameObject;
+			beacon.gameObject.SetActive(true);
+			bool triggered = false;
+			beacon.OnTriggered += trigger => triggered = true;
+			Touch(ship, beacon);
+			EngineLoop.Run(60);
+			Assert.False(triggered);
+
+			grapple.TriggerGrapple();
+			EngineLoop.Run(40);
+			Assert.True(tank.isHeld);
+			Assert.True(tank.IsGrabbedBy(ship.gameObject));
 			Assert.True(grapple.abilityActive);
+			Assert.Equal(new Vector3(0f, 0f, 2f), tank.transform.position);
+			EngineLoop.RunUntil(() => triggered, 60);
+			Assert.True(triggered);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AGrappleHoldsAnEntityThroughItsMobilityAndThrowingItArmsTheGrappleMinePassive()
+		{
+			Units.Setup();
+			GameObject mine = Units.Prefab<ProjectileEffectDieWithTarget>("GrappleMine");
+			mine.AddComponent<ProjectileScript>()._hitTagTargets = new ProjectileScript.HitTagTarget[0];
+			mine.AddComponent<ProjectileWeaponModule>();
+			GameObject brain = Units.Prefab<Brain>("Brain");
+			brain.AddComponent<PassivesController>();
+			GameObject passive = new GameObject("MineStick");
+			passive.transform.parent = brain.transform;
+			passive.AddComponent<PassiveAbilityGrappleMineStick>()._grappleMine = mine;
+			GrappleModule grapple = Units.Grappler(Vector3.zero, brain);
+			Entity ship = grapple.entity;
+			Entity target = Units.Fighter(new Vector3(0f, 0f, 12f));
+
+			grapple.TriggerGrapple();
+			EngineLoop.Run(40);
+			Assert.Same(target, ((MobilityModule)ship.mobility).GetHeldEntity());
+			Assert.True(target.isHeld && target.IsGrabbedBy(ship.gameObject));
+			Assert.True(((MobilityModule)target.mobility).HasState(ModuleStates.Grabbed));
+			Assert.Same(ship.body.transform, target.transform.parent);
+
+			// A press while holding throws it along the heading and tells the passives.
+			grapple.ActivateAbility();
+			Assert.False(grapple.abilityActive);
+			Assert.Null(((MobilityModule)ship.mobility).GetHeldEntity());
+			Assert.False(target.isHeld || ((MobilityModule)target.mobility).HasState(ModuleStates.Grabbed));
+			Assert.Equal(new Vector3(0f, 0f, 30f), target.GetComponent<Rigidbody>().velocity);
+			Assert.Same(ship, target.damage.LastThrownByEntity);
+			Assert.Same(target.body.gameObject, Object.FindObjectOfType<ProjectileEffectDieWithTarget>().TargetObj);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 

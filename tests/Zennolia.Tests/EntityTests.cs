@@ -184,6 +184,51 @@ namespace Zennolia.Tests
 			feeler.SendMessage("OnTriggerEnter", ((Component)bug.sensors).GetComponent<Collider>());
 		}
 
+		/// <summary>
+		/// A ship facing +z whose one ability is a grapple; its hand launches from a front socket 2
+		/// ahead. The brain prefab is a plain brain when none is given.
+		/// </summary>
+		public static GrappleModule Grappler(Vector3 position, GameObject brain = null)
+		{
+			GameObject body = Body();
+			Socket(body, "Nose", global::Socket.InputType.FrontFiringWeapon).transform.localPosition = new Vector3(0f, 0f, 2f);
+			GameObject grapple = Prefab<GrappleModule>("Grapple");
+			grapple.GetComponent<GrappleModule>()._grappleHand = GrappleHand();
+			Entity ship = Unit<Entity>(position, new Dictionary<Entity.ModuleType, GameObject> { { Entity.ModuleType.Mobility, Prefab<MobilityModule>("Mobility") }, { Entity.ModuleType.Brain, brain ?? Prefab<Brain>("Brain") } });
+			ship.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
+			ship.abilityDefs.Add(new Entity.ModuleDefinition { prefab = grapple });
+			ship.gameObject.AddComponent<Rigidbody>().useGravity = false;
+			return (GrappleModule)Start(ship).abilities[0];
+		}
+
+		/// <summary>
+		/// The grapple hand prefab: launch and hit rope animations, a rope 4 long, sparks and a claw
+		/// with its closing clip.
+		/// </summary>
+		private static GameObject GrappleHand()
+		{
+			GameObject handObject = Prefab<GrappleHandScript>("Hand");
+			GrappleHandScript hand = handObject.GetComponent<GrappleHandScript>();
+			hand._SpriteParent = new GameObject("Sprites").transform;
+			hand._SpriteParent.parent = handObject.transform;
+			hand._RopeLaunchAnimation = new GameObject("Launch").AddComponent<tk2dSpriteAnimator>();
+			hand._RopeLaunchAnimation.transform.parent = hand._SpriteParent;
+			hand._RopeLaunchAnimation.gameObject.AddComponent<tk2DAnimationHooks>();
+			hand._RopeLaunchAnimation.gameObject.SetActive(false);
+			hand._RopeHitAnimation = new GameObject("Hit").AddComponent<tk2dSpriteAnimator>();
+			hand._RopeHitAnimation.transform.parent = hand._SpriteParent;
+			hand._RopeHitAnimation.gameObject.SetActive(false);
+			hand._OriginPoint = handObject.transform;
+			hand._EndPoint = new GameObject("End").transform;
+			hand._EndPoint.parent = handObject.transform;
+			hand._EndPoint.localPosition = new Vector3(0f, 0f, 4f);
+			new GameObject("Sparks").AddComponent<ParticleSystem>().transform.parent = handObject.transform;
+			Animation claw = new GameObject("Claw").AddComponent<Animation>();
+			claw.transform.parent = handObject.transform;
+			claw.AddClip(new AnimationClip { name = "Closing", length = 0.3f }, "Closing");
+			return handObject;
+		}
+
 		public static DamageInfo Hit(int id, float value, params DamageTypes[] types)
 		{
 			DamageInfo damage = DamageInfo.NewObject();

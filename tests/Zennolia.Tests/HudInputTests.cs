@@ -467,17 +467,14 @@ namespace Zennolia.Tests
 			Assert.False(dialogue.isPlayingDialogue);
 		}
 
-		class Grabber : IGrabbingObject
-		{
-			public GameObject rootObject { get; set; }
-		}
-
 		[Fact]
 		public void HolopodMapClosesWhenGrabbedAndOpensWhenReleased()
 		{
-			EngineLoop.Reset();
+			Units.Setup();
 			GameObject go = new GameObject("holopod");
 			go.SetActive(false);
+			go.transform.position = new Vector3(0f, 0f, 10f);
+			go.AddComponent<BoxCollider>();
 			HolopodMap holopod = go.AddComponent<HolopodMap>();
 			holopod.beam = new GameObject("beam").transform;
 			holopod.map = new GameObject("map").transform;
@@ -489,23 +486,23 @@ namespace Zennolia.Tests
 			holopod.openDuration = holopod.closeDuration = 0.2f;
 			holopod.openCurve = holopod.closeCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 			go.SetActive(true);
-			EngineLoop.Step();
-
-			Grabber grabber = new Grabber { rootObject = new GameObject("claw") };
+			GrappleModule grapple = Units.Grappler(Vector3.zero);
 			IGrabbingObject grabbedBy = null;
 			holopod.OnGrabbed += g => grabbedBy = g;
-			holopod.GrabObject(grabber);
-			Assert.True(holopod.isHeld);
-			Assert.Same(grabber, grabbedBy);
-			Assert.True(holopod.IsGrabbedBy(grabber.rootObject));
-			EngineLoop.Run(15);
-			Assert.False(holopod.map.gameObject.activeSelf);
 
-			holopod.ReleaseObject();
+			grapple.TriggerGrapple();
+			EngineLoop.Run(30);
+			Assert.True(holopod.isHeld);
+			Assert.Same(grapple, grabbedBy);
+			Assert.True(holopod.IsGrabbedBy(grapple.entity.gameObject));
+			Assert.False(holopod.map.gameObject.activeSelf);
+			Assert.False(holopod.beam.gameObject.activeSelf);
+
+			grapple.ActivateAbility();
 			Assert.True(holopod.map.gameObject.activeSelf);
 			EngineLoop.Run(15);
 			Assert.True((holopod.map.position - holopod.openMapPos.position).magnitude < 1f);
-			Assert.False(holopod.IsGrabbedBy(grabber.rootObject));
+			Assert.False(holopod.IsGrabbedBy(grapple.entity.gameObject));
 		}
 
 		[Fact]
