@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Beside a DamageModule: hurts its entity when a body part hits something hard enough.
+/// Beside a DamageModule: tells its status effects of each impact and hurts its entity when a body
+/// part hits something hard enough.
 /// </summary>
 public class CollisionDamageHandler : MonoBehaviour
 {
@@ -10,11 +11,13 @@ public class CollisionDamageHandler : MonoBehaviour
 	public GameObject collisionEffect;
 
 	private DamageModule _damageModule;
+	private DamageModuleStatusEffectHandler _statusEffectHandler;
 	private bool _active;
 
 	public void Init()
 	{
 		_damageModule = GetComponent<DamageModule>();
+		_statusEffectHandler = GetComponent<DamageModuleStatusEffectHandler>();
 	}
 
 	public void AttachCollisionEffects()
@@ -31,6 +34,7 @@ public class CollisionDamageHandler : MonoBehaviour
 	{
 		if (!_active || !_damageModule) return;
 		float impact = collision.relativeVelocity.magnitude;
+		if (_statusEffectHandler) _statusEffectHandler.OnCollisionNotification(collision.collider, impact);
 		if (impact <= minImpactVelocity) return;
 		Vector3 point = collision.contacts.Length > 0 ? collision.contacts[0].point : transform.position;
 		if (collisionEffect) Instantiate(collisionEffect, point, Quaternion.identity);

@@ -225,6 +225,21 @@ public class DamageModuleStatusEffectHandler : MonoBehaviour, MonoBehaviourUpdat
         }
     }
 
+    /// <summary>
+    /// Hands an impact of this unit to every handler; each decides what it does with it.
+    /// </summary>
+    public void OnCollisionNotification(Collider otherCollider, float impactMagnitude)
+    {
+        foreach (var effect in _activeFrameEffects)
+        {
+            effect.Value.OnCollisionNotification(otherCollider, impactMagnitude);
+        }
+        foreach (var effect in _activeFixedEffects)
+        {
+            effect.Value.OnCollisionNotification(otherCollider, impactMagnitude);
+        }
+    }
+
     public bool IsStunned()
     {
         // Stunned if any of Stun, Shockback or Electrified reports it.

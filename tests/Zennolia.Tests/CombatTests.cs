@@ -500,6 +500,37 @@ namespace Zennolia.Tests
 		}
 
 		[Fact]
+		public void ABurningShipRammingAnotherHardSetsItBurning()
+		{
+			Units.Setup("\"maxHealth\":100,\"resistFireEffectTimeModifier\":1");
+			System.Action<GameObject, GameObject, GameObject> burns = (body, damage, brain) =>
+			{
+				damage.AddComponent<CollisionDamageHandler>();
+				damage.GetComponent<DamageModuleStatusEffectHandler>()._handledStatusEffects = new[] { Handles(StatusEffects.Fire) };
+			};
+			Entity rammer = Ship(Vector3.zero, false, burns);
+			Entity rammed = Ship(new Vector3(0f, 0f, 2f), false, burns);
+			DamageInfo burn = Units.Hit(1, 0f, DamageTypes.Fire);
+			FireStatusEffectData fire = FireStatusEffectData.NewObject();
+			fire._lifetime = 5f;
+			burn._statusEffects.Add(fire);
+			rammer.damage.DealDamage(burn);
+			EngineLoop.Step();
+			Assert.True(rammer.damage.StatusEffectActive(StatusEffects.Fire));
+			Assert.False(rammed.damage.StatusEffectActive(StatusEffects.Fire));
+
+			// The engine tells both bodies of the contact, each from its own side.
+			Vector3 point = new Vector3(0f, 0f, 1f);
+			rammer.SendMessage("OnCollisionEnter", new Collision { collider = Hull(rammed), contacts = new[] { new ContactPoint(point, -Vector3.forward, Hull(rammer), Hull(rammed)) }, relativeVelocity = new Vector3(0f, 0f, 25f) });
+			rammed.SendMessage("OnCollisionEnter", new Collision { collider = Hull(rammer), contacts = new[] { new ContactPoint(point, Vector3.forward, Hull(rammed), Hull(rammer)) }, relativeVelocity = new Vector3(0f, 0f, -25f) });
+			EngineLoop.Step();
+
+			Assert.True(rammed.damage.StatusEffectActive(StatusEffects.Fire));
+			Assert.Equal(90f, rammed.damage.currentEffectiveHealth);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
 		public void AGunkShotSlowsItsTargetWithGunk()
 		{
 			Units.Setup(GunStats);
