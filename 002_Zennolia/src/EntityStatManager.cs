@@ -9,10 +9,27 @@ using WyrmTale;
 /// </summary>
 public class EntityStatManager : Singleton<EntityStatManager>
 {
-	protected static Dictionary<string, IStatTable> _baseStatTables = new Dictionary<string, IStatTable>();
+	/// <summary>
+	/// Indexing a key it does not hold logs an error and answers null, as DirectDamage reads it.
+	/// </summary>
+	public class StatTables : Dictionary<string, IStatTable>
+	{
+		public new IStatTable this[string key]
+		{
+			get
+			{
+				IStatTable table;
+				if (!TryGetValue(key, out table)) Debug.LogErrorFormat("[EntityStatManager] No stat table for '{0}'", key);
+				return table;
+			}
+			set { base[key] = value; }
+		}
+	}
+
+	protected static StatTables _baseStatTables = new StatTables();
 	protected static Dictionary<string, Dictionary<string, float>> _baseValues = new Dictionary<string, Dictionary<string, float>>();
 
-	public Dictionary<string, IStatTable> BaseStatTables
+	public StatTables BaseStatTables
 	{
 		get { return _baseStatTables; }
 	}

@@ -852,6 +852,49 @@ namespace Zennolia.Tests
 		}
 
 		[Fact]
+		public void AZoneKeyedToNoStatTableLogsItAndDealsNothing()
+		{
+			Units.Setup();
+			Entity unit = Units.Fighter(Vector3.zero);
+			GameObject feeler = new GameObject("Feeler");
+			feeler.transform.parent = unit.body.transform;
+			feeler.AddComponent<SphereCollider>().isTrigger = true;
+			feeler.AddComponent<EntityTriggerCollider>();
+			Collider zoneCollider = null;
+
+			string log = Logged(() =>
+			{
+				zoneCollider = Units.Zone("NoSuchHazard");
+				EngineLoop.Step();
+			});
+			feeler.SendMessage("OnTriggerEnter", zoneCollider);
+			EngineLoop.RunUntil(() => Time.time > 1.5f, 200);
+
+			Assert.Contains("No stat table for 'nosuchhazard'", log);
+			Assert.Equal(100f, unit.damage.currentEffectiveHealth);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		/// <summary>
+		/// What the game logs while run does its work.
+		/// </summary>
+		private static string Logged(System.Action run)
+		{
+			System.IO.StringWriter log = new System.IO.StringWriter();
+			System.IO.TextWriter console = System.Console.Out;
+			System.Console.SetOut(log);
+			try
+			{
+				run();
+			}
+			finally
+			{
+				System.Console.SetOut(console);
+			}
+			return log.ToString();
+		}
+
+		[Fact]
 		public void AStickingShotRidesItsTargetLeavesItsMarkAndDiesWithIt()
 		{
 			Units.Setup(GunStats);

@@ -184,6 +184,24 @@ namespace Zennolia.Tests
 			feeler.SendMessage("OnTriggerEnter", ((Component)bug.sensors).GetComponent<Collider>());
 		}
 
+		/// <summary>
+		/// An area damage zone reading the stat table of key, hurting what stays in it once a second.
+		/// </summary>
+		public static Collider Zone(string key)
+		{
+			GameObject zoneObj = new GameObject("Zone");
+			zoneObj.SetActive(false);
+			Collider zoneCollider = zoneObj.AddComponent<BoxCollider>();
+			zoneObj.AddComponent<TriggerCollisionRootHandler>();
+			DealDamageCollider zone = zoneObj.AddComponent<DealDamageCollider>();
+			zone._lookupKey = key;
+			zone.damageIntervalPerObject = 1f;
+			zone.damageData = new DirectDamage { _statLookupAttackCategory = AttackCategories.Area, _damageTypes = new DamageTypes[0] };
+			zone.stunCameraShake = new SimpleCameraShakeEvent();
+			zoneObj.SetActive(true);
+			return zoneCollider;
+		}
+
 		public static DamageInfo Hit(int id, float value, params DamageTypes[] types)
 		{
 			DamageInfo damage = DamageInfo.NewObject();
@@ -313,16 +331,7 @@ namespace Zennolia.Tests
 				feeler.AddComponent<SphereCollider>().isTrigger = true;
 				feelers[i] = feeler.AddComponent<EntityTriggerCollider>();
 			}
-			GameObject zoneObj = new GameObject("Zone");
-			zoneObj.SetActive(false);
-			Collider zoneCollider = zoneObj.AddComponent<BoxCollider>();
-			zoneObj.AddComponent<TriggerCollisionRootHandler>();
-			DealDamageCollider zone = zoneObj.AddComponent<DealDamageCollider>();
-			zone._lookupKey = "Hazard";
-			zone.damageIntervalPerObject = 1f;
-			zone.damageData = new DirectDamage { _statLookupAttackCategory = AttackCategories.Area, _damageTypes = new DamageTypes[0] };
-			zone.stunCameraShake = new SimpleCameraShakeEvent();
-			zoneObj.SetActive(true);
+			Collider zoneCollider = Units.Zone("Hazard");
 			EngineLoop.Step();
 
 			foreach (EntityTriggerCollider feeler in feelers) feeler.SendMessage("OnTriggerEnter", zoneCollider);
