@@ -604,6 +604,36 @@ namespace Zennolia.Tests
 		}
 
 		[Fact]
+		public void APiercingShotHitsWithoutMissingTagsAndDiesOnTheEnvironment()
+		{
+			Units.Setup(GunStats + ",\"rangedPierceCount\":1");
+			Entity target = Units.Fighter(Vector3.zero);
+			GameObject wall = new GameObject("Wall");
+			wall.transform.position = new Vector3(0f, 0f, 5f);
+			wall.AddComponent<BoxCollider>();
+			CYTagsManager.SetTag(wall, "environment");
+			ProjectileScript shot = Fire(Shot(s => s.GetComponent<ProjectileEffectDamageOnHit>()._damageData = Damage(AttackCategories.Ranged), typeof(ProjectileEffectDamageOnHit)));
+
+			string log = Logged(() =>
+			{
+				shot.SendMessage("OnTriggerEnter", Hull(target));
+				EngineLoop.Run(2);
+			});
+			Assert.Equal(80f, target.damage.currentEffectiveHealth);
+			Assert.True(shot.gameObject.activeSelf);
+			shot.transform.position = new Vector3(0f, 0f, 4f);
+			log += Logged(() =>
+			{
+				shot.SendMessage("OnTriggerEnter", wall.GetComponent<Collider>());
+				EngineLoop.Run(2);
+			});
+
+			Assert.False(shot.gameObject.activeSelf);
+			Assert.DoesNotContain("cannot find tag", log);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
 		public void AWavingShotSwaysSidewaysAlongItsPath()
 		{
 			Units.Setup(GunStats);
