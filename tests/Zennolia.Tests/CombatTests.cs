@@ -500,6 +500,37 @@ namespace Zennolia.Tests
 		}
 
 		[Fact]
+		public void ABurningShipRammingAnotherHardSetsItBurning()
+		{
+			Units.Setup("\"maxHealth\":100,\"resistFireEffectTimeModifier\":1");
+			System.Action<GameObject, GameObject, GameObject> burns = (body, damage, brain) =>
+			{
+				damage.AddComponent<CollisionDamageHandler>();
+				damage.GetComponent<DamageModuleStatusEffectHandler>()._handledStatusEffects = new[] { Handles(StatusEffects.Fire) };
+			};
+			Entity rammer = Ship(Vector3.zero, false, burns);
+			Entity rammed = Ship(new Vector3(0f, 0f, 2f), false, burns);
+			DamageInfo burn = Units.Hit(1, 0f, DamageTypes.Fire);
+			FireStatusEffectData fire = FireStatusEffectData.NewObject();
+			fire._lifetime = 5f;
+			burn._statusEffects.Add(fire);
+			rammer.damage.DealDamage(burn);
+			EngineLoop.Step();
+			Assert.True(rammer.damage.StatusEffectActive(StatusEffects.Fire));
+			Assert.False(rammed.damage.StatusEffectActive(StatusEffects.Fire));
+
+			// The engine tells both bodies of the contact, each from its own side.
+			Vector3 point = new Vector3(0f, 0f, 1f);
+			rammer.SendMessage("OnCollisionEnter", new Collision { collider = Hull(rammed), contacts = new[] { new ContactPoint(point, -Vector3.forward, Hull(rammer), Hull(rammed)) }, relativeVelocity = new Vector3(0f, 0f, 25f) });
+			rammed.SendMessage("OnCollisionEnter", new Collision { collider = Hull(rammer), contacts = new[] { new ContactPoint(point, Vector3.forward, Hull(rammed), Hull(rammer)) }, relativeVelocity = new Vector3(0f, 0f, -25f) });
+			EngineLoop.Step();
+
+			Assert.True(rammed.damage.StatusEffectActive(StatusEffects.Fire));
+			Assert.Equal(90f, rammed.damage.currentEffectiveHealth);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
 		public void AGunkShotSlowsItsTargetWithGunk()
 		{
 			Units.Setup(GunStats);
@@ -569,6 +600,36 @@ namespace Zennolia.Tests
 			EngineLoop.Run(2);
 
 			Assert.False(shot.gameObject.activeSelf);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void APiercingShotHitsWithoutMissingTagsAndDiesOnTheEnvironment()
+		{
+			Units.Setup(GunStats + ",\"rangedPierceCount\":1");
+			Entity target = Units.Fighter(Vector3.zero);
+			GameObject wall = new GameObject("Wall");
+			wall.transform.position = new Vector3(0f, 0f, 5f);
+			wall.AddComponent<BoxCollider>();
+			CYTagsManager.SetTag(wall, "environment");
+			ProjectileScript shot = Fire(Shot(s => s.GetComponent<ProjectileEffectDamageOnHit>()._damageData = Damage(AttackCategories.Ranged), typeof(ProjectileEffectDamageOnHit)));
+
+			string log = Logged(() =>
+			{
+				shot.SendMessage("OnTriggerEnter", Hull(target));
+				EngineLoop.Run(2);
+			});
+			Assert.Equal(80f, target.damage.currentEffectiveHealth);
+			Assert.True(shot.gameObject.activeSelf);
+			shot.transform.position = new Vector3(0f, 0f, 4f);
+			log += Logged(() =>
+			{
+				shot.SendMessage("OnTriggerEnter", wall.GetComponent<Collider>());
+				EngineLoop.Run(2);
+			});
+
+			Assert.False(shot.gameObject.activeSelf);
+			Assert.DoesNotContain("cannot find tag", log);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
@@ -818,6 +879,49 @@ namespace Zennolia.Tests
 			EngineLoop.RunUntil(() => Time.time > 0.7f, 100);
 			Assert.Equal(90f, target.damage.currentEffectiveHealth);
 			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void AZoneKeyedToNoStatTableLogsItAndDealsNothing()
+		{
+			Units.Setup();
+			Entity unit = Units.Fighter(Vector3.zero);
+			GameObject feeler = new GameObject("Feeler");
+			feeler.transform.parent = unit.body.transform;
+			feeler.AddComponent<SphereCollider>().isTrigger = true;
+			feeler.AddComponent<EntityTriggerCollider>();
+			Collider zoneCollider = null;
+
+			string log = Logged(() =>
+			{
+				zoneCollider = Units.Zone("NoSuchHazard");
+				EngineLoop.Step();
+			});
+			feeler.SendMessage("OnTriggerEnter", zoneCollider);
+			EngineLoop.RunUntil(() => Time.time > 1.5f, 200);
+
+			Assert.Contains("No stat table for 'nosuchhazard'", log);
+			Assert.Equal(100f, unit.damage.currentEffectiveHealth);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		/// <summary>
+		/// What the game logs while run does its work.
+		/// </summary>
+		private static string Logged(System.Action run)
+		{
+			System.IO.StringWriter log = new System.IO.StringWriter();
+			System.IO.TextWriter console = System.Console.Out;
+			System.Console.SetOut(log);
+			try
+			{
+				run();
+			}
+			finally
+			{
+				System.Console.SetOut(console);
+			}
+			return log.ToString();
 		}
 
 		[Fact]
