@@ -59,6 +59,10 @@ public class GameServer
 		{
 			reply = Change(player, update => ClaimQuest(player, update));
 		}
+		else if (route == "buyDroid")
+		{
+			reply = Change(player, update => BuyDroid(player, update, (string)request["packId"]));
+		}
 		else if (route == "rankings")
 		{
 			reply = Rankings(player);
@@ -137,10 +141,53 @@ public class GameServer
 	}
 
 	/// <summary>
-	/// Takes the amount from the free balance first, then the paid one.
+	/// Charges the price of the droid pack (its "droidRotation" entry in the client's
+	/// Resources/ShopData.json) and gives one of the pack's droids, picked at random, at level 1.
+	/// </summary>
+	static string BuyDroid(JsonObject player, JsonObject update, string packId)
+	{
+		string file = Path.Combine(AppContext.BaseDirectory, "Resources", "ShopData.json");
+		JsonNode pack = null;
+		foreach (var entry in File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file))["droidRotation"].AsArray() : new JsonArray())
+		{
+			if ((string)entry["id"] == packId) pack = entry;
+		}
+		var droids = pack?["droids"]?.AsArray();
+		if (droids == null || droids.Count == 0)
+		{
+			return "invalidBundleId";
+		}
+		var cost = pack["cost"];
+		if (cost != null && !Pay(player, update, (string)cost["item"], (long)cost["amount"]))
+		{
+			return "notEnoughResources";
+		}
+		long nextId = 1;
+		foreach (var entry in player["inventory"] as JsonArray ?? new JsonArray())
+		{
+			nextId = Math.Max(nextId, (long)entry["id"] + 1);
+		}
+		string droid = (string)droids[Random.Shared.Next(droids.Count)];
+		update["inventory"] = new JsonArray { new JsonObject { ["id"] = nextId, ["type"] = "Droid", ["gameData"] = droid, ["level"] = 1, ["exp"] = 0 } };
+		return "successful";
+	}
+
+	/// <summary>
+	/// Takes the amount from the free balance first, then the paid one; droid parts have one
+	/// balance.
 	/// </summary>
 	static bool Pay(JsonObject player, JsonObject update, string item, long amount)
 	{
+		if (item == "droidPart")
+		{
+			long parts = (long?)player["droidPart"] ?? 0;
+			if (parts < amount)
+			{
+				return false;
+			}
+			update["droidPart"] = parts - amount;
+			return true;
+		}
 		string kind = item == "crashCoin" ? "CrashCoin" : item == "salvage" ? "Salvage" : null;
 		if (kind == null)
 		{
@@ -180,7 +227,7 @@ public class GameServer
 				stack = entry.DeepClone();
 			}
 		}
-		stack = stack ?? new JsonObject { ["id"] = nextId, ["type"] = "Consumable", ["gameData"] = item, ["amount"] = 0 };
+		stack = stack ?? new JsonObject { ["id"] = nextId, ["type"] = "Consumable", ["gameData"] = item, ["amount"] = 0L };
 		stack["amount"] = (long)stack["amount"] + amount;
 		var items = update["inventory"] as JsonArray ?? new JsonArray();
 		update["inventory"] = items;

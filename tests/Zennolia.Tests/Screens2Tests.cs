@@ -376,14 +376,92 @@ namespace Zennolia.Tests
 			return Wake(view);
 		}
 
+		static BuyItemButton NewBuyItemButton(Transform parent)
+		{
+			var button = Add<BuyItemButton>(parent, "buy");
+			SetField(button, "button", NewButton(button.transform));
+			SetField(button, "labelLoc", NewLabel(button.transform));
+			SetField(button, "icon", NewImage(button.transform));
+			SetField(button, "amountText", NewText(button.transform, "amount"));
+			return Wake(button);
+		}
+
+		static BuyItemView NewBuyItemView()
+		{
+			var view = Add<BuyItemView>(_root.transform);
+			view.frame = Child(view.transform, "frame");
+			view.titleLabel = NewLabel(view.frame.transform, "title");
+			view.nameText = NewText(view.frame.transform, "name");
+			view.icon = NewImage(view.frame.transform);
+			view.buyButton = NewBuyItemButton(view.frame.transform);
+			view.closeButton = NewButton(view.frame.transform, "close");
+			return Wake(view);
+		}
+
+		static BuyConsumableView NewBuyConsumableView()
+		{
+			var view = Add<BuyConsumableView>(_root.transform);
+			view.frame = Child(view.transform, "frame");
+			view.titleLabel = NewLabel(view.frame.transform, "title");
+			view.nameText = NewText(view.frame.transform, "name");
+			view.icon = NewImage(view.frame.transform);
+			view.buyButton = NewBuyItemButton(view.frame.transform);
+			view.closeButton = NewButton(view.frame.transform, "close");
+			return Wake(view);
+		}
+
+		static DroidPackDetailsView NewDroidPackDetailsView()
+		{
+			var view = Add<DroidPackDetailsView>(_root.transform);
+			view.frame = Child(view.transform, "frame");
+			view.titleLabel = NewLabel(view.frame.transform, "title");
+			view.icon = NewImage(view.frame.transform);
+			view.buyButton = NewBuyItemButton(view.frame.transform);
+			view.closeButton = NewButton(view.frame.transform, "close");
+			return Wake(view);
+		}
+
+		static ErrorMessageView NewErrorMessageView()
+		{
+			var view = Add<ErrorMessageView>(_root.transform);
+			view.frame = Child(view.transform, "frame");
+			view.titleLabel = NewLabel(view.frame.transform, "title");
+			view.messageText = NewText(view.frame.transform, "message");
+			view.closeButton = NewButton(view.frame.transform, "close");
+			return Wake(view);
+		}
+
+		static ConfirmationView NewConfirmationView()
+		{
+			var view = Add<ConfirmationView>(_root.transform);
+			view.frame = Child(view.transform, "frame");
+			view.titleLabel = NewLabel(view.frame.transform, "title");
+			view.messageLabel = NewLabel(view.frame.transform, "message");
+			view.confirmButton = NewButton(view.frame.transform, "confirm");
+			view.cancelButton = NewButton(view.frame.transform, "cancel");
+			return Wake(view);
+		}
+
 		// Job 15
 		[Fact]
-		public void ShopSiteFillsItsPanelsSellsForCurrencyRefusesUnpaidStorePurchasesAndScrollsToBookmarks()
+		public void ShopSiteFillsItsPanelsSellsThroughItsPopupsRefusesUnpaidStorePurchasesAndScrollsToBookmarks()
 		{
 			var dispatcher = Boot();
-			ServerUpdate("{\"freeCrashCoin\":20,\"freeSalvage\":100,\"flags\":{}}");
+			ServerUpdate("{\"freeCrashCoin\":80,\"freeSalvage\":100,\"droidSlots\":4,\"flags\":{}}");
 			ServicesManager.playerDataService.SetFlag(TutorialFlags.DroidShopUnlocked, true);
 			var view = NewShopView();
+			var buyView = NewBuyItemView();
+			var consumableView = NewBuyConsumableView();
+			var packView = NewDroidPackDetailsView();
+			var errorView = NewErrorMessageView();
+			var confirmationView = NewConfirmationView();
+			var unboxingView = Add<DroidUnboxingView>(_root.transform);
+			unboxingView.frame = Child(unboxingView.transform, "frame");
+			unboxingView.titleLabel = NewLabel(unboxingView.frame.transform, "title");
+			unboxingView.nameText = NewText(unboxingView.frame.transform, "name");
+			unboxingView.icon = NewImage(unboxingView.frame.transform);
+			unboxingView.continueButton = NewButton(unboxingView.frame.transform, "continue");
+			Wake(unboxingView);
 			Func<ShopBundle.CategoryType, List<IShopItemButton>> buttons = category => view.panels.First(p => p.category == category).buttons;
 
 			Assert.Equal(new[] { "$0.99", "$4.99" }, buttons(ShopBundle.CategoryType.CrashCoin).Select(b => ((IapItemButton)b).amountText.text));
@@ -396,26 +474,76 @@ namespace Zennolia.Tests
 			Assert.Equal(TutorialTargets.DroidPackButton, droidPacks[1].GetComponent<TutorialTarget>().target);
 			Assert.True(view.GetShopPanel(ShopBundle.CategoryType.Droid).gameObject.activeSelf);
 
-			// Buying salvage for crash coin: the popup's buy button hands the bundle back.
+			// Buying salvage for crash coin: the popup's buy button hands the bundle back, the coins
+			// are charged and the shop's labels and prices follow.
 			var events = Record(dispatcher, PopupType.BuyItem, PopupType.Loading, PopupType.ErrorMessage, ShopEvent.RequestDone, ZennoliaRequest.Pocketing);
 			var salvageButton = (SalvageItemButton)buttons(ShopBundle.CategoryType.Salvage)[0];
+			var dearButton = (SalvageItemButton)buttons(ShopBundle.CategoryType.Salvage)[1];
 			Assert.Equal("10", salvageButton.amountText.text);
 			Click(salvageButton.button);
 			var buyItem = Assert.IsType<BuyItemContent>(events.Single());
-			buyItem.onPurchase(buyItem);
+			EngineLoop.Step();
+			Assert.True(buyView.frame.activeSelf);
+			Assert.Equal("Buy Salvage", buyView.titleLabel.GetComponent<TextMeshProUGUI>().text);
+			Assert.Equal("Salvage Crate", buyView.nameText.text);
+			Click(buyView.buyButton.GetButton());
 			Assert.Equal(new object[] { buyItem, ShopEvent.RequestDone, ShopEvent.RequestDone, buyItem.pocketingContext }, events);
-			Assert.Equal(10, ServicesManager.playerDataService.GetTotalCrashCoin());
+			Assert.Equal(70, ServicesManager.playerDataService.GetTotalCrashCoin());
 			Assert.Equal(600, ServicesManager.playerDataService.GetTotalSalvage());
+			Assert.Equal("70", view.crashCoinText.text);
+			Assert.Equal("600", view.salvageText.text);
+			EngineLoop.Step();
+			Assert.False(buyView.frame.activeSelf);
 
-			// What the player cannot pay for is not asked of the server: the shop is offered.
+			// Boosts are paid for in salvage, and the shop shows the three now in stock.
+			var boostButton = (ConsumableItemButton)buttons(ShopBundle.CategoryType.Boost).Single();
+			Click(boostButton.button);
+			EngineLoop.Step();
+			Assert.Equal("Buy Boost", consumableView.titleLabel.GetComponent<TextMeshProUGUI>().text);
+			Click(consumableView.buyButton.GetButton());
+			Assert.Equal("550", view.salvageText.text);
+			Assert.Equal("3", boostButton.inventoryText.text);
+			EngineLoop.Step();
+			Assert.False(consumableView.frame.activeSelf);
+
+			// The Premium pack is bought for crash coin and its droid is unboxed.
+			Click(droidPacks[1].button);
+			EngineLoop.Step();
+			Assert.True(packView.frame.activeSelf);
+			Click(packView.buyButton.GetButton());
+			Assert.True(EngineLoop.RunUntil(() => unboxingView.frame.activeSelf && !packView.frame.activeSelf, 5));
+			var droid = ServicesManager.playerDataService.GetDroids().Values.Single();
+			Assert.Equal("droid_gunner_01", droid.TemplateId);
+			Assert.Equal("Gunner Droid", unboxingView.nameText.text);
+			Assert.Equal("30", view.crashCoinText.text);
+			Assert.Equal(Color.red, dearButton.amountText.color);
+			Click(unboxingView.continueButton);
+			EngineLoop.Step();
+			Assert.False(unboxingView.frame.activeSelf);
+
+			// What the player cannot pay for is not asked of the server: the shop is offered, and
+			// declining closes the offer.
 			events.Clear();
 			var confirmations = Record(dispatcher, PopupType.Confirmation);
-			Click(((SalvageItemButton)buttons(ShopBundle.CategoryType.Salvage)[1]).button);
-			var tooDear = (BuyItemContent)events.Single();
-			tooDear.onPurchase(tooDear);
+			Click(dearButton.button);
+			EngineLoop.Step();
+			Click(buyView.buyButton.GetButton());
 			Assert.Single(events);
 			Assert.Equal(LocalizationKey.Title_NotEnoughCrashCoins, Assert.IsType<ConfirmationContent>(confirmations.Single()).titleKey);
-			Assert.Equal(10, ServicesManager.playerDataService.GetTotalCrashCoin());
+			Assert.True(EngineLoop.RunUntil(() => confirmationView.frame.activeSelf, 5));
+			Click(confirmationView.cancelButton);
+			Assert.True(EngineLoop.RunUntil(() => !confirmationView.frame.activeSelf && !buyView.frame.activeSelf, 5));
+			Assert.Equal(30, ServicesManager.playerDataService.GetTotalCrashCoin());
+
+			// Coins spent on another device: the server refuses, and the error shows until closed.
+			Network.Instance.Post("update", new JSON { { "player", new JSON("{\"freeCrashCoin\":0}") } }, null);
+			Click(salvageButton.button);
+			EngineLoop.Step();
+			Click(buyView.buyButton.GetButton());
+			Assert.True(EngineLoop.RunUntil(() => errorView.frame.activeSelf, 5));
+			Assert.Contains(ResponseStatus.NotEnoughResources.ToString(), errorView.messageText.text);
+			Click(errorView.closeButton);
+			Assert.True(EngineLoop.RunUntil(() => !errorView.frame.activeSelf && !buyView.frame.activeSelf, 5));
 
 			// A store purchase that nobody paid for is refused, and a payment the server cannot
 			// check is refused too; the coins stay as they were.
@@ -429,7 +557,7 @@ namespace Zennolia.Tests
 			Store.Pay("crashcoins_100");
 			Click(iapButton.button);
 			Assert.Contains(PurchaseFailureReason.SignatureInvalid.ToString(), Assert.IsType<ErrorMessageContent>(events.Last()).message);
-			Assert.Equal(10, ServicesManager.playerDataService.GetTotalCrashCoin());
+			Assert.Equal(30, ServicesManager.playerDataService.GetTotalCrashCoin());
 
 			// A bookmark scrolls to its panel; the next entry keeps that place and plays the entry
 			// sound once, the one after starts at the top.

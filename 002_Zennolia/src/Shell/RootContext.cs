@@ -125,6 +125,12 @@ namespace Shell
 			mediationBinder.Bind<MissionCompleteView>().To<MissionCompleteController>();
 			mediationBinder.Bind<ResourceRewardView>().To<ResourceRewardController>();
 			mediationBinder.Bind<ShipLevelUpView>().To<ShipLevelUpController>();
+			mediationBinder.Bind<BuyItemView>().To<BuyItemController>();
+			mediationBinder.Bind<BuyConsumableView>().To<BuyConsumableController>();
+			mediationBinder.Bind<DroidPackDetailsView>().To<DroidPackDetailsController>();
+			mediationBinder.Bind<DroidUnboxingView>().To<DroidUnboxingController>();
+			mediationBinder.Bind<ErrorMessageView>().To<ErrorMessageController>();
+			mediationBinder.Bind<ConfirmationView>().To<ConfirmationController>();
 			mediationBinder.Bind<ShopView>().To<ShopController>();
 			mediationBinder.Bind<RankingView>().To<RankingController>();
 			mediationBinder.Bind<ShipsView>().To<ShipsController>();

@@ -86,7 +86,7 @@ namespace Shell
 
 		public void BuyDroid(DroidRotationTemplate droidRotation, Action wait, Action<DroidRotationTemplate, PlayerChange> success, Action<ResponseStatus> error)
 		{
-			Request("buyDroid", new JSON(), wait, change => success(droidRotation, change), error);
+			Request("buyDroid", new JSON { {"packId", droidRotation.TemplateId} }, wait, change => success(droidRotation, change), error);
 		}
 
 		public void BuyUpgrade(string upgradeTemplateId, Action wait, Action<PlayerChange> success, Action<ResponseStatus> error)
@@ -109,8 +109,14 @@ namespace Shell
 				}
 				else
 				{
-					var player = response.ToJSON("player");
-					success(player != null ? ServicesManager.playerDataService.UpdatePlayerData(player) : new PlayerChange());
+					// Folded in as the player data service folds its own replies, so that the
+					// change and affordability events reach the screens; the change is kept for success.
+					var change = new PlayerChange();
+					Action<PlayerChange> keep = playerChange => change = playerChange;
+					ServicesManager.playerDataService.OnPlayerDataDidChange += keep;
+					ServicesManager.playerDataService.HandlePlayerUpdated(response);
+					ServicesManager.playerDataService.OnPlayerDataDidChange -= keep;
+					success(change);
 				}
 			});
 		}
