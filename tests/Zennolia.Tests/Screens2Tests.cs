@@ -386,27 +386,26 @@ namespace Zennolia.Tests
 			return Wake(button);
 		}
 
+		/// <summary>
+		/// The parts of a bundle's buy popup: frame, title, name, icon, buy and close buttons.
+		/// </summary>
+		static (GameObject, LocalizationController, TextMeshProUGUI, Image, BuyItemButton, Button) NewBuyPopupParts(Component view)
+		{
+			var frame = Child(view.transform, "frame");
+			return (frame, NewLabel(frame.transform, "title"), NewText(frame.transform, "name"), NewImage(frame.transform), NewBuyItemButton(frame.transform), NewButton(frame.transform, "close"));
+		}
+
 		static BuyItemView NewBuyItemView()
 		{
 			var view = Add<BuyItemView>(_root.transform);
-			view.frame = Child(view.transform, "frame");
-			view.titleLabel = NewLabel(view.frame.transform, "title");
-			view.nameText = NewText(view.frame.transform, "name");
-			view.icon = NewImage(view.frame.transform);
-			view.buyButton = NewBuyItemButton(view.frame.transform);
-			view.closeButton = NewButton(view.frame.transform, "close");
+			(view.frame, view.titleLabel, view.nameText, view.icon, view.buyButton, view.closeButton) = NewBuyPopupParts(view);
 			return Wake(view);
 		}
 
 		static BuyConsumableView NewBuyConsumableView()
 		{
 			var view = Add<BuyConsumableView>(_root.transform);
-			view.frame = Child(view.transform, "frame");
-			view.titleLabel = NewLabel(view.frame.transform, "title");
-			view.nameText = NewText(view.frame.transform, "name");
-			view.icon = NewImage(view.frame.transform);
-			view.buyButton = NewBuyItemButton(view.frame.transform);
-			view.closeButton = NewButton(view.frame.transform, "close");
+			(view.frame, view.titleLabel, view.nameText, view.icon, view.buyButton, view.closeButton) = NewBuyPopupParts(view);
 			return Wake(view);
 		}
 
@@ -572,6 +571,91 @@ namespace Zennolia.Tests
 			dispatcher.Dispatch(ZennoliaRequest.Transition, SiteType.Shop);
 			Assert.Equal(1f, view.scrollRect.normalizedPosition.y, 3);
 			Assert.Equal(new object[] { SoundEvent.ShopEntry }, sounds);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		// Job 15: the shop's popups. Closing a buy popup buys nothing.
+		[Fact]
+		public void ShopBuyPopupsCloseWithoutBuying()
+		{
+			var dispatcher = Boot();
+			ServerUpdate("{\"freeCrashCoin\":80,\"freeSalvage\":100,\"droidSlots\":4,\"flags\":{}}");
+			ServicesManager.playerDataService.SetFlag(TutorialFlags.DroidShopUnlocked, true);
+			var view = NewShopView();
+			var buyView = NewBuyItemView();
+			var consumableView = NewBuyConsumableView();
+			var packView = NewDroidPackDetailsView();
+			var requests = Record(dispatcher, PopupType.Loading, ZennoliaRequest.Pocketing);
+			Func<ShopBundle.CategoryType, int, IShopItemButton> button = (category, i) => view.panels.First(p => p.category == category).buttons[i];
+
+			foreach (var (item, frame, close) in new (IShopItemButton, GameObject, Button)[] {
+				(button(ShopBundle.CategoryType.Salvage, 0), buyView.frame, buyView.closeButton),
+				(button(ShopBundle.CategoryType.Boost, 0), consumableView.frame, consumableView.closeButton),
+				(button(ShopBundle.CategoryType.Droid, 1), packView.frame, packView.closeButton) })
+			{
+				Click(item.uiButton);
+				EngineLoop.Step();
+				Assert.True(frame.activeSelf);
+				Click(close);
+				EngineLoop.Step();
+				Assert.False(frame.activeSelf);
+			}
+			Assert.Empty(requests);
+			Assert.Equal(80, ServicesManager.playerDataService.GetTotalCrashCoin());
+			Assert.Equal(100, ServicesManager.playerDataService.GetTotalSalvage());
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		// Job 15: a droid pack with no free droid slot offers the shop; confirming goes there.
+		[Fact]
+		public void DroidPackWithoutAFreeSlotOffersTheShopAndConfirmingGoesThere()
+		{
+			var dispatcher = Boot();
+			ServerUpdate("{\"freeCrashCoin\":80,\"flags\":{}}");
+			ServicesManager.playerDataService.SetFlag(TutorialFlags.DroidShopUnlocked, true);
+			var view = NewShopView();
+			var packView = NewDroidPackDetailsView();
+			var confirmationView = NewConfirmationView();
+			var requests = Record(dispatcher, ZennoliaRequest.Transition, ZennoliaRequest.GoToBookmark);
+
+			Click(view.panels.First(p => p.category == ShopBundle.CategoryType.Droid).buttons[1].uiButton);
+			EngineLoop.Step();
+			Click(packView.buyButton.GetButton());
+			Assert.True(EngineLoop.RunUntil(() => confirmationView.frame.activeSelf, 5));
+			Assert.Equal("No free droid slot", confirmationView.titleLabel.GetComponent<TextMeshProUGUI>().text);
+			Assert.Equal("Go to the shop?", confirmationView.messageLabel.GetComponent<TextMeshProUGUI>().text);
+			Assert.True(confirmationView.cancelButton.gameObject.activeSelf);
+			Click(confirmationView.confirmButton);
+			Assert.Equal(new object[] { SiteType.Shop, Bookmark.ShoppingForDroidSlots }, requests);
+			Assert.True(EngineLoop.RunUntil(() => !confirmationView.frame.activeSelf && !packView.frame.activeSelf, 5));
+			Assert.Empty(ServicesManager.playerDataService.GetDroids());
+			Assert.Equal(80, ServicesManager.playerDataService.GetTotalCrashCoin());
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		// Job 15: an error popup calls its onClose when closed, and shows no close button when the
+		// content allows none.
+		[Fact]
+		public void ErrorPopupCallsBackWhenClosedAndHidesAForbiddenCloseButton()
+		{
+			var dispatcher = Boot();
+			var view = NewErrorMessageView();
+			int closed = 0;
+
+			dispatcher.Dispatch(PopupType.ErrorMessage, new ErrorMessageContent(LocalizationKey.Label_Error, "Lost", true, () => closed++));
+			EngineLoop.Step();
+			Assert.True(view.frame.activeSelf);
+			Assert.Equal("Error", view.titleLabel.GetComponent<TextMeshProUGUI>().text);
+			Assert.Equal("Lost", view.messageText.text);
+			Click(view.closeButton);
+			Assert.Equal(1, closed);
+			EngineLoop.Step();
+			Assert.False(view.frame.activeSelf);
+
+			dispatcher.Dispatch(PopupType.ErrorMessage, new ErrorMessageContent(LocalizationKey.Label_Error, "Wait", false, null));
+			EngineLoop.Step();
+			Assert.True(view.frame.activeSelf);
+			Assert.False(view.closeButton.gameObject.activeSelf);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
