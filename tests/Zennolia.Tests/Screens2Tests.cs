@@ -183,7 +183,7 @@ namespace Zennolia.Tests
 		}
 
 		const string kShips = "{\"offensiveShipId\":7,\"inventory\":["
-			+ "{\"id\":7,\"type\":\"Ship\",\"gameData\":\"fighter_01\",\"level\":1,\"tier\":1,\"health\":150,\"offensiveLoadouts\":[{\"shipId\":7,\"droidIds\":[0,0,0]}]},"
+			+ "{\"id\":7,\"type\":\"Ship\",\"gameData\":\"fighter_01\",\"level\":3,\"tier\":2,\"health\":150,\"offensiveLoadouts\":[{\"shipId\":7,\"droidIds\":[0,0,0]}]},"
 			+ "{\"id\":9,\"type\":\"Ship\",\"gameData\":\"mech_01\",\"level\":2,\"tier\":1,\"health\":200,\"offensiveLoadouts\":[{\"shipId\":9,\"droidIds\":[0,0,0]}]}]}";
 
 		static ShipsView NewShipsView()
@@ -952,7 +952,7 @@ namespace Zennolia.Tests
 			Assert.True(view.frame.activeSelf);
 			Assert.Equal("Me", view.devicePlayerInfo.nameText.text);
 			Assert.Equal("Old Me", view.cloudPlayerInfo.nameText.text);
-			Assert.StartsWith(LocalizationController.LocalizeString(LocalizationKey.Label_LastPlayed) + ":\n", view.playDurationLabel.text);
+			Assert.StartsWith("Last Played:\n", view.playDurationLabel.text);
 			Assert.Contains(ZennoliaSettings.FormatDuration(TimeSpan.FromHours(2)), view.playDurationLabel.text);
 
 			Click(view.chooseDeviceButton);
