@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Shell;
 using strange.extensions.dispatcher.eventdispatcher.api;
 using strange.extensions.mediation.impl;
@@ -592,6 +593,219 @@ namespace Zennolia.Tests
 			Assert.True(Cursor.visible);
 			Assert.Same(resultsFocus, FocusManager.active);
 			Assert.Same(results.okButton.gameObject, FocusManager.selectedGameObject);
+		}
+
+		// Issue 20: the popups that the screens dispatch. Each shows what its content or the
+		// player's data holds; its buttons do their part and close it.
+
+		static void ServerUpdate(string player)
+		{
+			Network.Instance.Post("update", new JSON { { "player", new JSON(player) } }, (ok, response) => ServicesManager.playerDataService.HandlePlayerUpdated(response));
+		}
+
+		static LocalizationController NewLabel(Transform parent, string name)
+		{
+			return NewText(parent, name).gameObject.AddComponent<LocalizationController>();
+		}
+
+		static void ClickAndStep(Button button)
+		{
+			Click(button);
+			EngineLoop.Step();
+		}
+
+		/// <summary>
+		/// The button closes the popup, and nothing failed on the way.
+		/// </summary>
+		static void AssertClosesOn(Button button, GameObject frame)
+		{
+			ClickAndStep(button);
+			Assert.False(frame.activeSelf);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void CrossDeviceConfirmationAnswersWithTheButtonPressed()
+		{
+			var dispatcher = Boot();
+			var view = Add<CrossDeviceConfirmationView>(_root.transform);
+			view.frame = Frame(view);
+			view.titleLabel = NewLabel(view.frame.transform, "title");
+			view.messageLabel = NewLabel(view.frame.transform, "message");
+			view.confirmButton = NewButton(view.frame.transform, "confirm");
+			view.cancelButton = NewButton(view.frame.transform, "cancel");
+			Wake(view);
+			var answers = new List<bool>();
+
+			dispatcher.Dispatch(PopupType.CrossDeviceConfirmation, new ConfirmationContent("Title_CrossDeviceConfirm", "Msg_CrossDeviceConfirm", answers.Add, true, false));
+			EngineLoop.Step();
+			Assert.True(view.frame.activeSelf);
+			Assert.Equal("Msg_CrossDeviceConfirm", view.messageLabel.keyCache);
+			Assert.False(view.cancelButton.gameObject.activeSelf);
+			AssertClosesOn(view.confirmButton, view.frame);
+
+			dispatcher.Dispatch(PopupType.CrossDeviceConfirmation, new ConfirmationContent("Title_CrossDeviceConfirm", "Msg_CrossDeviceConfirm", answers.Add, true, true));
+			EngineLoop.Step();
+			AssertClosesOn(view.cancelButton, view.frame);
+			Assert.Equal(new[] { true, false }, answers);
+		}
+
+		[Fact]
+		public void DroidDetailsShowTheDroidUntilClosed()
+		{
+			var dispatcher = Boot();
+			var view = Add<DroidDetailsView>(_root.transform);
+			view.frame = Frame(view);
+			view.icon = Wake(Add<Image>(view.frame.transform));
+			view.nameText = NewText(view.frame.transform, "name");
+			view.levelText = NewText(view.frame.transform, "level");
+			view.classLabel = NewLabel(view.frame.transform, "class");
+			view.closeButton = NewButton(view.frame.transform, "close");
+			Wake(view);
+
+			dispatcher.Dispatch(PopupType.DroidDetails, new DroidDetailsContent(new DroidData { TemplateId = "droid_gunner_01", Level = 3 }));
+			EngineLoop.Step();
+			Assert.True(view.frame.activeSelf);
+			Assert.Equal("Gunner Droid", view.nameText.text);
+			Assert.Equal("3", view.levelText.text);
+			Assert.Equal("_LABEL_ATTACK_", view.classLabel.keyCache);
+			AssertClosesOn(view.closeButton, view.frame);
+		}
+
+		[Fact]
+		public void UpgradeDetailsShowTheFragmentsCollectedUntilClosed()
+		{
+			var dispatcher = Boot();
+			var view = Add<UpgradeDetailsView>(_root.transform);
+			view.frame = Frame(view);
+			view.icon = Wake(Add<Image>(view.frame.transform));
+			view.nameText = NewText(view.frame.transform, "name");
+			view.descriptionText = NewText(view.frame.transform, "description");
+			view.fragmentsText = NewText(view.frame.transform, "fragments");
+			view.closeButton = NewButton(view.frame.transform, "close");
+			Wake(view);
+			var armor = ServicesManager.gameDataService.GetUpgradeTemplate("up_armor_1");
+
+			dispatcher.Dispatch(PopupType.UpgradeDetails, new UpgradeDetailsContent(armor, new UpgradeData { TemplateId = armor.Id, Fragments = 5 }));
+			EngineLoop.Step();
+			Assert.True(view.frame.activeSelf);
+			Assert.Equal("Armor", view.nameText.text);
+			Assert.Equal("5 / 12", view.fragmentsText.text);
+			AssertClosesOn(view.closeButton, view.frame);
+
+			// A droid's unknown upgrade comes without the player's data.
+			dispatcher.Dispatch(PopupType.UpgradeDetails, new UpgradeDetailsContent(armor));
+			EngineLoop.Step();
+			Assert.Equal("0 / 12", view.fragmentsText.text);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void PlayerSearchShowsTheFriendCodeUntilClosed()
+		{
+			var dispatcher = Boot();
+			ServerUpdate("{\"friendCode\":4321}");
+			var view = Add<PlayerSearchView>(_root.transform);
+			view.frame = Frame(view);
+			view.friendCodeText = NewText(view.frame.transform, "code");
+			view.closeButton = NewButton(view.frame.transform, "close");
+			Wake(view);
+
+			dispatcher.Dispatch(PopupType.PlayerSearch, new PlayerSearchContent());
+			EngineLoop.Step();
+			Assert.True(view.frame.activeSelf);
+			Assert.Equal("4321", view.friendCodeText.text);
+			AssertClosesOn(view.closeButton, view.frame);
+		}
+
+		[Fact]
+		public void RankingPositionShowsThePlayersRanksUntilClosed()
+		{
+			var dispatcher = Boot();
+			ServerUpdate("{\"name\":\"Pilot\"}");
+			var view = Add<RankingPositionView>(_root.transform);
+			view.frame = Frame(view);
+			var header = Add<RankingHeader>(view.frame.transform);
+			header.nameText = NewText(header.transform, "name");
+			header.offensiveRankText = NewText(header.transform, "off rank");
+			header.offensiveScoreText = NewText(header.transform, "off score");
+			header.defensiveRankText = NewText(header.transform, "def rank");
+			header.defensiveScoreText = NewText(header.transform, "def score");
+			view.positionHeader = Wake(header);
+			view.closeButton = NewButton(view.frame.transform, "close");
+			Wake(view);
+
+			// No leaderboard fetched yet: the player is first with no points.
+			dispatcher.Dispatch(PopupType.RankingPosition);
+			EngineLoop.Step();
+			Assert.True(view.frame.activeSelf);
+			Assert.Equal(new[] { "Pilot", "1", "0", "1", "0" }, new[] { header.nameText, header.offensiveRankText, header.offensiveScoreText, header.defensiveRankText, header.defensiveScoreText }.Select(t => t.text));
+			AssertClosesOn(view.closeButton, view.frame);
+		}
+
+		[Fact]
+		public void ShipRepairChargesTheMissingHealthOrShowsWhyNot()
+		{
+			var dispatcher = Boot();
+			ServerUpdate("{\"freeSalvage\":60,\"offensiveShipId\":1,\"inventory\":[{\"id\":1,\"type\":\"Ship\",\"gameData\":\"fighter_01\",\"level\":1,\"tier\":1,\"health\":100}]}");
+			var view = Add<ShipRepairView>(_root.transform);
+			view.frame = Frame(view);
+			view.healthText = NewText(view.frame.transform, "health");
+			view.costText = NewText(view.frame.transform, "cost");
+			view.repairButton = NewButton(view.frame.transform, "repair");
+			view.closeButton = NewButton(view.frame.transform, "close");
+			Wake(view);
+			var errors = new List<ErrorMessageContent>();
+			dispatcher.AddListener(PopupType.ErrorMessage, evt => errors.Add((ErrorMessageContent)evt.data));
+			var playerData = ServicesManager.playerDataService;
+
+			// 49 points at 2 salvage each, more than the 60 the player has.
+			dispatcher.Dispatch(PopupType.ShipRepair);
+			EngineLoop.Step();
+			Assert.True(view.frame.activeSelf);
+			Assert.Equal("100 / 149", view.healthText.text);
+			Assert.Equal("98", view.costText.text);
+			AssertClosesOn(view.repairButton, view.frame);
+			Assert.Contains(ResponseStatus.NotEnoughSalvage.ToString(), Assert.Single(errors).message);
+			Assert.Equal(100, playerData.GetActiveShip().Health);
+
+			ServerUpdate("{\"freeSalvage\":120}");
+			dispatcher.Dispatch(PopupType.ShipRepair);
+			EngineLoop.Step();
+			ClickAndStep(view.repairButton);
+			Assert.Equal(149, playerData.GetActiveShip().Health);
+			Assert.Equal(22, playerData.GetTotalSalvage());
+			Assert.Single(errors);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ShipStatsShowTheLevelledStatsUntilClosed()
+		{
+			var dispatcher = Boot();
+			ServerUpdate("{\"offensiveShipId\":1,\"inventory\":[{\"id\":1,\"type\":\"Ship\",\"gameData\":\"fighter_01\",\"level\":2,\"tier\":1,\"health\":150}]}");
+			// The ships site with its buttons, woken once the ship is known.
+			var site = Add<ShipsView>(_root.transform);
+			site.repairButton = NewButton(site.transform, "repair");
+			site.statsButton = NewButton(site.transform, "stats");
+			site.testButton = NewButton(site.transform, "test");
+			Wake(site);
+			var view = Add<ShipStatsView>(_root.transform);
+			view.frame = Frame(view);
+			view.nameText = NewText(view.frame.transform, "name");
+			view.levelText = NewText(view.frame.transform, "level");
+			view.healthText = NewText(view.frame.transform, "health");
+			view.shieldText = NewText(view.frame.transform, "shield");
+			view.primaryDamageText = NewText(view.frame.transform, "primary");
+			view.secondaryDamageText = NewText(view.frame.transform, "secondary");
+			view.closeButton = NewButton(view.frame.transform, "close");
+			Wake(view);
+
+			// Level 2 adds 10 health, 5 shield and 2 primary damage to the fighter's 149.9, 50, 10 and 20.
+			ClickAndStep(site.statsButton);
+			Assert.True(view.frame.activeSelf);
+			Assert.Equal(new[] { "Fighter", "2", "160", "55", "12", "20" }, new[] { view.nameText, view.levelText, view.healthText, view.shieldText, view.primaryDamageText, view.secondaryDamageText }.Select(t => t.text));
+			AssertClosesOn(view.closeButton, view.frame);
 		}
 	}
 }

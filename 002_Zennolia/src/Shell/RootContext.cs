@@ -133,6 +133,13 @@ namespace Shell
 			mediationBinder.Bind<DogfightDefenseLoadoutPopupView>().To<DogfightDefenseLoadoutPopupController>();
 			mediationBinder.Bind<DogfightRankingPopupView>().To<DogfightRankingPopupController>();
 			mediationBinder.Bind<CrossDeviceSelectionView>().To<CrossDeviceSelectionController>();
+			mediationBinder.Bind<CrossDeviceConfirmationView>().To<CrossDeviceConfirmationController>();
+			mediationBinder.Bind<DroidDetailsView>().To<DroidDetailsController>();
+			mediationBinder.Bind<UpgradeDetailsView>().To<UpgradeDetailsController>();
+			mediationBinder.Bind<PlayerSearchView>().To<PlayerSearchController>();
+			mediationBinder.Bind<RankingPositionView>().To<RankingPositionController>();
+			mediationBinder.Bind<ShipRepairView>().To<ShipRepairController>();
+			mediationBinder.Bind<ShipStatsView>().To<ShipStatsController>();
 
 			commandBinder.Bind(ContextEvent.START).To<StartServicesCommand>().Once();
 			commandBinder.Bind(ShellEvent.PlayMission).To<BeginMissionCommand>();
