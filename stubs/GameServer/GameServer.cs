@@ -1,16 +1,21 @@
 // Stands in for the game's server, the far end of Shell.Network: it keeps each player's profile
 // as JSON, made empty at the first login, changes it only as the requests ask (the start and end of a
 // story mission among them), and answers from it.
+// A test's own call may set a profile with GameServer.Fund; a client's update cannot raise a balance.
 // A store purchase is never received here, so purchase checks answer noPurchaseMade. The shop's
 // catalogue is the client's Resources/ShopData.json; its prices and rewards are charged and given here.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.Json.Nodes;
 
 public class GameServer
 {
-	readonly Dictionary<string, JsonObject> _players = new Dictionary<string, JsonObject>();
+	static readonly string[] kBalances = { "freeSalvage", "paidSalvage", "freeCrashCoin", "paidCrashCoin", "droidPart" };
+	static readonly string[] kUpdatable = { "offensiveShipId", "droidSquads", "labDroidId", "droidSlots", "achievementStats", "settings", "flags" };
+
+	static readonly Dictionary<string, JsonObject> _players = new Dictionary<string, JsonObject>();
 
 	/// <summary>Handles one request (route and JSON body) and returns the JSON reply.</summary>
 	public string Handle(string route, string body)
@@ -24,7 +29,7 @@ public class GameServer
 			if (token == null || !_players.TryGetValue(token, out player))
 			{
 				token = Guid.NewGuid().ToString("N");
-				player = new JsonObject { ["clientToken"] = token, ["deviceId"] = request["deviceId"]?.DeepClone(), ["level"] = 1, ["exp"] = 0, ["inventory"] = new JsonArray() };
+				player = new JsonObject { ["clientToken"] = token, ["deviceId"] = request["deviceId"]?.DeepClone(), ["level"] = 1L, ["exp"] = 0L, ["inventory"] = new JsonArray() };
 				_players[token] = player;
 			}
 			reply = Reply("successful", player.DeepClone());
@@ -35,8 +40,7 @@ public class GameServer
 		}
 		else if (route == "update" && request["player"] is JsonObject update)
 		{
-			Merge(player, update);
-			reply = Reply("successful", update.DeepClone());
+			reply = Change(player, changes => Update(player, changes, update));
 		}
 		else if (route == "settings" && request["settings"] is JsonObject settings)
 		{
@@ -98,6 +102,38 @@ public class GameServer
 			reply = Reply("error", null);
 		}
 		return reply.ToJsonString();
+	}
+
+	/// <summary>
+	/// Sets fields of the profile of the player with the token, as the game's operators would; only
+	/// a test's own call sets them. Returns the reply an update gets.
+	/// </summary>
+	public static string Fund(string clientToken, string player)
+	{
+		var update = JsonNode.Parse(player).AsObject();
+		Merge(_players[clientToken], update);
+		return Reply("successful", update).ToJsonString();
+	}
+
+	/// <summary>
+	/// Takes only what the game itself sends through update: settings, flags, stats, squads, lab
+	/// droid, droid slots, the active ship, changes of ships the player owns, and balances lowered
+	/// by spending. Anything else, or a raised balance, is refused.
+	/// </summary>
+	static string Update(JsonObject player, JsonObject changes, JsonObject update)
+	{
+		foreach (var field in update)
+		{
+			bool allowed = Array.IndexOf(kBalances, field.Key) >= 0 ? (long)field.Value <= ((long?)player[field.Key] ?? 0)
+				: field.Key == "inventory" ? field.Value.AsArray().All(ship => Item(player, (long)ship["id"], "Ship") != null)
+				: Array.IndexOf(kUpdatable, field.Key) >= 0;
+			if (!allowed)
+			{
+				return "invalidData";
+			}
+			changes[field.Key] = field.Value?.DeepClone();
+		}
+		return "successful";
 	}
 
 	/// <summary>
@@ -180,7 +216,7 @@ public class GameServer
 				stack = entry.DeepClone();
 			}
 		}
-		stack = stack ?? new JsonObject { ["id"] = nextId, ["type"] = "Consumable", ["gameData"] = item, ["amount"] = 0 };
+		stack = stack ?? new JsonObject { ["id"] = nextId, ["type"] = "Consumable", ["gameData"] = item, ["amount"] = 0L };
 		stack["amount"] = (long)stack["amount"] + amount;
 		var items = update["inventory"] as JsonArray ?? new JsonArray();
 		update["inventory"] = items;
@@ -316,6 +352,15 @@ public class GameServer
 		return reply;
 	}
 
+	static JsonNode Item(JsonObject player, long id, string type)
+	{
+		foreach (var item in player["inventory"] as JsonArray ?? new JsonArray())
+		{
+			if ((long)item["id"] == id && (string)item["type"] == type) return item;
+		}
+		return null;
+	}
+
 	static JsonObject OffensiveShip(JsonObject player)
 	{
 		foreach (var item in player["inventory"] as JsonArray ?? new JsonArray())
@@ -336,8 +381,8 @@ public class GameServer
 	}
 
 	/// <summary>
-	/// Inventory items are replaced by "id" and removed by the ids in "deleted"; every other key
-	/// replaces the stored value.
+	/// Inventory items are replaced by "id" and removed by the ids in "deleted"; the keys of an
+	/// object are merged into the stored object; every other key replaces the stored value.
 	/// </summary>
 	static void Merge(JsonObject player, JsonObject update)
 	{
@@ -358,6 +403,13 @@ public class GameServer
 				foreach (var id in field.Value.AsArray())
 				{
 					Remove(inventory, (long)id);
+				}
+			}
+			else if (field.Value is JsonObject nested && player[field.Key] is JsonObject stored)
+			{
+				foreach (var entry in nested)
+				{
+					stored[entry.Key] = entry.Value?.DeepClone();
 				}
 			}
 			else

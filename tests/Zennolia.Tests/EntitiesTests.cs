@@ -460,7 +460,7 @@ namespace Zennolia.Tests
 			new GameObject("RootContextView", typeof(Shell.RootContextView));
 			Assert.True(EngineLoop.RunUntil(() => Shell.ServicesManager.servicesDidStart, 200));
 			Shell.IPlayerDataService service = Shell.ServicesManager.playerDataService;
-			Shell.Network.Instance.Post("update", new WyrmTale.JSON { { "player", new WyrmTale.JSON("{\"offensiveShipId\":1,\"inventory\":[{\"id\":1,\"type\":\"Ship\",\"gameData\":\"fighter_01\",\"level\":1,\"tier\":3}]}") } }, (ok, response) => service.HandlePlayerUpdated(response));
+			service.HandlePlayerUpdated(new WyrmTale.JSON(GameServer.Fund(Shell.Network.Instance.clientToken, "{\"offensiveShipId\":1,\"inventory\":[{\"id\":1,\"type\":\"Ship\",\"gameData\":\"fighter_01\",\"level\":1,\"tier\":3}]}")));
 			Assert.Equal(3, service.GetActiveShip().Tier);
 
 			Mesh[] meshes = { new Mesh { name = "T1" }, new Mesh { name = "T2" }, new Mesh { name = "T3" }, new Mesh { name = "T4" } };

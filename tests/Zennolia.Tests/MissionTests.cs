@@ -60,7 +60,7 @@ namespace Zennolia.Tests
 				AssetBundleManager.GetAsset(asset);
 			}
 			_playerData = RootContextView.rootContext.injectionBinder.GetInstance<IPlayerDataService>();
-			Network.Instance.Post("update", new JSON { {"player", new JSON(kProfile)} }, (ok, response) => _playerData.HandlePlayerUpdated(response));
+			_playerData.HandlePlayerUpdated(new JSON(GameServer.Fund(Network.Instance.clientToken, kProfile)));
 			RootContextView.rootContext.injectionBinder.GetInstance<IGameDataService>().GetLevels().Add((LevelData)new JSON(kLevel));
 
 			GameObject prefabs = new GameObject("Prefabs");

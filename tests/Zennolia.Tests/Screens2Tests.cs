@@ -44,12 +44,12 @@ namespace Zennolia.Tests
 		}
 
 		/// <summary>
-		/// Changes the player's profile on the server and folds the reply in, as the player data
-		/// service does with every answer.
+		/// Sets the player's profile on the server, as only a test can, and folds the reply in, as
+		/// the player data service does with every answer.
 		/// </summary>
 		static void ServerUpdate(string player)
 		{
-			Network.Instance.Post("update", new JSON { { "player", new JSON(player) } }, (ok, response) => ServicesManager.playerDataService.HandlePlayerUpdated(response));
+			ServicesManager.playerDataService.HandlePlayerUpdated(new JSON(GameServer.Fund(Network.Instance.clientToken, player)));
 		}
 
 		/// <summary>
@@ -155,14 +155,14 @@ namespace Zennolia.Tests
 		}
 
 		/// <summary>
-		/// Another player signs up on the server and sets their profile, as their own device does.
+		/// Another player signs up on the server, and their profile is set there.
 		/// </summary>
 		static void OtherPlayer(string profile)
 		{
 			string token = Network.Instance.clientToken;
 			Network.Instance.clientToken = null;
 			Network.Instance.Post("login", new JSON(), (ok, response) => Network.Instance.clientToken = response.ToJSON("player").ToString("clientToken"));
-			Network.Instance.Post("update", new JSON { { "player", new JSON(profile) } }, null);
+			GameServer.Fund(Network.Instance.clientToken, profile);
 			Network.Instance.clientToken = token;
 		}
 

@@ -263,8 +263,8 @@ namespace Zennolia.Tests
 		{
 			var dispatcher = Boot();
 			var playerData = ServicesManager.playerDataService;
-			Network.Instance.Post("update", new JSON("{\"player\":{\"offensiveShipId\":1,\"inventory\":[{\"id\":1,\"type\":\"Ship\",\"gameData\":\"fighter_01\",\"level\":1,\"tier\":1,\"health\":150}]}}"), (ok, response) => playerData.HandlePlayerUpdated(response));
-			Network.Instance.Post("update", new JSON("{\"player\":" + kCompletedQuest + "}"), (ok, response) => playerData.HandlePlayerUpdated(response));
+			playerData.HandlePlayerUpdated(new JSON(GameServer.Fund(Network.Instance.clientToken, "{\"offensiveShipId\":1,\"inventory\":[{\"id\":1,\"type\":\"Ship\",\"gameData\":\"fighter_01\",\"level\":1,\"tier\":1,\"health\":150}]}")));
+			playerData.HandlePlayerUpdated(new JSON(GameServer.Fund(Network.Instance.clientToken, kCompletedQuest)));
 			var rewardView = NewResourceRewardView();
 			var shipLevelUp = Add<ShipLevelUpView>(_root.transform);
 			shipLevelUp.frame = Frame(shipLevelUp);
@@ -391,7 +391,7 @@ namespace Zennolia.Tests
 			view.amountLabel = NewText(view.frame.transform);
 			Wake(view);
 			var playerData = ServicesManager.playerDataService;
-			Network.Instance.Post("update", new JSON("{\"player\":" + kCompletedQuest + "}"), (ok, response) => playerData.HandlePlayerUpdated(response));
+			playerData.HandlePlayerUpdated(new JSON(GameServer.Fund(Network.Instance.clientToken, kCompletedQuest)));
 			var questData = playerData.playerData.ActiveQuest;
 			var quest = ServicesManager.gameDataService.GetQuestTemplate(questData.QuestKey);
 			bool done = false;

@@ -36,12 +36,12 @@ namespace Zennolia.Tests
 		}
 
 		/// <summary>
-		/// Sends a profile change to the server and folds its reply in, as every request of
-		/// PlayerDataService does.
+		/// Sets the player's profile on the server, as only a test can, and folds the reply in, as
+		/// every request of PlayerDataService does.
 		/// </summary>
 		static void ServerUpdate(IPlayerDataService service, string player)
 		{
-			Network.Instance.Post("update", new JSON { { "player", new JSON(player) } }, (ok, response) => service.HandlePlayerUpdated(response));
+			service.HandlePlayerUpdated(new JSON(GameServer.Fund(Network.Instance.clientToken, player)));
 		}
 
 		const string kShip = "{\"id\":1,\"type\":\"Ship\",\"gameData\":\"fighter_01\",\"level\":1,\"tier\":2,\"health\":200,\"offensiveLoadouts\":[{\"shipId\":1,\"droidIds\":[5,0,7]}]}";
