@@ -115,7 +115,8 @@ public class BeginMissionCommand : EventCommand {
         dispatcher.RemoveListener(LevelEvent.FinishedBuilding, OnLevelFinishedBuilding);
         PlayerHUDController.Instance.InitializeMissionHUD();
         _mission = CreateNewMission(LevelDirector.Instance.level);
-		// These handlers stay subscribed after the command releases, since the mission ends later.
+		// These handlers stay subscribed after the command releases, until EndMission, since the
+		// mission ends later.
 		MissionManager.Instance.OnMissionCompleted += OnMissionCompleted;
 		MissionManager.Instance.OnMissionFailed += OnMissionFailed;
 		_mission.consumableIds = _context.consumables;
@@ -201,6 +202,10 @@ public class BeginMissionCommand : EventCommand {
 	}
 
     protected void EndMission(Mission mission, bool wasSuccessful) {
+        // The hooks end with their mission, so a later mission's pilot and results are its own.
+        PlayerEntity.onWillInitializeEntity -= OnApplyModifiers;
+        MissionManager.Instance.OnMissionCompleted -= OnMissionCompleted;
+        MissionManager.Instance.OnMissionFailed -= OnMissionFailed;
         int spaceBucks = MissionManager.Instance.missionStats.spaceBucks;
         bool didFindCrystal = MissionManager.Instance.missionStats.blueCrystalCollected;
 		float duration = MissionManager.Instance.missionStats.duration;

@@ -69,16 +69,44 @@ public class GameServer
 		}
 		else if (route == "startMission")
 		{
-			// The consumables are spent; the ship starts with the health it has.
-			var deleted = request["consumables"]?.DeepClone() ?? new JsonArray();
-			Merge(player, new JsonObject { ["deleted"] = deleted.DeepClone() });
+			// One of each consumable is spent, its stack deleted when none is left; the ship starts
+			// with the health it has.
+			var changes = new JsonObject { ["inventory"] = new JsonArray(), ["deleted"] = new JsonArray() };
+			foreach (var id in request["consumables"]?.AsArray() ?? new JsonArray())
+			{
+				var stack = Item(player, (long)id, "Consumable")?.DeepClone();
+				if (stack != null && (long)stack["amount"] > 1)
+				{
+					stack["amount"] = (long)stack["amount"] - 1;
+					changes["inventory"].AsArray().Add(stack);
+				}
+				else if (stack != null)
+				{
+					changes["deleted"].AsArray().Add(id.DeepClone());
+				}
+			}
+			Merge(player, changes);
 			var mission = new JsonObject { ["levelId"] = request["levelId"]?.DeepClone(), ["storyMissionDetails"] = new JsonObject { ["startingShipHealth"] = OffensiveShip(player)?["health"]?.DeepClone() ?? 0 } };
 			player["currentMission"] = mission;
-			reply = Reply("successful", new JsonObject { ["currentMission"] = mission.DeepClone(), ["deleted"] = deleted });
+			changes["currentMission"] = mission.DeepClone();
+			reply = Reply("successful", changes);
+		}
+		else if (route == "endMission" && player["currentMission"] == null)
+		{
+			reply = Reply("notInMission", null);
 		}
 		else if (route == "endMission")
 		{
 			// The ship keeps the health it ended with; salvage rewards are added to the free salvage.
+			// A win completes the level and gives player and ship its experience; a loss marks a
+			// level not yet completed defeated.
+			string levelId = (string)player["currentMission"]["levelId"] ?? string.Empty;
+			bool success = (bool?)request["success"] ?? false;
+			long exp = success ? Level(levelId)?["expReward"]?.GetValue<long>() ?? 0 : 0;
+			var states = player["missionStates"] as JsonObject ?? new JsonObject();
+			player["missionStates"] = states;
+			states[levelId] = success || (string)states[levelId] == "Completed" ? "Completed" : "Defeated";
+			player["exp"] = ((long?)player["exp"] ?? 0) + exp;
 			long salvage = 0;
 			foreach (var reward in request["rewards"]?.AsArray() ?? new JsonArray())
 			{
@@ -86,10 +114,16 @@ public class GameServer
 			}
 			player["freeSalvage"] = ((long?)player["freeSalvage"] ?? 0) + salvage;
 			var ship = OffensiveShip(player);
-			if (ship != null) ship["health"] = (long)(double)request["health"];
+			if (ship != null)
+			{
+				ship["health"] = (long)(double)request["health"];
+				ship["exp"] = ((long?)ship["exp"] ?? 0) + exp;
+			}
 			player.Remove("currentMission");
-			var changes = new JsonObject { ["freeSalvage"] = player["freeSalvage"].DeepClone(), ["inventory"] = new JsonArray(ship?.DeepClone()) };
+			var changes = new JsonObject { ["freeSalvage"] = player["freeSalvage"].DeepClone(), ["exp"] = player["exp"].DeepClone(), ["missionStates"] = states.DeepClone(), ["inventory"] = new JsonArray(ship?.DeepClone()) };
 			reply = Reply("successful", changes);
+			reply["playerExpGain"] = exp;
+			reply["shipExpGain"] = ship != null ? exp : 0;
 			reply["salvageGain"] = salvage;
 			reply["crystalObtained"] = request["crystalObtained"]?.DeepClone();
 		}
@@ -357,6 +391,17 @@ public class GameServer
 		foreach (var item in player["inventory"] as JsonArray ?? new JsonArray())
 		{
 			if ((long)item["id"] == id && (string)item["type"] == type) return item;
+		}
+		return null;
+	}
+
+	/// <summary>The story level of the client's Resources/GameData.json "levels", or null.</summary>
+	static JsonNode Level(string levelId)
+	{
+		string file = Path.Combine(AppContext.BaseDirectory, "Resources", "GameData.json");
+		foreach (var level in File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file))["levels"]?.AsArray() ?? new JsonArray() : new JsonArray())
+		{
+			if ((string)level["id"] == levelId) return level;
 		}
 		return null;
 	}

@@ -22,18 +22,14 @@ namespace Zennolia.Tests
 		}
 
 		/// <summary>
-		/// A fighter (id 1) with loadout droids [5, 0, 9], where droid 0 is an empty slot; consumable 7
-		/// is a health bolt-on, 8 a damage boost.
+		/// A level-2 player (100 xp, 400 salvage) with a level-2 fighter (id 1, 120 xp) with loadout
+		/// droids [5, 0, 9], where droid 0 is an empty slot; consumable 7 is a stack of two health
+		/// bolt-ons, 8 a damage boost.
 		/// </summary>
-		const string kProfile = "{\"exp\":0,\"level\":1,\"offensiveShipId\":1,\"inventory\":[" +
-			"{\"id\":1,\"type\":\"Ship\",\"gameData\":\"fighter_01\",\"level\":1,\"exp\":0,\"tier\":1,\"health\":150,\"offensiveLoadouts\":[{\"shipId\":1,\"droidIds\":[5,0,9]}]}," +
+		const string kProfile = "{\"exp\":100,\"level\":2,\"freeSalvage\":400,\"offensiveShipId\":1,\"inventory\":[" +
+			"{\"id\":1,\"type\":\"Ship\",\"gameData\":\"fighter_01\",\"level\":2,\"exp\":120,\"tier\":1,\"health\":150,\"offensiveLoadouts\":[{\"shipId\":1,\"droidIds\":[5,0,9]}]}," +
 			"{\"id\":5,\"type\":\"Droid\",\"gameData\":\"droid_attack_01\"},{\"id\":9,\"type\":\"Droid\",\"gameData\":\"droid_attack_01\"}," +
-			"{\"id\":7,\"type\":\"Consumable\",\"gameData\":\"bolton_health\",\"amount\":1},{\"id\":8,\"type\":\"Consumable\",\"gameData\":\"boost_damage\",\"amount\":1}]}";
-
-		/// <summary>
-		/// Story level of the dungeon template HulkRun: kill one Bug, then warp out.
-		/// </summary>
-		const string kLevel = "{\"id\":\"HulkRun\",\"expReward\":50,\"mission\":{\"objectives\":[{\"action\":\"Kill\",\"target\":\"Bug\",\"quantity\":1}],\"warp\":{\"action\":\"Warp\",\"quantity\":1}}}";
+			"{\"id\":7,\"type\":\"Consumable\",\"gameData\":\"bolton_health\",\"amount\":2},{\"id\":8,\"type\":\"Consumable\",\"gameData\":\"boost_damage\",\"amount\":1}]}";
 
 		static GameObject _root;
 		static IEventDispatcher _dispatcher;
@@ -41,15 +37,12 @@ namespace Zennolia.Tests
 
 		/// <summary>
 		/// The first scene: the root context booted with its services, the player's profile on the
-		/// server, the level in the game data, the results popup's view, and the player's ship prefab
-		/// on the level director.
+		/// server, the results popup's view, and the player's ship prefab on the level director.
 		/// </summary>
 		static MissionCompleteView Boot()
 		{
 			EngineLoop.Reset();
 			ServicesManagerStatics.Clear();
-			// The commands of earlier tests' missions never leave the player's initialisation event.
-			typeof(PlayerEntity).GetField("onWillInitializeEntity", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 			_root = new GameObject("RootContextView", typeof(RootContextView));
 			Assert.True(EngineLoop.RunUntil(() => ServicesManager.servicesDidStart, 300));
 			EngineLoop.Step();
@@ -61,7 +54,6 @@ namespace Zennolia.Tests
 			}
 			_playerData = RootContextView.rootContext.injectionBinder.GetInstance<IPlayerDataService>();
 			_playerData.HandlePlayerUpdated(new JSON(GameServer.Fund(Network.Instance.clientToken, kProfile)));
-			RootContextView.rootContext.injectionBinder.GetInstance<IGameDataService>().GetLevels().Add((LevelData)new JSON(kLevel));
 
 			GameObject prefabs = new GameObject("Prefabs");
 			prefabs.SetActive(false);
@@ -120,54 +112,111 @@ namespace Zennolia.Tests
 		/// the story-mission site, the level built with the player's ship, the start on the server,
 		/// and the curtain open again.
 		/// </summary>
-		static PlayerEntity Play(long[] consumables)
+		static PlayerEntity Play(string levelId, long[] consumables)
 		{
-			_dispatcher.Dispatch(ShellEvent.PlayMission, new PlayMissionContext("HulkRun", consumables));
+			_dispatcher.Dispatch(ShellEvent.PlayMission, new PlayMissionContext(levelId, consumables));
 			Assert.True(EngineLoop.RunUntil(() => MissionManager.Instance.activeMission != null, 600));
 			return Object.FindObjectOfType<PlayerEntity>();
 		}
 
-		static long ServerShipHealth()
+		/// <summary>
+		/// The player's profile as the server holds it.
+		/// </summary>
+		static JSON ServerPlayer()
 		{
-			long health = -1;
-			Network.Instance.Post("login", new JSON(), (ok, response) => health = response.ToJSON("player").ToArray<JSON>("inventory").First(item => item.ToString("type") == "Ship" && item.ToLong("id") == 1).ToLong("health"));
-			return health;
+			JSON player = null;
+			Network.Instance.Post("login", new JSON(), (ok, response) => player = response.ToJSON("player"));
+			return player;
+		}
+
+		static JSON ServerItem(long id)
+		{
+			return ServerPlayer().ToArray<JSON>("inventory").FirstOrDefault(item => item.ToLong("id") == id);
+		}
+
+		static List<string> Modifiers(PlayerEntity player)
+		{
+			var modifiers = (List<EntityStatModifier>)typeof(ModifiedStatTable).GetField("_modifiers", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(player.statTable);
+			return modifiers.Select(m => m.statKey + m.value).ToList();
+		}
+
+		static void KillBug()
+		{
+			GameObject bug = new GameObject("Bug(Clone)");
+			bug.SetActive(false);
+			MissionManager.Instance.missionStats.RegisterKill(bug.AddComponent<Entity>(), null);
 		}
 
 		[Fact]
-		public void StoryMissionPlaysFromTheDispatchToTheResultsPopup()
+		public void StoryMissionsOneAfterAnotherEachReportOnlyThemselves()
 		{
 			MissionCompleteView view = Boot();
 			var curtain = new List<CurtainDoorsState>();
 			var sites = new List<SiteType>();
-			MissionCompleteContent content = null;
+			var results = new List<MissionCompleteContent>();
 			_dispatcher.AddListener(ZennoliaEvent.CurtainDidChange, evt => { if (evt.data is CurtainDoorsState) curtain.Add((CurtainDoorsState)evt.data); });
 			_dispatcher.AddListener(SiteEvent.Ready, evt => sites.Add((SiteType)evt.data));
-			_dispatcher.AddListener(ShellEvent.MissionComplete, evt => content = (MissionCompleteContent)evt.data);
+			_dispatcher.AddListener(ShellEvent.MissionComplete, evt => results.Add((MissionCompleteContent)evt.data));
+			_dispatcher.AddListener(ShellEvent.MissionFail, evt => results.Add((MissionCompleteContent)evt.data));
 
-			PlayerEntity player = Play(new long[] { 7, 8 });
+			// E1M1 with a bolt-on and the boost, lost: the pilot dies.
+			PlayerEntity player = Play("E1M1", new long[] { 7, 8 });
 
 			Assert.Equal(new[] { CurtainDoorsState.Closing, CurtainDoorsState.Closed, CurtainDoorsState.Opening, CurtainDoorsState.Open }, curtain);
 			Assert.Equal(new[] { SiteType.StoryMission }, sites);
 			Assert.NotNull(GameObject.Find("ValrinixManager"));
 			Assert.Equal(MusicEnvironment.Hulk, ((MusicService)RootContextView.rootContext.injectionBinder.GetInstance<IMusicService>()).environment);
 			Assert.Equal(new long[] { 5, 9 }, System.Array.ConvertAll(player.droidPortraits, droid => droid.Id));
-			// The fighter's max health with the bolt-on's 30; the health the server starts the ship with.
-			Assert.Equal(180f, player.damage.maximumHealth);
+			// The level-2 fighter's max health with the bolt-on's 30; the health the server starts the
+			// ship with.
+			Assert.Equal(190f, player.damage.maximumHealth);
 			Assert.Equal(150f, player.damage.currentEffectiveHealth);
 			Assert.Equal(1, _playerData.GetAchievementStat(AchievementStatKeys.BoltonsUsed));
 			// The ship's modifiers come before the consumables'.
-			var modifiers = (List<EntityStatModifier>)typeof(ModifiedStatTable).GetField("_modifiers", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(player.statTable);
-			var expected = _playerData.GetShipStatModifiers(_playerData.GetActiveShip()).Concat(new[] { new EntityStatModifier("maxHealth", 30f), new EntityStatModifier("primaryDamage", 5f) });
-			Assert.Equal(expected.Select(m => m.statKey + m.value), modifiers.Select(m => m.statKey + m.value));
+			List<string> shipModifiers = _playerData.GetShipStatModifiers(_playerData.GetActiveShip()).Select(m => m.statKey + m.value).ToList();
+			Assert.Equal(shipModifiers.Concat(new[] { "maxHealth30", "primaryDamage5" }), Modifiers(player));
+			// One bolt-on of the two and the boost are spent, on the server and on the client.
+			Assert.Equal(1, ServerItem(7).ToLong("amount"));
+			Assert.Null(ServerItem(8));
+			Assert.Equal(1, _playerData.GetConsumable(7).Quantity);
+			Assert.Null(_playerData.GetConsumable(8));
+
+			Object.Destroy(player.gameObject);
+			EngineLoop.Run(3);
+
+			MissionCompleteContent lost = Assert.Single(results);
+			Assert.False(lost.wasSuccessful);
+			Assert.Equal("E1M1", lost.levelId);
+			Assert.Equal(0, lost.playerExpGained);
+			Assert.Equal(0, ServerItem(1).ToLong("health"));
+			Assert.Equal(0, _playerData.GetActiveShip().Health);
+			Assert.Equal(MissionState.Defeated, _playerData.GetMissionState("E1M1"));
+			Assert.Equal(0, _playerData.GetAchievementStat(AchievementStatKeys.MissionsCompleted));
+			Assert.True(EngineLoop.RunUntil(() => view.failureBackground.activeSelf, 60));
+			// OK, pressed until the tally lets it close, goes to the mission map; the level goes down.
+			Assert.True(EngineLoop.RunUntil(() => { view.okButton.onClick.Invoke(); return !view.frame.activeSelf; }, 600));
+			EngineLoop.Step();
+			Assert.Equal(SiteType.MissionMap, sites.Last());
+			Assert.Null(GameObject.Find("Level E1M1"));
+			Assert.Null(GameObject.Find("Mission"));
+			Assert.Null(Object.FindObjectOfType<PlayerEntity>());
+
+			// Repaired, the fighter flies E1M2 with no consumables and wins it: five Bug kills, then the
+			// warp out.
+			bool repaired = false;
+			_playerData.RepairShipRequest(1, true, (full, change) => repaired = full, null);
+			Assert.True(repaired);
+			results.Clear();
+			player = Play("E1M2", new long[0]);
+
+			// No bolt-on of the lost mission; the repaired health the server starts the ship with.
+			Assert.Equal(160f, player.damage.maximumHealth);
+			Assert.Equal(ServerItem(1).ToLong("health"), player.damage.currentEffectiveHealth);
+			Assert.Equal(shipModifiers, Modifiers(player));
 			Mission mission = MissionManager.Instance.activeMission;
 			Assert.Equal(Mission.ObjectiveActionType.Kill, mission.objectives[0].data.actionType);
 			Assert.Equal(Mission.ObjectiveActionType.Warp, mission.objectives[1].data.actionType);
-
-			player.damage.SetCurHealth(42.5f);
-			GameObject bug = new GameObject("Bug(Clone)");
-			bug.SetActive(false);
-			MissionManager.Instance.missionStats.RegisterKill(bug.AddComponent<Entity>(), null);
+			for (int i = 0; i < 5; i++) KillBug();
 			EngineLoop.Run(120);
 			Assert.True(mission.objectives[0].isCompleted);
 			Assert.Same(mission, MissionManager.Instance.activeMission);
@@ -176,35 +225,22 @@ namespace Zennolia.Tests
 			EngineLoop.Step();
 			Assert.Null(MissionManager.Instance.activeMission);
 
-			Assert.True(content.wasSuccessful);
-			Assert.Equal(50, content.playerExpGained);
-			Assert.Equal(new long[] { 7, 8 }, content.consumableIds);
-			// 42.5 is rounded half away from zero.
-			Assert.Equal(43, ServerShipHealth());
-			Assert.Equal(1, _playerData.GetAchievementStat(AchievementStatKeys.MissionsCompleted));
-			Assert.True(EngineLoop.RunUntil(() => view.playerExpText.text == "50", 600));
+			MissionCompleteContent won = Assert.Single(results);
+			Assert.True(won.wasSuccessful);
+			Assert.Equal("E1M2", won.levelId);
+			Assert.Equal(120, won.playerExpGained);
+			Assert.Equal(120, won.shipExpGained);
+			Assert.True(EngineLoop.RunUntil(() => view.playerExpText.text == "120", 600));
 			Assert.True(view.successBackground.activeSelf);
 			Assert.False(view.failureBackground.activeSelf);
-			Assert.Equal("50", view.shipExpText.text);
-		}
-
-		[Fact]
-		public void MissionFailsWhenThePlayerDiesFirst()
-		{
-			MissionCompleteView view = Boot();
-			MissionCompleteContent content = null;
-			_dispatcher.AddListener(ShellEvent.MissionFail, evt => content = (MissionCompleteContent)evt.data);
-			PlayerEntity player = Play(new long[0]);
-
-			Object.Destroy(player.gameObject);
-			EngineLoop.Run(3);
-
-			Assert.False(content.wasSuccessful);
-			Assert.Equal(0, content.playerExpGained);
-			Assert.Equal(0, ServerShipHealth());
-			Assert.Equal(0, _playerData.GetAchievementStat(AchievementStatKeys.BoltonsUsed));
-			Assert.Equal(0, _playerData.GetAchievementStat(AchievementStatKeys.MissionsCompleted));
-			Assert.True(EngineLoop.RunUntil(() => view.failureBackground.activeSelf, 60));
+			Assert.Equal("120", view.shipExpText.text);
+			Assert.Equal(220, _playerData.GetPlayerData().Xp);
+			Assert.Equal(240, _playerData.GetActiveShip().Xp);
+			Assert.Equal(220, ServerPlayer().ToLong("exp"));
+			Assert.Equal(240, ServerItem(1).ToLong("exp"));
+			Assert.Equal(MissionState.Completed, _playerData.GetMissionState("E1M2"));
+			Assert.Equal(1, _playerData.GetAchievementStat(AchievementStatKeys.MissionsCompleted));
+			Assert.Equal(1, _playerData.GetAchievementStat(AchievementStatKeys.BoltonsUsed));
 		}
 	}
 }

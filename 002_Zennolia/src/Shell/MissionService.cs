@@ -6,19 +6,31 @@ namespace Shell
 {
 	/// <summary>
 	/// Tells the server a story mission starts (with the consumables it spends) and how it ended;
-	/// the callbacks get (reached the server, reply).
+	/// the reply's player changes are folded into the player data, then the callbacks get (reached
+	/// the server, reply).
 	/// </summary>
 	public class MissionService : BaseService, IMissionService
 	{
+		[Inject] public IPlayerDataService playerDataService { get; set; }
+
 		public void RequestStartMission(string levelId, long[] consumables, Action<bool, JSON> callback)
 		{
-			Network.Instance.Post("startMission", new JSON { {"levelId", levelId}, {"consumables", consumables} }, callback);
+			Network.Instance.Post("startMission", new JSON { {"levelId", levelId}, {"consumables", consumables} }, (result, response) => Reply(result, response, callback));
 		}
 
 		public void RequestEndMission(bool wasSuccessful, float health, List<InventoryItemTemplate> rewards, List<string> killedEntities, bool didFindCrystal, Action<bool, JSON> callback)
 		{
 			JSON[] loot = rewards.ConvertAll(reward => (JSON)reward).ToArray();
-			Network.Instance.Post("endMission", new JSON { {"success", wasSuccessful}, {"health", health}, {"rewards", loot}, {"kills", killedEntities.ToArray()}, {"crystalObtained", didFindCrystal} }, callback);
+			Network.Instance.Post("endMission", new JSON { {"success", wasSuccessful}, {"health", health}, {"rewards", loot}, {"kills", killedEntities.ToArray()}, {"crystalObtained", didFindCrystal} }, (result, response) => Reply(result, response, callback));
+		}
+
+		protected void Reply(bool result, JSON response, Action<bool, JSON> callback)
+		{
+			if (result)
+			{
+				playerDataService.HandlePlayerUpdated(response);
+			}
+			callback(result, response);
 		}
 	}
 }

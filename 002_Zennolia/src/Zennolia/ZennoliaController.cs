@@ -230,7 +230,8 @@ namespace Zennolia
 
 		/// <summary>
 		/// SiteSelected at once, then SiteArrived and SiteEvent.Ready on the next frame, each with
-		/// the SiteType.
+		/// the SiteType. Leaving the story mission site takes down what the mission built (the
+		/// level, its pilot and the mission), as the scene change does in the engine.
 		/// </summary>
 		protected void OnTransition(IEvent evt)
 		{
@@ -239,6 +240,24 @@ namespace Zennolia
 
 		protected IEnumerator Transition(SiteType site)
 		{
+			if (currentSite == SiteType.StoryMission && site != SiteType.StoryMission && LevelDirector.Exists)
+			{
+				LevelDirector director = LevelDirector.Instance;
+				Entity pilot = director.GetPlayer();
+				if (pilot)
+				{
+					Destroy(pilot.gameObject);
+				}
+				if (director.level != null)
+				{
+					Destroy(director.level.dungeon.builder.gameObject);
+					director.level = null;
+				}
+				foreach (Mission mission in FindObjectsOfType<Mission>())
+				{
+					Destroy(mission.gameObject);
+				}
+			}
 			dispatcher.Dispatch(ZennoliaEvent.SiteSelected, site);
 			yield return null;
 			currentSite = site;
