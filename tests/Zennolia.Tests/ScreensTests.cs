@@ -600,7 +600,7 @@ namespace Zennolia.Tests
 
 		static void ServerUpdate(string player)
 		{
-			Network.Instance.Post("update", new JSON { { "player", new JSON(player) } }, (ok, response) => ServicesManager.playerDataService.HandlePlayerUpdated(response));
+			ServicesManager.playerDataService.HandlePlayerUpdated(new JSON(GameServer.Fund(Network.Instance.clientToken, player)));
 		}
 
 		static LocalizationController NewLabel(Transform parent, string name)
