@@ -61,9 +61,8 @@ namespace Zennolia.Tests
 			DungeonTemplate template = DungeonAssetLibrary.dungeonTemplates["HulkRun"];
 			Assert.Same(theme, template.theme);
 			Assert.Same(zone, template.zones[0]);
-			Assert.Equal(3, template.minDeadEnds);
 
-			Assert.True(DungeonAssetLibrary.squads.ContainsKey("HulkScouts"));
+			Assert.Equal(new[] { "fighter", "fighter" }, DungeonAssetLibrary.squads["HulkScouts"].ships.Select(ship => ship.shipData));
 			Assert.NotNull(DungeonAssetLibrary.GetAssetOfType(AssetType.Obstacle, "SimpleBarricade").Reference);
 			Assert.Contains("barricade", DungeonAssetLibrary.obstacleTags);
 			Assert.Equal(RoomTemplate.Direction.East | RoomTemplate.Direction.South, RoomTemplateLibrary.templates["HullCorner_90"].exits);
@@ -221,6 +220,8 @@ namespace Zennolia.Tests
 		public void BuildLevelBuildsTheLevelsCellsThenFinishes()
 		{
 			EngineLoop.Reset();
+			// The scene's camera rig, which the bugs' engines roll against.
+			Units.CameraRig();
 			new GameObject("RootContextView", typeof(RootContextView));
 			IEventDispatcher dispatcher = RootContextView.rootContext.dispatcher;
 			EngineLoop.Step();
@@ -239,6 +240,42 @@ namespace Zennolia.Tests
 			Assert.Equal(cells.Select(c => "Cell (" + c.data.x + "," + c.data.y + ")").OrderBy(n => n), cellObjects.OrderBy(n => n));
 			Assert.All(cells, c => Assert.NotEmpty(c.environmentPieces[0].transform.Cast<Transform>()));
 			Assert.Equal(MusicEnvironment.Hulk, DungeonAssetLibrary.themes[built.theme].musicEnvironment);
+
+			// Dead ends within the template's bounds, each a room with one door to the main path.
+			DungeonTemplate template = DungeonAssetLibrary.dungeonTemplates["HulkRun"];
+			List<LevelCell> deadEnds = cells.Where(c => c.roomSpawnType == RoomSpawnType.DeadEnd).ToList();
+			Assert.InRange(deadEnds.Count, template.minDeadEnds, template.maxDeadEnds);
+			Assert.All(deadEnds, c => Assert.NotEqual(RoomSpawnType.DeadEnd, Assert.Single(c.edges.Where(e => e != null)).roomSpawnType));
+			Assert.All(cells.GroupBy(c => c.zone), zone => Assert.True(zone.Key.maxRooms == -1 || zone.Count() <= zone.Key.maxRooms));
+
+			// The zone's loot and floaters at the room's nodes, the template's item and squad in the
+			// third room, the dead end's squad guarding it, and a bug at each bug node.
+			foreach (LevelCell cell in cells)
+			{
+				List<string> contents = cell.buildState.container.Cast<Transform>().Select(t => t.name).ToList();
+				Assert.Equal(cell.buildState.lootNodes.Count, contents.Count(n => n == "SalvageCrate(Clone)"));
+				Assert.Equal(cell.zone.key == "HULK_A" ? cell.buildState.floaterNodes.Count : 0, contents.Count(n => n == "HullDebris(Clone)"));
+				Assert.Equal(cell.buildState.bugNodes.Count, cell.buildState.container.GetComponentsInChildren<Entity>().Count(e => e.name == "Bug(Clone)"));
+			}
+			LevelCell third = built.cells[2, 0];
+			Assert.Contains(third.buildState.container.Cast<Transform>(), t => t.name == "BlueCrystal(Clone)" && t.position == new Vector3(third.buildState.keyItemNodes[0].x, 0, third.buildState.keyItemNodes[0].z));
+			CYSoldierSquad scouts = third.buildState.container.GetComponentInChildren<CYSoldierSquad>();
+			PreparedPath patrol = third.buildState.patrolData.paths[0];
+			Assert.Same(patrol.firstWaypoint, scouts.PatrolWayPoint);
+			Assert.Same(patrol.firstWaypoint.Forward[0].Backward[0], patrol.firstWaypoint);
+			ShipAIBase[] ships = scouts.GetComponentsInChildren<ShipAIBase>();
+			Assert.Equal(new[] { 0, 1 }, ships.Select(ship => ship.Rank));
+			Assert.All(ships, ship => Assert.NotNull(ship.GetComponent<CYGameInterface>()));
+			Assert.Null(deadEnds[0].buildState.container.GetComponentInChildren<CYSoldierSquad>().PatrolWayPoint);
+
+			// A bug the player's shot kills counts for a "Kill Bug" objective.
+			Entity bug = cells.SelectMany(c => c.buildState.container.GetComponentsInChildren<Entity>()).First(e => e.name == "Bug(Clone)");
+			EngineLoop.Run(30);
+			Assert.All(ships, ship => Assert.Same(ship.GetComponent<AIBrain>().entity, ship.transform.parent.GetComponent<Entity>()));
+			bug.damage.DealDamage(Units.Hit(1, 1000f, DamageTypes.Laser));
+			EngineLoop.Step();
+			Assert.Contains(MissionManager.Instance.missionStats.kills, kill => kill.entityId == Resources.Load<GameObject>("Bug").name);
+			Assert.Empty(EngineLoop.exceptions);
 		}
 
 		[Fact]

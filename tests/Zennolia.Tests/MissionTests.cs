@@ -47,6 +47,8 @@ namespace Zennolia.Tests
 		static MissionCompleteView Boot()
 		{
 			EngineLoop.Reset();
+			// The scene's camera rig, which the engines of the level's bugs roll against.
+			Units.CameraRig();
 			ServicesManagerStatics.Clear();
 			// The commands of earlier tests' missions never leave the player's initialisation event.
 			typeof(PlayerEntity).GetField("onWillInitializeEntity", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);

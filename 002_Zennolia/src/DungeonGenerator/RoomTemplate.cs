@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using WyrmTale;
 
@@ -33,12 +34,14 @@ namespace DungeonGenerator {
         public RoomTemplateAdjustmentLayer adjustmentLayer;
         public RoomTemplateForegroundLayer foregroundLayer;
         public RoomTemplateBarricadeLayer barricadeLayer;
+        public RoomTemplateNodeLayer[] nodeLayers = new RoomTemplateNodeLayer[0];
+        public RoomTemplatePatrolLayer patrolLayer;
 
         /// <summary>
         /// The layers in the order they are read, prepared and applied.
         /// </summary>
         public RoomTemplateLayer[] layers {
-            get { return new RoomTemplateLayer[] { adjustmentLayer, foregroundLayer, barricadeLayer }; }
+            get { return new RoomTemplateLayer[] { adjustmentLayer, foregroundLayer, barricadeLayer, patrolLayer }.Concat(nodeLayers).ToArray(); }
         }
 
         public static int DirectionToInt(Direction dir) {
@@ -105,6 +108,8 @@ namespace DungeonGenerator {
             adjustmentLayer = new RoomTemplateAdjustmentLayer();
             foregroundLayer = new RoomTemplateForegroundLayer();
             barricadeLayer = new RoomTemplateBarricadeLayer();
+            patrolLayer = new RoomTemplatePatrolLayer();
+            nodeLayers = RoomTemplateNodeLayer.kNodeKinds.Select(kind => new RoomTemplateNodeLayer(kind)).ToArray();
             foreach (RoomTemplateLayer layer in layers) {
                 layer.Initialize(this);
                 layer.Deserialize(json);
@@ -113,7 +118,7 @@ namespace DungeonGenerator {
 
         /// <summary>
         /// A copy turned clockwise by angleDeg: the exits move round and the floor mask is rotated.
-        /// Barricade nodes keep their raw positions and are turned when a cell is built.
+        /// Nodes and patrol paths keep their raw positions and are turned when a cell is built.
         /// </summary>
         public RoomTemplate Rotated(float angleDeg) {
             RoomTemplate copy = new RoomTemplate();
@@ -129,6 +134,8 @@ namespace DungeonGenerator {
             copy.foregroundLayer = foregroundLayer.Clone(copy);
             copy.foregroundLayer.Rotate(angleDeg);
             copy.barricadeLayer = barricadeLayer.Clone(copy);
+            copy.patrolLayer = patrolLayer.Clone(copy);
+            copy.nodeLayers = nodeLayers.Select(layer => layer.Clone(copy)).ToArray();
             return copy;
         }
     }
