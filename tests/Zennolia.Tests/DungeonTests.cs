@@ -246,15 +246,20 @@ namespace Zennolia.Tests
 			List<LevelCell> deadEnds = cells.Where(c => c.roomSpawnType == RoomSpawnType.DeadEnd).ToList();
 			Assert.InRange(deadEnds.Count, template.minDeadEnds, template.maxDeadEnds);
 			Assert.All(deadEnds, c => Assert.NotEqual(RoomSpawnType.DeadEnd, Assert.Single(c.edges.Where(e => e != null)).roomSpawnType));
+			// No zone over its maxRooms; the explicit-only AIRLOCK only where named, at the entrance;
+			// BRIDGE's two rooms at most in its one region.
 			Assert.All(cells.GroupBy(c => c.zone), zone => Assert.True(zone.Key.maxRooms == -1 || zone.Count() <= zone.Key.maxRooms));
+			Assert.All(cells, c => Assert.Equal(c.roomSpawnType == RoomSpawnType.Entrance, c.zone.explicitOnly));
+			List<LevelCell> bridge = cells.Where(c => c.zone.key == "BRIDGE").ToList();
+			Assert.True(bridge.Count < 2 || bridge[0].edges.Contains(bridge[1]));
 
 			// The zone's loot and floaters at the room's nodes, the template's item and squad in the
 			// third room, the dead end's squad guarding it, and a bug at each bug node.
 			foreach (LevelCell cell in cells)
 			{
 				List<string> contents = cell.buildState.container.Cast<Transform>().Select(t => t.name).ToList();
-				Assert.Equal(cell.buildState.lootNodes.Count, contents.Count(n => n == "SalvageCrate(Clone)"));
-				Assert.Equal(cell.zone.key == "HULK_A" ? cell.buildState.floaterNodes.Count : 0, contents.Count(n => n == "HullDebris(Clone)"));
+				Assert.Equal(cell.zone.lootAssets.Length > 0 ? cell.buildState.lootNodes.Count : 0, contents.Count(n => n == "SalvageCrate(Clone)"));
+				Assert.Equal(cell.zone.floaterAssets.Length > 0 ? cell.buildState.floaterNodes.Count : 0, contents.Count(n => n == "HullDebris(Clone)"));
 				Assert.Equal(cell.buildState.bugNodes.Count, cell.buildState.container.GetComponentsInChildren<Entity>().Count(e => e.name == "Bug(Clone)"));
 			}
 			LevelCell third = built.cells[2, 0];
@@ -266,7 +271,7 @@ namespace Zennolia.Tests
 			ShipAIBase[] ships = scouts.GetComponentsInChildren<ShipAIBase>();
 			Assert.Equal(new[] { 0, 1 }, ships.Select(ship => ship.Rank));
 			Assert.All(ships, ship => Assert.NotNull(ship.GetComponent<CYGameInterface>()));
-			Assert.Null(deadEnds[0].buildState.container.GetComponentInChildren<CYSoldierSquad>().PatrolWayPoint);
+			Assert.Null(Assert.Single(deadEnds.Select(c => c.buildState.container.GetComponentInChildren<CYSoldierSquad>()).Where(squad => squad != null)).PatrolWayPoint);
 
 			// A bug the player's shot kills counts for a "Kill Bug" objective.
 			Entity bug = cells.SelectMany(c => c.buildState.container.GetComponentsInChildren<Entity>()).First(e => e.name == "Bug(Clone)");
