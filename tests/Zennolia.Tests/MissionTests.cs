@@ -42,6 +42,8 @@ namespace Zennolia.Tests
 		static MissionCompleteView Boot()
 		{
 			EngineLoop.Reset();
+			// The scene's camera rig, which the engines of the level's bugs roll against.
+			Units.CameraRig();
 			ServicesManagerStatics.Clear();
 			_root = new GameObject("RootContextView", typeof(RootContextView));
 			Assert.True(EngineLoop.RunUntil(() => ServicesManager.servicesDidStart, 300));
