@@ -263,15 +263,19 @@ namespace Zennolia.Tests
 			explode._damageData = new DirectDamage { _statLookupAttackCategory = AttackCategories.Area, _damageTypes = new DamageTypes[0] };
 			mine.AddComponent<ProjectileScript>()._hitTagTargets = new ProjectileScript.HitTagTarget[0];
 			mine.AddComponent<ProjectileWeaponModule>();
-			Entity owner = Ship(new Vector3(-50f, 0f, 0f), false, (body, damage, brain) =>
-			{
-				Child<PassiveAbilityGrappleMineStick>(brain, "Mine").GetComponent<PassiveAbilityGrappleMineStick>()._grappleMine = mine;
-				Child<PassiveAbilitySporeGrappleBomb>(brain, "Spores").GetComponent<PassiveAbilitySporeGrappleBomb>()._bombSporeObject = Spore();
-			});
+			GameObject brain = Units.Prefab<Brain>("Brain");
+			brain.AddComponent<PassivesController>();
+			Child<PassiveAbilityGrappleMineStick>(brain, "Mine").GetComponent<PassiveAbilityGrappleMineStick>()._grappleMine = mine;
+			Child<PassiveAbilitySporeGrappleBomb>(brain, "Spores").GetComponent<PassiveAbilitySporeGrappleBomb>()._bombSporeObject = Spore();
+			GrappleModule grapple = Units.Grappler(new Vector3(0f, 0f, -14f), brain);
+			Entity owner = grapple.entity;
 			Entity held = Ship(Vector3.zero);
-			Entity bystander = Ship(new Vector3(2f, 0f, 0f));
+			Entity bystander = Ship(new Vector3(2f, 0f, -10f));
 
-			owner.brain.GetPassivesController().OnForcefulGrappleRelease(held.gameObject, null);
+			// The owner's grapple reels the held ship in to its nose; a press throws it.
+			grapple.TriggerGrapple();
+			EngineLoop.Run(40);
+			grapple.ActivateAbility();
 			EngineLoop.Run(3);
 			Assert.Same(owner, held.damage.LastThrownByEntity);
 			Assert.Equal(100f, bystander.damage.currentEffectiveHealth);
