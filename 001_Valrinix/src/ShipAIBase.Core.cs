@@ -248,6 +248,14 @@ public partial class ShipAIBase : MonoBehaviour
 		CurrentAction = ActionEnum.none;
 	}
 
+	/// <summary>
+	/// The pose is there from the start, so a ship its squad has not started yet can still leave it.
+	/// </summary>
+	void Awake()
+	{
+		MyTransform = transform;
+	}
+
 	void Update()
 	{
 		RunManeuvers(false);

@@ -1213,6 +1213,9 @@ namespace Zennolia.Tests
 			Scout(new Vector3(10f, 0f, 0f), Faction.Id.Imperial, true);
 			Scout(new Vector3(5f, 0f, 0f), Faction.Id.Raider, false);
 			Assert.Same(commander.transform, ((AIBrain)self.brain).aiGameInterface.GetReportTarget());
+			// A ship its squad has not started yet leaves it cleanly.
+			Object.Destroy(self.gameObject);
+			EngineLoop.Step();
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
