@@ -4,8 +4,9 @@ using UnityEngine;
 /// <summary>
 /// The ship's body, engines and weapons as the AI sees them. The AI sets control inputs (thrust,
 /// strafe, boost, brakes, rotation), which move the ship in the physics step: through the engine of
-/// the entity it belongs to, or by its own flight model for a ship with none; it fires weapons
-/// along a ray and reads the state of its own and other ships.
+/// the entity it belongs to, or by its own flight model for a ship with none; it fires the entity's
+/// weapons (a ship with no entity fires along a ray) and reads the state of its own and other ships.
+/// A ship has one interface, on its entity's brain.
 /// </summary>
 public class CYGameInterface : MonoBehaviour
 {
@@ -27,11 +28,18 @@ public class CYGameInterface : MonoBehaviour
 	private readonly bool[] _abilities = new bool[8];
 	private readonly float[] _weaponTimers = new float[4];
 	private readonly float[] _lastShot = new float[4] { -1f, -1f, -1f, -1f };
+	private readonly bool[] _firing = new bool[4];
 	internal float PivotShift, Roll;
 	internal ShipAIBase.ActionEnum Action;
 	internal ShipAIBase.TargetStatusEnum Status;
 
 	private ICYShipEngineModule _engine;
+	private Entity _entity;
+
+	/// <summary>
+	/// The entity this ship belongs to, if any.
+	/// </summary>
+	private Entity MyEntity { get { if (_entity == null) _entity = GetComponentInParent<Entity>(); return _entity; } }
 
 	/// <summary>
 	/// The mobility of the entity this ship belongs to, when the AI can steer it.
@@ -42,8 +50,7 @@ public class CYGameInterface : MonoBehaviour
 		{
 			if (_engine == null)
 			{
-				Entity entity = GetComponentInParent<Entity>();
-				_engine = entity == null ? null : entity.mobility as ICYShipEngineModule;
+				_engine = MyEntity == null ? null : MyEntity.mobility as ICYShipEngineModule;
 				if (_engine != null)
 					_engine.SetExplicitMode(true);
 			}
@@ -52,9 +59,9 @@ public class CYGameInterface : MonoBehaviour
 	}
 
 	public Vector3 MyVelocity { get { return Engine != null ? Engine.velocity : _velocity; } }
-	public bool NoShields { get { return Shields <= 0f; } }
-	public bool FullShields { get { return Shields >= MaxShields; } }
-	public float HealthPercentage { get { return MaxHealth > 0f ? 100f * Health / MaxHealth : 0f; } }
+	public bool NoShields { get { return MyEntity != null ? MyEntity.damage.currentShields <= 0f : Shields <= 0f; } }
+	public bool FullShields { get { return MyEntity != null ? MyEntity.damage.currentShields >= MyEntity.damage.maximumShields : Shields >= MaxShields; } }
+	public float HealthPercentage { get { return MyEntity != null ? 100f * MyEntity.damage.healthPercentage : MaxHealth > 0f ? 100f * Health / MaxHealth : 0f; } }
 	public bool Missiles { get { return MissileCount > 0; } }
 	public bool BoostAvailable { get { return BoostEnergy > 0.2f; } }
 
@@ -87,14 +94,39 @@ public class CYGameInterface : MonoBehaviour
 	public void SetPivotShift(float value) { PivotShift = value; }
 	public void SetShipRoll(float value) { Roll = value; }
 
-	public bool AbilityActive(int i) { return i >= 0 && i < _abilities.Length && _abilities[i]; }
+	public bool AbilityActive(int i) { return MyEntity != null ? MyEntity.abilities[i].abilityActive : i >= 0 && i < _abilities.Length && _abilities[i]; }
 	private readonly bool[] _abilityOverrides = new bool[8];
 	/// <summary>
 	/// While an ability is overridden the game drives it and the AI can't switch it on.
 	/// </summary>
 	public void SetAbilityOverride(int i, bool value) { if (i >= 0 && i < _abilities.Length) { _abilityOverrides[i] = value; if (value) _abilities[i] = false; } }
-	public void ActivateAbility(int i) { if (i >= 0 && i < _abilities.Length && !_abilityOverrides[i]) _abilities[i] = true; }
-	public void DeactivateAbility(int i) { if (i >= 0 && i < _abilities.Length) _abilities[i] = false; }
+	public void ActivateAbility(int i)
+	{
+		if (i < 0 || i >= _abilities.Length || _abilityOverrides[i])
+			return;
+		if (MyEntity != null)
+			MyEntity.abilities[i].ActivateAbility();
+		else
+			_abilities[i] = true;
+	}
+
+	public void DeactivateAbility(int i)
+	{
+		if (MyEntity != null)
+			MyEntity.abilities[i].DeactivateAbility();
+		else if (i >= 0 && i < _abilities.Length)
+			_abilities[i] = false;
+	}
+
+	void Update()
+	{
+		for (int i = 0; i < _firing.Length; i++)
+			if (_firing[i] && CYTimer.Done(_weaponTimers[i]))
+			{
+				_firing[i] = false;
+				MyEntity.abilities[i].DeactivateAbility();
+			}
+	}
 
 	void FixedUpdate()
 	{
@@ -149,13 +181,13 @@ public class CYGameInterface : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The object that owns a collider: the nearest ancestor with a game interface or collision
-	/// info, or the transform itself.
+	/// The object that owns a collider: the nearest ancestor that is an entity or has a game
+	/// interface or collision info, or the transform itself.
 	/// </summary>
 	public Transform GetRootTransform(Transform t)
 	{
 		for (Transform p = t; p != null; p = p.parent)
-			if (p.GetComponent<CYGameInterface>() != null || p.GetComponent<CYCollisionInfo>() != null)
+			if (p.GetComponent<CYGameInterface>() != null || p.GetComponent<CYCollisionInfo>() != null || p.GetComponent<Entity>() != null)
 				return p;
 		return t;
 	}
@@ -164,25 +196,31 @@ public class CYGameInterface : MonoBehaviour
 	/// The faction of an object's owner, or -1 when it has none.
 	/// </summary>
 	public static int GetObjectFaction(GameObject obj) { return obj == null ? -1 : GetObjectFaction(obj.transform); }
-	public static int GetObjectFaction(Transform t) { CYGameInterface cy = t == null ? null : t.GetComponentInParent<CYGameInterface>(); return cy == null ? -1 : cy.Faction; }
-	public int GetFaction(GameObject obj) { return obj == null ? -1 : GetFaction(obj.transform); }
-	public int GetFaction(Transform t)
-	{
-		CYGameInterface cy = t == null ? null : GetRootTransform(t).GetComponent<CYGameInterface>();
-		return cy == null ? -1 : cy.Faction;
-	}
+	public static int GetObjectFaction(Transform t) { CYGameInterface cy = Of(t); return cy == null ? -1 : cy.Faction; }
+	public int GetFaction(GameObject obj) { return GetObjectFaction(obj); }
+	public int GetFaction(Transform t) { return GetObjectFaction(t); }
 
-	public ShipAIBase GetShipAI(Transform t) { return t == null ? null : t.GetComponent<ShipAIBase>(); }
-
-	private static CYGameInterface Of(Transform t) { return t == null ? null : t.GetComponent<CYGameInterface>(); }
+	public ShipAIBase GetShipAI(Transform t) { CYGameInterface cy = Of(t); return cy == null ? null : cy.GetComponent<ShipAIBase>(); }
 
 	/// <summary>
-	/// The nearest ship of my faction tagged ReportToMe, not of my own squad; for a game entity the
-	/// game's FindReportTarget ranks them.
+	/// The interface of the ship an object is or belongs to: on it or above it, or on the brain of
+	/// its entity.
+	/// </summary>
+	private static CYGameInterface Of(Transform t)
+	{
+		CYGameInterface cy = t == null ? null : t.GetComponentInParent<CYGameInterface>();
+		Entity entity = cy == null && t != null ? t.GetComponentInParent<Entity>() : null;
+		return entity == null ? cy : entity.GetComponentInChildren<CYGameInterface>();
+	}
+
+	/// <summary>
+	/// The nearest ship of my faction tagged ReportToMe, not of my own squad; for a tracked game
+	/// entity the game's FindReportTarget ranks them, from the level's dungeon when it is in it. An
+	/// entity's faction is that of its tags.
 	/// </summary>
 	public Transform GetReportTarget()
 	{
-		Entity self = GetComponentInParent<Entity>();
+		Entity self = MyEntity;
 		if (self && self.trackableObject)
 		{
 			FindReportTarget.TargetPriority.ReportTarget selfTarget = FindReportTarget.TargetPriority.ReportTarget.NewObject();
@@ -190,19 +228,24 @@ public class CYGameInterface : MonoBehaviour
 			selfTarget.targetTrackable = self.trackableObject;
 			selfTarget.targetEntity = self;
 			selfTarget.testPosition = self.body.position;
-			return FindReportTarget.GetClosestShipFromSpace(selfTarget, null);
+			Level level = Singleton<LevelDirector>.Exists ? LevelDirector.Instance.level : null;
+			FindReportTarget.GetTargetDungeon(selfTarget, level);
+			FindReportTarget.GetTargetCell(selfTarget);
+			return selfTarget.targetDungeon != null ? FindReportTarget.GetClosestShipFromDungeon(selfTarget, level) : FindReportTarget.GetClosestShipFromSpace(selfTarget, level);
 		}
 		List<GameObject> found = CYTagsManager.FindByTag("ReportToMe");
 		ShipAIBase me = GetComponent<ShipAIBase>();
+		GameObject root = self ? self.gameObject : gameObject;
 		Transform best = null;
 		float bestDist = float.MaxValue;
 		if (found != null)
 			foreach (GameObject go in found)
 			{
-				ShipAIBase ship = go.GetComponent<ShipAIBase>();
-				if (go == gameObject || GetFaction(go) != Faction || (ship != null && me != null && ship.Squad == me.Squad))
+				ShipAIBase ship = go.GetComponentInChildren<ShipAIBase>();
+				Entity entity = go.GetComponent<Entity>();
+				if (go == root || (self && entity ? entity.tags.Faction != self.tags.Faction : GetFaction(go) != Faction) || (ship != null && me != null && ship.Squad == me.Squad))
 					continue;
-				float d = Vector3.Distance(transform.position, go.transform.position);
+				float d = Vector3.Distance(root.transform.position, go.transform.position);
 				if (d < bestDist)
 				{
 					bestDist = d;
@@ -245,11 +288,24 @@ public class CYGameInterface : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Fires a weapon slot along the direction when it is ready; the first thing the shot meets
-	/// within range takes the damage.
+	/// Fires a weapon slot along the direction: an entity's ability in that slot, which stays on
+	/// while the AI keeps firing it and stops a weapon interval after; for a ship with no entity,
+	/// when it is ready, the first thing the shot meets within range takes the damage.
 	/// </summary>
 	public void FireWeapon(int weapon, Vector3 direction)
 	{
+		if (weapon >= 0 && weapon < _weaponTimers.Length && MyEntity != null)
+		{
+			CYTimer.Set(ref _weaponTimers[weapon], WeaponInterval);
+			_lastShot[weapon] = Time.time;
+			_firing[weapon] = true;
+			IAbilityModule ability = MyEntity.abilities[weapon];
+			if (ability is IDirectedAbility)
+				((IDirectedAbility)ability).ActivateAbility(direction);
+			else if (!ability.abilityActive)
+				ability.ActivateAbility();
+			return;
+		}
 		if (weapon < 0 || weapon >= _weaponTimers.Length || CYTimer.Running(_weaponTimers[weapon]))
 			return;
 		CYTimer.Set(ref _weaponTimers[weapon], WeaponInterval);
@@ -283,12 +339,24 @@ public class CYGameInterface : MonoBehaviour
 		_lastShot[0] = Time.time;
 	}
 
+	/// <summary>
+	/// An entity launches from its missile systems at the AI's target.
+	/// </summary>
 	public void FireMissiles(Vector3 direction)
 	{
 		if (!Missiles)
 			return;
 		MissileCount--;
-		FireWeapon(1, direction);
+		if (MyEntity == null)
+		{
+			FireWeapon(1, direction);
+			return;
+		}
+		_lastShot[1] = Time.time;
+		Transform target = GetComponent<ShipAIBase>().Target;
+		for (int i = 0; i < MyEntity.abilities.Length; i++)
+			if (MyEntity.abilities[i] is MissileSystemModule && target != null)
+				((MissileSystemModule)MyEntity.abilities[i]).FireMissilesNow(new List<GameObject> { target.gameObject });
 	}
 
 	public float GetMuzzleVelocity(int weapon) { return MuzzleVelocity; }

@@ -1113,7 +1113,9 @@ public partial class ShipAIBase : MonoBehaviour
 				lastPosition = MyPosition + MyForward * Squad.RadialSearchDistance;
 			Squad.LastSearchHub = MyPosition;
 			Squad.SearchWayPoint = lastPosition;
-			Squad.CreateSearchSquad();
+			// A search squad splits off to look for a lost target; a sound alone gives none to copy.
+			if (Squad.TargetRecord != null)
+				Squad.CreateSearchSquad();
 		}
 	}
 

@@ -17,7 +17,7 @@ public class DeferredSensorsModule : SensorsModule
 	public override void Initialize()
 	{
 		base.Initialize();
-		// Starts from the parent, so the unit must be mounted; the topmost ancestor's Entity
+		// Starts from the parent, so the unit must be mounted; the nearest Entity above it
 		// supplies the sensors, and without one the forwarding members have nothing to call.
 		var root = entity.transform.parent.GetRootParent(false, true);
 		var rootEntity = root ? root.GetComponent<Entity>() : null;

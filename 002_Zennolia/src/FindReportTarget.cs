@@ -473,7 +473,7 @@ public class FindReportTarget
 	
 	public static void GetTargetDungeon(TargetPriority.ReportTarget target, Level level)
 	{
-		target.targetDungeon = null;
+		target.targetDungeon = level != null && target.targetTrackable.dungeonID >= 0 ? level.dungeon : null;
 	}
 	
 	public static void GetTargetCell(TargetPriority.ReportTarget target)

@@ -36,9 +36,9 @@ public static class UnityObjectExtensions
 		return component ? component : gameObject.AddComponent<T>();
 	}
 
-	public static Transform GetRootParent(this Transform transform, bool stopAtMarkedRoot = true, bool includeSelf = true)
+	public static Transform GetRootParent(this Transform transform, bool useLookup = true, bool includeSelf = true)
 	{
-		return CustomExtensions.RootParentExtensions.GetRootParent(transform, stopAtMarkedRoot, includeSelf);
+		return CustomExtensions.RootParentExtensions.GetRootParent(transform, useLookup, includeSelf);
 	}
 
 	private static Dictionary<Transform, Rigidbody> _deferredRigidbodies = new Dictionary<Transform, Rigidbody>();

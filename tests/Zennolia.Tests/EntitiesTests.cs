@@ -1213,6 +1213,14 @@ namespace Zennolia.Tests
 			Scout(new Vector3(10f, 0f, 0f), Faction.Id.Imperial, true);
 			Scout(new Vector3(5f, 0f, 0f), Faction.Id.Raider, false);
 			Assert.Same(commander.transform, ((AIBrain)self.brain).aiGameInterface.GetReportTarget());
+			// In the level's dungeon the ships are tracked in it and ranked by the rooms between.
+			Level level = new Level { width = 1, height = 1, cells = new LevelCell[1, 1] };
+			level.cells[0, 0] = new LevelCell(new LevelCellData(0, 0)) { worldRect = new Rect(-100f, -100f, 200f, 200f) };
+			level.dungeon = new DungeonGenerator.DungeonDefinition { level = level };
+			LevelDirector.Instance.level = level;
+			EngineLoop.Step();
+			Assert.Equal(0, self.trackableObject.dungeonID);
+			Assert.Same(commander.transform, ((AIBrain)self.brain).aiGameInterface.GetReportTarget());
 			// A ship its squad has not started yet leaves it cleanly.
 			Object.Destroy(self.gameObject);
 			EngineLoop.Step();

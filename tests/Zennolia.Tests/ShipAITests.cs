@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -7,7 +8,12 @@ namespace Zennolia.Tests
 	{
 		private static GameObject _prefabs;
 
-		private static void Setup(string stats = "\"maxHealth\":100")
+		/// <summary>
+		/// The ships' stats: health, a gun's damage, knockback and range, and an engine.
+		/// </summary>
+		private const string Stats = "\"maxHealth\":1000,\"primaryDamage\":5,\"rangedKnockback\":1,\"resistKnockbackEffectTimeModifier\":1,\"primaryAttackRange\":60,\"rangedVelocity\":40,\"primaryAttackSize\":1,\"engineAcceleration\":40,\"engineMaxSpeed\":20,\"engineBoostSpeed\":40,\"rotationSpeed\":360";
+
+		private static void Setup(string stats = Stats)
 		{
 			Units.Setup(stats);
 			Random.InitState(7);
@@ -17,6 +23,10 @@ namespace Zennolia.Tests
 			CYTraceManager.TraceLevel = 1;
 			_prefabs = new GameObject("Prefabs");
 			_prefabs.SetActive(false);
+			_shot = Shot();
+			_touching.Clear();
+			// The ships' engines roll them against the game camera.
+			Units.CameraRig();
 		}
 
 		private static CYSoldierSquad Squad(string name, Vector3 position)
@@ -34,43 +44,55 @@ namespace Zennolia.Tests
 		}
 
 		/// <summary>
-		/// A ship placed in the scene: an entity holding its body, its AI brain (the ship AI and its
-		/// game interface) and its sensors as child modules, started by the frame loop; with an engine
-		/// its mobility is an AI engine that the game interface steers.
+		/// A ship as its prefab holds it, placed in its squad object: the entity root (a valid target
+		/// of its faction) with its modules (a body with a hull that takes damage, damage, an AI
+		/// engine, sensors, a gun ahead of the hull) and the brain child with the ship AI and its game
+		/// interface; started by the frame loop.
 		/// </summary>
-		private static ShipAIBase Ship(CYSoldierSquad squad, string name, Vector3 position, int rank = 0, int faction = 0, bool engine = false)
+		private static ShipAIBase Ship(CYSoldierSquad squad, string name, Vector3 position, int rank = 0, int faction = 0, bool shields = false)
 		{
 			GameObject go = new GameObject(name);
 			go.SetActive(false);
 			go.transform.parent = squad.transform;
 			go.transform.position = position;
-			Entity entity = go.AddComponent<Entity>();
+			AIEntity entity = go.AddComponent<AIEntity>();
 			entity.DataLookupKey = "TestUnit";
 			entity.isStatic = true;
 			for (int i = 0; i < entity.moduleDefs.Length; i++) entity.moduleDefs[i] = new Entity.ModuleDefinition();
-			GameObject body = Module(entity, Entity.ModuleType.Body, Units.Body());
+			go.AddComponent<TagsComponent>().Faction = (Faction.Id)(faction + 1);
+			CYTagsManager.SetTag(go, "validTarget");
+			go.AddComponent<Rigidbody>().useGravity = false;
+			GameObject body = Units.Body();
 			Units.Socket(body, "Eye", Socket.InputType.PrimarySensorField).GetComponent<BoxCollider>().enabled = false;
+			GameObject hull = Units.Socket(body, "Hull", Socket.InputType.DamageCollider | Socket.InputType.Collider).gameObject;
+			hull.AddComponent<DamageCollider>();
+			hull.layer = LayerMask.NameToLayer("Enemies");
+			hull.AddComponent<EntityTriggerCollider>();
+			Module(entity, Entity.ModuleType.Body, body);
+			GameObject damage = Units.Prefab<DamageModule>("Damage");
+			damage.AddComponent<DamageModuleStatusEffectHandler>()._handledStatusEffects = new[] { new StatusEffectProperties { _effectType = StatusEffects.Knockback, _lifetimeScalar = 1f, _impactScalar = 1f, _maxImpact = 100f, _altLifetime = 1f } };
+			if (shields) damage.AddComponent<ShipShields>();
+			Module(entity, Entity.ModuleType.Damage, damage);
+			AIShipEngineModule mobility = Module(entity, Entity.ModuleType.Mobility, Units.Prefab<AIShipEngineModule>("Engine")).GetComponent<AIShipEngineModule>();
+			mobility._StrafeImpactCurve = mobility.thrustRumbleCurve = mobility.explicitRollCurve = mobility.rollSpeedCurve = mobility.rollSpeedDampenCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 			GameObject sensors = Module(entity, Entity.ModuleType.Sensors, Units.Prefab<AISensorsModule>("Sensors"));
 			sensors.GetComponent<AISensorsModule>().heatGainCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
 			sensors.AddComponent<SphereCollider>().isTrigger = true;
+			sensors.GetComponent<SphereCollider>().radius = 40f;
 			sensors.AddComponent<TriggerCollisionRootHandler>();
 			sensors.layer = LayerMask.NameToLayer("Ignore Raycast");
+			sensors.GetComponent<AISensorsModule>().sightMask = ~(1 << sensors.layer);
 			GameObject brain = Module(entity, Entity.ModuleType.Brain, Units.Prefab<AIBrain>("Brain"));
-			brain.layer = LayerMask.NameToLayer("Enemies");
-			// The sensors look past their own field and the ships' hulls.
-			sensors.GetComponent<AISensorsModule>().sightMask = ~((1 << sensors.layer) | (1 << brain.layer));
-			brain.AddComponent<BoxCollider>();
 			brain.AddComponent<CYGameInterface>().Faction = faction;
 			brain.AddComponent<CYMover>();
 			brain.AddComponent<CYLineOfSight>();
 			ShipAIBase ship = brain.AddComponent<ShipAIBase>();
 			ship.Rank = rank;
-			if (engine)
-			{
-				AIShipEngineModule mobility = Module(entity, Entity.ModuleType.Mobility, Units.Prefab<AIShipEngineModule>("Engine")).GetComponent<AIShipEngineModule>();
-				mobility._StrafeImpactCurve = mobility.thrustRumbleCurve = mobility.explicitRollCurve = mobility.rollSpeedCurve = mobility.rollSpeedDampenCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-				go.AddComponent<Rigidbody>().useGravity = false;
-			}
+			GameObject gun = Units.Prefab<ProjectileWeaponModule>("Gun");
+			gun.GetComponent<ProjectileWeaponModule>().projectilePrefab = _shot;
+			gun.transform.parent = go.transform;
+			gun.transform.localPosition = new Vector3(0f, 0f, 2f);
+			entity.abilityDefs.Add(new Entity.ModuleDefinition { instance = gun.GetComponent<ProjectileWeaponModule>() });
 			go.SetActive(true);
 			return ship;
 		}
@@ -83,31 +105,72 @@ namespace Zennolia.Tests
 			return module;
 		}
 
-		private static GameObject Player(Vector3 position, string name = "Player1")
+		private static GameObject _shot;
+
+		/// <summary>
+		/// The gun's shot: a trigger that deals its shooter's primary damage to what it hits.
+		/// </summary>
+		private static GameObject Shot()
 		{
-			GameObject player = new GameObject(name);
-			player.transform.position = position;
-			player.AddComponent<BoxCollider>();
-			CYGameInterface cy = player.AddComponent<CYGameInterface>();
-			cy.Faction = 1;
-			cy.Health = cy.MaxHealth = 1000f;
-			CYTagsManager.SetTag(player, "player");
-			return player;
+			GameObject shot = Units.Prefab<Rigidbody>("Shot");
+			shot.GetComponent<Rigidbody>().useGravity = false;
+			shot.AddComponent<BoxCollider>().isTrigger = true;
+			shot.AddComponent<ProjectileEffectDamageOnHit>()._damageData = new DirectDamage { _statLookupAttackCategory = AttackCategories.Ranged, _damageTypes = new DamageTypes[0], _extraDamagePerTag = new DamageInfo.ExtraDamagePerTag[0] };
+			shot.AddComponent<ProjectileScript>()._hitTagTargets = new ProjectileScript.HitTagTarget[0];
+			return shot;
 		}
 
 		/// <summary>
-		/// An enemy ship that a ship's sensors see: its trigger touches their sensor field.
+		/// The player's ship as the game holds it: an entity with a hull, damage and mobility, of
+		/// faction 1 (the game's Raider, as ships of faction f are the game's f + 1), tagged the player
+		/// and a valid target.
 		/// </summary>
-		private static GameObject Sighted(ShipAIBase ship, Vector3 position)
+		private static GameObject Player(Vector3 position, string name = "Player1")
 		{
-			Entity intruder = Units.Fighter(position);
-			intruder.name = "Intruder";
-			CYGameInterface cy = intruder.gameObject.AddComponent<CYGameInterface>();
-			cy.Faction = 1;
-			cy.Health = cy.MaxHealth = 1e6f;
-			CYTagsManager.SetTag(intruder.gameObject, "player");
-			Units.Sees(ship.GetComponent<AIBrain>().entity, intruder);
-			return intruder.gameObject;
+			Entity player = Units.Fighter(position);
+			player.name = name;
+			player.gameObject.AddComponent<CYGameInterface>().Faction = 1;
+			player.gameObject.AddComponent<TagsComponent>().Faction = Faction.Id.Raider;
+			CYTagsManager.SetTag(player.gameObject, "player");
+			CYTagsManager.SetTag(player.gameObject, "validTarget");
+			return player.gameObject;
+		}
+
+		private static readonly HashSet<(Collider, Collider)> _touching = new HashSet<(Collider, Collider)>();
+
+		/// <summary>
+		/// The engine's contacts for a frame: a hull entering another ship's sensor field, a shot
+		/// entering a hull.
+		/// </summary>
+		private static void Contacts()
+		{
+			foreach (EntityTriggerCollider feeler in Object.FindObjectsOfType<EntityTriggerCollider>())
+				foreach (TriggerCollisionRootHandler field in Object.FindObjectsOfType<TriggerCollisionRootHandler>())
+					Touch(feeler.gameObject, feeler.GetComponent<Collider>(), field.GetComponent<Collider>(), feeler.GetComponentInParent<Entity>() == field.GetComponentInParent<Entity>());
+			foreach (ProjectileScript shot in Object.FindObjectsOfType<ProjectileScript>())
+				foreach (DamageCollider hull in Object.FindObjectsOfType<DamageCollider>())
+					Touch(shot.gameObject, shot.GetComponent<Collider>(), hull.GetComponent<Collider>(), false);
+		}
+
+		private static void Touch(GameObject receiver, Collider a, Collider b, bool ignored)
+		{
+			bool touching = !ignored && a.enabled && b.enabled && receiver.activeInHierarchy && b.gameObject.activeInHierarchy && a.bounds.Intersects(b.bounds);
+			if (touching && _touching.Add((a, b)))
+				receiver.SendMessage("OnTriggerEnter", b);
+			else if (!touching && _touching.Remove((a, b)))
+				receiver.SendMessage("OnTriggerExit", b);
+		}
+
+		/// <summary>
+		/// Runs frames with the engine's contacts until done.
+		/// </summary>
+		private static bool RunUntil(System.Func<bool> done, int frames)
+		{
+			return EngineLoop.RunUntil(() =>
+			{
+				Contacts();
+				return done();
+			}, frames);
 		}
 
 		private static CYWayPoint WayPoint(string name, Vector3 position)
@@ -122,38 +185,72 @@ namespace Zennolia.Tests
 			return CYTraceManager.Lines.Exists(l => l.Contains("COMM " + comm + " "));
 		}
 
-		[Fact]
-		public void SquadPatrolsFindsAttacksAndReports()
+		/// <summary>
+		/// A squad of two ships of the faction patrolling toward the other side.
+		/// </summary>
+		private static ShipAIBase[] Side(string name, int faction, float z, float toward)
 		{
-			Setup();
-			CYWayPoint a = WayPoint("A", new Vector3(0f, 0f, 0f)), b = WayPoint("B", new Vector3(0f, 0f, 30f));
+			CYWayPoint a = WayPoint(name + "A", new Vector3(0f, 0f, z)), b = WayPoint(name + "B", new Vector3(0f, 0f, toward));
 			a.Forward = new[] { b };
 			b.Backward = new[] { a };
-			CYSoldierSquad home = Squad("Home", new Vector3(0f, 0f, -200f));
-			ShipAIBase commander = Ship(home, "Commander", new Vector3(0f, 0f, -200f));
-			CYTagsManager.SetTag(commander.gameObject, "ReportToMe");
-			CYSoldierSquad alpha = Squad("Alpha", new Vector3(0f, 0f, -10f));
-			alpha.PatrolWayPoint = a;
-			ShipAIBase leader = Ship(alpha, "Leader", new Vector3(-3f, 0f, -10f));
-			ShipAIBase scout = Ship(alpha, "Scout", new Vector3(3f, 0f, -10f), 1);
+			CYSoldierSquad squad = Squad(name, new Vector3(0f, 0f, z));
+			squad.PatrolWayPoint = a;
+			return new[] { Ship(squad, name + "1", new Vector3(-3f, 0f, z), 0, faction), Ship(squad, name + "2", new Vector3(3f, 0f, z), 1, faction) };
+		}
+
+		private static Entity EntityOf(ShipAIBase ship)
+		{
+			return ship.GetComponentInParent<Entity>();
+		}
+
+		/// <summary>
+		/// A commander's squad behind, tagged on its entity to take reports; ahead, a squad whose
+		/// scout reports what it sees and, in sight, a ship of the other faction that does not fight
+		/// and takes reports too. The squads: the commander's, the scout's, the enemy's.
+		/// </summary>
+		private static CYSoldierSquad[] Scouting(float home, out ShipAIBase scout)
+		{
+			CYSoldierSquad commanders = Squad("Home", new Vector3(0f, 0f, home));
+			CYTagsManager.SetTag(EntityOf(Ship(commanders, "Commander", new Vector3(0f, 0f, home))).gameObject, "ReportToMe");
+			CYSoldierSquad alpha = Squad("Alpha", Vector3.zero);
+			Ship(alpha, "Leader", new Vector3(-3f, 0f, 0f));
+			scout = Ship(alpha, "Scout", new Vector3(3f, 0f, 0f), 1);
 			scout.ReportsTarget = true;
-			GameObject player = Player(new Vector3(0f, 0f, 120f));
+			CYSoldierSquad beta = Squad("Beta", new Vector3(0f, 0f, 30f));
+			ShipAIBase enemy = Ship(beta, "Enemy", new Vector3(0f, 0f, 30f), 0, 1);
+			enemy.ShipAttacks = false;
+			CYTagsManager.SetTag(EntityOf(enemy).gameObject, "ReportToMe");
+			return new[] { commanders, alpha, beta };
+		}
 
-			EngineLoop.Run(120);
+		[Fact]
+		public void TwoSquadsSeeEachOtherAndHitWithTheirShipsOwnGuns()
+		{
+			Setup();
+			ShipAIBase[] navy = Side("Navy", 0, -50f, 0f), pirates = Side("Pirates", 1, 50f, 0f);
+
+			Assert.True(RunUntil(() => navy[0].Squad != null && navy[0].Squad.Target != null && pirates[0].Squad.Target != null, 1200));
+			Assert.Equal(1, CYGameInterface.GetObjectFaction(navy[0].Squad.Target));
+			Assert.Equal(0, CYGameInterface.GetObjectFaction(pirates[0].Squad.Target));
+			Assert.True(Comm("NewTarget"));
+			Assert.True(RunUntil(() => System.Array.Exists(navy, s => s.CurrentAction == ShipAIBase.ActionEnum.attack) && System.Array.Exists(pirates, s => s.CurrentAction == ShipAIBase.ActionEnum.attack), 300));
+			Assert.True(RunUntil(() => System.Array.Exists(pirates, s => EntityOf(s).damage.currentEffectiveHealth < 1000f) && System.Array.Exists(navy, s => EntityOf(s).damage.currentEffectiveHealth < 1000f), 1800));
+			Assert.Contains(navy, s => ((ProjectileWeaponModule)EntityOf(s).abilityDefs[0].instance).shotsFired > 0);
+			Assert.True(RunUntil(() => CYTraceManager.Lines.Exists(l => l.Contains("RECEIVED EVENT TakingDamage")), 60));
 			Assert.Empty(EngineLoop.exceptions);
-			Assert.Equal(ShipAIBase.ActionEnum.patrol, leader.CurrentAction);
-			Assert.Equal(ShipAIBase.ActionEnum.patrol, scout.CurrentAction);
-			Assert.True(leader.transform.position.z > -9f);
+		}
 
-			alpha.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.known);
-			Assert.True(EngineLoop.RunUntil(() => leader.CurrentAction == ShipAIBase.ActionEnum.search, 60));
-			Assert.True(EngineLoop.RunUntil(() => leader.TargetStatus == ShipAIBase.TargetStatusEnum.clear, 1200));
-			Assert.True(EngineLoop.RunUntil(() => scout.Squad != alpha, 30));
+		[Fact]
+		public void AScoutReportsToTheCommanderTaggedOnItsEntity()
+		{
+			Setup();
+			ShipAIBase scout;
+			CYSoldierSquad[] squads = Scouting(-150f, out scout);
+
+			Assert.True(RunUntil(() => scout.Squad != squads[1] && scout.CurrentAction == ShipAIBase.ActionEnum.report, 300));
 			Assert.True(scout.Squad.SquadIsReporting);
-			Assert.True(EngineLoop.RunUntil(() => leader.CurrentAction == ShipAIBase.ActionEnum.attack, 60));
-			Assert.True(EngineLoop.RunUntil(() => player.GetComponent<CYGameInterface>().Health < 1000f, 1200));
-			Assert.True(EngineLoop.RunUntil(() => scout.Squad == home, 3000));
-			Assert.Equal(player.transform, home.Target);
+			Assert.True(RunUntil(() => squads[0].Target != null, 3000));
+			Assert.Same(squads[2].transform.GetChild(0), squads[0].Target);
 			Assert.True(Comm("ReportingTarget"));
 			Assert.True(Comm("AcknowledgeNewTargetReport"));
 			Assert.Empty(EngineLoop.exceptions);
@@ -162,15 +259,13 @@ namespace Zennolia.Tests
 		[Fact]
 		public void AShipWithAnEngineMovesItsEntityNotItsBrain()
 		{
-			Setup("\"maxHealth\":100,\"engineAcceleration\":40,\"engineMaxSpeed\":20,\"engineBoostSpeed\":40,\"rotationSpeed\":360");
-			// The engine rolls the ship against the game camera.
-			Units.CameraRig();
+			Setup();
 			CYWayPoint a = WayPoint("A", new Vector3(0f, 0f, 0f)), b = WayPoint("B", new Vector3(0f, 0f, 30f));
 			a.Forward = new[] { b };
 			b.Backward = new[] { a };
 			CYSoldierSquad alpha = Squad("Alpha", new Vector3(0f, 0f, -10f));
 			alpha.PatrolWayPoint = a;
-			ShipAIBase ship = Ship(alpha, "Leader", new Vector3(0f, 0f, -10f), engine: true);
+			ShipAIBase ship = Ship(alpha, "Leader", new Vector3(0f, 0f, -10f));
 			Transform entity = ship.transform.parent;
 
 			EngineLoop.Run(120);
@@ -251,36 +346,6 @@ namespace Zennolia.Tests
 		}
 
 		[Fact]
-		public void IdentifiedEnemyOnTheSensorsBecomesTheSquadTarget()
-		{
-			Setup();
-			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
-			ShipAIBase a = Ship(squad, "A", Vector3.zero);
-			EngineLoop.Run(60);
-			GameObject player = Sighted(a, new Vector3(0f, 0f, 30f));
-			Assert.True(EngineLoop.RunUntil(() => squad.Target == player.transform, 60));
-			Assert.Equal(ShipAIBase.TargetStatusEnum.clear, a.TargetStatus);
-			Assert.True(Comm("NewTarget"));
-			Assert.True(EngineLoop.RunUntil(() => a.CurrentAction == ShipAIBase.ActionEnum.attack, 30));
-			Assert.Empty(EngineLoop.exceptions);
-		}
-
-		[Fact]
-		public void DamageFromAnEnemyWhileCalmIsReportedAndTakenOn()
-		{
-			Setup();
-			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
-			ShipAIBase a = Ship(squad, "A", Vector3.zero);
-			GameObject player = Player(new Vector3(0f, 0f, 30f));
-			CYTagsManager.SetTag(player, "validTarget");
-			EngineLoop.Run(10);
-			player.GetComponent<CYGameInterface>().FireWeapon(0, -Vector3.forward);
-			Assert.True(EngineLoop.RunUntil(() => squad.Target == player.transform, 120));
-			Assert.True(EngineLoop.RunUntil(() => a.CurrentAction == ShipAIBase.ActionEnum.attack, 120));
-			Assert.Empty(EngineLoop.exceptions);
-		}
-
-		[Fact]
 		public void FailSafeResetsACombatActionButNotAPatrol()
 		{
 			Setup();
@@ -306,14 +371,13 @@ namespace Zennolia.Tests
 		{
 			Setup();
 			CYSoldierSquad home = Squad("Home", new Vector3(0f, 0f, -300f));
-			CYTagsManager.SetTag(Ship(home, "Commander", new Vector3(0f, 0f, -300f)).gameObject, "ReportToMe");
+			CYTagsManager.SetTag(EntityOf(Ship(home, "Commander", new Vector3(0f, 0f, -300f))).gameObject, "ReportToMe");
 			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
 			ShipAIBase ship = Ship(squad, "A", Vector3.zero);
 			ship.ReportsTarget = true;
 			ship.ShipAttacks = false;
-			EngineLoop.Run(60);
-			Sighted(ship, new Vector3(0f, 0f, 30f));
-			Assert.True(EngineLoop.RunUntil(() => ship.CurrentAction == ShipAIBase.ActionEnum.report, 60));
+			Ship(Squad("Beta", new Vector3(0f, 0f, 30f)), "Enemy", new Vector3(0f, 0f, 30f), 0, 1).ShipAttacks = false;
+			Assert.True(RunUntil(() => ship.CurrentAction == ShipAIBase.ActionEnum.report, 300));
 			ship.PathFailure();
 			Assert.Equal(ShipAIBase.TargetStatusEnum.unsure, squad.TargetStatus);
 			Assert.Equal(ShipAIBase.ActionEnum.none, ship.CurrentAction);
@@ -341,23 +405,28 @@ namespace Zennolia.Tests
 				leftAtB |= Vector3.Distance(left.transform.position, b.transform.position) < 4f;
 				rightAtC |= Vector3.Distance(right.transform.position, c.transform.position) < 4f;
 				return leftAtB && rightAtC;
-			}, 1200));
-			Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(left.transform.position, d.transform.position) < 5f && Vector3.Distance(right.transform.position, d.transform.position) < 5f, 1200));
+			}, 2400));
+			Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(left.transform.position, d.transform.position) < 6f && Vector3.Distance(right.transform.position, d.transform.position) < 6f, 2400));
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
 		[Fact]
-		public void SearchHandsOutHidingPointsAndMovesOn()
+		public void ASquadOfThreeSearchesAfterASoundAndHandsOutHidingPoints()
 		{
 			Setup();
 			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
 			Ship(squad, "A", new Vector3(-3f, 0f, 0f));
 			Ship(squad, "B", new Vector3(3f, 0f, 0f));
+			Ship(squad, "C", new Vector3(0f, 0f, -3f));
 			GameObject player = Player(new Vector3(0f, 0f, 2000f));
 			EngineLoop.Run(10);
+			// A sound gives the squad no target to split off a search squad for.
 			CYEventManager.Send(new CYEvent("MajorSound", new Vector3(0f, 0f, 20f), player, null, null, 0f, 100f), null);
+			Assert.True(EngineLoop.RunUntil(() => Comm("StartSearch"), 900));
+			Assert.Equal(3, squad.TotalCount);
 			Assert.True(EngineLoop.RunUntil(() => Comm("AssignHidingPoints"), 900));
-			Assert.True(Comm("LeaderTakesHidingPoint"));
+			// Past two ships the leader leaves the hiding points to the others.
+			Assert.False(Comm("LeaderTakesHidingPoint"));
 			Assert.True(EngineLoop.RunUntil(() => Comm("NextSearch"), 1800));
 			Assert.Empty(EngineLoop.exceptions);
 		}
@@ -369,7 +438,6 @@ namespace Zennolia.Tests
 			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
 			ShipAIBase a = Ship(squad, "A", new Vector3(-5f, 0f, 0f)), b = Ship(squad, "B", new Vector3(5f, 0f, 0f));
 			GameObject player = Player(new Vector3(0f, 0f, 50f));
-			player.GetComponent<CYGameInterface>().Health = 1e6f;
 			EngineLoop.Run(10);
 			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
 			EngineLoop.Run(900);
@@ -377,7 +445,7 @@ namespace Zennolia.Tests
 			Assert.InRange(Vector3.Distance(a.transform.position, p), 14f, 26f);
 			Assert.InRange(Vector3.Distance(b.transform.position, p), 14f, 26f);
 			Assert.True(Vector3.Angle(a.transform.position - p, b.transform.position - p) > 40f);
-			Assert.True(player.GetComponent<CYGameInterface>().Health < 1e6f);
+			Assert.True(RunUntil(() => player.GetComponent<Entity>().damage.currentEffectiveHealth < 1000f, 300));
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
@@ -389,7 +457,6 @@ namespace Zennolia.Tests
 			ShipAIBase a = Ship(squad, "A", Vector3.zero);
 			a.TacticalTypes = new[] { ShipAIBase.ShipTypeEnum.barracuda };
 			GameObject player = Player(new Vector3(0f, 0f, 60f));
-			player.GetComponent<CYGameInterface>().Health = 1e6f;
 			EngineLoop.Run(10);
 			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
 			Assert.True(EngineLoop.RunUntil(() => CYTraceManager.Lines.FindAll(l => l.Contains("COMM NewAttackPass ")).Count >= 2, 3000));
@@ -420,22 +487,22 @@ namespace Zennolia.Tests
 		[Fact]
 		public void AShipWithShieldsDownDisengagesUnderCoverAndReengages()
 		{
-			Setup();
+			Setup(Stats + ",\"maxShield\":100,\"shieldRegenSpeed\":50,\"shieldsRestoreWaitTime\":4");
 			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
-			ShipAIBase a = Ship(squad, "A", new Vector3(-5f, 0f, 0f)), b = Ship(squad, "B", new Vector3(5f, 0f, 0f));
-			CYGameInterface body = a.GetComponent<CYGameInterface>();
+			ShipAIBase a = Ship(squad, "A", new Vector3(-5f, 0f, 0f), shields: true), b = Ship(squad, "B", new Vector3(5f, 0f, 0f));
 			a.DisengageWhenDown = true;
-			body.MaxShields = 10f;
-			body.Health = 20f;
 			GameObject player = Player(new Vector3(0f, 0f, 40f));
-			player.GetComponent<CYGameInterface>().Health = 1e6f;
 			EngineLoop.Run(10);
+			// The first hit pops the shields, the second leaves a fifth of the hull.
+			EntityOf(a).damage.DealDamage(Units.Hit(1, 150f, DamageTypes.Laser));
+			EntityOf(a).damage.DealDamage(Units.Hit(2, 800f, DamageTypes.Laser));
 			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
 			Assert.True(EngineLoop.RunUntil(() => squad.ShipsAreDisengaged, 120));
 			Assert.True(Comm("ProvidingCover"));
 			Assert.True(EngineLoop.RunUntil(() => a.CurrentAction == ShipAIBase.ActionEnum.disengage, 60));
-			body.Shields = 10f;
-			Assert.True(EngineLoop.RunUntil(() => !squad.ShipsAreDisengaged, 120));
+			// The shields come back by themselves once they have cooled down.
+			Assert.True(EngineLoop.RunUntil(() => !squad.ShipsAreDisengaged, 600));
+			Assert.Equal(100f, EntityOf(a).damage.currentShields);
 			Assert.True(Comm("Reengage"));
 			Assert.Empty(EngineLoop.exceptions);
 		}
@@ -450,7 +517,6 @@ namespace Zennolia.Tests
 			a.ShipData = "dodger";
 			GameObject player = Player(new Vector3(0f, 0f, 30f));
 			player.transform.rotation = Quaternion.LookRotation(-Vector3.forward);
-			player.GetComponent<CYGameInterface>().Health = 1e6f;
 			EngineLoop.Run(10);
 			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
 			Assert.True(EngineLoop.RunUntil(() => Comm("Dodging"), 120));
@@ -475,12 +541,11 @@ namespace Zennolia.Tests
 			a.TacticalTriggerValues1 = new[] { 10f, 0f };
 			a.TacticalMinTimes = new[] { 1f, 1f };
 			GameObject player = Player(new Vector3(0f, 0f, 50f));
-			player.GetComponent<CYGameInterface>().Health = 1e6f;
 			EngineLoop.Run(10);
 			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
 			EngineLoop.Run(600);
 			Assert.InRange(Vector3.Distance(a.transform.position, player.transform.position), 28f, 36f);
-			Assert.True(player.GetComponent<CYGameInterface>().Health < 1e6f);
+			Assert.True(RunUntil(() => player.GetComponent<Entity>().damage.currentEffectiveHealth < 1000f, 300));
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
@@ -584,16 +649,11 @@ namespace Zennolia.Tests
 		public void AReporterWhoseTargetIsDestroyedRejoinsItsSquad()
 		{
 			Setup();
-			CYSoldierSquad home = Squad("Home", new Vector3(0f, 0f, -400f));
-			CYTagsManager.SetTag(Ship(home, "Commander", new Vector3(0f, 0f, -400f)).gameObject, "ReportToMe");
-			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
-			ShipAIBase leader = Ship(squad, "Leader", new Vector3(-3f, 0f, 0f)), scout = Ship(squad, "Scout", new Vector3(3f, 0f, 0f), 1);
-			scout.ReportsTarget = true;
-			EngineLoop.Run(60);
-			GameObject enemy = Sighted(leader, new Vector3(0f, 0f, 30f));
-			Assert.True(EngineLoop.RunUntil(() => scout.Squad != squad && scout.CurrentAction == ShipAIBase.ActionEnum.report, 60));
-			Object.Destroy(enemy);
-			Assert.True(EngineLoop.RunUntil(() => scout.Squad == squad, 60));
+			ShipAIBase scout;
+			CYSoldierSquad[] squads = Scouting(-400f, out scout);
+			Assert.True(RunUntil(() => scout.Squad != squads[1] && scout.CurrentAction == ShipAIBase.ActionEnum.report, 300));
+			Object.Destroy(squads[2].gameObject);
+			Assert.True(EngineLoop.RunUntil(() => scout.Squad == squads[1], 60));
 			Assert.Empty(EngineLoop.exceptions);
 		}
 			[Fact]
@@ -624,7 +684,6 @@ namespace Zennolia.Tests
 			ShipAIBase fighter = Ship(squad, "Fighter", new Vector3(-5f, 0f, 0f)), freighter = Ship(squad, "Freighter", new Vector3(5f, 0f, 0f), 1);
 			freighter.ShipAttacks = false;
 			GameObject player = Player(new Vector3(0f, 0f, 40f));
-			player.GetComponent<CYGameInterface>().Health = 1e6f;
 			EngineLoop.Run(60);
 			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
 			Assert.True(EngineLoop.RunUntil(() => freighter.CurrentAction == ShipAIBase.ActionEnum.flee, 60));

@@ -4,20 +4,21 @@ namespace CustomExtensions
 {
 	/// <summary>
 	/// The root parent of a transform: the nearest ancestor (or itself) that is an entity or carries
-	/// a RootParentScript; failing that, or when asked for the topmost, the top of its hierarchy.
+	/// a RootParentScript, so a ship in a squad object gives the ship; failing that, the top of its
+	/// hierarchy.
 	/// </summary>
 	public static class RootParentExtensions
 	{
-		public static Transform GetRootParent(Transform transform, bool stopAtMarkedRoot = true, bool includeSelf = true)
+		/// <summary>
+		/// Roots are found afresh on each call, so there is no lookup to use.
+		/// </summary>
+		public static Transform GetRootParent(Transform transform, bool useLookup = true, bool includeSelf = true)
 		{
 			if (transform == null) return null;
 			Transform current = includeSelf ? transform : (transform.parent ? transform.parent : transform);
-			if (stopAtMarkedRoot)
+			for (Transform t = current; t != null; t = t.parent)
 			{
-				for (Transform t = current; t != null; t = t.parent)
-				{
-					if (t.GetComponent<Entity>() || t.GetComponent<RootParentScript>()) return t;
-				}
+				if (t.GetComponent<Entity>() || t.GetComponent<RootParentScript>()) return t;
 			}
 			return current.root;
 		}
