@@ -5,17 +5,16 @@ using UnityEngine;
 /// The ship's body, engines and weapons as the AI sees them. The AI sets control inputs (thrust,
 /// strafe, boost, brakes, rotation), which move the ship in the physics step: through the engine of
 /// the entity it belongs to, or by its own flight model for a ship with none; it fires the entity's
-/// weapons (a ship with no entity fires along a ray) and reads the state of its own and other ships.
-/// A ship has one interface, on its entity's brain.
+/// weapons and reads the state of its own and other ships, health and shields from their damage
+/// modules. A ship has one interface, on its entity's brain.
 /// </summary>
 public class CYGameInterface : MonoBehaviour
 {
 	public int Faction;
 	public float MaxSpeed = 20f, Acceleration = 30f, BoostFactor = 2f, TurnRate = 180f;
-	public float Health = 100f, MaxHealth = 100f, Shields, MaxShields;
 	public float BoostEnergy = 1f;
 	public int MissileCount;
-	public float WeaponRange = 60f, WeaponDamage = 5f, WeaponInterval = 0.5f, MuzzleVelocity;
+	public float WeaponInterval = 0.5f, MuzzleVelocity;
 	/// <summary>
 	/// Whether the ship is on screen; ships off screen do not shoot.
 	/// </summary>
@@ -59,9 +58,10 @@ public class CYGameInterface : MonoBehaviour
 	}
 
 	public Vector3 MyVelocity { get { return Engine != null ? Engine.velocity : _velocity; } }
-	public bool NoShields { get { return MyEntity != null ? MyEntity.damage.currentShields <= 0f : Shields <= 0f; } }
-	public bool FullShields { get { return MyEntity != null ? MyEntity.damage.currentShields >= MyEntity.damage.maximumShields : Shields >= MaxShields; } }
-	public float HealthPercentage { get { return MyEntity != null ? 100f * MyEntity.damage.healthPercentage : MaxHealth > 0f ? 100f * Health / MaxHealth : 0f; } }
+	private IDamageModule Damage { get { return MyEntity != null ? MyEntity.damage : DamageModule.dummyModule; } }
+	public bool NoShields { get { return Damage.currentShields <= 0f; } }
+	public bool FullShields { get { return Damage.currentShields >= Damage.maximumShields; } }
+	public float HealthPercentage { get { return 100f * Damage.healthPercentage; } }
 	public bool Missiles { get { return MissileCount > 0; } }
 	public bool BoostAvailable { get { return BoostEnergy > 0.2f; } }
 
@@ -288,35 +288,21 @@ public class CYGameInterface : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Fires a weapon slot along the direction: an entity's ability in that slot, which stays on
-	/// while the AI keeps firing it and stops a weapon interval after; for a ship with no entity,
-	/// when it is ready, the first thing the shot meets within range takes the damage.
+	/// Fires the entity's ability in the weapon slot along the direction; it stays on while the AI
+	/// keeps firing it and stops a weapon interval after.
 	/// </summary>
 	public void FireWeapon(int weapon, Vector3 direction)
 	{
-		if (weapon >= 0 && weapon < _weaponTimers.Length && MyEntity != null)
-		{
-			CYTimer.Set(ref _weaponTimers[weapon], WeaponInterval);
-			_lastShot[weapon] = Time.time;
-			_firing[weapon] = true;
-			IAbilityModule ability = MyEntity.abilities[weapon];
-			if (ability is IDirectedAbility)
-				((IDirectedAbility)ability).ActivateAbility(direction);
-			else if (!ability.abilityActive)
-				ability.ActivateAbility();
-			return;
-		}
-		if (weapon < 0 || weapon >= _weaponTimers.Length || CYTimer.Running(_weaponTimers[weapon]))
+		if (weapon < 0 || weapon >= _weaponTimers.Length || MyEntity == null)
 			return;
 		CYTimer.Set(ref _weaponTimers[weapon], WeaponInterval);
 		_lastShot[weapon] = Time.time;
-		RaycastHit best = default(RaycastHit);
-		foreach (RaycastHit hit in Physics.RaycastAll(transform.position, direction, WeaponRange))
-			if (!hit.collider.transform.IsChildOf(transform) && (best.collider == null || hit.distance < best.distance))
-				best = hit;
-		CYGameInterface victim = best.collider == null ? null : Of(GetRootTransform(best.collider.transform));
-		if (victim != null)
-			victim.TakeDamage(WeaponDamage, gameObject, best.point);
+		_firing[weapon] = true;
+		IAbilityModule ability = MyEntity.abilities[weapon];
+		if (ability is IDirectedAbility)
+			((IDirectedAbility)ability).ActivateAbility(direction);
+		else if (!ability.abilityActive)
+			ability.ActivateAbility();
 	}
 
 	public void FirePrimaryWeapon(Vector3 direction) { FireWeapon(0, direction); }
@@ -340,18 +326,13 @@ public class CYGameInterface : MonoBehaviour
 	}
 
 	/// <summary>
-	/// An entity launches from its missile systems at the AI's target.
+	/// The entity launches from its missile systems at the AI's target.
 	/// </summary>
 	public void FireMissiles(Vector3 direction)
 	{
-		if (!Missiles)
+		if (!Missiles || MyEntity == null)
 			return;
 		MissileCount--;
-		if (MyEntity == null)
-		{
-			FireWeapon(1, direction);
-			return;
-		}
 		_lastShot[1] = Time.time;
 		Transform target = GetComponent<ShipAIBase>().Target;
 		for (int i = 0; i < MyEntity.abilities.Length; i++)
@@ -360,19 +341,6 @@ public class CYGameInterface : MonoBehaviour
 	}
 
 	public float GetMuzzleVelocity(int weapon) { return MuzzleVelocity; }
-
-	/// <summary>
-	/// Shields take damage first; the ship tells its AI who hurt it and is destroyed at no health.
-	/// </summary>
-	private void TakeDamage(float amount, GameObject attacker, Vector3 position)
-	{
-		float absorbed = Mathf.Min(Shields, amount);
-		Shields -= absorbed;
-		Health -= amount - absorbed;
-		CYEventManager.Send(new CYEvent("TakingDamage", position, attacker, gameObject), null);
-		if (Health <= 0f)
-			DestroySelf();
-	}
 
 	public void SendCommEvent(string comm, GameObject g0, GameObject g1, GameObject g2)
 	{
