@@ -229,6 +229,14 @@ namespace Zennolia.Tests
 			Setup();
 			ShipAIBase[] navy = Side("Navy", 0, -50f, 0f), pirates = Side("Pirates", 1, 50f, 0f);
 
+			// The first Navy ship also carries a missile system, with one missile.
+			MissileSystemModule launcher = Units.Prefab<MissileSystemModule>("Launcher").GetComponent<MissileSystemModule>();
+			launcher.missilePrefab = Units.Prefab<Rigidbody>("Missile");
+			launcher.transform.parent = EntityOf(navy[0]).transform;
+			EntityOf(navy[0]).abilityDefs.Add(new Entity.ModuleDefinition { instance = launcher });
+			navy[0].GetComponent<CYGameInterface>().MissileCount = 1;
+			navy[0].MissileRange = 10f;
+
 			Assert.True(RunUntil(() => navy[0].Squad != null && navy[0].Squad.Target != null && pirates[0].Squad.Target != null, 1200));
 			Assert.Equal(1, CYGameInterface.GetObjectFaction(navy[0].Squad.Target));
 			Assert.Equal(0, CYGameInterface.GetObjectFaction(pirates[0].Squad.Target));
@@ -236,6 +244,8 @@ namespace Zennolia.Tests
 			Assert.True(RunUntil(() => System.Array.Exists(navy, s => s.CurrentAction == ShipAIBase.ActionEnum.attack) && System.Array.Exists(pirates, s => s.CurrentAction == ShipAIBase.ActionEnum.attack), 300));
 			Assert.True(RunUntil(() => System.Array.Exists(pirates, s => EntityOf(s).damage.currentEffectiveHealth < 1000f) && System.Array.Exists(navy, s => EntityOf(s).damage.currentEffectiveHealth < 1000f), 1800));
 			Assert.Contains(navy, s => ((ProjectileWeaponModule)EntityOf(s).abilityDefs[0].instance).shotsFired > 0);
+			Assert.Equal(0, navy[0].GetComponent<CYGameInterface>().MissileCount);
+			Assert.Contains(Object.FindObjectsOfType<Rigidbody>(), body => body.name.StartsWith("Missile") && Vector3.Angle(body.transform.forward, navy[0].Squad.Target.position - body.transform.position) < 30f);
 			Assert.True(RunUntil(() => CYTraceManager.Lines.Exists(l => l.Contains("RECEIVED EVENT TakingDamage")), 60));
 			Assert.Empty(EngineLoop.exceptions);
 		}
