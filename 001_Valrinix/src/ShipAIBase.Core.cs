@@ -248,6 +248,14 @@ public partial class ShipAIBase : MonoBehaviour
 		CurrentAction = ActionEnum.none;
 	}
 
+	/// <summary>
+	/// The pose is there from the start, so a ship its squad has not started yet can still leave it.
+	/// </summary>
+	void Awake()
+	{
+		MyTransform = transform;
+	}
+
 	void Update()
 	{
 		RunManeuvers(false);
@@ -1105,7 +1113,9 @@ public partial class ShipAIBase : MonoBehaviour
 				lastPosition = MyPosition + MyForward * Squad.RadialSearchDistance;
 			Squad.LastSearchHub = MyPosition;
 			Squad.SearchWayPoint = lastPosition;
-			Squad.CreateSearchSquad();
+			// A search squad splits off to look for a lost target; a sound alone gives none to copy.
+			if (Squad.TargetRecord != null)
+				Squad.CreateSearchSquad();
 		}
 	}
 
