@@ -275,6 +275,8 @@ namespace UnityEngine
 			{
 				if (go.activeInHierarchy)
 				{
+					// Inactive first, so the tree's behaviours hear OnDisable, as in Unity.
+					go._activeSelf = false;
 					go.PropagateActive(false);
 				}
 				var tree = new List<GameObject>();

@@ -142,13 +142,6 @@ namespace Zennolia.Tests
 			return modifiers.Select(m => m.statKey + m.value).ToList();
 		}
 
-		static void KillBug()
-		{
-			GameObject bug = new GameObject("Bug(Clone)");
-			bug.SetActive(false);
-			MissionManager.Instance.missionStats.RegisterKill(bug.AddComponent<Entity>(), null);
-		}
-
 		[Fact]
 		public void StoryMissionsOneAfterAnotherEachReportOnlyThemselves()
 		{
@@ -203,8 +196,8 @@ namespace Zennolia.Tests
 			Assert.Null(GameObject.Find("Mission"));
 			Assert.Null(Object.FindObjectOfType<PlayerEntity>());
 
-			// Repaired, the fighter flies E1M2 with no consumables and wins it: five Bug kills, then the
-			// warp out.
+			// Repaired, the fighter flies E1M2 with no consumables and wins it: five of its Bugs
+			// killed, then the warp out.
 			bool repaired = false;
 			_playerData.RepairShipRequest(1, true, (full, change) => repaired = full, null);
 			Assert.True(repaired);
@@ -218,7 +211,11 @@ namespace Zennolia.Tests
 			Mission mission = MissionManager.Instance.activeMission;
 			Assert.Equal(Mission.ObjectiveActionType.Kill, mission.objectives[0].data.actionType);
 			Assert.Equal(Mission.ObjectiveActionType.Warp, mission.objectives[1].data.actionType);
-			for (int i = 0; i < 5; i++) KillBug();
+			// Five of the level's bugs shot dead; their brains stop with them.
+			foreach (Entity bug in Object.FindObjectsOfType<Entity>().Where(e => e.name == "Bug(Clone)").Take(5))
+			{
+				bug.damage.DealDamage(Units.Hit(1, 1000f, DamageTypes.Laser));
+			}
 			EngineLoop.Run(120);
 			Assert.True(mission.objectives[0].isCompleted);
 			Assert.Same(mission, MissionManager.Instance.activeMission);
@@ -243,6 +240,7 @@ namespace Zennolia.Tests
 			Assert.Equal(MissionState.Completed, _playerData.GetMissionState("E1M2"));
 			Assert.Equal(1, _playerData.GetAchievementStat(AchievementStatKeys.MissionsCompleted));
 			Assert.Equal(1, _playerData.GetAchievementStat(AchievementStatKeys.BoltonsUsed));
+			Assert.Empty(EngineLoop.exceptions);
 		}
 	}
 }
