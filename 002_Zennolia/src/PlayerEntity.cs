@@ -36,6 +36,7 @@ public class PlayerEntity : Entity
 		bool wasInstantiated = isInstantiated;
 		if (!wasInstantiated && onWillInitializeEntity != null) onWillInitializeEntity(this);
 		base.InitializeEntity();
+		CYTagsManager.SetTags(gameObject, new[] { "player", "validTarget" });
 		if (!wasInstantiated && OnPlayerCreated != null) OnPlayerCreated(this);
 	}
 

@@ -247,6 +247,43 @@ namespace Zennolia.Tests
 			return zoneCollider;
 		}
 
+		private static readonly HashSet<(Collider, Collider)> _touching = new HashSet<(Collider, Collider)>();
+
+		/// <summary>
+		/// The engine's contacts for a frame: a hull entering another ship's sensor field, a shot
+		/// entering a hull.
+		/// </summary>
+		private static void Contacts()
+		{
+			foreach (EntityTriggerCollider feeler in Object.FindObjectsOfType<EntityTriggerCollider>())
+				foreach (TriggerCollisionRootHandler field in Object.FindObjectsOfType<TriggerCollisionRootHandler>())
+					Touch(feeler.gameObject, feeler.GetComponent<Collider>(), field.GetComponent<Collider>(), feeler.GetComponentInParent<Entity>() == field.GetComponentInParent<Entity>());
+			foreach (ProjectileScript shot in Object.FindObjectsOfType<ProjectileScript>())
+				foreach (DamageCollider hull in Object.FindObjectsOfType<DamageCollider>())
+					Touch(shot.gameObject, shot.GetComponent<Collider>(), hull.GetComponent<Collider>(), false);
+		}
+
+		private static void Touch(GameObject receiver, Collider a, Collider b, bool ignored)
+		{
+			bool touching = !ignored && a.enabled && b.enabled && receiver.activeInHierarchy && b.gameObject.activeInHierarchy && a.bounds.Intersects(b.bounds);
+			if (touching && _touching.Add((a, b)))
+				receiver.SendMessage("OnTriggerEnter", b);
+			else if (!touching && _touching.Remove((a, b)))
+				receiver.SendMessage("OnTriggerExit", b);
+		}
+
+		/// <summary>
+		/// Runs frames with the engine's contacts until done.
+		/// </summary>
+		public static bool RunUntilTouching(System.Func<bool> done, int frames)
+		{
+			return EngineLoop.RunUntil(() =>
+			{
+				Contacts();
+				return done();
+			}, frames);
+		}
+
 		public static DamageInfo Hit(int id, float value, params DamageTypes[] types)
 		{
 			DamageInfo damage = DamageInfo.NewObject();

@@ -63,12 +63,18 @@ namespace Zennolia.Tests
 			ship.transform.parent = prefabs.transform;
 			PlayerEntity entity = ship.AddComponent<PlayerEntity>();
 			entity.DataLookupKey = "PlayerFighter";
+			// Of the side the level's CY squads (faction 0) fight, as the game's Raider is to them.
+			ship.AddComponent<CYGameInterface>().Faction = 1;
+			ship.AddComponent<Rigidbody>().useGravity = false;
 			for (int i = 0; i < entity.moduleDefs.Length; i++) entity.moduleDefs[i] = new Entity.ModuleDefinition();
 			GameObject body = new GameObject("Body", typeof(BodyModule));
 			body.transform.parent = prefabs.transform;
 			body.GetComponent<BodyModule>().model = new GameObject("Model");
 			body.GetComponent<BodyModule>().model.transform.parent = body.transform;
-			GameObject damage = new GameObject("Damage", typeof(DamageModule));
+			GameObject hull = new GameObject("Hull", typeof(BoxCollider), typeof(DamageCollider), typeof(EntityTriggerCollider));
+			hull.transform.parent = body.transform;
+			hull.AddComponent<Socket>().inputType = Socket.InputType.DamageCollider | Socket.InputType.Collider;
+			GameObject damage = new GameObject("Damage", typeof(DamageModule), typeof(UnitDeathBase));
 			damage.transform.parent = prefabs.transform;
 			entity.moduleDefs[(int)Entity.ModuleType.Body].prefab = body;
 			entity.moduleDefs[(int)Entity.ModuleType.Damage].prefab = damage;
@@ -154,7 +160,7 @@ namespace Zennolia.Tests
 			_dispatcher.AddListener(ShellEvent.MissionComplete, evt => results.Add((MissionCompleteContent)evt.data));
 			_dispatcher.AddListener(ShellEvent.MissionFail, evt => results.Add((MissionCompleteContent)evt.data));
 
-			// E1M1 with a bolt-on and the boost, lost: the pilot dies.
+			// E1M1 with a bolt-on and the boost, lost: the pilot is shot dead.
 			PlayerEntity player = Play("E1M1", new long[] { 7, 8 });
 
 			Assert.Equal(new[] { CurtainDoorsState.Closing, CurtainDoorsState.Closed, CurtainDoorsState.Opening, CurtainDoorsState.Open }, curtain);
@@ -176,7 +182,13 @@ namespace Zennolia.Tests
 			Assert.Equal(1, _playerData.GetConsumable(7).Quantity);
 			Assert.Null(_playerData.GetConsumable(8));
 
-			Object.Destroy(player.gameObject);
+			// The pilot flies up ahead of a squad the level spawned: its ships take the pilot for their
+			// target and shoot it dead with their own guns.
+			ShipAIBase scout = Object.FindObjectOfType<ShipAIBase>();
+			player.transform.position = scout.transform.position + new Vector3(0f, 0f, 10f);
+			Assert.True(Units.RunUntilTouching(() => scout.Squad.Target == player.transform, 600));
+			Assert.True(Units.RunUntilTouching(() => !player, 1800));
+			Assert.Contains(Object.FindObjectsOfType<ProjectileWeaponModule>(), gun => gun.shotsFired > 0);
 			EngineLoop.Run(3);
 
 			MissionCompleteContent lost = Assert.Single(results);

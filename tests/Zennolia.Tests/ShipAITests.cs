@@ -24,7 +24,6 @@ namespace Zennolia.Tests
 			_prefabs = new GameObject("Prefabs");
 			_prefabs.SetActive(false);
 			_shot = Shot();
-			_touching.Clear();
 			// The ships' engines roll them against the game camera.
 			Units.CameraRig();
 		}
@@ -136,43 +135,6 @@ namespace Zennolia.Tests
 			return player.gameObject;
 		}
 
-		private static readonly HashSet<(Collider, Collider)> _touching = new HashSet<(Collider, Collider)>();
-
-		/// <summary>
-		/// The engine's contacts for a frame: a hull entering another ship's sensor field, a shot
-		/// entering a hull.
-		/// </summary>
-		private static void Contacts()
-		{
-			foreach (EntityTriggerCollider feeler in Object.FindObjectsOfType<EntityTriggerCollider>())
-				foreach (TriggerCollisionRootHandler field in Object.FindObjectsOfType<TriggerCollisionRootHandler>())
-					Touch(feeler.gameObject, feeler.GetComponent<Collider>(), field.GetComponent<Collider>(), feeler.GetComponentInParent<Entity>() == field.GetComponentInParent<Entity>());
-			foreach (ProjectileScript shot in Object.FindObjectsOfType<ProjectileScript>())
-				foreach (DamageCollider hull in Object.FindObjectsOfType<DamageCollider>())
-					Touch(shot.gameObject, shot.GetComponent<Collider>(), hull.GetComponent<Collider>(), false);
-		}
-
-		private static void Touch(GameObject receiver, Collider a, Collider b, bool ignored)
-		{
-			bool touching = !ignored && a.enabled && b.enabled && receiver.activeInHierarchy && b.gameObject.activeInHierarchy && a.bounds.Intersects(b.bounds);
-			if (touching && _touching.Add((a, b)))
-				receiver.SendMessage("OnTriggerEnter", b);
-			else if (!touching && _touching.Remove((a, b)))
-				receiver.SendMessage("OnTriggerExit", b);
-		}
-
-		/// <summary>
-		/// Runs frames with the engine's contacts until done.
-		/// </summary>
-		private static bool RunUntil(System.Func<bool> done, int frames)
-		{
-			return EngineLoop.RunUntil(() =>
-			{
-				Contacts();
-				return done();
-			}, frames);
-		}
-
 		private static CYWayPoint WayPoint(string name, Vector3 position)
 		{
 			GameObject go = new GameObject(name);
@@ -237,16 +199,16 @@ namespace Zennolia.Tests
 			navy[0].GetComponent<CYGameInterface>().MissileCount = 1;
 			navy[0].MissileRange = 10f;
 
-			Assert.True(RunUntil(() => navy[0].Squad != null && navy[0].Squad.Target != null && pirates[0].Squad.Target != null, 1200));
+			Assert.True(Units.RunUntilTouching(() => navy[0].Squad != null && navy[0].Squad.Target != null && pirates[0].Squad.Target != null, 1200));
 			Assert.Equal(1, CYGameInterface.GetObjectFaction(navy[0].Squad.Target));
 			Assert.Equal(0, CYGameInterface.GetObjectFaction(pirates[0].Squad.Target));
 			Assert.True(Comm("NewTarget"));
-			Assert.True(RunUntil(() => System.Array.Exists(navy, s => s.CurrentAction == ShipAIBase.ActionEnum.attack) && System.Array.Exists(pirates, s => s.CurrentAction == ShipAIBase.ActionEnum.attack), 300));
-			Assert.True(RunUntil(() => System.Array.Exists(pirates, s => EntityOf(s).damage.currentEffectiveHealth < 1000f) && System.Array.Exists(navy, s => EntityOf(s).damage.currentEffectiveHealth < 1000f), 1800));
+			Assert.True(Units.RunUntilTouching(() => System.Array.Exists(navy, s => s.CurrentAction == ShipAIBase.ActionEnum.attack) && System.Array.Exists(pirates, s => s.CurrentAction == ShipAIBase.ActionEnum.attack), 300));
+			Assert.True(Units.RunUntilTouching(() => System.Array.Exists(pirates, s => EntityOf(s).damage.currentEffectiveHealth < 1000f) && System.Array.Exists(navy, s => EntityOf(s).damage.currentEffectiveHealth < 1000f), 1800));
 			Assert.Contains(navy, s => ((ProjectileWeaponModule)EntityOf(s).abilityDefs[0].instance).shotsFired > 0);
 			Assert.Equal(0, navy[0].GetComponent<CYGameInterface>().MissileCount);
 			Assert.Contains(Object.FindObjectsOfType<Rigidbody>(), body => body.name.StartsWith("Missile") && Vector3.Angle(body.transform.forward, navy[0].Squad.Target.position - body.transform.position) < 30f);
-			Assert.True(RunUntil(() => CYTraceManager.Lines.Exists(l => l.Contains("RECEIVED EVENT TakingDamage")), 60));
+			Assert.True(Units.RunUntilTouching(() => CYTraceManager.Lines.Exists(l => l.Contains("RECEIVED EVENT TakingDamage")), 60));
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
@@ -257,9 +219,9 @@ namespace Zennolia.Tests
 			ShipAIBase scout;
 			CYSoldierSquad[] squads = Scouting(-150f, out scout);
 
-			Assert.True(RunUntil(() => scout.Squad != squads[1] && scout.CurrentAction == ShipAIBase.ActionEnum.report, 300));
+			Assert.True(Units.RunUntilTouching(() => scout.Squad != squads[1] && scout.CurrentAction == ShipAIBase.ActionEnum.report, 300));
 			Assert.True(scout.Squad.SquadIsReporting);
-			Assert.True(RunUntil(() => squads[0].Target != null, 3000));
+			Assert.True(Units.RunUntilTouching(() => squads[0].Target != null, 3000));
 			Assert.Same(squads[2].transform.GetChild(0), squads[0].Target);
 			Assert.True(Comm("ReportingTarget"));
 			Assert.True(Comm("AcknowledgeNewTargetReport"));
@@ -387,7 +349,7 @@ namespace Zennolia.Tests
 			ship.ReportsTarget = true;
 			ship.ShipAttacks = false;
 			Ship(Squad("Beta", new Vector3(0f, 0f, 30f)), "Enemy", new Vector3(0f, 0f, 30f), 0, 1).ShipAttacks = false;
-			Assert.True(RunUntil(() => ship.CurrentAction == ShipAIBase.ActionEnum.report, 300));
+			Assert.True(Units.RunUntilTouching(() => ship.CurrentAction == ShipAIBase.ActionEnum.report, 300));
 			ship.PathFailure();
 			Assert.Equal(ShipAIBase.TargetStatusEnum.unsure, squad.TargetStatus);
 			Assert.Equal(ShipAIBase.ActionEnum.none, ship.CurrentAction);
@@ -455,7 +417,7 @@ namespace Zennolia.Tests
 			Assert.InRange(Vector3.Distance(a.transform.position, p), 14f, 26f);
 			Assert.InRange(Vector3.Distance(b.transform.position, p), 14f, 26f);
 			Assert.True(Vector3.Angle(a.transform.position - p, b.transform.position - p) > 40f);
-			Assert.True(RunUntil(() => player.GetComponent<Entity>().damage.currentEffectiveHealth < 1000f, 300));
+			Assert.True(Units.RunUntilTouching(() => player.GetComponent<Entity>().damage.currentEffectiveHealth < 1000f, 300));
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
@@ -555,7 +517,7 @@ namespace Zennolia.Tests
 			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
 			EngineLoop.Run(600);
 			Assert.InRange(Vector3.Distance(a.transform.position, player.transform.position), 28f, 36f);
-			Assert.True(RunUntil(() => player.GetComponent<Entity>().damage.currentEffectiveHealth < 1000f, 300));
+			Assert.True(Units.RunUntilTouching(() => player.GetComponent<Entity>().damage.currentEffectiveHealth < 1000f, 300));
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
@@ -661,7 +623,7 @@ namespace Zennolia.Tests
 			Setup();
 			ShipAIBase scout;
 			CYSoldierSquad[] squads = Scouting(-400f, out scout);
-			Assert.True(RunUntil(() => scout.Squad != squads[1] && scout.CurrentAction == ShipAIBase.ActionEnum.report, 300));
+			Assert.True(Units.RunUntilTouching(() => scout.Squad != squads[1] && scout.CurrentAction == ShipAIBase.ActionEnum.report, 300));
 			Object.Destroy(squads[2].gameObject);
 			Assert.True(EngineLoop.RunUntil(() => scout.Squad == squads[1], 60));
 			Assert.Empty(EngineLoop.exceptions);

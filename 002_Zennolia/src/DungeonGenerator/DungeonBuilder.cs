@@ -26,8 +26,13 @@ namespace DungeonGenerator {
         /// World units between the ships of a spawned squad.
         /// </summary>
         public static readonly float kShipSpacing = 3.0f;
+        /// <summary>
+        /// How far the sensor field of a spawned ship reaches.
+        /// </summary>
+        public static readonly float kSensorRadius = 40.0f;
 
         protected GameObject _squadPrefab;
+        protected GameObject _shotPrefab;
 
         public DungeonDefinition dungeonDef;
         public DungeonEntrance entrance;
@@ -337,8 +342,9 @@ namespace DungeonGenerator {
         }
 
         /// <summary>
-        /// An AI ship entity: body, damage, AI sensors and AI engine modules on the entity, and a
-        /// brain child with its AIBrain, its CY ship AI and the CY game interface joining the two.
+        /// An AI ship entity: body, damage, AI sensors and AI engine modules on the entity, a gun
+        /// ahead of it as its first ability, and a brain child with its AIBrain, its CY ship AI and
+        /// the CY game interface joining the two.
         /// </summary>
         protected Entity SpawnShip(CYSoldierSquad squad, SquadData.Ship data, int rank, Vector3 spawnPos) {
             GameObject ship = new GameObject(data.key);
@@ -350,6 +356,7 @@ namespace DungeonGenerator {
             GameObject brain = AddModule<AIBrain>(entity, Entity.ModuleType.Brain, "Brain").gameObject;
             brain.layer = LayerMask.NameToLayer("Enemies");
             AddSensors(entity, 1 << brain.layer);
+            ((Component)entity.sensors).GetComponent<SphereCollider>().radius = kSensorRadius;
             brain.AddComponent<BoxCollider>();
             brain.AddComponent<CYGameInterface>();
             brain.AddComponent<CYMover>();
@@ -358,8 +365,29 @@ namespace DungeonGenerator {
             ai.Rank = rank;
             ai.ShipData = data.shipData;
             AddEngine<AIShipEngineModule>(entity);
+            ProjectileWeaponModule gun = new GameObject("Gun").AddComponent<ProjectileWeaponModule>();
+            gun.transform.parent = ship.transform;
+            gun.transform.localPosition = Vector3.forward * 2.0f;
+            gun.projectilePrefab = ShotPrefab();
+            entity.abilityDefs.Add(new Entity.ModuleDefinition { instance = gun });
             ship.SetActive(true);
             return entity;
+        }
+
+        /// <summary>
+        /// The ships' shot: a trigger that deals its shooter's ranged damage to what it hits.
+        /// </summary>
+        protected GameObject ShotPrefab() {
+            if (_shotPrefab == null) {
+                _shotPrefab = new GameObject("Shot");
+                _shotPrefab.SetActive(false);
+                _shotPrefab.transform.parent = rootTransform;
+                _shotPrefab.AddComponent<Rigidbody>().useGravity = false;
+                _shotPrefab.AddComponent<BoxCollider>().isTrigger = true;
+                _shotPrefab.AddComponent<ProjectileEffectDamageOnHit>()._damageData = new DirectDamage { _statLookupAttackCategory = AttackCategories.Ranged, _damageTypes = new DamageTypes[0], _extraDamagePerTag = new DamageInfo.ExtraDamagePerTag[0] };
+                _shotPrefab.AddComponent<ProjectileScript>()._hitTagTargets = new ProjectileScript.HitTagTarget[0];
+            }
+            return _shotPrefab;
         }
 
         protected static Entity NewEntity(GameObject go, string dataLookupKey) {
