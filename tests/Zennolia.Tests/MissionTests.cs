@@ -63,8 +63,7 @@ namespace Zennolia.Tests
 			ship.transform.parent = prefabs.transform;
 			PlayerEntity entity = ship.AddComponent<PlayerEntity>();
 			entity.DataLookupKey = "PlayerFighter";
-			// Of the side the level's CY squads (faction 0) fight, as the game's Raider is to them.
-			ship.AddComponent<CYGameInterface>().Faction = 1;
+			ship.AddComponent<CYGameInterface>().Faction = CYTagsManager.PlayerFaction;
 			ship.AddComponent<Rigidbody>().useGravity = false;
 			for (int i = 0; i < entity.moduleDefs.Length; i++) entity.moduleDefs[i] = new Entity.ModuleDefinition();
 			GameObject body = new GameObject("Body", typeof(BodyModule));

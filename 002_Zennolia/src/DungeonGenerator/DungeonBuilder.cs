@@ -358,7 +358,8 @@ namespace DungeonGenerator {
             AddSensors(entity, 1 << brain.layer);
             ((Component)entity.sensors).GetComponent<SphereCollider>().radius = kSensorRadius;
             brain.AddComponent<BoxCollider>();
-            brain.AddComponent<CYGameInterface>();
+            // Of the faction named "enemy" in CYTags.txt, after the player's.
+            brain.AddComponent<CYGameInterface>().Faction = 1;
             brain.AddComponent<CYMover>();
             brain.AddComponent<CYLineOfSight>();
             ShipAIBase ai = brain.AddComponent<ShipAIBase>();
