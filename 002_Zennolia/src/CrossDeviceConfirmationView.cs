@@ -1,15 +1,9 @@
-using UnityEngine;
-using UnityEngine.UI;
-using strange.extensions.mediation.impl;
+using Zennolia;
 
 /// <summary>
-/// Scene references for the popup that asks before the cloud account is taken.
+/// Scene references for the popup that asks before the cloud account is taken: those of the yes/no
+/// popup.
 /// </summary>
-public class CrossDeviceConfirmationView : View
+public class CrossDeviceConfirmationView : ConfirmationView
 {
-	public GameObject frame;
-	public LocalizationController titleLabel;
-	public LocalizationController messageLabel;
-	public Button confirmButton;
-	public Button cancelButton;
 }

@@ -16,9 +16,17 @@ namespace Zennolia
 
 		protected ConfirmationContent _content;
 
+		/// <summary>
+		/// The popup type this mediator listens for and shows.
+		/// </summary>
+		protected virtual PopupType popupType
+		{
+			get { return PopupType.Confirmation; }
+		}
+
 		public override void OnRegister()
 		{
-			dispatcher.AddListener(PopupType.Confirmation, Show);
+			dispatcher.AddListener(popupType, Show);
 			dispatcher.AddListener(PopupEvent.WillShow, OnWillShow);
 			dispatcher.AddListener(PopupEvent.DidHide, OnDidHide);
 			view.confirmButton.onClick.AddListener(OnConfirm);
@@ -29,7 +37,7 @@ namespace Zennolia
 
 		public override void OnRemove()
 		{
-			dispatcher.RemoveListener(PopupType.Confirmation, Show);
+			dispatcher.RemoveListener(popupType, Show);
 			dispatcher.RemoveListener(PopupEvent.WillShow, OnWillShow);
 			dispatcher.RemoveListener(PopupEvent.DidHide, OnDidHide);
 			view.confirmButton.onClick.RemoveListener(OnConfirm);
@@ -42,13 +50,13 @@ namespace Zennolia
 			if (content != null)
 			{
 				InitContent(content);
-				dispatcher.Dispatch(PopupRequest.Show, new PopupRequestContext(PopupType.Confirmation));
+				dispatcher.Dispatch(PopupRequest.Show, new PopupRequestContext(popupType));
 			}
 		}
 
 		protected virtual void OnWillShow(IEvent evt)
 		{
-			if ((PopupType)evt.data == PopupType.Confirmation)
+			if ((PopupType)evt.data == popupType)
 			{
 				ShowFrame(true);
 			}
@@ -56,7 +64,7 @@ namespace Zennolia
 
 		protected virtual void OnDidHide(IEvent evt)
 		{
-			if ((PopupType)evt.data == PopupType.Confirmation)
+			if ((PopupType)evt.data == popupType)
 			{
 				ShowFrame(false);
 			}
@@ -80,14 +88,14 @@ namespace Zennolia
 		{
 			_content.Callback(true);
 			dispatcher.Dispatch(ShellEvent.SoundEvent, SoundEvent.Button);
-			dispatcher.Dispatch(PopupRequest.Dismiss, PopupType.Confirmation);
+			dispatcher.Dispatch(PopupRequest.Dismiss, popupType);
 		}
 
 		protected virtual void OnCancel()
 		{
 			_content.Callback(false);
 			dispatcher.Dispatch(ShellEvent.SoundEvent, SoundEvent.Button);
-			dispatcher.Dispatch(PopupRequest.DismissCanceled, PopupType.Confirmation);
+			dispatcher.Dispatch(PopupRequest.DismissCanceled, popupType);
 		}
 	}
 }
