@@ -253,5 +253,19 @@ namespace Zennolia.Tests
 			Assert.Equal(1, _playerData.GetAchievementStat(AchievementStatKeys.BoltonsUsed));
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+		[Fact]
+		public void LaunchWithTheLastBoltOnOfAStackCountsIt()
+		{
+			Boot();
+			_playerData.HandlePlayerUpdated(new JSON(GameServer.Fund(Network.Instance.clientToken, "{\"inventory\":[{\"id\":7,\"type\":\"Consumable\",\"gameData\":\"bolton_health\",\"amount\":1}]}")));
+			long boltonsUsed = _playerData.GetAchievementStat(AchievementStatKeys.BoltonsUsed);
+
+			Play("E1M1", new long[] { 7 });
+
+			Assert.Equal(boltonsUsed + 1, _playerData.GetAchievementStat(AchievementStatKeys.BoltonsUsed));
+			Assert.Null(_playerData.GetConsumable(7));
+			Assert.Null(ServerItem(7));
+		}
 	}
 }

@@ -6,8 +6,9 @@ namespace Shell
 {
 	/// <summary>
 	/// Tells the server a story mission starts (with the consumables it spends) and how it ended;
-	/// the reply's player changes are folded into the player data, then the callbacks get (reached
-	/// the server, reply).
+	/// the callbacks get (reached the server, reply), and the reply's player changes are folded into
+	/// the player data: the start reply's after its callback, which looks up the spent consumables,
+	/// the end reply's before it.
 	/// </summary>
 	public class MissionService : BaseService, IMissionService
 	{
@@ -15,7 +16,7 @@ namespace Shell
 
 		public void RequestStartMission(string levelId, long[] consumables, Action<bool, JSON> callback)
 		{
-			Network.Instance.Post("startMission", new JSON { {"levelId", levelId}, {"consumables", consumables} }, (result, response) => Reply(result, response, callback));
+			Network.Instance.Post("startMission", new JSON { {"levelId", levelId}, {"consumables", consumables} }, (result, response) => { callback(result, response); Reply(result, response, delegate { }); });
 		}
 
 		public void RequestEndMission(bool wasSuccessful, float health, List<InventoryItemTemplate> rewards, List<string> killedEntities, bool didFindCrystal, Action<bool, JSON> callback)
