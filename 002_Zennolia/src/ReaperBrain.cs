@@ -195,9 +195,12 @@ public class ReaperBrain : AIBrain, IAnimationStringEventKeyReceiver
         {
             if (Singleton<MissionManager>.Instance.activeMission != null)
             {
-                // Only completion of the first objective of the active mission wakes the Reaper.
+                // Only completion of the first objective of the active mission wakes the Reaper,
+                // and completion of its last puts it to sleep.
                 Mission.Objective objective = Singleton<MissionManager>.Instance.activeMission.objectives[0];
                 objective.OnObjectiveCompleted += ActivateReaper;
+                List<Mission.Objective> objectives = Singleton<MissionManager>.Instance.activeMission.objectives;
+                objectives[objectives.Count - 1].OnObjectiveCompleted += ReaperSleep;
             }
         }
     }

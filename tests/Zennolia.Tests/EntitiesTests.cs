@@ -1309,6 +1309,8 @@ namespace Zennolia.Tests
 		{
 			Units.Setup(kEngineStats);
 			Mission mission = new GameObject("Mission").AddComponent<Mission>();
+			// Its first objective wakes the Reaper, its last puts it to sleep.
+			mission.objectives.Add(new Mission.Objective());
 			mission.objectives.Add(new Mission.Objective());
 			Singleton<MissionManager>.Instance.ActivateMission(mission);
 			ReaperBrain reaper = Reaper(new Vector3(0f, 0f, 40f));
@@ -1399,6 +1401,8 @@ namespace Zennolia.Tests
 		{
 			Units.Setup(kEngineStats);
 			Mission mission = new GameObject("Mission").AddComponent<Mission>();
+			// Its first objective wakes the Reaper, its last puts it to sleep.
+			mission.objectives.Add(new Mission.Objective());
 			mission.objectives.Add(new Mission.Objective());
 			Singleton<MissionManager>.Instance.ActivateMission(mission);
 			ReaperBrain reaper = Reaper(Vector3.zero);
@@ -1427,10 +1431,44 @@ namespace Zennolia.Tests
 	
 
 		[Fact]
+		public void TheReaperHidesAndSleepsWhenTheMissionsLastObjectiveIsDone()
+		{
+			Units.Setup(kEngineStats);
+			Mission mission = new GameObject("Mission").AddComponent<Mission>();
+			mission.objectives.Add(new Mission.Objective(new ObjectiveData { actionType = Mission.ObjectiveActionType.Kill, quantity = 1 }));
+			mission.objectives.Add(new Mission.Objective(new ObjectiveData { actionType = Mission.ObjectiveActionType.Warp, quantity = 1 }));
+			Singleton<MissionManager>.Instance.ActivateMission(mission);
+			ReaperBrain reaper = Reaper(new Vector3(0f, 0f, 40f));
+			reaper.reaperWarpEffect = new GameObject("Warp");
+			PlayerEntity player = Units.Unit<PlayerEntity>(Vector3.zero);
+			player.gameObject.AddComponent<TrackableObject>();
+			Units.Start(player);
+			// A unit shot dead completes the first objective, which wakes the Reaper.
+			Units.Fighter(new Vector3(30f, 0f, 0f), death: true).damage.DealDamage(Units.Hit(1, 1000f, DamageTypes.Laser));
+			EngineLoop.Run(2);
+			Assert.True(reaper.entity.trackableObject.isVisible);
+			Assert.Equal(MusicManager.MusicTrigger.BossFightIntensify, Singleton<MusicManager>.Instance._curProgram);
+
+			// The warp out completes the last: the visible Reaper hides, then sleeps.
+			Singleton<MissionManager>.Instance._isMissionCompleteWarpedOut = true;
+			EngineLoop.Step();
+			Assert.Null(Singleton<MissionManager>.Instance.activeMission);
+			Assert.True(reaper.entity.trackableObject.isTracking);
+			Assert.True(EngineLoop.RunUntil(() => !reaper.entity.trackableObject.isTracking, 600));
+			Assert.False(reaper.entity.trackableObject.isVisible);
+			Assert.True(reaper.entity.body.HasState(ModuleStates.Background));
+			Assert.Same(Brain.dummyModule, reaper.entity.brain);
+			Assert.Equal(MusicManager.MusicTrigger.Victory, Singleton<MusicManager>.Instance._curProgram);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
 		public void TheReaperIsFreedWhenThePlayerMovesIntoAnotherRoomOfTheDungeonAndOnlyThenHides()
 		{
 			Units.Setup(kEngineStats);
 			Mission mission = new GameObject("Mission").AddComponent<Mission>();
+			// Its first objective wakes the Reaper, its last puts it to sleep.
+			mission.objectives.Add(new Mission.Objective());
 			mission.objectives.Add(new Mission.Objective());
 			Singleton<MissionManager>.Instance.ActivateMission(mission);
 			Level level = new Level { width = 2, height = 1, cells = new LevelCell[2, 1] };
@@ -1461,6 +1499,10 @@ namespace Zennolia.Tests
 			Assert.False(reaper.aiGameInterface.EngineOverride);
 			Assert.True(EngineLoop.RunUntil(() => !reaper.entity.trackableObject.isVisible, 600));
 			Assert.True(reaper.entity.body.GetComponentInChildren<Animator>().GetBool("Invisible"));
+			// Hidden, it sleeps as soon as the mission's last objective is done.
+			mission.objectives[1].Complete();
+			Assert.False(reaper.entity.trackableObject.isTracking);
+			Assert.Same(Brain.dummyModule, reaper.entity.brain);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 	}
