@@ -251,7 +251,7 @@ namespace Zennolia.Tests
 
 		/// <summary>
 		/// The engine's contacts for a frame: a hull entering another ship's sensor field, a shot
-		/// entering a hull.
+		/// entering a hull; none between colliders that Physics.IgnoreCollision parted.
 		/// </summary>
 		private static void Contacts()
 		{
@@ -265,7 +265,7 @@ namespace Zennolia.Tests
 
 		private static void Touch(GameObject receiver, Collider a, Collider b, bool ignored)
 		{
-			bool touching = !ignored && a.enabled && b.enabled && receiver.activeInHierarchy && b.gameObject.activeInHierarchy && a.bounds.Intersects(b.bounds);
+			bool touching = !ignored && !Physics.GetIgnoreCollision(a, b) && a.enabled && b.enabled && receiver.activeInHierarchy && b.gameObject.activeInHierarchy && a.bounds.Intersects(b.bounds);
 			if (touching && _touching.Add((a, b)))
 				receiver.SendMessage("OnTriggerEnter", b);
 			else if (!touching && _touching.Remove((a, b)))

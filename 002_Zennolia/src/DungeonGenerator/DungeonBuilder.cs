@@ -315,7 +315,8 @@ namespace DungeonGenerator {
         }
 
         /// <summary>
-        /// The CY squad object, its ships as its children in rank order, a few units apart.
+        /// The CY squad object, its ships as its children in rank order, a few units apart; its
+        /// FriendlyBodyAssigner keeps the ships' sensors and shots off their squad mates.
         /// </summary>
         protected CYSoldierSquad SpawnSquad(SquadSpawnInfo info) {
             if (_squadPrefab == null) {
@@ -331,6 +332,7 @@ namespace DungeonGenerator {
             CYSoldierSquad squad = go.AddComponent<CYSoldierSquad>();
             squad.SquadPrefab = _squadPrefab;
             go.AddComponent<CYPathFinder>();
+            go.AddComponent<FriendlyBodyAssigner>();
             squad.PatrolWayPoint = info.waypoint != null ? info.waypoint.GetComponent<CYWayPoint>() : null;
             for (int i = 0; i < info.squadData.ships.Length; ++i) {
                 Entity ship = SpawnShip(squad, info.squadData.ships[i], i, info.spawnPos + Vector3.right * kShipSpacing * i);
