@@ -27,7 +27,7 @@ namespace DungeonGenerator {
         /// </summary>
         public static readonly float kShipSpacing = 3.0f;
         /// <summary>
-        /// How far the sensor field of a spawned ship reaches.
+        /// How far the sensor field of a spawned ship or bug reaches.
         /// </summary>
         public static readonly float kSensorRadius = 40.0f;
 
@@ -358,7 +358,6 @@ namespace DungeonGenerator {
             GameObject brain = AddModule<AIBrain>(entity, Entity.ModuleType.Brain, "Brain").gameObject;
             brain.layer = LayerMask.NameToLayer("Enemies");
             AddSensors(entity, 1 << brain.layer);
-            ((Component)entity.sensors).GetComponent<SphereCollider>().radius = kSensorRadius;
             brain.AddComponent<BoxCollider>();
             // Of the faction named "enemy" in CYTags.txt, after the player's.
             brain.AddComponent<CYGameInterface>().Faction = 1;
@@ -457,6 +456,7 @@ namespace DungeonGenerator {
             sensorsModule.heatGainCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
             sensorsModule.sightMask = ~((1 << sensors.layer) | hidden);
             sensors.AddComponent<SphereCollider>().isTrigger = true;
+            sensors.GetComponent<SphereCollider>().radius = kSensorRadius;
             sensors.AddComponent<TriggerCollisionRootHandler>();
         }
 
