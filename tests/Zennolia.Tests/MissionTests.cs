@@ -64,6 +64,7 @@ namespace Zennolia.Tests
 			PlayerEntity entity = ship.AddComponent<PlayerEntity>();
 			entity.DataLookupKey = "PlayerFighter";
 			ship.AddComponent<CYGameInterface>().Faction = CYTagsManager.PlayerFaction;
+			ship.AddComponent<TagsComponent>().Faction = Faction.Id.Imperial;
 			ship.AddComponent<Rigidbody>().useGravity = false;
 			for (int i = 0; i < entity.moduleDefs.Length; i++) entity.moduleDefs[i] = new Entity.ModuleDefinition();
 			GameObject body = new GameObject("Body", typeof(BodyModule));

@@ -396,6 +396,9 @@ namespace DungeonGenerator {
             Entity entity = go.AddComponent<Entity>();
             entity.DataLookupKey = dataLookupKey;
             entity.isStatic = true;
+            // The game's faction of the CY faction "enemy" (1) of its ships: CY faction f is the
+            // game's f + 1.
+            go.AddComponent<TagsComponent>().Faction = Faction.Id.Raider;
             for (int i = 0; i < entity.moduleDefs.Length; ++i) {
                 entity.moduleDefs[i] = new Entity.ModuleDefinition();
             }
