@@ -251,16 +251,22 @@ namespace Zennolia.Tests
 
 		/// <summary>
 		/// The engine's contacts for a frame: a hull entering another ship's sensor field, a shot
-		/// entering a hull; none between colliders that Physics.IgnoreCollision parted.
+		/// entering a hull; none between colliders that Physics.IgnoreCollision parted. Given units,
+		/// only those of their hulls and fields.
 		/// </summary>
-		private static void Contacts()
+		private static void Contacts(Entity[] only)
 		{
 			foreach (EntityTriggerCollider feeler in Object.FindObjectsOfType<EntityTriggerCollider>())
 				foreach (TriggerCollisionRootHandler field in Object.FindObjectsOfType<TriggerCollisionRootHandler>())
-					Touch(feeler.gameObject, feeler.GetComponent<Collider>(), field.GetComponent<Collider>(), feeler.GetComponentInParent<Entity>() == field.GetComponentInParent<Entity>());
+					Touch(feeler.gameObject, feeler.GetComponent<Collider>(), field.GetComponent<Collider>(), feeler.GetComponentInParent<Entity>() == field.GetComponentInParent<Entity>() || Outside(feeler, only) || Outside(field, only));
 			foreach (ProjectileScript shot in Object.FindObjectsOfType<ProjectileScript>())
 				foreach (DamageCollider hull in Object.FindObjectsOfType<DamageCollider>())
-					Touch(shot.gameObject, shot.GetComponent<Collider>(), hull.GetComponent<Collider>(), false);
+					Touch(shot.gameObject, shot.GetComponent<Collider>(), hull.GetComponent<Collider>(), Outside(hull, only));
+		}
+
+		private static bool Outside(Component part, Entity[] only)
+		{
+			return only.Length > 0 && System.Array.IndexOf(only, part.GetComponentInParent<Entity>()) < 0;
 		}
 
 		private static void Touch(GameObject receiver, Collider a, Collider b, bool ignored)
@@ -273,13 +279,13 @@ namespace Zennolia.Tests
 		}
 
 		/// <summary>
-		/// Runs frames with the engine's contacts until done.
+		/// Runs frames with the engine's contacts (of the given units only, if any) until done.
 		/// </summary>
-		public static bool RunUntilTouching(System.Func<bool> done, int frames)
+		public static bool RunUntilTouching(System.Func<bool> done, int frames, params Entity[] only)
 		{
 			return EngineLoop.RunUntil(() =>
 			{
-				Contacts();
+				Contacts(only);
 				return done();
 			}, frames);
 		}

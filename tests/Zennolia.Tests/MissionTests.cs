@@ -183,11 +183,14 @@ namespace Zennolia.Tests
 			Assert.Null(_playerData.GetConsumable(8));
 
 			// The pilot flies up ahead of a squad the level spawned: its ships take the pilot for their
-			// target and shoot it dead with their own guns.
+			// target and shoot it dead with their own guns. The contacts are the fight's alone: the
+			// level's bugs would hunt the pilot into the squad's fire, and their deaths count for the
+			// mission.
 			ShipAIBase scout = Object.FindObjectOfType<ShipAIBase>();
+			Entity[] fight = scout.Squad.GetComponentsInChildren<Entity>().Append(player).ToArray();
 			player.transform.position = scout.transform.position + new Vector3(0f, 0f, 10f);
-			Assert.True(Units.RunUntilTouching(() => scout.Squad.Target == player.transform, 600));
-			Assert.True(Units.RunUntilTouching(() => !player, 1800));
+			Assert.True(Units.RunUntilTouching(() => scout.Squad.Target == player.transform, 600, fight));
+			Assert.True(Units.RunUntilTouching(() => !player, 1800, fight));
 			Assert.Contains(Object.FindObjectsOfType<ProjectileWeaponModule>(), gun => gun.shotsFired > 0);
 			EngineLoop.Run(3);
 
@@ -252,6 +255,49 @@ namespace Zennolia.Tests
 			Assert.Equal(MissionState.Completed, _playerData.GetMissionState("E1M2"));
 			Assert.Equal(1, _playerData.GetAchievementStat(AchievementStatKeys.MissionsCompleted));
 			Assert.Equal(1, _playerData.GetAchievementStat(AchievementStatKeys.BoltonsUsed));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void ABuiltLevelsSquadsPatrolAndShootThePilotAndItsBugsHuntIt()
+		{
+			Boot();
+			Level built = null;
+			_dispatcher.AddListener(LevelEvent.FinishedBuilding, evt => built = (Level)evt.data);
+			RootContextView.rootContext.injectionBinder.GetInstance<ILevelDirectorService>().BuildLevel(new LevelData { id = "HulkRun" });
+			Assert.True(EngineLoop.RunUntil(() => built != null, 100));
+			PlayerEntity player = Object.FindObjectOfType<PlayerEntity>();
+			CYSoldierSquad squad = Object.FindObjectsOfType<CYSoldierSquad>().Single(s => s.PatrolWayPoint != null);
+			Entity[] ships = squad.GetComponentsInChildren<Entity>();
+			Entity bug = Object.FindObjectsOfType<Entity>().First(e => e.name == "Bug(Clone)");
+
+			// The patrol flies on toward its path's next waypoint.
+			Vector3 next = squad.PatrolWayPoint.Forward[0].transform.position;
+			float toNext = Vector3.Distance(ships[0].transform.position, next);
+			EngineLoop.Run(60);
+			Assert.Equal(ShipAIBase.ActionEnum.patrol, ships[0].GetComponentInChildren<ShipAIBase>().CurrentAction);
+			Assert.True(Vector3.Distance(ships[0].transform.position, next) < toNext - 1f);
+
+			// A bug whose sensor field the pilot enters, 15 units to its side, flies toward it.
+			player.transform.position = bug.transform.position + bug.transform.right * 15f;
+			Assert.True(Units.RunUntilTouching(() => Vector3.Distance(bug.transform.position, player.transform.position) < 10f, 90));
+
+			// Ahead of the patrol, with the fight's contacts alone, the pilot is its target within
+			// seconds; its shots hurt the pilot and no ship of the squad.
+			Entity[] fight = ships.Append(player).ToArray();
+			float health = player.damage.currentEffectiveHealth;
+			player.transform.position = ships[0].transform.position + new Vector3(0f, 0f, 10f);
+			Assert.True(Units.RunUntilTouching(() => squad.Target == player.transform, 180, fight));
+			Assert.True(Units.RunUntilTouching(() => player.damage.currentEffectiveHealth <= health - 20f, 180, fight));
+			Assert.All(ships, ship => Assert.Equal(ship.damage.maximumHealth, ship.damage.currentEffectiveHealth));
+
+			// The pilot's shot hurts a ship of the squad.
+			DamageInfo shot = Units.Hit(1, 10f, DamageTypes.Laser);
+			shot._damageDealingObject = player.gameObject;
+			shot._damageDealingEntity = player;
+			ships[1].damage.DealDamage(shot);
+			EngineLoop.Step();
+			Assert.True(ships[1].damage.currentEffectiveHealth < ships[1].damage.maximumHealth);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 	}

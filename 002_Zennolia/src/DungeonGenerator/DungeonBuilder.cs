@@ -307,7 +307,12 @@ namespace DungeonGenerator {
             sequencer.states = new BodyAnimationSequencer.SequencerState[0];
             sequencer.textureSets = new BodyAnimationSequencer.BodyTextureSet[0];
             AddSensors(entity, 0);
-            AddModule<HomingFlockBrain>(entity, Entity.ModuleType.Brain, "Brain").gameObject.AddComponent<ObjectPathHandler>();
+            HomingFlockBrain brain = AddModule<HomingFlockBrain>(entity, Entity.ModuleType.Brain, "Brain");
+            brain.gameObject.AddComponent<ObjectPathHandler>();
+            // Its pull toward its target, and the reach of its flock's pull (at 0, the heading of a
+            // bug at its flock's centre is NaN).
+            brain.maxTargetHeadingInfluence = 1.0f;
+            brain.maxDistanceFromCenter = 10.0f;
             AddEngine<ShipEngineModule>(entity);
             bug.AddComponent<TrackableObject>();
             bug.SetActive(true);
