@@ -27,7 +27,7 @@ namespace DungeonGenerator {
         /// </summary>
         public static readonly float kShipSpacing = 3.0f;
         /// <summary>
-        /// How far the sensor field of a spawned ship reaches.
+        /// How far the sensor field of a spawned ship or bug reaches.
         /// </summary>
         public static readonly float kSensorRadius = 40.0f;
 
@@ -307,7 +307,12 @@ namespace DungeonGenerator {
             sequencer.states = new BodyAnimationSequencer.SequencerState[0];
             sequencer.textureSets = new BodyAnimationSequencer.BodyTextureSet[0];
             AddSensors(entity, 0);
-            AddModule<HomingFlockBrain>(entity, Entity.ModuleType.Brain, "Brain").gameObject.AddComponent<ObjectPathHandler>();
+            HomingFlockBrain brain = AddModule<HomingFlockBrain>(entity, Entity.ModuleType.Brain, "Brain");
+            brain.gameObject.AddComponent<ObjectPathHandler>();
+            // Its pull toward its target, and the reach of its flock's pull (at 0, the heading of a
+            // bug at its flock's centre is NaN).
+            brain.maxTargetHeadingInfluence = 1.0f;
+            brain.maxDistanceFromCenter = 10.0f;
             AddEngine<ShipEngineModule>(entity);
             bug.AddComponent<TrackableObject>();
             bug.SetActive(true);
@@ -315,7 +320,8 @@ namespace DungeonGenerator {
         }
 
         /// <summary>
-        /// The CY squad object, its ships as its children in rank order, a few units apart.
+        /// The CY squad object, its ships as its children in rank order, a few units apart; its
+        /// FriendlyBodyAssigner keeps the ships' sensors and shots off their squad mates.
         /// </summary>
         protected CYSoldierSquad SpawnSquad(SquadSpawnInfo info) {
             if (_squadPrefab == null) {
@@ -331,6 +337,7 @@ namespace DungeonGenerator {
             CYSoldierSquad squad = go.AddComponent<CYSoldierSquad>();
             squad.SquadPrefab = _squadPrefab;
             go.AddComponent<CYPathFinder>();
+            go.AddComponent<FriendlyBodyAssigner>();
             squad.PatrolWayPoint = info.waypoint != null ? info.waypoint.GetComponent<CYWayPoint>() : null;
             for (int i = 0; i < info.squadData.ships.Length; ++i) {
                 Entity ship = SpawnShip(squad, info.squadData.ships[i], i, info.spawnPos + Vector3.right * kShipSpacing * i);
@@ -356,7 +363,6 @@ namespace DungeonGenerator {
             GameObject brain = AddModule<AIBrain>(entity, Entity.ModuleType.Brain, "Brain").gameObject;
             brain.layer = LayerMask.NameToLayer("Enemies");
             AddSensors(entity, 1 << brain.layer);
-            ((Component)entity.sensors).GetComponent<SphereCollider>().radius = kSensorRadius;
             brain.AddComponent<BoxCollider>();
             // Of the faction named "enemy" in CYTags.txt, after the player's.
             brain.AddComponent<CYGameInterface>().Faction = 1;
@@ -395,6 +401,9 @@ namespace DungeonGenerator {
             Entity entity = go.AddComponent<Entity>();
             entity.DataLookupKey = dataLookupKey;
             entity.isStatic = true;
+            // The game's faction of the CY faction "enemy" (1) of its ships: CY faction f is the
+            // game's f + 1.
+            go.AddComponent<TagsComponent>().Faction = Faction.Id.Raider;
             for (int i = 0; i < entity.moduleDefs.Length; ++i) {
                 entity.moduleDefs[i] = new Entity.ModuleDefinition();
             }
@@ -455,6 +464,7 @@ namespace DungeonGenerator {
             sensorsModule.heatGainCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
             sensorsModule.sightMask = ~((1 << sensors.layer) | hidden);
             sensors.AddComponent<SphereCollider>().isTrigger = true;
+            sensors.GetComponent<SphereCollider>().radius = kSensorRadius;
             sensors.AddComponent<TriggerCollisionRootHandler>();
         }
 
