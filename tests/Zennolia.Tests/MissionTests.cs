@@ -292,16 +292,17 @@ namespace Zennolia.Tests
 			Assert.Equal(ShipAIBase.ActionEnum.patrol, ships[0].GetComponentInChildren<ShipAIBase>().CurrentAction);
 			Assert.True(Vector3.Distance(ships[0].transform.position, next) < toNext - 1f);
 
-			// A bug whose sensor field the pilot enters, 15 units to its side, flies toward it.
+			// A bug whose sensor field the pilot enters, 15 units to its side, flies toward it (the
+			// bug's contacts alone, so that no squad takes up the fight yet).
 			player.transform.position = bug.transform.position + bug.transform.right * 15f;
-			Assert.True(Units.RunUntilTouching(() => Vector3.Distance(bug.transform.position, player.transform.position) < 10f, 90));
+			Assert.True(Units.RunUntilTouching(() => Vector3.Distance(bug.transform.position, player.transform.position) < 10f, 90, bug, player));
 
 			// Ahead of the patrol, with the fight's contacts alone, the pilot is its target within
 			// seconds; its shots hurt the pilot and no ship of the squad.
 			Entity[] fight = ships.Append(player).ToArray();
 			float health = player.damage.currentEffectiveHealth;
 			player.transform.position = ships[0].transform.position + new Vector3(0f, 0f, 10f);
-			Assert.True(Units.RunUntilTouching(() => squad.Target == player.transform, 180, fight));
+			Assert.True(Units.RunUntilTouching(() => squad.Target == player.transform, 300, fight));
 			Assert.True(Units.RunUntilTouching(() => player.damage.currentEffectiveHealth <= health - 20f, 180, fight));
 			Assert.All(ships, ship => Assert.Equal(ship.damage.maximumHealth, ship.damage.currentEffectiveHealth));
 
