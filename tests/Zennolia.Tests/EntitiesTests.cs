@@ -1304,15 +1304,22 @@ namespace Zennolia.Tests
 			return (ReaperBrain)reaper.brain;
 		}
 
+		/// <summary>
+		/// The active mission: its first objective wakes a Reaper, its last puts it to sleep.
+		/// </summary>
+		private static Mission ReaperMission(params Mission.Objective[] objectives)
+		{
+			Mission mission = new GameObject("Mission").AddComponent<Mission>();
+			mission.objectives.AddRange(objectives);
+			Singleton<MissionManager>.Instance.ActivateMission(mission);
+			return mission;
+		}
+
 		[Fact]
 		public void TheReaperWakesHiddenAndHeldThenTheFirstObjectiveActivatesItOnce()
 		{
 			Units.Setup(kEngineStats);
-			Mission mission = new GameObject("Mission").AddComponent<Mission>();
-			// Its first objective wakes the Reaper, its last puts it to sleep.
-			mission.objectives.Add(new Mission.Objective());
-			mission.objectives.Add(new Mission.Objective());
-			Singleton<MissionManager>.Instance.ActivateMission(mission);
+			Mission mission = ReaperMission(new Mission.Objective(), new Mission.Objective());
 			ReaperBrain reaper = Reaper(new Vector3(0f, 0f, 40f));
 			PlayerEntity player = Units.Unit<PlayerEntity>(Vector3.zero);
 			player.gameObject.AddComponent<TrackableObject>();
@@ -1400,11 +1407,7 @@ namespace Zennolia.Tests
 		public void AnActiveReaperRamsWhatBlocksItsWayButNotAWall()
 		{
 			Units.Setup(kEngineStats);
-			Mission mission = new GameObject("Mission").AddComponent<Mission>();
-			// Its first objective wakes the Reaper, its last puts it to sleep.
-			mission.objectives.Add(new Mission.Objective());
-			mission.objectives.Add(new Mission.Objective());
-			Singleton<MissionManager>.Instance.ActivateMission(mission);
+			Mission mission = ReaperMission(new Mission.Objective(), new Mission.Objective());
 			ReaperBrain reaper = Reaper(Vector3.zero);
 			reaper.obstructionMask = ~0;
 			PlayerEntity player = Units.Unit<PlayerEntity>(new Vector3(0f, 0f, -60f));
@@ -1434,10 +1437,7 @@ namespace Zennolia.Tests
 		public void TheReaperHidesAndSleepsWhenTheMissionsLastObjectiveIsDone()
 		{
 			Units.Setup(kEngineStats);
-			Mission mission = new GameObject("Mission").AddComponent<Mission>();
-			mission.objectives.Add(new Mission.Objective(new ObjectiveData { actionType = Mission.ObjectiveActionType.Kill, quantity = 1 }));
-			mission.objectives.Add(new Mission.Objective(new ObjectiveData { actionType = Mission.ObjectiveActionType.Warp, quantity = 1 }));
-			Singleton<MissionManager>.Instance.ActivateMission(mission);
+			Mission mission = ReaperMission(new Mission.Objective(new ObjectiveData { actionType = Mission.ObjectiveActionType.Kill, quantity = 1 }), new Mission.Objective(new ObjectiveData { actionType = Mission.ObjectiveActionType.Warp, quantity = 1 }));
 			ReaperBrain reaper = Reaper(new Vector3(0f, 0f, 40f));
 			reaper.reaperWarpEffect = new GameObject("Warp");
 			PlayerEntity player = Units.Unit<PlayerEntity>(Vector3.zero);
@@ -1466,11 +1466,7 @@ namespace Zennolia.Tests
 		public void TheReaperIsFreedWhenThePlayerMovesIntoAnotherRoomOfTheDungeonAndOnlyThenHides()
 		{
 			Units.Setup(kEngineStats);
-			Mission mission = new GameObject("Mission").AddComponent<Mission>();
-			// Its first objective wakes the Reaper, its last puts it to sleep.
-			mission.objectives.Add(new Mission.Objective());
-			mission.objectives.Add(new Mission.Objective());
-			Singleton<MissionManager>.Instance.ActivateMission(mission);
+			Mission mission = ReaperMission(new Mission.Objective(), new Mission.Objective());
 			Level level = new Level { width = 2, height = 1, cells = new LevelCell[2, 1] };
 			level.cells[0, 0] = new LevelCell(new LevelCellData(0, 0)) { worldRect = new Rect(-50f, -50f, 100f, 100f) };
 			level.cells[1, 0] = new LevelCell(new LevelCellData(1, 0)) { worldRect = new Rect(50f, -50f, 100f, 100f) };
