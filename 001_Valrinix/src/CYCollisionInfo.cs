@@ -366,22 +366,22 @@ public class CYCollisionInfo : MonoBehaviour
 			case CYCollisionInfo.AreaEnum.extents:
 			{
 				// The ray is first stretched to the corner length, so it reaches at least as far
-				// as any edge. Only one axis is then clamped back onto the side it crosses.
+				// as any edge. It is then scaled back along itself onto the side it crosses.
 				v = v.normalized * (!useBuffer ? this._lengthToCorner : this._lengthToCornerBuffer);
 				v = this.MyTransform.InverseTransformDirection(v);
 				float single1 = Vector3Extensions.Angle(v, Vector3.forward);
 				// Rays within the corner angle of forward or back cross a front or rear side, so
-				// only z is clamped. Any other ray crosses a left or right side, so x is clamped.
+				// it is scaled by z. Any other ray crosses a left or right side, so it is scaled by x.
 				if (single1 <= this._angleToCorner || single1 >= 180f - this._angleToCorner)
 				{
 					if (Mathf.Abs(v.z) > this._extentZ + single)
 					{
-						v.z = (v.z >= 0f ? this._extentZ + single : -(this._extentZ + single));
+						v = v * ((this._extentZ + single) / Mathf.Abs(v.z));
 					}
 				}
 				else if (Mathf.Abs(v.x) > this._extentX + single)
 				{
-					v.x = (v.x >= 0f ? this._extentX + single : -(this._extentX + single));
+					v = v * ((this._extentX + single) / Mathf.Abs(v.x));
 				}
 				return this.MyPosition + this.MyTransform.TransformDirection(v);
 			}
