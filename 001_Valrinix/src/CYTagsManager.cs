@@ -387,7 +387,9 @@ public class CYTagsManager
 		{
 			// not one of our tags, maybe it's a Unity tag
 			
-			GameObject[] objs = GameObject.FindGameObjectsWithTag(tag);
+			GameObject[] objs = null;
+			
+			try { objs = GameObject.FindGameObjectsWithTag(tag); } catch (UnityException) { objs = null; }
 			
 			if (objs == null || objs.Length == 0)
 			{

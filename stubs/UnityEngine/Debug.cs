@@ -39,6 +39,11 @@ namespace UnityEngine
 		/// <summary>Pauses the editor in Unity; the stand-in has no editor.</summary>
 		public static void Break() { }
 	}
+
+	public class UnityException : Exception
+	{
+		public UnityException(string message) : base(message) { }
+	}
 }
 
 namespace UnityEngine.Assertions
