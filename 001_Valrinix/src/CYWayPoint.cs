@@ -255,13 +255,14 @@ public class CYWayPoint : PointBase
 		if((forward && NoBackward) || (!forward && NoForward)) return this;
 
 		CYWayPoint wp = (forward) ? PrimaryBackward : PrimaryForward;
+		List<CYWayPoint> visited = new List<CYWayPoint>();
 		if(forward)
 		{
-			while(!wp.NoBackward && wp != this) wp = wp.PrimaryBackward;
+			while(!wp.NoBackward && wp != this && !visited.Contains(wp)) { visited.Add(wp); wp = wp.PrimaryBackward; }
 		}
 		else
 		{
-			while(!wp.NoForward && wp != this) wp = wp.PrimaryForward;
+			while(!wp.NoForward && wp != this && !visited.Contains(wp)) { visited.Add(wp); wp = wp.PrimaryForward; }
 		}
 		
 		return wp;
