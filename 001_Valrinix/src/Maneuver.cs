@@ -185,10 +185,12 @@ public class Maneuver
 
 			_ship.CY.Reset();		// reset everything
             _ship.CY.SetPivotShift(0);
-            // Without a recover value the timer stays at its last value (zero or below), so the
-            // maneuver is Ready again at once.
+            // Without a recover value the timer is reset to zero, so the maneuver is Ready again
+            // at once.
             if (WaitInterval > 0)	// instead of resetting timer
                 _timer = -(1 + WaitInterval);
+            else
+                _timer = 0;
 		}
         else
         {
@@ -338,8 +340,8 @@ public class Maneuver
             else
             {
                 // int.MinValue encodes "ability 0 off", since -0 cannot be stored; it is recorded
-                // as suppress -1 and passed to DeactivateAbility as -1.
-                _suppress = Ability[_currentStep] == int.MinValue ? -1 : Ability[_currentStep];
+                // as suppress 0 and passed to DeactivateAbility as 0.
+                _suppress = Ability[_currentStep] == int.MinValue ? 0 : -Ability[_currentStep];
                 _ship.CY.DeactivateAbility(_suppress);		// deactivate ability
             }
         }
