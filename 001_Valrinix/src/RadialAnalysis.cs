@@ -235,7 +235,7 @@ public class RadialAnalysis
                 // geometry; such points are skipped.
                 Vector3 bg = new Vector3(pos.x, 200f, pos.z);
 
-                bool isUnderground = Physics.Raycast(bg, pos - bg, 200f, CYTagsManager.LOSSimpleMask.value);
+                bool isUnderground = Physics.Raycast(bg, pos - bg, (pos - bg).magnitude, CYTagsManager.LOSSimpleMask.value);
                 if (!isUnderground)
                 {
                     _currentHits.Add(hits[j].collider);
@@ -325,7 +325,7 @@ public class RadialAnalysis
                 Vector3 pos = hits[j].point + _radialOffsets360[i] * offset;
                 Vector3 bg = new Vector3(pos.x, 200f, pos.z);
 
-                bool isUnderground = Physics.Raycast(bg, pos - bg, 200f, CYTagsManager.LOSSimpleMask.value);
+                bool isUnderground = Physics.Raycast(bg, pos - bg, (pos - bg).magnitude, CYTagsManager.LOSSimpleMask.value);
                 if (!isUnderground)
                 {
                     _currentHits.Add(hits[j].collider);
