@@ -102,12 +102,13 @@ public partial class ShipAIBase : MonoBehaviour {
             // don't report to self
             if (SHIP == this) continue;
 
-            // This only warns; a ship whose squad is null still goes through the checks below.
+            // A ship whose squad is null is warned about and skipped.
             if (SHIP.Squad == null && CYTraceManager.Warnings) {
                 string ss = "CYScoutAI.TryReport: Ship has no squad";
                 if (CYTraceManager.Tracing) CYTraceManager.WarningLine(gameObject, ss);
                 if (CYTraceManager.WarningsInConsole) UnityEngine.Debug.LogWarning(CYTraceManager.FormatConsoleMessage(gameObject, ss));
             }
+            if (SHIP.Squad == null) continue;
 
             // don't report to self
             if (SHIP.Squad == Squad || Squad.ReportingFor(SHIP.Squad)) continue;
@@ -245,7 +246,7 @@ public partial class ShipAIBase : MonoBehaviour {
         }
         // Position fields are reset only when the tactic changes, so positions worked out under
         // one tactic are not reused by another.
-        if (I != _tacticalIndex) {
+        if (I >= 0 && I != _tacticalIndex) {
             // reset behaviors
             _outOfPosition = false;
             _radialPosition = Vector3.zero;
