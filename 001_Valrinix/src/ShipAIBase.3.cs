@@ -810,9 +810,9 @@ public partial class ShipAIBase : MonoBehaviour
             failedChance.Add (hidingPoint);
           }
         }
-        // No point passed and none was added, which leaves the squad with nothing to search this
-        // time.
-        if (Squad.HidingPoints.Count == 0) {
+        // No point passed and none failed, so the waypoint has no non-null points and the squad
+        // has nothing to search this time.
+        if (Squad.HidingPoints.Count == 0 && failedChance.Count == 0) {
           //Only encountered at frame level -- shouldn't happen otherwise.
           if (CYTraceManager.Warnings) {
             var msg = "ShipAIBase.DoPickHidingPoints: Waypoint has no non-null hiding points";
