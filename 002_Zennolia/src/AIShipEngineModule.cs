@@ -81,7 +81,7 @@ public class AIShipEngineModule : ShipEngineModule, IAIShipEngineModule, ICYShip
                         break;
                     case SustainedEngineActions.Boost:
                         // Boost has no magnitude, only an on/off state held for the duration.
-                        SetBoost(true);
+                        SetBoost(action.endDegree != 0);
                         break;
                 }
             }
@@ -152,11 +152,12 @@ public class AIShipEngineModule : ShipEngineModule, IAIShipEngineModule, ICYShip
     }
 
     /// <summary>
-    /// Boost carries only a duration.
+    /// Boost carries only an on/off state and a duration.
     /// </summary>
     public void SetBoost(bool apply, float duration)
     {
-        InitializeSustainedAction(SustainedEngineActions.Boost, duration);
+        SustainedEngineAction boostAction = InitializeSustainedAction(SustainedEngineActions.Boost, duration);
+        boostAction.endDegree = apply ? 1 : 0;
     }
 
     public void SetHeading(Vector3 heading, float duration)
