@@ -82,11 +82,11 @@ public class AcidStatusEffect : IStatusEffectHandler
         }
         else if (acidEffect._gunkType == GunkTypes.Gunk)
         {
-            // Keeps the strongest degree and the longest duration seen, each scaled again.
-            // Example: degree 4 with impact scalar 0.5 gives 2, and UpdateAcidEffect multiplies by
-            // 0.5 once more, contributing 1.
-            _acidDegree = Mathf.Max(_acidDegree, acidEffect._effectDegree) * _properties._impactScalar;
-            _acidDuration = Mathf.Max(_acidDuration, acidEffect._lifetime) * _properties._lifetimeScalar;
+            // Keeps the strongest degree and the longest duration seen.
+            // Example: degree 4 with impact scalar 0.5 is stored as 4, and UpdateAcidEffect
+            // multiplies by 0.5, contributing 2.
+            _acidDegree = Mathf.Max(_acidDegree, acidEffect._effectDegree);
+            _acidDuration = Mathf.Max(_acidDuration, acidEffect._lifetime);
         }
     }
 
