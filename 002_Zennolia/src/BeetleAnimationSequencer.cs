@@ -18,7 +18,7 @@ public class BeetleAnimationSequencer : BodyAnimationSequencer
 		else if (parameterName == "Countered" && this._attacking)
 		{
 			((ShipEngineModule)this._bodyModule.entity.mobility).SetThrustThrottle(0f);
-			base.AnimationEventPassthrough("AttackComplete");
+			this.AnimationEventPassthrough("AttackComplete");
 		}
 		base.SetTrigger(parameterName, triggerActive);
 	}
