@@ -26,8 +26,8 @@ public class BeginMissionCommand : EventCommand {
     [Inject] public IObjectPoolService objectPoolService { get; set; }
 
     public override void Execute() {
-        // Keeps the command alive past Execute; the matching Release is only reached in
-        // OnCurtainDoorsOpen.
+        // Keeps the command alive past Execute; the matching Release is reached in
+        // OnCurtainDoorsOpen, or when the server refuses the mission start.
         Retain ();
         _context = evt.data as PlayMissionContext;
         if (_context != null) {
@@ -113,6 +113,7 @@ public class BeginMissionCommand : EventCommand {
     protected void OnLevelFinishedBuilding(IEvent evt) {
         // Removed first so a second build event cannot create another mission.
         dispatcher.RemoveListener(LevelEvent.FinishedBuilding, OnLevelFinishedBuilding);
+        PlayerEntity.onWillInitializeEntity -= OnApplyModifiers;
         PlayerHUDController.Instance.InitializeMissionHUD();
         _mission = CreateNewMission(LevelDirector.Instance.level);
 		// These handlers stay subscribed after the command releases, until EndMission, since the
@@ -178,6 +179,13 @@ public class BeginMissionCommand : EventCommand {
                 dispatcher.Dispatch(ZennoliaViewRequest.CurtainDoorsOpen);
                 // Touch input stays blocked from curtain close until this point.
                 dispatcher.Dispatch(PopupRequest.Dismiss, PopupType.TouchBlocker);
+			} else {
+                Debug.LogErrorFormat("[{0}]ERROR Mission start failed with status {1}.", GetType(), status);
+                dispatcher.Dispatch(ZennoliaViewRequest.CurtainDoorsOpen);
+                dispatcher.Dispatch(PopupRequest.Dismiss, PopupType.TouchBlocker);
+                MissionManager.Instance.OnMissionCompleted -= OnMissionCompleted;
+                MissionManager.Instance.OnMissionFailed -= OnMissionFailed;
+                Release();
 			}
 		});
 	}
