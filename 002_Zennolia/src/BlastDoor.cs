@@ -204,9 +204,10 @@ public class BlastDoor : MonoBehaviour, IDamageCollider, IEntityTriggerCollision
 				animator.colorAnimationTarget = colorDamage;
 			}
 			
-			// Reaching maxDamage opens the door. _currDamage is not reset here.
+			// Reaching maxDamage opens the door and resets _currDamage.
 			if(_currDamage >= maxDamage)
 			{
+				_currDamage = 0f;
 				OpenDoor();
 				ReaperBrain.TeleportToPlayer();
 			}
