@@ -788,6 +788,13 @@ public class BodyAnimationSequencer : MonoBehaviour, IAnimationEventReceiver
 
             _setRenderers.Clear();
 
+            // The auto-created default state is not in textureStates, so it is released here.
+            BodyTextureState defaultState;
+            if (_textureStateNameMap.TryGetValue("default", out defaultState) && Array.IndexOf(textureStates, defaultState) < 0)
+            {
+                defaultState.UninitializeState();
+            }
+
             if (_textureStateNameMap.Count > 0)
             {
                 _textureStateNameMap.Clear();
