@@ -255,7 +255,11 @@ public class BodyModule : Module, MonoBehaviourUpdateManager.IUpdateReceiver
 
         for (int i = 0; i < damageColliders.Count; ++i)
         {
-            _damageColliderBounds.Encapsulate(ColliderHelpers.GetAccurateBounds(damageColliders[i].GetComponent<Collider>()));
+            Bounds colliderBounds = ColliderHelpers.GetAccurateBounds(damageColliders[i].GetComponent<Collider>());
+            if (i == 0)
+                _damageColliderBounds = colliderBounds;
+            else
+                _damageColliderBounds.Encapsulate(colliderBounds);
         }
     }
 
