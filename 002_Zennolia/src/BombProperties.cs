@@ -26,6 +26,10 @@ public class BombProperties
 	public ProjectileScript.ChargeScaleCurveTypes _chargeScaleCurveType;
 	AnimationCurve _chargeScaleCurve;
 	AnimationCurve _chargeDamageCurve;
+	float _baseMinDamage;
+	float _baseMaxDamage;
+	Vector3 _baseScale;
+	bool _baseKinematic;
 
 	protected GameObject _parent = null;
 	protected bool _exploding = false;
@@ -35,17 +39,27 @@ public class BombProperties
 		// The explosion ID is this object's instance ID. It is set once here, and a pooled bomb
 		// keeps the same ID across reuses.
 		_explosionProperties._explosionID = this.gameObject.GetInstanceID();
+		_baseMinDamage = _explosionProperties._minDamage;
+		_baseMaxDamage = _explosionProperties._maxDamage;
+		_baseScale = transform.localScale;
+		if(GetComponent<Rigidbody>()) {
+			_baseKinematic = GetComponent<Rigidbody>().isKinematic;
+		}
 	}
 
 	/// <summary>
-	/// Runs each time the bomb is taken from the pool. It undoes the exploding flag and the
-	/// disabled collider left by the last explosion, then restarts the fuse.
+	/// Runs each time the bomb is taken from the pool. It undoes the exploding flag, the hidden
+	/// renderer, the stopped rigidbody and the disabled collider left by the last explosion, then restarts the fuse.
 	/// </summary>
 	public void OnPoolEnable()
 	{
 		_exploding = false;
 		if(this.GetComponent<Collider>()) {
 			this.GetComponent<Collider>().enabled = true;
+		}
+		GetComponentInChildren<Renderer>().enabled = true;
+		if(GetComponent<Rigidbody>()) {
+			GetComponent<Rigidbody>().isKinematic = _baseKinematic;
 		}
 		if(_chargeable){
 			_chargeScaleCurve = Singleton<CurvesManager>.Instance.GetProjectileChargeScaleValue(_chargeScaleCurveType);
@@ -143,7 +157,8 @@ public class BombProperties
 		GetComponentInChildren<Renderer>().enabled = false;
 
 		if(GetComponent<Rigidbody>()) {
-			Destroy(GetComponent<Rigidbody>());
+			GetComponent<Rigidbody>().velocity = Vector3.zero;
+			GetComponent<Rigidbody>().isKinematic = true;
 		}
 		if(GetComponent<Collider>()) {
 			GetComponent<Collider>().enabled = false;
@@ -188,9 +203,9 @@ public class BombProperties
 	public void SetChargePercent(float chargePercent)
 	{
 		if(_chargeable) {
-			_explosionProperties._minDamage *=_chargeDamageCurve.Evaluate(chargePercent);
-			_explosionProperties._maxDamage *=_chargeDamageCurve.Evaluate(chargePercent);
-			transform.localScale *= _chargeScaleCurve.Evaluate(chargePercent);
+			_explosionProperties._minDamage = _baseMinDamage * _chargeDamageCurve.Evaluate(chargePercent);
+			_explosionProperties._maxDamage = _baseMaxDamage * _chargeDamageCurve.Evaluate(chargePercent);
+			transform.localScale = _baseScale * _chargeScaleCurve.Evaluate(chargePercent);
 		}
 	}
 	public void SetOverheatPercent(float overheatPercent)
