@@ -46,6 +46,11 @@ public class CameraSpeedLines : MonoBehaviour
     {
         // Any destroy notification clears the player, whichever entity is passed.
         _playerEntity = null;
+        if ( _cameraShakeEvent != null )
+        {
+            _cameraShakeEvent.recurring = false;
+            _cameraShakeEvent = null;
+        }
     }
 
     void OnDestroy()
