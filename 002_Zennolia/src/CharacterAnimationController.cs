@@ -256,11 +256,6 @@ public class CharacterAnimationController : MonoBehaviour
                 UpdateAnimationCoroutine(_mouthAnimEnumerator);
             }
 
-            if (_currentMouthState == CharacterChatterStates.Talking)
-            {
-                StopTalking();
-            }
-
             if (bodyAnim)
             {
                 AnimationClip bodyClip = GetCurrentBodyClip();
