@@ -211,6 +211,7 @@ public class ChargingWeaponModule : ProjectileWeaponModule, IAnimationStringEven
         }
 
         RemoveModuleState(ModuleStates.Locked);
+        CancelInvoke("ChargeComplete");
 
         if( _chargeEffect != null )
         {
