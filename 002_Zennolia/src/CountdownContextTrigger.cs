@@ -97,6 +97,7 @@ public class CountdownContextTrigger : ContextTrigger
         _triggerEntity = triggerEntity;
         // Taking damage restarts the countdown. The handler is only removed once the entity is no
         // longer inside, so it stays attached across restarts.
+        triggerEntity.damage.OnTakeDamage -= ResetBeaconCountdown;
         triggerEntity.damage.OnTakeDamage += ResetBeaconCountdown;
 
         // Guards against a second countdown running in parallel when activation repeats.
@@ -143,7 +144,7 @@ public class CountdownContextTrigger : ContextTrigger
         {
             if (countdownCoroutine == null)
             {
-                StartCoroutine(BeaconCountdown());
+                countdownCoroutine = StartCoroutine(BeaconCountdown());
             }
         }
         else if(_triggerEntity != null)
