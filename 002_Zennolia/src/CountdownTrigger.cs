@@ -147,6 +147,7 @@ public class CountdownTrigger : ContextTrigger {
         }
 
         _countingDown = false;
+        _triggerEntity.damage.OnTakeDamage -= ResetBeaconCountdown;
         // Set before the completion wait so that enter and exit events during it do nothing.
         _hasCompleted = true;
 
