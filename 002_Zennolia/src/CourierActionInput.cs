@@ -225,7 +225,7 @@ public class SlideToggleControl : BaseGestureControl
 		{
 			TouchRecord firstRecord = _touchRecords.Peek();
 			TouchRecord previousRecord = _touchRecords.Peek();
-			float minDelta = previousRecord.axes[primaryAxis];
+			float minDelta = previousRecord.axes[primaryAxis] * direction;
 			float maxDelta = minDelta;
 			float maxVelocity = 0.0f;
 			bool isFirstRecord = true;
@@ -457,11 +457,11 @@ public class LongPressControl : BaseGestureControl
 
 		if (GetButtonDown())
 			_timeOfTouch = Time.realtimeSinceStartup;
-		else if (hasTouch && Time.realtimeSinceStartup - _timeOfTouch > _behaviorDuration && _beganOnPress)
+		else if (hasTouch && !_longPressActive && Time.realtimeSinceStartup - _timeOfTouch > _behaviorDuration && _beganOnPress)
 		{
 			_longPressActive = true;
-			// _activeFrame is refreshed on every frame past the threshold, so isTriggered stays
-			// true on each of them, not just the first.
+			// _activeFrame is set only on the first frame past the threshold, so isTriggered is
+			// true on that frame alone.
 			_activeFrame = Time.frameCount;
 		}
 		else if (!hasTouch)
