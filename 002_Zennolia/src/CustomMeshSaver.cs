@@ -50,8 +50,8 @@ public class CustomMeshSaver : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns early when nothing was ever saved. Otherwise it adds a MeshFilter and creates a Mesh
-    /// if either is missing.
+    /// Returns early when nothing was ever saved. Otherwise it adds a MeshFilter if missing and creates
+    /// a Mesh of its own unless the filter already holds the one it created.
     /// </summary>
     public void ApplySavedMesh()
     {
@@ -65,9 +65,7 @@ public class CustomMeshSaver : MonoBehaviour
             _meshFilter = gameObject.EnsureComponent<MeshFilter>();
         }
 
-        _savedSharedMesh = _meshFilter.sharedMesh;
-
-        if (!_savedSharedMesh)
+        if (!_savedSharedMesh || _meshFilter.sharedMesh != _savedSharedMesh)
         {
             _savedSharedMesh = new Mesh();
             _meshFilter.sharedMesh = _savedSharedMesh;
@@ -102,8 +100,7 @@ public class CustomMeshSaver : MonoBehaviour
     }
 
     /// <summary>
-    /// Destroys whichever mesh ApplySavedMesh last wrote into, even one that was already on the
-    /// filter.
+    /// Destroys the mesh that ApplySavedMesh created and last wrote into.
     /// </summary>
     public void OnDestroy()
     {
