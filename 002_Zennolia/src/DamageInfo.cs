@@ -136,6 +136,8 @@ public class DamageInfo : ReusableObjectBase<DamageInfo>
 		_killInstantly = false;
 		_overflow = false;
 		_popShields = false;
+		_popFrontShields = false;
+		_isChargedAttack = false;
 
 		_stuns = false;
 		_weakens = false;
