@@ -88,7 +88,7 @@ public class DamageModule : Module, IDamageModule, ICollisionEnterDetailed, IPic
     /// <summary>
     /// Order matters: CheckDamageState stops at the first matching state.
     /// </summary>
-    [SharedComponentMember()] public DamageEffects[] _damageStates;
+    [SharedComponentMember()] public DamageEffects[] _damageStates = new DamageEffects[0];
     [HideInInspector()] public DamageEffects _curDamageEffect;
     public AudioClipReference _laserDamageSound;
 
@@ -125,6 +125,7 @@ public class DamageModule : Module, IDamageModule, ICollisionEnterDetailed, IPic
     protected float _lowLifeInvincibleCooldownExpireTime = float.MinValue;
     public HashSet<ArmorBase> _shieldColliders = new HashSet<ArmorBase>();
     private Dictionary<DamageTypes, float> _damageResistances = new Dictionary<DamageTypes, float>();
+    private Dictionary<DamageTypes, Dictionary<string, float>> _damageResistanceSources = new Dictionary<DamageTypes, Dictionary<string, float>>();
     private List<Transform> _damageMountPoints = new List<Transform>();
     [HideInInspector()] public Entity lastEntityToDealDamage;
     public Vector3? lastPointOfDamage;
@@ -1139,8 +1140,8 @@ public class DamageModule : Module, IDamageModule, ICollisionEnterDetailed, IPic
         // A charged attack kills outright only when _canBeDestroyedByChargedAttack is set.
         if (damage._killInstantly || (_canBeDestroyedByChargedAttack && damage._isChargedAttack))
         {
-            curHealth = 0;
             damageDealt += curHealth;
+            curHealth = 0;
         }
 
         RecordDamage(damage);
@@ -1325,7 +1326,7 @@ public class DamageModule : Module, IDamageModule, ICollisionEnterDetailed, IPic
     /// </summary>
     public void AddDamageResistance(DamageTypes damageType, string sourceKey, float resistanceAmount)
     {
-        Dictionary<DamageTypes, Dictionary<string, float>> tempResistances = new Dictionary<DamageTypes, Dictionary<string, float>>();
+        Dictionary<DamageTypes, Dictionary<string, float>> tempResistances = _damageResistanceSources;
         if (!tempResistances.ContainsKey(damageType))
         {
             tempResistances.Add(damageType, new Dictionary<string, float>());
@@ -1527,6 +1528,8 @@ public class DamageModule : Module, IDamageModule, ICollisionEnterDetailed, IPic
             {
                 curHealth = maxHealth;
             }
+
+            CheckDamageState(damage != null, damagedCollider);
 
             // Exactly 1 health also counts as low health, whatever the ratio.
             if (curHealth / maxHealth < lowLifeInvincibleHealthThreshold || curHealth == 1)
