@@ -73,8 +73,8 @@ public class DamageStream : InteractableObject
         // position multiplier is 1.
         float closestImpactDistance = lengthPositionCoefficient;
 
-        // Re-enabled every frame and turned off only by a check that misses.
-        if (threatAlertCollider)
+        // Re-enabled at each check and turned off only by a check that misses.
+        if (threatAlertCollider && Time.time - lastCollisionCheckTime > _kCollisionCheckInterval)
         {
             threatAlertCollider.enabled = true;
         }
