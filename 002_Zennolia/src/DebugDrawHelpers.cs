@@ -175,7 +175,7 @@ public static class DebugDrawHelpers
 
         DebugDrawBoxAroundAxis(targetBounds.worldCenter, targetBounds.localSpaceRoot.right,
             targetBounds.localSpaceRoot.up,
-            new Vector2(bounds.size.x, bounds.size.y), debugColor, 0f, gizmos);
+            new Vector2(bounds.extents.x, bounds.extents.y), debugColor, 0f, gizmos);
     }
 
     private static void GizmosDrawLine(Vector3 start, Vector3 end, Color color)
