@@ -11,6 +11,7 @@ public class DestroyAfterTime : MonoBehaviour
 	/// </summary>
 	void OnPoolEnable()
 	{
+		CancelInvoke("DestroyObjectAfterTime");
 		Invoke("DestroyObjectAfterTime", lifetime);
 	}
 
