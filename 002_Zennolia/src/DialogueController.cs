@@ -146,7 +146,7 @@ public class DialogueController : Singleton<DialogueController>
             AudioSourceManager.RestoreAudioMixerVolume(AudioSourceManager.MixerGroup.Music, fadeDuration);
         }
 
-        if (!_isPlayingDialogue)
+        if (!_isPlayingDialogue || _activeChains > 0)
         {
             return;
         }
