@@ -85,6 +85,7 @@ public class DirectDamage
         // The list is rebuilt from scratch on each sync, so repeated syncs do not stack duplicate
         // effects.
         _statusEffects.Clear();
+        _cachedStatusEffectLookups.Clear();
 
         switch(_statLookupAttackCategory)
         {
