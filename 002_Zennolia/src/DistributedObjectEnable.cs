@@ -5,6 +5,7 @@ using UnityEngine;
 /// <summary>
 /// Activates a list of objects over several frames after an optional delay, spreading the cost.
 /// </summary>
+[ExecuteInEditMode]
 public class DistributedObjectEnable : MonoBehaviour
 {
     public enum DistributedEnableMode
