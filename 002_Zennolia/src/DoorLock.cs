@@ -23,9 +23,9 @@ public class DoorLock : MonoBehaviour
 
     void Awake()
     {
-        _isLocked = beginLocked;
+        _isLocked = !beginLocked;
 
-        if (_isLocked)
+        if (beginLocked)
         {
             Lock();
         }
