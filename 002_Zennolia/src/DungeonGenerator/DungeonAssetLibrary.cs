@@ -473,7 +473,7 @@ namespace DungeonGenerator
         /// </summary>
         public static AssetType TypeFromString(string str)
         {
-            return (AssetType)System.Enum.Parse(typeof(AssetType), str.ToUpper());
+            return (AssetType)System.Enum.Parse(typeof(AssetType), str.ToUpper(), true);
         }
     }
 
