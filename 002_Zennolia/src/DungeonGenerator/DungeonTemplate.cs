@@ -151,7 +151,7 @@ namespace DungeonGenerator {
 
             // Skip ones that are too small.
             while(layout.generatedPath.Count < minSize || layout.generatedPath.Count > maxSize) {
-                layout.Generate(seed);
+                layout.Generate(seed + numAttempts);
 
                 numAttempts++;
                 if(numAttempts > generationAttempts) { break; }
