@@ -57,7 +57,7 @@ namespace DungeonGenerator {
 
 			// Only Control alone snaps; with Shift or another modifier held as well, the angle is
 			// kept as given.
-			if (Event.current.modifiers == EventModifiers.Control) {
+			if (Event.current.modifiers == EventModifiers.Control && Mathf.Abs(angle + 1) > Mathf.Epsilon) {
 				float spin = 45 * Mathf.Deg2Rad;
 				// Rounds to the nearest 45 degrees, e.g. 0.9 rad becomes 1 * 0.785 = 0.785 rad.
 				angle = Mathf.RoundToInt(angle / spin) * spin;
