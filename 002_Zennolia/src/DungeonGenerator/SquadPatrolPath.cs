@@ -103,6 +103,10 @@ namespace DungeonGenerator
                 if (dex != -1)
                 {
                     waypoints.Insert(dex, vec);
+                    if (dex <= spawnPoint)
+                    {
+                        spawnPoint++;
+                    }
                 }
                 else
                 {
@@ -126,6 +130,14 @@ namespace DungeonGenerator
                 if (hidingPoints.ContainsKey(v))
                 {
                     hidingPoints.Remove(v);
+                }
+                if (index < spawnPoint)
+                {
+                    spawnPoint--;
+                }
+                else if (index == spawnPoint)
+                {
+                    spawnPoint = -1;
                 }
                 // Clamps spawnPoint after a removal. When the last waypoint is removed it becomes
                 // -1.
