@@ -444,6 +444,9 @@ public class DynamicCameraFocuser : MonoBehaviour {
         // END - Update Camera Zoom
 
         if(!_focalTarget) {
+            // The offsets were just taken off and are not reapplied this frame.
+            _cameraPanOffset = Vector3.zero;
+            _cameraShakeOffset = Vector3.zero;
             _lastRealTimestamp = Time.realtimeSinceStartup;
             return;
         }
@@ -479,13 +482,13 @@ public class DynamicCameraFocuser : MonoBehaviour {
         // Both flags are rebuilt from scratch each frame from the targets still present.
         _forceMaxHeight = false;
         for (int i = 0; i < _targets.Count; i++) {
-            for (int j = 0; j < _targets[i].Count; j++) {
-                ICameraTarget target = _targets[i][j];
+            for (int j = 0; j < _targets.Values[i].Count; j++) {
+                ICameraTarget target = _targets.Values[i][j];
                 // Targets flagged before or during their update are removed at once and Remove()
                 // is called on them. j is stepped back so the next entry is not skipped.
                 if (target.removeTarget) {
                     target.Remove();
-                    _targets[i].RemoveAt(j);
+                    _targets.Values[i].RemoveAt(j);
                     j--;
                     continue;
                 }
@@ -511,12 +514,12 @@ public class DynamicCameraFocuser : MonoBehaviour {
 
                 if (target.removeTarget) {
                     target.Remove();
-                    _targets[i].RemoveAt(j);
+                    _targets.Values[i].RemoveAt(j);
                     j--;
                 }
 
             }
-            _targets[i].Sort(_cameraTargetCompare);
+            _targets.Values[i].Sort(_cameraTargetCompare);
         }
 
         for (int i = 0; i < _overrideTargets.Count; i++) {
@@ -842,7 +845,7 @@ public class DynamicCameraFocuser : MonoBehaviour {
             float unlockedDeltaTime = Time.realtimeSinceStartup - _lastRealTimestamp + _remainingRealTimeDelta;
             float fixedFrameCount = unlockedDeltaTime / Time.fixedDeltaTime;
             int actualFrameCount = Mathf.FloorToInt(fixedFrameCount);
-            _remainingRealTimeDelta = fixedFrameCount - actualFrameCount;
+            _remainingRealTimeDelta = (fixedFrameCount - actualFrameCount) * Time.fixedDeltaTime;
             for (int i = 0; i < actualFrameCount; i++) {
                 _currentFocalTargetOffset = Vector3.Lerp(_currentFocalTargetOffset, focalTargetOffset, Time.fixedDeltaTime * lerpScalar);
             }
