@@ -171,6 +171,13 @@ public class EffectPort : MonoBehaviour
 			startAudio[i].Stop();
 		}
 
+		for (int i = 0; i < startSprites.Length; ++i)
+		{
+			GameObject go = startSprites[i];
+			go.GetComponent<tk2dSpriteAnimator>().Stop();
+			go.GetComponent<Renderer>().enabled = false;
+		}
+
 		for (int i = 0; i < _constantParticleCache.Length; ++i)
 		{
 			ParticleSystem particle = _constantParticleCache[i].particle;
@@ -186,6 +193,13 @@ public class EffectPort : MonoBehaviour
 		for (int i = 0; i < constantAudio.Length; ++i)
 		{
 			constantAudio[i].Stop();
+		}
+
+		for (int i = 0; i < constantSprites.Length; ++i)
+		{
+			GameObject go = constantSprites[i];
+			go.GetComponent<tk2dSpriteAnimator>().Stop();
+			go.GetComponent<Renderer>().enabled = false;
 		}
 
 		for (int i = 0; i < _delayParticleCache.Length; ++i)
