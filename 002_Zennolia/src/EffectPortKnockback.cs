@@ -80,7 +80,15 @@ public class EffectPortKnockback : EffectPortStatusEffect
 
 			if (hasKnockbackEffect)
 			{
-				(intersection.closestCollider.GetComponent(typeof(IDamageCollider)) as IDamageCollider).DealDamage(damageInfo, ignoreFilters : true);
+				IDamageCollider damageCollider = intersection.closestCollider.GetComponent(typeof(IDamageCollider)) as IDamageCollider;
+				if (damageCollider != null)
+				{
+					damageCollider.DealDamage(damageInfo, ignoreFilters : true);
+				}
+				else
+				{
+					damageInfo.Recycle();
+				}
 			}
 			else
 			{
