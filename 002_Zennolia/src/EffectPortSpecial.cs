@@ -92,6 +92,7 @@ public abstract class EffectPortSpecial : MonoBehaviour
 		if (_specialActive)
 		{
 			if (_durationMode == DurationMode.WhilePortActive
+				|| _durationMode == DurationMode.OnEnabled
 				|| (_durationMode == DurationMode.FixedDuration && _specialActiveCounter < specialDuration))
 			{
 				DoSpecial();
