@@ -134,10 +134,10 @@ public class EffectSpriteSheetRenderer : MonoBehaviour
         {
             foreach (AnimationState state in anim)
             {
-                state.normalizedTime = t;
+                state.normalizedTime = t / duration;
                 state.enabled = true;
                 state.weight = 1f;
-                anim.clip.SampleAnimation(anim.gameObject, t * duration);
+                anim.clip.SampleAnimation(anim.gameObject, t);
                 state.enabled = false;
             }
 
@@ -173,8 +173,11 @@ public class EffectSpriteSheetRenderer : MonoBehaviour
         // Both are cleared so the camera renders to the screen again.
         _camera.targetTexture = null;
         RenderTexture.active = null;
+        renderTexture.Release();
+        DestroyImmediate(renderTexture);
 
         byte[] bytes = spriteFrame.EncodeToPNG();
+        DestroyImmediate(spriteFrame);
         // D3 pads frame numbers to three digits, such as Sprite007, so files sort in order up to
         // 999.
         string exportedFrameName = $"{_exportPath}\\{spriteSheetName}_Sprite{frame.ToString("D3")}.png";

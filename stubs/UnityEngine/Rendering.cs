@@ -258,6 +258,8 @@ namespace UnityEngine
 		}
 
 		public bool Create() { return true; }
+
+		public void Release() { }
 	}
 
 	public class Sprite : Object { }
