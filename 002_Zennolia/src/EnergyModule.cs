@@ -71,9 +71,10 @@ public class EnergyModule : Module, IEnergyModule
 		// inspector value.
 		maxEnergy = entity is PlayerEntity ? entity.statTable.GetFloat(EntityStatKeys.EngineBoostTime) : maxEnergy;
 		float engineStatRechargeTime = entity.statTable.GetFloat(EntityStatKeys.EngineBoostRechargeTime);
-		// Converts a recharge time into a per-second rate, e.g. 4 seconds gives 0.25 per second. A
-		// time of zero or less gives float.MaxValue, so the clamp refills the bar in one frame.
-		rechargeRate = engineStatRechargeTime > 0 ? 1f / engineStatRechargeTime : float.MaxValue;
+		// Converts a full-bar recharge time into a per-second rate, e.g. a bar of 1 over 4 seconds
+		// gives 0.25 per second. A time of zero or less gives float.MaxValue, so the clamp refills
+		// the bar in one frame.
+		rechargeRate = engineStatRechargeTime > 0 ? EffectiveMaxEnergy / engineStatRechargeTime : float.MaxValue;
 		_currentEnergyIntern = 0f;
 		_currentEnergy = EffectiveMaxEnergy;
 		_visibleEnergy = EffectiveMaxEnergy;
