@@ -55,6 +55,7 @@ public class EnvironmentDamage : MonoBehaviour
 		}
 
 		//take damage depending on what the ship hit
+		_damageVariable = 0;
 		if (other.gameObject.tag == "asteroid") 
 		{
 			string asteroidType = other.gameObject.GetComponent<AsteroidType>().asteroidType;
