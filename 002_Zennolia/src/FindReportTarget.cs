@@ -180,7 +180,7 @@ public class FindReportTarget
 
 		//priority 3 is from outside the level, going in
 		TargetPriority spaceToDungeonPriority = TargetPriority.NewObject();
-		spaceToDungeonPriority.compareTargetPriority = _testSharedDungeonPriority;
+		spaceToDungeonPriority.compareTargetPriority = _testSpaceToDungeonPriority;
 
 		ReusableContainer<List<TrackableObject>, TrackableObject> searchTrackables = ReusablePrioritizedObjectBase<ReusableContainer<List<TrackableObject>, TrackableObject>>.NewObject();
 
