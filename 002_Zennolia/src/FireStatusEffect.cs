@@ -311,13 +311,10 @@ public class FireStatusEffect : IStatusEffectHandler
     {
         _spawnedEffectSockets = inflictedObj.body.GetSockets(_properties._effectSocketInputType);
 
-        for (int i = 0; i < _spawnedEffectSockets.Count; i++)
+        for (int i = 0; i < _spawnedEffectSockets.Count && i < _spawnedEffects.Count; i++)
         {
-            for (int j = 0; j < _spawnedEffects.Count; j++)
-            {
-                _spawnedEffects[j].transform.parent = _spawnedEffectSockets[i].transform;
-                _spawnedEffects[j].transform.localScale = Vector3.one;
-            }
+            _spawnedEffects[i].transform.parent = _spawnedEffectSockets[i].transform;
+            _spawnedEffects[i].transform.localScale = Vector3.one;
         }
     }
 }
