@@ -8,6 +8,7 @@ using UnityEngine;
 public abstract class GameObjectArgumentEventHandlerBase<T> : MonoBehaviour 
 {
     private System.Action<T> _internalEvent;
+    private bool _destroyPending;
 
     public event System.Action<T> Event
     {
@@ -34,10 +35,12 @@ public abstract class GameObjectArgumentEventHandlerBase<T> : MonoBehaviour
         {
             _internalEvent -= value;
 
-            // Destroyed when empty, so the next UseEventHandler creates a fresh one through
-            // EnsureComponent.
+            // Destroyed when empty, so the next UseEventHandler creates a fresh one.
             if (_internalEvent == null)
+            {
+                _destroyPending = true;
                 Destroy(this);
+            }
         }
     }
 
@@ -53,11 +56,13 @@ public abstract class GameObjectArgumentEventHandlerBase<T> : MonoBehaviour
             if (useHandler)
             {
                 eventHandler = go.EnsureComponent<TEvent>() as GameObjectArgumentEventHandlerBase<TArg>;
+                if (eventHandler._destroyPending)
+                    eventHandler = FindLiveHandler<TEvent, TArg>(go) ?? go.AddComponent<TEvent>();
                 eventHandler.Event += onHandler;
             }
             else
             {
-                eventHandler = go.GetComponent<TEvent>() as GameObjectArgumentEventHandlerBase<TArg>;
+                eventHandler = FindLiveHandler<TEvent, TArg>(go);
 
                 if (eventHandler != null)
                 {
@@ -65,6 +70,19 @@ public abstract class GameObjectArgumentEventHandlerBase<T> : MonoBehaviour
                 }
             }
         }
+    }
+
+    private static GameObjectArgumentEventHandlerBase<TArg> FindLiveHandler<TEvent, TArg>(GameObject go) where TEvent : GameObjectArgumentEventHandlerBase<TArg>
+    {
+        TEvent[] handlers = go.GetComponents<TEvent>();
+
+        for (int counter = 0; counter < handlers.Length; ++counter)
+        {
+            if (!handlers[counter]._destroyPending)
+                return handlers[counter];
+        }
+
+        return null;
     }
 
     protected void SendEvent(T eventArgument)
