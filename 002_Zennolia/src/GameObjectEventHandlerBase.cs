@@ -11,6 +11,10 @@ public abstract class GameObjectEventHandlerBase : MonoBehaviour
     /// The handler kept at the end of the invocation list.
     /// </summary>
     private System.Action _topPriority;
+    /// <summary>
+    /// Set once this component has been scheduled for destruction at the end of the frame.
+    /// </summary>
+    private bool _destroyPending;
 
     /// <summary>
     /// Static fields in this non-generic base are shared, so all subclasses use the same two holder
@@ -43,7 +47,10 @@ public abstract class GameObjectEventHandlerBase : MonoBehaviour
             _internalEvent -= value;
 
             if (_internalEvent == null)
+            {
+                _destroyPending = true;
                 Destroy(this);
+            }
         }
     }
 
@@ -84,6 +91,12 @@ public abstract class GameObjectEventHandlerBase : MonoBehaviour
             if (useHandler)
             {
                 eventHandler = go.EnsureComponent<T>() as GameObjectEventHandlerBase;
+                if (eventHandler._destroyPending)
+                {
+                    eventHandler = FindLiveHandler<T>(go);
+                    if (eventHandler == null)
+                        eventHandler = go.AddComponent<T>();
+                }
                 eventHandler.Event += onHandler;
 
                 // We want to make sure that whatever event is listed as the top priority is always setup at the end of the invokation list
@@ -103,7 +116,7 @@ public abstract class GameObjectEventHandlerBase : MonoBehaviour
             }
             else
             {
-                eventHandler = go.GetComponent<T>() as GameObjectEventHandlerBase;
+                eventHandler = FindLiveHandler<T>(go);
 
                 if (eventHandler != null)
                 {
@@ -117,6 +130,17 @@ public abstract class GameObjectEventHandlerBase : MonoBehaviour
                 }
             }
         }
+    }
+
+    private static GameObjectEventHandlerBase FindLiveHandler<T>(GameObject go) where T : GameObjectEventHandlerBase
+    {
+        T[] handlers = go.GetComponents<T>();
+        for (int counter = 0; counter < handlers.Length; ++counter)
+        {
+            if (!handlers[counter]._destroyPending)
+                return handlers[counter];
+        }
+        return null;
     }
 
     protected void SendEvent()
