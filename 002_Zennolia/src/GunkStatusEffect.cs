@@ -46,10 +46,10 @@ public class GunkStatusEffect : IStatusEffectHandler
         }
         else if (typedNewEffect._gunkType == GunkTypes.Gunk)
         {
-            // Gunk hits are not stored as instances. The larger degree and duration are kept, then
-            // scaled.
-            _gunkDegree = Mathf.Max(_gunkDegree, typedNewEffect._effectDegree) * _properties._impactScalar;
-            _gunkDuration = Mathf.Max(_gunkDuration, typedNewEffect._lifetime) * _properties._lifetimeScalar;
+            // Gunk hits are not stored as instances. The larger degree and duration are kept; the
+            // scalars are applied on entry and in UpdateGunkEffect.
+            _gunkDegree = Mathf.Max(_gunkDegree, typedNewEffect._effectDegree);
+            _gunkDuration = Mathf.Max(_gunkDuration, typedNewEffect._lifetime);
         }
     }
 
