@@ -25,6 +25,7 @@ public class HackingDotScript : MonoBehaviour
 	private IEnumerator FlashThenKill()
 	{
 		float numFlashes = 0;
+		deathCount = 0;
 
 		// Visibility toggles every 0.075 s for 0.75 s, about ten toggles, and then the dot is
 		// returned to the pool.
@@ -41,6 +42,7 @@ public class HackingDotScript : MonoBehaviour
 			yield return null;
 		}
 
+		GetComponent<Renderer>().enabled = true;
 		gameObject.DestroyPooled(gameObject);
 	}
 }
