@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class HealthScript : MonoBehaviour {
 
-	public bool			debugHealthCycle	= true;
+	public bool			debugHealthCycle	= false;
 	public int			_curHealth;
 	public int			_maxHealth;
     [HideInInspector]
