@@ -377,7 +377,7 @@ public class HomingFlockBrain : SimpleHomingBrain, IPathRequester
                     // Weight runs from 1 at zero distance down to 0 at maxAlignmentRange, before
                     // the curve is applied.
                     float t = 1f - Mathf.Clamp01((this.entity.body.position - flockMate.entity.body.position).magnitude / (this.maxAlignmentRange));
-                    zero = flockMate.entity.body.forward * this.maxAlignmentInfluence * alignmentRangeCurve.Evaluate(t);
+                    zero += flockMate.entity.body.forward * this.maxAlignmentInfluence * alignmentRangeCurve.Evaluate(t);
                     ++totalHeadings;
                 }
             }
@@ -400,7 +400,7 @@ public class HomingFlockBrain : SimpleHomingBrain, IPathRequester
                     // Curve input is 1 when touching a mate and 0 at minProximityToOthers or
                     // beyond.
                     float t = this.seperationInfluenceCurve.Evaluate(1f - Mathf.Clamp01(vector.magnitude / (this.minProximityToOthers)));
-                    vector3 = (vector).normalized * t * this.maxSeperationInfluence;
+                    vector3 += (vector).normalized * t * this.maxSeperationInfluence;
                     ++totalHeadings;
                 }
             }
