@@ -53,7 +53,7 @@ public class InputGUIController : MonoBehaviour
 
 	void ToggleSprites()
 	{
-		bool inputDisabled = false;
+		bool inputDisabled = inputType == InputGUITypes.HardwareInput ? HardwareInputDisabled() : InputActionDisabled();
 		if(inputDisabled)
 		{
 			if(inputActiveGraphic)
@@ -191,7 +191,7 @@ public class InputGUIController : MonoBehaviour
 
 	void LerpSprites()
 	{
-		bool inputDisabled = false;
+		bool inputDisabled = inputType == InputGUITypes.HardwareInput ? HardwareInputDisabled() : InputActionDisabled();
 		if(inputDisabled)
 		{
 			propertyAnimator.GetComponent<Renderer>().enabled = false;
