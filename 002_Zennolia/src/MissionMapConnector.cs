@@ -51,7 +51,7 @@ public class MissionMapConnector : MonoBehaviour
 			image.rectTransform.sizeDelta = new Vector2(1f, image.rectTransform.sizeDelta.y);
 			
 			Vector3 targetLocalPosition = transform.InverseTransformPoint(target.position);
-			Vector3 localDelta = targetLocalPosition - transform.localPosition;
+			Vector3 localDelta = targetLocalPosition;
 			Vector3 localDir = localDelta.normalized;
 			float distance = localDelta.magnitude * scale;
 			transform.localRotation = Quaternion.FromToRotation(Vector3.right, localDir);
