@@ -160,6 +160,7 @@ public class MobilityModule : Module, IMobilityModule, IEntityHolder, MonoBehavi
 
     #region Private Properties
     private float _savedDrag;
+    private float _stunSavedDrag;
     private float _baseDrag;
     private float _savedMass;
     private float _baseMass;
@@ -266,7 +267,7 @@ public class MobilityModule : Module, IMobilityModule, IEntityHolder, MonoBehavi
                     moduleState |= state;
                     // The drag is saved and then zeroed, so a stunned entity drifts.
                     // RemoveModuleState restores the saved value.
-                    _savedDrag = baseDrag;
+                    _stunSavedDrag = baseDrag;
 
                     baseDrag = 0f;
                 }
@@ -293,8 +294,8 @@ public class MobilityModule : Module, IMobilityModule, IEntityHolder, MonoBehavi
         switch(state) {
             case ModuleStates.Stunned:
                 if(HasState(state)) {
-                    baseDrag = _savedDrag;
-                    _savedDrag = 0f;
+                    baseDrag = _stunSavedDrag;
+                    _stunSavedDrag = 0f;
                     moduleState &= ~state;
                 }
                 break;
@@ -584,7 +585,7 @@ public class MobilityModule : Module, IMobilityModule, IEntityHolder, MonoBehavi
             newForce._impactPoint = impactPoint;
             // Sustained forces are stored only as Impulse or VelocityChange, the instantaneous
             // modes. The fixed update scales each step by the step time.
-            newForce._forceType = (forceType == ForceMode.Acceleration || forceType == ForceMode.Impulse) ? ForceMode.Impulse : ForceMode.VelocityChange;
+            newForce._forceType = (forceType == ForceMode.Force || forceType == ForceMode.Impulse) ? ForceMode.Impulse : ForceMode.VelocityChange;
 
             _activeForces.Add(newForce);
         }
