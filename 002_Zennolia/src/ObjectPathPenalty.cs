@@ -291,9 +291,10 @@ public class ObjectPathPenalty : MonoBehaviour
     {
         // This builds an axis-aligned box from the absolute components of the rotated extents. A
         // 90-degree yaw swaps width and height.
-        var score = transform.forward * rectHeight + transform.right * rectWidth;
-        var absZ = Mathf.Abs(score.z);
-        var absX = Mathf.Abs(score.x);
+        var forwardExtent = transform.forward * rectHeight;
+        var rightExtent = transform.right * rectWidth;
+        var absZ = Mathf.Abs(forwardExtent.z) + Mathf.Abs(rightExtent.z);
+        var absX = Mathf.Abs(forwardExtent.x) + Mathf.Abs(rightExtent.x);
         
         var center = new Vector3(transform.position.x, 0, transform.position.z);
 
