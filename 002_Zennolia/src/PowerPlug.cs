@@ -22,6 +22,8 @@ public class PowerPlug : SparkTankInteractable
 
 	private bool _disabled;
 
+	private bool _powerPulled;
+
 	public List<Transform> cameraFollowPoints = new List<Transform>();
 
 	private void Start()
@@ -100,8 +102,9 @@ public class PowerPlug : SparkTankInteractable
 			yield return null;
 		}
 		DisableConduit();
-		if ((bool)poweredObject && poweredObject.brain is IPoweredBrain)
+		if (!_powerPulled && (bool)poweredObject && poweredObject.brain is IPoweredBrain)
 		{
+			_powerPulled = true;
 			_poweredBrain.CutBrainPower();
 		}
 	}
