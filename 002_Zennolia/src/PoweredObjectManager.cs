@@ -68,7 +68,10 @@ public class PoweredObjectManager : Singleton<PoweredObjectManager>
 
 	public void DisableObject(IPoweredObject poweredObj)
 	{
-		_poweredObjects.Remove(poweredObj);
+		if (!_poweredObjects.Remove(poweredObj))
+		{
+			return;
+		}
 		OnPoweredObjectRemoved?.Invoke(poweredObj);
 		// The object is removed before the increment, so it never receives the new level. Example:
 		// pulling one of three turrets leaves two at level 2.
