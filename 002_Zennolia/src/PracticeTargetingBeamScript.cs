@@ -33,6 +33,9 @@ public class PracticeTargetingBeamScript : MonoBehaviour {
     }
 
     private void DestroyAfterDelay() {
+        _dying = false;
+        if (GetComponent<Collider>() != null)
+            GetComponent<Collider>().enabled = true;
         gameObject.DestroyPooled(gameObject);
     }
 
