@@ -10,6 +10,8 @@ public class ProjectileEffectDieWithTarget : ProjectileEffect
     private Transform _stickyAnchor;
     private bool _targetSet;
     private Entity _ownerEntity;
+    private Entity _listenedEntity;
+    private SimpleCollisionObject _listenedObject;
 
     private GameObject _targetObj;
     public GameObject TargetObj
@@ -42,8 +44,9 @@ public class ProjectileEffectDieWithTarget : ProjectileEffect
 
     public void SetupCollisionListener(Entity ownerEntity, Entity entity)
     {
-        // The handler is removed only on the first collision with an entity other than the owner.
+        // The handler is removed on the first collision with an entity other than the owner, or when pooled.
         entity.damage.OnCollisionEnterEvent += OnCollisionEnterEntity;
+        _listenedEntity = entity;
         _ownerEntity = ownerEntity;
     }
 
@@ -54,6 +57,7 @@ public class ProjectileEffectDieWithTarget : ProjectileEffect
         if (collObj != null)
         {
             collObj.OnCollisionEnterEvent += OnCollisionEnterSimpleObject;
+            _listenedObject = collObj;
             _ownerEntity = ownerEntity;
         }
     }
@@ -88,6 +92,18 @@ public class ProjectileEffectDieWithTarget : ProjectileEffect
             // Detaching keeps the anchor from being destroyed along with its last target.
             _stickyAnchor.parent = null;
         }
+
+        if (_listenedEntity != null && _listenedEntity.damage != null)
+        {
+            _listenedEntity.damage.OnCollisionEnterEvent -= OnCollisionEnterEntity;
+        }
+        _listenedEntity = null;
+        if (_listenedObject != null)
+        {
+            _listenedObject.OnCollisionEnterEvent -= OnCollisionEnterSimpleObject;
+        }
+        _listenedObject = null;
+        _targetSet = false;
 
         base.OnPoolDisable();
         
