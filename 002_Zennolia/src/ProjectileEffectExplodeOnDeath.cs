@@ -114,6 +114,9 @@ public class ProjectileEffectExplodeOnDeath : ProjectileEffectDamageOnHit
 
         // Rounded up after scaling. For example, a minimum of 7 with a coefficient of 1.3 gives
         // 9.1, stored as 10.
+        var baseMinDamage = _explosionProperties._minDamage;
+        var baseMaxDamage = _explosionProperties._maxDamage;
+        var basePushForce = _explosionProperties._pushForceAtEpicenter;
         _explosionProperties._minDamage = Mathf.CeilToInt(_explosionProperties._minDamage * _curChargeCoefficient);
         _explosionProperties._maxDamage = Mathf.CeilToInt(_explosionProperties._maxDamage * _curChargeCoefficient);
         _explosionProperties._pushForceAtEpicenter *= _parentProjectile._knockbackScalar;
@@ -126,5 +129,9 @@ public class ProjectileEffectExplodeOnDeath : ProjectileEffectDamageOnHit
         }
 
         _explosionProperties.GenerateExplosion(transform.position, true);
+
+        _explosionProperties._minDamage = baseMinDamage;
+        _explosionProperties._maxDamage = baseMaxDamage;
+        _explosionProperties._pushForceAtEpicenter = basePushForce;
     }
 }
