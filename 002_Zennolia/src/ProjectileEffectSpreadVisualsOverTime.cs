@@ -84,7 +84,7 @@ public class ProjectileEffectSpreadVisualsOverTime : ProjectileEffect
             // x samples the curve at i/(Count-1) divided by the x scale. z samples it at a random
             // value and divides the result by the z scale. For example, 5 children at scale 1
             // sample x at 0, 0.25, 0.5, 0.75 and 1.
-            _childObjectsToSpread[i]._destination = new Vector3(_localXOffsetCurve.Evaluate((float)i/(_childObjectsToSpread.Count-1)/transform.localScale.x), 0, _localZOffsetCurve.Evaluate(UnityEngine.Random.value)/transform.localScale.z);
+            _childObjectsToSpread[i]._destination = new Vector3(_localXOffsetCurve.Evaluate((float)i/Mathf.Max(1, _childObjectsToSpread.Count-1)/transform.localScale.x), 0, _localZOffsetCurve.Evaluate(UnityEngine.Random.value)/transform.localScale.z);
             _childObjectsToSpread[i]._bounds = new Bounds(_childObjectsToSpread[i]._transform.localPosition, _childBoundsSize);
         }
     }
