@@ -68,9 +68,9 @@ public class ProjectileEffectWallReflection : ProjectileEffect
                         otherObjParent));
 
                     // The object is added to the hit targets and its collider is ignored from now
-                    // on. Both this object and otherObjParent need a Collider.
+                    // on. This object needs a Collider.
                     _parentProjectile._hitTargets.Add(otherObjParent);
-                    Physics.IgnoreCollision(otherObjParent.GetComponent<Collider>(), GetComponent<Collider>());
+                    Physics.IgnoreCollision(otherCollider, GetComponent<Collider>());
                     // False after a reflection; true for every impact that is not reflected.
                     return false;
                 }
