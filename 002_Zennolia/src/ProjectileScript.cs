@@ -316,6 +316,10 @@ public class ProjectileScript : MonoBehaviour
 			_hitTargets.Clear();
 		}
 		_killPending = false;	
+		for (int i = 0; i < _hitTagTargets.Length; i++)
+		{
+			_hitTagTargets[i]._hitSoundsCreated = 0;
+		}
 
 
 		for (int i = 0; i < _projectileEffects.Length; i++)
@@ -328,7 +332,7 @@ public class ProjectileScript : MonoBehaviour
 			for (int i = 0; i < _particlesToScale.Count; i++)
 			{		
 				ParticleSystem.MainModule newMain = _particlesToScale[i].main;
-				newMain.startSizeMultiplier = _revertParticleStartSizeDivisor;
+				newMain.startSizeMultiplier = _particlesToScale[i].main.startSizeMultiplier * _revertParticleStartSizeDivisor;
 			}
 		}
 		_revertParticleStartSizeDivisor = -1f;
@@ -1122,7 +1126,7 @@ public class ProjectileScript : MonoBehaviour
 				attachParticlesToTarget ? entityHit.transform : null);
 		}
 		// Caps entity-hit sounds at _maxObjectHitSoundsPerType per entry. The counter sits on the
-		// entry and is not reset anywhere in this class.
+		// entry and is reset when the projectile returns to the pool.
 		if(hitTagTarget._hitSoundsCreated < _maxObjectHitSoundsPerType)
 		{
 			hitTagTarget._hitSoundsCreated++;
@@ -1378,7 +1382,7 @@ public class ProjectileScript : MonoBehaviour
 		Rigidbody body = gameObject.GetComponent<Rigidbody>();
 		if(body != null)
 		{
-			body.velocity *= _auraMovementSpeedModifier;
+			body.velocity *= auraMovementSpeedModifier;
 		}
 	}
 	
