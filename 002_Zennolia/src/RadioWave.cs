@@ -12,7 +12,7 @@ public class RadioWave : MonoBehaviour
     private void Update()
     {
         // Renderers are gathered again every frame, so children added later also flash.
-        bool isVisible = Mathf.RoundToInt(Time.time % flashInterval) == 0;
+        bool isVisible = Mathf.FloorToInt(Time.time / flashInterval) % 2 == 0;
         // The list is borrowed from a shared pool and must be recycled after use.
         var renderers = ReusableContainer<List<Renderer>, Renderer>.NewObject();
         gameObject.GetComponentsInAllChildren(renderers.container, true);
