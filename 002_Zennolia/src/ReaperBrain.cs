@@ -107,11 +107,11 @@ public class ReaperBrain : AIBrain, IAnimationStringEventKeyReceiver
         // the reveal and hide checks off.
         _shelvedAbilities = new List<Module>();
         for (int i = 0; i < entity.abilityDefs.Count; i++)
+        {
+            _shelvedAbilities.Add(entity.abilityDefs[i].instance);
             if (entity.abilityDefs[i].instance)
-            {
-                _shelvedAbilities.Add(entity.abilityDefs[i].instance);
                 _shelvedAbilities[i].enabled = false;
-            }
+        }
         StartCoroutine(PostInitialize());
     }
 
@@ -282,6 +282,8 @@ public class ReaperBrain : AIBrain, IAnimationStringEventKeyReceiver
                         (firstDist < lastDist ? currentPath.firstWaypoint : currentPath.lastWaypoint);
                 }
 
+                DungeonGenerator.PreparedPath nextPath = currentPath;
+                CYWayPoint nextPathWaypoint = currentPathWaypoint;
                 if (adjacentCell.buildState.patrolData != null &&
                     adjacentCell.buildState.patrolData.paths != null)
                 {
@@ -334,14 +336,14 @@ public class ReaperBrain : AIBrain, IAnimationStringEventKeyReceiver
 
                             // The recursion continues from the far end of the path just joined, so
                             // the next room links onto that path rather than onto this one.
-                            currentPathWaypoint = exitWayPoint;
-                            currentPath = adjacentPath;
+                            nextPathWaypoint = exitWayPoint;
+                            nextPath = adjacentPath;
                             break;
                         }
                     }
                 }
 
-                StitchTogetherCellPaths(currentRoom, currentPath, adjacentCell, currentPathWaypoint);
+                StitchTogetherCellPaths(currentRoom, nextPath, adjacentCell, nextPathWaypoint);
             }
         }
     }
@@ -530,6 +532,8 @@ public class ReaperBrain : AIBrain, IAnimationStringEventKeyReceiver
         ((ShipEngineModule) entity.mobility).ToggleShipRollActive(true);
         for (int i = 0; i < _shelvedAbilities.Count; i++)
         {
+            if (!_shelvedAbilities[i])
+                continue;
             _shelvedAbilities[i].enabled = true;
             entity.abilityDefs[i].instance = _shelvedAbilities[i];
         }
