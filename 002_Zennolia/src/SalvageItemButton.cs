@@ -32,8 +32,8 @@ public class SalvageItemButton : MonoBehaviour, Zennolia.IShopItemButton
 	public virtual void SetShopItem(IPurchasable item, int inventoryCount, bool isAffordable, Action<Zennolia.IShopItemButton> onButton)
 	{
 		this.item = item;
-		// Handlers accumulate across calls, since nothing is removed first.
-		this.onButton += onButton;
+		// Each call replaces the previously set handler.
+		this.onButton = onButton;
 		this.itemIcon.sprite = item.Icon;
 		this.titleText.text = item.Name;
 		amountText.text = string.Format("{0}", item.Cost.Amount);
