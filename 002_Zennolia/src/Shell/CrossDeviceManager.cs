@@ -206,6 +206,11 @@ namespace Shell
 		private void HandleOnClosed(System.Object sender, CloseEventArgs arg)
 		{
 			// the connection has closed, try to reconnect with the same params
+			if (sender != this.ws)
+			{
+				// a socket that was already replaced or closed on purpose
+				return;
+			}
 			this.Disconnect();
 			this.ReconnectAsync();
 		}
@@ -243,6 +248,7 @@ namespace Shell
 		public void Close()
 		{
 			// close the websocket connection to the server
+			this.host = null;
 			this.Disconnect();
 		}
 
@@ -326,6 +332,10 @@ namespace Shell
 			if (paused)
 			{
 				this.Disconnect();
+			}
+			else if (this.host != null && this.ws == null)
+			{
+				this.ReconnectAsync();
 			}
 		}
 	}
