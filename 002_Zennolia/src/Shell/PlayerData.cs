@@ -327,7 +327,7 @@ namespace Shell {
             // Throws KeyNotFoundException if the loadout's ship is not in Ships.
             int droidSlotCount = ShipLoadout.GetTierDroidSlotCount(Ships[shipLoadout.shipId].Tier);
             if (slotIndex == Mathf.Clamp(slotIndex, 0, droidSlotCount - 1)) {
-                droidId = (long)Mathf.Max(0f, (float)shipLoadout.droidIds[slotIndex]);
+                droidId = System.Math.Max(0L, (long)shipLoadout.droidIds[slotIndex]);
             }
             return droidId;
         }
