@@ -262,6 +262,11 @@ namespace Shell
 					_serviceManagerPrefabMap[typeof(T)] = prefab;
 					EnsureManager<T>();
 				}
+				ISingleton existing;
+				if (_serviceManagerMap.TryGetValue(typeof(T), out existing))
+				{
+					manager = existing as T;
+				}
 			}
 
 			return manager;
