@@ -117,6 +117,8 @@ namespace Shell
 			ShipTemplate shipTemplate = GetTemplate();
 			Singleton<EntityStatManager> singletonEntityStatManager = Singleton<EntityStatManager>.Instance;
 			ModifiedStatTable entityStats = singletonEntityStatManager.CreateModifiableStatTable(shipTemplate.EntityStatKey);
+			List<EntityStatModifier> statModifiers = playerDataService.GetShipStatModifiers(this);
+			entityStats.AddModifiers(statModifiers);
 			return entityStats.GetPowerLevel();
 		}
 
