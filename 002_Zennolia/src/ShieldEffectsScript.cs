@@ -350,6 +350,7 @@ public class ShieldEffectsScript : MonoBehaviour, IShieldEffects
             }
 
             _shieldDownInstance.SendMessage("KillShieldsDownEffects", SendMessageOptions.DontRequireReceiver);
+            _shieldDownInstance = null;
         }
     }
 
