@@ -16,6 +16,7 @@ public class ShieldParticleScript : MonoBehaviour
 		int numParticles = parent.GetParticles(particles);
 		for (int i = 0; i < numParticles; i++) 
 			particles[i].rotation = (rotation + 45.0f) * Mathf.Deg2Rad;
+		parent.SetParticles(particles, numParticles);
 
 		foreach (Transform child in parent.gameObject.transform) 
 		{

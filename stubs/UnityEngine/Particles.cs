@@ -45,6 +45,7 @@ namespace UnityEngine
 		Color _startColor = new Color(1f, 1f, 1f, 1f);
 		bool _emissionEnabled = true;
 		[NonSerialized] float _emitted;
+		[NonSerialized] Particle[] _particles = new Particle[0];
 
 		public MainModule main { get { return new MainModule(this); } }
 		public EmissionModule emission { get { return new EmissionModule(this); } }
@@ -98,7 +99,16 @@ namespace UnityEngine
 
 		public int GetParticles(Particle[] particles)
 		{
-			return Math.Min(particles.Length, particleCount);
+			int count = Math.Min(particles.Length, particleCount);
+			Array.Copy(_particles, particles, Math.Min(count, _particles.Length));
+			return count;
+		}
+
+		public void SetParticles(Particle[] particles, int size)
+		{
+			_particles = new Particle[size];
+			Array.Copy(particles, _particles, size);
+			_emitted = size;
 		}
 
 		void ForChildren(bool withChildren, Action<ParticleSystem> action)
