@@ -505,6 +505,7 @@ public class ShieldScript : MonoBehaviour {
 		if (_curShield > _maxShield) {
 			_curShield = _maxShield;
 		}
+		_shieldsPercentage = _curShield / (float)_maxShield;
 	}
 
 	/// <summary>
