@@ -321,10 +321,12 @@ public class ShipEngineEffects : MonoBehaviour, MonoBehaviourUpdateManager.ILate
         if (_effectStateLookup.ContainsKey((int)state))
         {
             EngineEffectState stateObject = _effectStateLookup[(int)state];
-            // Only the inactive-to-active transition does anything, so exclusivePorts is only
-            // applied at that moment. Repeating the same request is a no-op.
-            if (active && !stateObject.stateActive)
+            // The inactive-to-active transition applies exclusivePorts, and so does a request
+            // during a pending deactivation, which cancels it. Otherwise repeating is a no-op.
+            if (active && (!stateObject.stateActive || stateObject.pendingDeactivate))
             {
+                // A pending deactivation leaves the sound events running.
+                bool soundEventsRunning = stateObject.stateActive;
                 stateObject.stateActive = active;
                 stateObject.pendingDeactivate = false;
                 stateObject.useSinglePort = exclusivePorts;
@@ -351,7 +353,7 @@ public class ShipEngineEffects : MonoBehaviour, MonoBehaviourUpdateManager.ILate
                     }
                 }
 
-                if (stateObject.createSoundEvents)
+                if (stateObject.createSoundEvents && !soundEventsRunning)
                     StartCoroutine(GenerateSoundEvents(stateObject));
             }
             else if (!active && stateObject.stateActive)
