@@ -728,6 +728,10 @@ public class ShipEngineModule : MobilityModule, IShipEngineModule,
                     FreezeRotation(true);
                 }
                 break;
+
+            default:
+                base.AddModuleState(state);
+                break;
         }
     }
 
