@@ -151,6 +151,7 @@ public class ShockbackStatusEffect : IStatusEffectHandler
 		}
 
 		_activeEffects.Clear();
+		inflictedObj.RemoveEntityState(ModuleStates.Vulnerable);
 		RemoveStunEffects(inflictedObj);
 	}
 
@@ -214,6 +215,7 @@ public class ShockbackStatusEffect : IStatusEffectHandler
 		for (int i = 0; i < _activeEffects.Count; i++)
 		{
 			_activeEffects[i].ResetStartTime();
+			_activeEffects[i]._lifetime = revisedDuration;
 
 			_activeEffects[i]._stuns = true;
 
