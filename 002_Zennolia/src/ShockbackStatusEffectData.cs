@@ -66,10 +66,11 @@ public class ShockbackStatusEffectData : ReusableObjectBase<ShockbackStatusEffec
 	public void IncorporateAddedEffectInstance(IStatusEffectInstanceData newEffect)
 	{
 		var newShockbackEffect = newEffect as ShockbackStatusEffectData;
-		// The start time is reset first, so GetRemainingLifetime returns the full current
-		// lifetime. The result is the longer lifetime, timed from now.
+		// The remaining lifetime is read before the start time is reset.
+		// The result is the longer lifetime, timed from now.
+		float remainingLifetime = GetRemainingLifetime();
 		ResetStartTime ();
-		_lifetime = Mathf.Max (GetRemainingLifetime(), newShockbackEffect._lifetime);
+		_lifetime = Mathf.Max (remainingLifetime, newShockbackEffect._lifetime);
 		newEffect.Recycle ();
 	}
 
