@@ -702,7 +702,7 @@ public class SimpleHomingBrain : Brain, ICollisionEnterDetailed, IAnimationStrin
 	{
 		if (!state && _idle)
 		{
-			_animationSequencer.SetBool("Awake", state);
+			_animationSequencer.SetBool("Awake", true);
 			if (_blockTrackingUntilActive)
 			{
 				// Camera tracking blocked at start is enabled once the creature wakes.
