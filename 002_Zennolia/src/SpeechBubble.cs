@@ -71,7 +71,7 @@ public class SpeechBubble : MonoBehaviour
     {
         if (spriteRoot)
         {
-            if (_bubbleClosing && (manualUpdate || entity.trackableObject.isOnscreen))
+            if (manualUpdate || entity.trackableObject.isOnscreen)
             {
                 //We're on screen, open it up
                 if (!_speechBubbleEnabled)
