@@ -86,7 +86,7 @@ public class StaticDischargeScript : ProjectileEffect
 
 	void CheckForContacts()
 	{
-		var colliders = Physics.OverlapSphere(transform.position, _contactRadius * _radiusScalar, _contactMask);
+		var colliders = Physics.OverlapSphere(transform.position, _contactRadius * (_radiusScalar > 0 ? _radiusScalar : 1f), _contactMask);
 
 		for (var i = 0; i < colliders.Length; i++)
 		{
