@@ -56,7 +56,7 @@ public class StunStatusEffect : IStatusEffectHandler
 
 		// DISABLE ENGINE IF EFFECT IS APPLIED IN AIR
 		ShipEngineModule engineScript = entity.mobility as ShipEngineModule;
-		if (engineScript != null)
+		if (engineScript != null && _stunned)
 		{
 			engineScript.DisableEngine();
 		}
@@ -279,6 +279,7 @@ public class StunStatusEffect : IStatusEffectHandler
 		for (int i = 0; i < _activeEffects.Count; i++)
 		{
 			_activeEffects[i].ResetStartTime();
+			_activeEffects[i]._lifetime = revisedDuration;
 
 			_activeEffects[i]._stuns = true;
 
@@ -302,6 +303,10 @@ public class StunStatusEffect : IStatusEffectHandler
 		{
 			for (int n = 0; n < _spawnedEffects.Count; n++)
 			{
+				if (n % _spawnedEffectSockets.Count != i)
+				{
+					continue;
+				}
 				_spawnedEffects[n].transform.parent = _spawnedEffectSockets[i].transform;
 				_spawnedEffects[n].transform.localScale = Vector3.one;
 			}
