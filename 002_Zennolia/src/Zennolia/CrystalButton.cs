@@ -125,6 +125,8 @@ namespace Zennolia
         Animator _iconAnimator;
         Animator _rootAnimator;
         public float iconOnlyScale = 0.8f;
+        Vector3 _iconDefaultScale = Vector3.one;
+        Vector2 _iconDefaultPosition;
 
         public bool hasSlotData { get { return (slotData != null); } }
         /// <summary>
@@ -145,6 +147,10 @@ namespace Zennolia
 
             _rootAnimator = this.gameObject.GetComponent<Animator>();
             _iconAnimator = icon.gameObject.GetComponent<Animator>();
+
+            RectTransform iconRect = icon.GetComponent<RectTransform>();
+            _iconDefaultScale = iconRect.localScale;
+            _iconDefaultPosition = iconRect.anchoredPosition;
         }
 
         /// <summary>
@@ -199,6 +205,11 @@ namespace Zennolia
                     // 100-unit icon draws at 80.
                     rectTransform.localScale = Vector3.one * iconOnlyScale;
                     rectTransform.anchoredPosition = Vector2.zero;
+                }
+                else
+                {
+                    rectTransform.localScale = _iconDefaultScale;
+                    rectTransform.anchoredPosition = _iconDefaultPosition;
                 }
 
                 // Empty wins over Unowned: a slot that is not Filled always shows emptySprite,
