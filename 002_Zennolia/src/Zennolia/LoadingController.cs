@@ -78,6 +78,7 @@ namespace Zennolia {
         }
 
         protected void OnDispatchFired(IEvent evt) {
+            dispatcher.RemoveListener(evt.type, OnDispatchFired);
             // Set before dismissing so TryDismiss answers Dismiss when the popup system asks.
             _dismissable = true;
             OnDismiss();
