@@ -386,11 +386,11 @@ namespace Zennolia
                 // English culture.
                 panel.button3CostLabel.text = repairCost.ToString("N0");
                 
-                // Nothing here clears useTimer, so this branch runs on every frame while the
-                // remaining time stays at or below zero. The completion callback and
-                // ShowTimer(false) are repeated each time.
+                // useTimer is cleared when the remaining time reaches zero, so the completion
+                // callback and ShowTimer(false) run once.
                 if (remaining.TotalSeconds <= 0)
                 {
+                    panelContent.useTimer = false;
                     if (panelContent.cbOnTimerCompleted != null)
                     {
                         panelContent.cbOnTimerCompleted(this);
