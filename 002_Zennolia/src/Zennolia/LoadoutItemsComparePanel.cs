@@ -264,6 +264,28 @@ namespace Zennolia
             msgRoot.SetActive(!string.IsNullOrEmpty(panelContent.msgStr));
             msgText.text = panelContent.msgStr;
 
+            if (panelContent.costAmount > -1)
+            {
+                button3CostRoot.SetActive(true);
+                button3CostLabel.text = panelContent.costAmount.ToString("N0");
+
+                switch (panelContent.costType)
+                {
+                    case PlayerDataConstants.ResourceTemplateId.FreeCrashCoin:
+                    case PlayerDataConstants.ResourceTemplateId.PaidCrashCoin:
+                        button3CostImage.sprite = crashCoinIcon;
+                        break;
+                    case PlayerDataConstants.ResourceTemplateId.FreeSalvage:
+                    case PlayerDataConstants.ResourceTemplateId.PaidSalvage:
+                        button3CostImage.sprite = salvageIcon;
+                        break;
+                }
+            }
+            else
+            {
+                button3CostRoot.gameObject.SetActive(false);
+            }
+
             if (upgradeData != null)
             {
                 var upgradeTemplate = upgradeData.GetTemplate();
