@@ -156,6 +156,7 @@ namespace Zennolia
                 // Clear first so each update replaces the panels instead of appending duplicates.
                 view.ClearShopPanel(ShopBundle.CategoryType.BoltOn);
                 view.ClearShopPanel(ShopBundle.CategoryType.Boost);
+                view.ClearShopPanel(ShopBundle.CategoryType.Salvage);
 
 
                 // The indexer throws if a category key is missing, so the dictionary must contain
