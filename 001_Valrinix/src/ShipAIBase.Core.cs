@@ -1018,7 +1018,7 @@ public partial class ShipAIBase : MonoBehaviour
 			}
 			else
 			{
-				List<GameObject> found = CYTagsManager.TagExists(Squad.CoverTag) ? CYTagsManager.FindByTag(Squad.CoverTag) : new List<GameObject>(GameObject.FindGameObjectsWithTag(Squad.CoverTag));
+				List<GameObject> found = CYTagsManager.FindByTag(Squad.CoverTag);
 				if (found == null || found.Count == 0)
 				{
 					Squad.CoverTag = null;
