@@ -899,6 +899,12 @@ namespace Zennolia.Tests
 			sequencer.SetBool("Stunned", true);
 			EngineLoop.Run(2);
 			Assert.Equal(0f, engine.thrustThrottle);
+			// The counter ended the attack, so a later stun leaves the thrust alone.
+			sequencer.SetBool("Stunned", false);
+			engine.SetThrustThrottle(1f);
+			sequencer.SetBool("Stunned", true);
+			EngineLoop.Run(2);
+			Assert.Equal(1f, engine.thrustThrottle);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
