@@ -1230,6 +1230,10 @@ namespace Zennolia.Tests
 			door.DealDamage(Units.Hit(3, 40f), true);
 			Assert.True(animation.IsPlaying("Open"));
 			Assert.False(door.controlBoxCollider.enabled);
+			// Shut again, the door takes its damage from nothing: one small hit leaves it shut.
+			door.CloseDoorWaitForPlayer();
+			door.DealDamage(Units.Hit(4, 10f), true);
+			Assert.True(door.controlBoxCollider.enabled);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
