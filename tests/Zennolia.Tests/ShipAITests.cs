@@ -503,6 +503,24 @@ namespace Zennolia.Tests
 		}
 
 		[Fact]
+		public void ADodgeEndingOnAZeroIntervalStepWithoutRecoveryEndsAndComesAgain()
+		{
+			Setup();
+			// Its last step waits on no ability, and no recover time follows.
+			CYShipData.Setup(new TextAsset("maneuver hop\ntiming seconds\nstrafedir\ninterval 0.25\nstrafe 1\ninterval 0\nbrakes 1\n"), new TextAsset("ship dodger\ndodge hop\nchance Facing 100 100 100\nweight 0 1 1 1\n"));
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase a = Ship(squad, "A", Vector3.zero);
+			a.ShipData = "dodger";
+			GameObject player = Player(new Vector3(0f, 0f, 30f));
+			player.transform.rotation = Quaternion.LookRotation(-Vector3.forward);
+			EngineLoop.Run(10);
+			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
+			// Each dodge ends, ready at once for the next.
+			Assert.True(EngineLoop.RunUntil(() => CYTraceManager.Lines.FindAll(l => l.Contains("COMM Dodging ")).Count == 2, 300));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
 		public void TacticsFollowTheirConditions()
 		{
 			Setup();
