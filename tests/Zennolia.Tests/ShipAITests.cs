@@ -540,6 +540,25 @@ namespace Zennolia.Tests
 		}
 
 		[Fact]
+		public void WhenNoTacticalConditionHoldsTheShipKeepsItsTactic()
+		{
+			Setup();
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase a = Ship(squad, "A", Vector3.zero);
+			a.TacticalTypes = new[] { ShipAIBase.ShipTypeEnum.stingray, ShipAIBase.ShipTypeEnum.sniper };
+			a.TacticalConditions1 = new[] { ShipAIBase.TacticsEnum.DistanceLT, ShipAIBase.TacticsEnum.DistanceGT };
+			a.TacticalTriggerValues1 = new[] { 10f, 100f };
+			a.TacticalMinTimes = new[] { 1f, 1f };
+			GameObject player = Player(new Vector3(0f, 0f, 50f));
+			EngineLoop.Run(10);
+			ShipAIBase.ShipTypeEnum tactic = a.CurrentTacticalType;
+			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
+			EngineLoop.Run(120);
+			Assert.Equal(tactic, a.CurrentTacticalType);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
 		public void ACoveringSquadTakesItsPointAndFacesApart()
 		{
 			Setup();
