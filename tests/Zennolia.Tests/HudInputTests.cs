@@ -100,7 +100,7 @@ namespace Zennolia.Tests
 		}
 
 		[Fact]
-		public void HoldTriggersOnEveryFrameAfterHalfASecond()
+		public void HoldTriggersOnceAfterHalfASecond()
 		{
 			Gesture(TouchBehavior.Hold, TouchControlType.Button, 0.5f);
 			int id = Touches.BeginTouch(Device(150f, 50f));
@@ -109,7 +109,7 @@ namespace Zennolia.Tests
 			EngineLoop.Run(6);
 			Assert.True(Rotate.isTriggered);
 			EngineLoop.Step();
-			Assert.True(Rotate.isTriggered);
+			Assert.False(Rotate.isTriggered);
 			Assert.True(Rotate.isActive);
 			Assert.Equal(0.75f, Rotate.value, 3);
 			Touches.EndTouch(id);
