@@ -1173,12 +1173,14 @@ namespace Zennolia.Tests
 			EngineLoop.Run(60);
 			Assert.Equal("CalmMouthLoop", Playing(character.mouthAnim));
 
-			// The talking state comes over the idle one; its mouth flap is cut each frame by
-			// Update, so the mouth goes straight to the talking outro and back to idle.
+			// The talking state comes over the idle one for the two seconds asked, then the mouth
+			// goes back to idle.
 			character.TalkForTime(0f, 2f, 0f);
 			EngineLoop.Run(15);
 			Assert.StartsWith("Talk", Playing(character.mouthAnim));
-			EngineLoop.Run(150);
+			EngineLoop.Run(60);
+			Assert.Equal("TalkMouthLoop", Playing(character.mouthAnim));
+			EngineLoop.Run(90);
 			Assert.Equal("CalmMouthLoop", Playing(character.mouthAnim));
 			Assert.Empty(EngineLoop.exceptions);
 		}
