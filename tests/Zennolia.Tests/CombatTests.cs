@@ -694,7 +694,8 @@ namespace Zennolia.Tests
 			Units.Setup();
 			Entity thrower = Units.Fighter(new Vector3(-2f, 0f, 0f));
 			Entity target = Units.Fighter(new Vector3(2f, 0f, 0f));
-			GameObject bomb = thrower.gameObject.InstantiatePooled(Bomb<BombProperties>(1f), Vector3.zero, Quaternion.identity);
+			GameObject prefab = Bomb<BombProperties>(1f);
+			GameObject bomb = thrower.gameObject.InstantiatePooled(prefab, Vector3.zero, Quaternion.identity);
 			bomb.GetComponent<BombProperties>().SetParent(thrower.gameObject);
 
 			EngineLoop.RunUntil(() => Time.time > 0.9f, 200);
@@ -705,6 +706,13 @@ namespace Zennolia.Tests
 			Assert.Equal(100f, thrower.damage.currentEffectiveHealth);
 			Assert.False(bomb.activeSelf);
 			Assert.NotNull(GameObject.Find("Boom(Clone)"));
+
+			// Taken from the pool again, the bomb shows and flies.
+			Assert.Same(bomb, thrower.gameObject.InstantiatePooled(prefab, Vector3.zero, Quaternion.identity));
+			bomb.GetComponent<Rigidbody>().velocity = new Vector3(0f, 0f, 5f);
+			EngineLoop.Run(10);
+			Assert.True(bomb.GetComponentInChildren<Renderer>().enabled);
+			Assert.True(bomb.transform.position.z > 0.5f);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
