@@ -456,6 +456,7 @@ namespace Zennolia.Tests
 			dialogue.BeginDialogueChain(0f);
 			Assert.True(dialogue.isPlayingDialogue);
 			dialogue.EndDialogueChain(0f, false);
+			Assert.True(dialogue.isPlayingDialogue);
 			Assert.Equal(AudioSourceManager.kDuckedVolume, AudioSourceManager.GetMixerGroupVolume(AudioSourceManager.MixerGroup.Music));
 			dialogue.EndDialogueChain(0f, false);
 			Assert.Equal(1f, AudioSourceManager.GetMixerGroupVolume(AudioSourceManager.MixerGroup.SFX));
