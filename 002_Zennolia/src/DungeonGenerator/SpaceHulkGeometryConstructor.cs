@@ -746,7 +746,7 @@ namespace DungeonGenerator {
             }
             float angle = (float)obj;
             //Snap the angle to 45 degree steps while CTRL is held
-            if (Event.current.modifiers == EventModifiers.Control) {
+            if (Event.current.modifiers == EventModifiers.Control && Mathf.Abs(angle + 1.0f) > Mathf.Epsilon) {
                 float unitAngle = Mathf.PI * .25f;
                 angle = Mathf.RoundToInt(angle / unitAngle) * unitAngle;
             }
