@@ -212,7 +212,7 @@ public class PunchPlaneProperties : MonoBehaviour
 				iter.Current.Value.Recycle();
 				continue;
 			}
-			else if (isEnemy && targetHit.closestCollider.GetComponent<DamageCollider>().CanParry && _parent != null)
+			else if (isEnemy && targetHit.closestCollider.GetComponent<DamageCollider>() != null && targetHit.closestCollider.GetComponent<DamageCollider>().CanParry && _parent != null)
 			{
 				// Apply shockback if it is parryable
 				var parent = _parent.GetComponent<Entity>();
