@@ -8,7 +8,7 @@ namespace Zennolia.Tests
 	{
 		private static EnergyModule EnergyUnit(out Entity unit)
 		{
-			Units.Setup("\"maxHealth\":100,\"engineBoostRechargeTime\":0.1");
+			Units.Setup("\"maxHealth\":100,\"engineBoostRechargeTime\":25");
 			GameObject energyPrefab = Units.Prefab<EnergyModule>("Energy");
 			EnergyModule prefab = energyPrefab.GetComponent<EnergyModule>();
 			prefab.rechargeRateCurve = new ToggleableAnimationCurve();
