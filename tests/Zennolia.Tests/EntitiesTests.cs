@@ -419,6 +419,15 @@ namespace Zennolia.Tests
 			Assert.False(locks[1].isLocked);
 			locks[1].Lock();
 			Assert.True(barriers[1].activeSelf);
+
+			// A lock that begins open takes its barrier down as it wakes.
+			GameObject openObject = new GameObject("OpenLock");
+			openObject.SetActive(false);
+			DoorLock open = openObject.AddComponent<DoorLock>();
+			open.beginLocked = false;
+			open.onUnlocked = new DoorLock.ToggledItemsCollection { colliders = new Collider[0], gameObjects = new[] { new GameObject("OpenBarrier") }, animations = new Animation[0] };
+			openObject.SetActive(true);
+			Assert.False(open.isLocked || open.onUnlocked.gameObjects[0].activeSelf);
 		}
 
 		[Fact]
