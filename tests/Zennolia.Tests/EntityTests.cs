@@ -618,6 +618,10 @@ namespace Zennolia.Tests
 			EngineLoop.RunUntil(() => !shake.inUse, 120);
 			Assert.False(shake.inUse);
 
+			// Layers are keyed by priority, not counted from 0: a target on layer 5 updates like the rest.
+			DynamicCameraFocuser.AddAbsolutePointTarget(new AbsolutePointTarget { absolutePoint = player.transform, priorityLayer = 5 });
+			EngineLoop.Run(2);
+
 			rig.cameraFocuser.SetRotationEnabled(true);
 			camera.rotation = Quaternion.LookRotation(-Vector3.up, Vector3.right);
 			Vector2 heading = DynamicCameraFocuser.CorrectVec2ForRotation(new Vector2(0f, 1f));
