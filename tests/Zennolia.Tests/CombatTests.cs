@@ -1422,6 +1422,11 @@ namespace Zennolia.Tests
 			// A quarter of the speed, halved against a wall.
 			Assert.Equal(90f, ship.damage.currentEffectiveHealth);
 			Assert.Equal(new Vector3(0f, 0f, 1f), GameObject.Find("Sparks(Clone)").transform.position);
+
+			// An untagged crate does no damage, whatever the ship hit before.
+			ship.SendMessage("OnCollisionEnter", new Collision { collider = new GameObject("Crate").AddComponent<BoxCollider>(), contacts = contact, relativeVelocity = new Vector3(0f, 0f, 80f) });
+			EngineLoop.Step();
+			Assert.Equal(90f, ship.damage.currentEffectiveHealth);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
