@@ -101,6 +101,10 @@ namespace Zennolia.Tests
 			Assert.Equal("(3,3)(2,3)(2,2)(3,2)", PathOf(layout));
 			Assert.Equal(RoomTemplate.Direction.North, layout.entranceDirection);
 			Assert.Equal(RoomTemplate.Direction.East, layout.exitDirection);
+
+			// That path is too short for a curve asking 10 to 16 rooms, so other seeds are tried.
+			template.difficultySettings.pathLengthCurve = AnimationCurve.Linear(0f, 10f, 1f, 16f);
+			Assert.InRange(template.Randomize(42).generatedPath.Count, 10, 16);
 		}
 
 		[Fact]
