@@ -87,6 +87,7 @@ namespace Zennolia.Tests
 			GameObject ship = new GameObject("OldShip");
 			HealthScript health = ship.AddComponent<HealthScript>();
 			health._maxHealth = health._curHealth = 3;
+			health.debugHealthCycle = true;
 			ship.AddComponent<UnitDeathBase>();
 
 			EngineLoop.Step();
