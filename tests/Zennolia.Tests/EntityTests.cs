@@ -658,6 +658,7 @@ namespace Zennolia.Tests
 				HomingFlockBrain brain = bug.moduleDefs[(int)Entity.ModuleType.Brain].prefab.GetComponent<HomingFlockBrain>();
 				brain.minProximityToOthers = 6f;
 				brain.maxSeperationInfluence = 1f;
+				brain.seperationInfluenceCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 				brain.maxTargetRange = 100f;
 				brain.maxTargetHeadingInfluence = 1f;
 				brain.maxDistanceFromCenter = 10f;
