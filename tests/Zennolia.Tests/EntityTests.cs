@@ -466,6 +466,14 @@ namespace Zennolia.Tests
 			unit.ReleaseObject();
 			Assert.False(mobility.HasState(ModuleStates.Grabbed));
 			Assert.Equal(mass, mobility.baseMass);
+
+			// A stun that comes and goes while held leaves the drag to come back on release.
+			mobility.baseDrag = 2f;
+			unit.GrabObject(null);
+			unit.AddEntityState(ModuleStates.Stunned);
+			unit.RemoveEntityState(ModuleStates.Stunned);
+			unit.ReleaseObject();
+			Assert.Equal(2f, mobility.baseDrag);
 		}
 		[Fact]
 		public void MobilityCapsTheSpeedAndSpreadsASustainedForceOverItsDuration()
