@@ -182,6 +182,24 @@ namespace Zennolia.Tests
 			Assert.Empty(EngineLoop.exceptions);
 		}
 		[Fact]
+		public void GunkDragsByItsDegreeTimesTheImpactScalarOnce()
+		{
+			Units.Setup();
+			StatusEffectProperties handled = Handles(StatusEffects.Gunk);
+			handled._impactScalar = 2f;
+			Entity unit = Units.Fighter(Vector3.zero, effects: new[] { handled });
+			float drag = unit.mobility.drag;
+
+			GunkStatusEffectData gunk = GunkStatusEffectData.NewObject();
+			gunk._lifetime = 2f;
+			gunk._effectDegree = 1.5f;
+			gunk._gunkType = GunkTypes.Gunk;
+			Assert.True(unit.damage.InflictStatusEffect(gunk));
+			EngineLoop.Run(10);
+			Assert.Equal(drag + 3f, unit.mobility.drag, 3);
+			Assert.Empty(EngineLoop.exceptions);
+		}
+		[Fact]
 		public void ShieldsTakeHitsFirstPopThenRechargeAfterTheCooldown()
 		{
 			Units.Setup("\"maxHealth\":100,\"maxShield\":50,\"shieldRegenSpeed\":10,\"shieldsRestoreWaitTime\":1");
