@@ -80,6 +80,9 @@ public class JoystickAimReticleScript : MonoBehaviour {
                 _sprites[i].color = idleColor * new Color(1f, 1f, 1f, Mathf.Lerp(1, 0, count / fadeDuration));
             }
         }
+        _dying = false;
+        if (GetComponent<Collider>() != null)
+            GetComponent<Collider>().enabled = true;
         gameObject.DestroyPooled(gameObject);
     }
 
