@@ -49,9 +49,8 @@ public class DroidPackItemButton : MonoBehaviour, Zennolia.IShopItemButton
 	public virtual void SetShopItem(IPurchasable item, int inventoryCount, bool isAffordable, Action<Zennolia.IShopItemButton> onButton)
 	{
 		this.item = item;
-		// This adds without removing first, so calling SetShopItem twice with the same handler
-		// invokes it twice per click.
-		this.onButton += onButton;
+		// Each call replaces the previously set handler.
+		this.onButton = onButton;
 		this.itemIcon.sprite = item.Icon;
 		// item must be a DroidRotationTemplate, because the next line reads typeKey from it.
 		this.itemDroidPack = item as DroidRotationTemplate;
