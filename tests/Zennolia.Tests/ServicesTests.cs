@@ -128,9 +128,10 @@ namespace Zennolia.Tests
 		public void ManagersAreBuiltTrackedAndRestored()
 		{
 			Boot();
-			Assert.Null(ServicesManager.RegisterManager<FooManager>());
+			var manager = ServicesManager.RegisterManager<FooManager>();
 			var foo = GameObject.Find("FooManager");
-			Assert.NotNull(foo.GetComponent<FooManager>());
+			Assert.NotNull(manager);
+			Assert.Same(manager, foo.GetComponent<FooManager>());
 
 			UnityEngine.Object.Destroy(foo);
 			EngineLoop.Step();
