@@ -114,6 +114,8 @@ namespace Zennolia.Tests
 			ServerUpdate(service, "{\"inventory\":[" + kShip.Replace("\"level\":1", "\"level\":2") + ",{\"id\":9,\"type\":\"Upgrade\",\"gameData\":\"up_armor_1\",\"completed\":true},{\"id\":10,\"type\":\"Upgrade\",\"gameData\":\"up_shield_1\",\"completed\":true}]}");
 			Assert.Equal(179, service.GetShipMaxHealth());
 			Assert.Equal(179, service.GetCurrentShipHealth());
+			// Level 2 adds 10 health, 5 shield and 2 primary damage to the power.
+			Assert.Equal(247, service.GetActiveShip().OffensivePower);
 		}
 
 		// J15
