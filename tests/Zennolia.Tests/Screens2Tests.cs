@@ -1216,6 +1216,14 @@ namespace Zennolia.Tests
 				Assert.Equal(0, secondOk);
 				first.Close();
 				second.Close();
+				// Closed on purpose, neither device connects again.
+				for (int i = 0; i < 50; i++)
+				{
+					EngineLoop.Step();
+					System.Threading.Thread.Sleep(10);
+				}
+				Assert.Equal(1, ok);
+				Assert.Equal(1, secondBlocked);
 			}
 			finally
 			{
