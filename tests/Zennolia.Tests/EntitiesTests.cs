@@ -681,6 +681,8 @@ namespace Zennolia.Tests
 			renderer.enabled = false;
 			EngineLoop.Step();
 			Assert.True(renderer.enabled);
+			Assert.True(EngineLoop.RunUntil(() => !renderer.enabled, 60));
+			Assert.True(EngineLoop.RunUntil(() => renderer.enabled, 60));
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
