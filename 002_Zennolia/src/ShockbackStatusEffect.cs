@@ -239,6 +239,10 @@ public class ShockbackStatusEffect : IStatusEffectHandler
 		{
 			for (int n = 0; n < _spawnedEffects.Count; n++)
 			{
+				if (n % _spawnedEffectSockets.Count != i)
+				{
+					continue;
+				}
 				_spawnedEffects[n].transform.parent = _spawnedEffectSockets[i].transform;
 				_spawnedEffects[n].transform.localScale = Vector3.one;
 			}
