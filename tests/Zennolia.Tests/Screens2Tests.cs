@@ -1087,7 +1087,7 @@ namespace Zennolia.Tests
 			Assert.False(left.closeButton.gameObject.activeSelf);
 			Assert.True(right.closeButton.gameObject.activeSelf);
 			Assert.True(EngineLoop.RunUntil(() => !view.isSwapping, 20));
-			Assert.True(timerDone > 1);
+			Assert.Equal(1, timerDone);
 
 			var details = Record(dispatcher, PopupType.DroidDetails);
 			Click(right.GetDroidButton().button);
