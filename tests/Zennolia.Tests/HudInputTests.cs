@@ -416,6 +416,11 @@ namespace Zennolia.Tests
 			go.SetActive(true);
 			bubble.ShiftArrowPivot();
 			Assert.Equal(0.5f, Mathf.Abs(bubble.arrowPivot.localPosition.x), 3);
+
+			// A closed bubble that its owner updates opens.
+			bubble.spriteRoot.SetActive(false);
+			bubble.UpdateBubble();
+			Assert.True(bubble.spriteRoot.activeSelf);
 		}
 
 		[Fact]
