@@ -181,6 +181,29 @@ namespace Zennolia.Tests
 			Assert.Equal(drag, mobility.drag, 3);
 			Assert.Empty(EngineLoop.exceptions);
 		}
+
+		[Fact]
+		public void AHitThatReleasesAStunEndsItAfterItsOwnDuration()
+		{
+			Units.Setup("\"maxHealth\":200,\"resistStunEffectTimeModifier\":1");
+			Entity unit = Units.Fighter(Vector3.zero, effects: new[] { Handles(StatusEffects.Stun) });
+			MobilityModule mobility = (MobilityModule)unit.mobility;
+			DamageInfo stun = Units.Hit(1, 1f);
+			stun._stuns = true;
+			stun._stunDuration = 5f;
+			unit.damage.DealDamage(stun);
+			EngineLoop.Step();
+			Assert.True(mobility.HasState(ModuleStates.Stunned));
+
+			DamageInfo release = Units.Hit(2, 1f);
+			release._releasesStun = true;
+			release._stunDuration = 0.5f;
+			unit.damage.DealDamage(release);
+			float start = Time.time;
+			EngineLoop.RunUntil(() => Time.time - start > 1f, 100);
+			Assert.False(mobility.HasState(ModuleStates.Stunned));
+			Assert.Empty(EngineLoop.exceptions);
+		}
 		[Fact]
 		public void GunkDragsByItsDegreeTimesTheImpactScalarOnce()
 		{
