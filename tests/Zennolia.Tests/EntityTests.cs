@@ -643,15 +643,23 @@ namespace Zennolia.Tests
 			Units.Setup("\"maxHealth\":100,\"engineAcceleration\":50,\"engineMaxSpeed\":50,\"engineBoostSpeed\":100,\"rotationSpeed\":360");
 			Units.CameraRig();
 			Entity bug = Units.Start(Units.Bug<SimpleHomingBrain>(Vector3.zero));
+			// A second bug sleeps until it has something to attack.
+			Entity sleeper = Units.Bug<SimpleHomingBrain>(new Vector3(-30f, 0f, 0f));
+			sleeper.moduleDefs[(int)Entity.ModuleType.Brain].prefab.GetComponent<SimpleHomingBrain>()._idleTillAttacking = true;
+			Units.Start(sleeper);
+			Animator sleeperAnimator = sleeper.body.GetSockets(Socket.InputType.BodyAnimationSequencer)[0].GetComponent<Animator>();
 			Entity prey = Units.Fighter(new Vector3(30f, 0f, 30f));
 			EngineLoop.Run(5);
+			Assert.False(sleeperAnimator.GetBool("Awake"));
 
 			Units.Sees(bug, prey);
+			Units.Sees(sleeper, prey);
 			float start = Vector3.Distance(bug.transform.position, prey.transform.position);
 			EngineLoop.Run(180);
 
 			Assert.Same(prey.gameObject, ((SimpleHomingBrain)bug.brain).target.gameObject);
 			Assert.True(Vector3.Distance(bug.transform.position, prey.transform.position) < start - 10f);
+			Assert.True(sleeperAnimator.GetBool("Awake"));
 			Assert.Empty(EngineLoop.exceptions);
 		}
 		[Fact]
