@@ -200,6 +200,10 @@ public class AcidStatusEffect : IStatusEffectHandler
         {
             for(var j = 0; j < _spawnedEffects.Count; j++)
             {
+                if(j % _spawnedEffectSockets.Count != i)
+                {
+                    continue;
+                }
                 _spawnedEffects[j].transform.parent = _spawnedEffectSockets[i].transform;
                 _spawnedEffects[j].transform.localScale = Vector3.one;
             }
