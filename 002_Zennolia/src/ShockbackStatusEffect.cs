@@ -151,6 +151,7 @@ public class ShockbackStatusEffect : IStatusEffectHandler
 		}
 
 		_activeEffects.Clear();
+		inflictedObj.RemoveEntityState(ModuleStates.Vulnerable);
 		RemoveStunEffects(inflictedObj);
 	}
 
@@ -214,6 +215,7 @@ public class ShockbackStatusEffect : IStatusEffectHandler
 		for (int i = 0; i < _activeEffects.Count; i++)
 		{
 			_activeEffects[i].ResetStartTime();
+			_activeEffects[i]._lifetime = revisedDuration;
 
 			_activeEffects[i]._stuns = true;
 
@@ -237,6 +239,10 @@ public class ShockbackStatusEffect : IStatusEffectHandler
 		{
 			for (int n = 0; n < _spawnedEffects.Count; n++)
 			{
+				if (n % _spawnedEffectSockets.Count != i)
+				{
+					continue;
+				}
 				_spawnedEffects[n].transform.parent = _spawnedEffectSockets[i].transform;
 				_spawnedEffects[n].transform.localScale = Vector3.one;
 			}

@@ -87,6 +87,7 @@ namespace Zennolia.Tests
 			GameObject ship = new GameObject("OldShip");
 			HealthScript health = ship.AddComponent<HealthScript>();
 			health._maxHealth = health._curHealth = 3;
+			health.debugHealthCycle = true;
 			ship.AddComponent<UnitDeathBase>();
 
 			EngineLoop.Step();
@@ -694,7 +695,8 @@ namespace Zennolia.Tests
 			Units.Setup();
 			Entity thrower = Units.Fighter(new Vector3(-2f, 0f, 0f));
 			Entity target = Units.Fighter(new Vector3(2f, 0f, 0f));
-			GameObject bomb = thrower.gameObject.InstantiatePooled(Bomb<BombProperties>(1f), Vector3.zero, Quaternion.identity);
+			GameObject prefab = Bomb<BombProperties>(1f);
+			GameObject bomb = thrower.gameObject.InstantiatePooled(prefab, Vector3.zero, Quaternion.identity);
 			bomb.GetComponent<BombProperties>().SetParent(thrower.gameObject);
 
 			EngineLoop.RunUntil(() => Time.time > 0.9f, 200);
@@ -705,6 +707,13 @@ namespace Zennolia.Tests
 			Assert.Equal(100f, thrower.damage.currentEffectiveHealth);
 			Assert.False(bomb.activeSelf);
 			Assert.NotNull(GameObject.Find("Boom(Clone)"));
+
+			// Taken from the pool again, the bomb shows and flies.
+			Assert.Same(bomb, thrower.gameObject.InstantiatePooled(prefab, Vector3.zero, Quaternion.identity));
+			bomb.GetComponent<Rigidbody>().velocity = new Vector3(0f, 0f, 5f);
+			EngineLoop.Run(10);
+			Assert.True(bomb.GetComponentInChildren<Renderer>().enabled);
+			Assert.True(bomb.transform.position.z > 0.5f);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
@@ -1414,6 +1423,11 @@ namespace Zennolia.Tests
 			// A quarter of the speed, halved against a wall.
 			Assert.Equal(90f, ship.damage.currentEffectiveHealth);
 			Assert.Equal(new Vector3(0f, 0f, 1f), GameObject.Find("Sparks(Clone)").transform.position);
+
+			// An untagged crate does no damage, whatever the ship hit before.
+			ship.SendMessage("OnCollisionEnter", new Collision { collider = new GameObject("Crate").AddComponent<BoxCollider>(), contacts = contact, relativeVelocity = new Vector3(0f, 0f, 80f) });
+			EngineLoop.Step();
+			Assert.Equal(90f, ship.damage.currentEffectiveHealth);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 

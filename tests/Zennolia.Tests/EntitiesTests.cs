@@ -8,7 +8,7 @@ namespace Zennolia.Tests
 	{
 		private static EnergyModule EnergyUnit(out Entity unit)
 		{
-			Units.Setup("\"maxHealth\":100,\"engineBoostRechargeTime\":0.1");
+			Units.Setup("\"maxHealth\":100,\"engineBoostRechargeTime\":25");
 			GameObject energyPrefab = Units.Prefab<EnergyModule>("Energy");
 			EnergyModule prefab = energyPrefab.GetComponent<EnergyModule>();
 			prefab.rechargeRateCurve = new ToggleableAnimationCurve();
@@ -419,6 +419,15 @@ namespace Zennolia.Tests
 			Assert.False(locks[1].isLocked);
 			locks[1].Lock();
 			Assert.True(barriers[1].activeSelf);
+
+			// A lock that begins open takes its barrier down as it wakes.
+			GameObject openObject = new GameObject("OpenLock");
+			openObject.SetActive(false);
+			DoorLock open = openObject.AddComponent<DoorLock>();
+			open.beginLocked = false;
+			open.onUnlocked = new DoorLock.ToggledItemsCollection { colliders = new Collider[0], gameObjects = new[] { new GameObject("OpenBarrier") }, animations = new Animation[0] };
+			openObject.SetActive(true);
+			Assert.False(open.isLocked || open.onUnlocked.gameObjects[0].activeSelf);
 		}
 
 		[Fact]
@@ -672,6 +681,8 @@ namespace Zennolia.Tests
 			renderer.enabled = false;
 			EngineLoop.Step();
 			Assert.True(renderer.enabled);
+			Assert.True(EngineLoop.RunUntil(() => !renderer.enabled, 60));
+			Assert.True(EngineLoop.RunUntil(() => renderer.enabled, 60));
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
@@ -899,6 +910,12 @@ namespace Zennolia.Tests
 			sequencer.SetBool("Stunned", true);
 			EngineLoop.Run(2);
 			Assert.Equal(0f, engine.thrustThrottle);
+			// The counter ended the attack, so a later stun leaves the thrust alone.
+			sequencer.SetBool("Stunned", false);
+			engine.SetThrustThrottle(1f);
+			sequencer.SetBool("Stunned", true);
+			EngineLoop.Run(2);
+			Assert.Equal(1f, engine.thrustThrottle);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
@@ -1167,12 +1184,14 @@ namespace Zennolia.Tests
 			EngineLoop.Run(60);
 			Assert.Equal("CalmMouthLoop", Playing(character.mouthAnim));
 
-			// The talking state comes over the idle one; its mouth flap is cut each frame by
-			// Update, so the mouth goes straight to the talking outro and back to idle.
+			// The talking state comes over the idle one for the two seconds asked, then the mouth
+			// goes back to idle.
 			character.TalkForTime(0f, 2f, 0f);
 			EngineLoop.Run(15);
 			Assert.StartsWith("Talk", Playing(character.mouthAnim));
-			EngineLoop.Run(150);
+			EngineLoop.Run(60);
+			Assert.Equal("TalkMouthLoop", Playing(character.mouthAnim));
+			EngineLoop.Run(90);
 			Assert.Equal("CalmMouthLoop", Playing(character.mouthAnim));
 			Assert.Empty(EngineLoop.exceptions);
 		}
@@ -1224,6 +1243,10 @@ namespace Zennolia.Tests
 			door.DealDamage(Units.Hit(3, 40f), true);
 			Assert.True(animation.IsPlaying("Open"));
 			Assert.False(door.controlBoxCollider.enabled);
+			// Shut again, the door takes its damage from nothing: one small hit leaves it shut.
+			door.CloseDoorWaitForPlayer();
+			door.DealDamage(Units.Hit(4, 10f), true);
+			Assert.True(door.controlBoxCollider.enabled);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 

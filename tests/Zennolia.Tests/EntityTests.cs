@@ -466,6 +466,14 @@ namespace Zennolia.Tests
 			unit.ReleaseObject();
 			Assert.False(mobility.HasState(ModuleStates.Grabbed));
 			Assert.Equal(mass, mobility.baseMass);
+
+			// A stun that comes and goes while held leaves the drag to come back on release.
+			mobility.baseDrag = 2f;
+			unit.GrabObject(null);
+			unit.AddEntityState(ModuleStates.Stunned);
+			unit.RemoveEntityState(ModuleStates.Stunned);
+			unit.ReleaseObject();
+			Assert.Equal(2f, mobility.baseDrag);
 		}
 		[Fact]
 		public void MobilityCapsTheSpeedAndSpreadsASustainedForceOverItsDuration()
@@ -618,6 +626,10 @@ namespace Zennolia.Tests
 			EngineLoop.RunUntil(() => !shake.inUse, 120);
 			Assert.False(shake.inUse);
 
+			// Layers are keyed by priority, not counted from 0: a target on layer 5 updates like the rest.
+			DynamicCameraFocuser.AddAbsolutePointTarget(new AbsolutePointTarget { absolutePoint = player.transform, priorityLayer = 5 });
+			EngineLoop.Run(2);
+
 			rig.cameraFocuser.SetRotationEnabled(true);
 			camera.rotation = Quaternion.LookRotation(-Vector3.up, Vector3.right);
 			Vector2 heading = DynamicCameraFocuser.CorrectVec2ForRotation(new Vector2(0f, 1f));
@@ -631,15 +643,23 @@ namespace Zennolia.Tests
 			Units.Setup("\"maxHealth\":100,\"engineAcceleration\":50,\"engineMaxSpeed\":50,\"engineBoostSpeed\":100,\"rotationSpeed\":360");
 			Units.CameraRig();
 			Entity bug = Units.Start(Units.Bug<SimpleHomingBrain>(Vector3.zero));
+			// A second bug sleeps until it has something to attack.
+			Entity sleeper = Units.Bug<SimpleHomingBrain>(new Vector3(-30f, 0f, 0f));
+			sleeper.moduleDefs[(int)Entity.ModuleType.Brain].prefab.GetComponent<SimpleHomingBrain>()._idleTillAttacking = true;
+			Units.Start(sleeper);
+			Animator sleeperAnimator = sleeper.body.GetSockets(Socket.InputType.BodyAnimationSequencer)[0].GetComponent<Animator>();
 			Entity prey = Units.Fighter(new Vector3(30f, 0f, 30f));
 			EngineLoop.Run(5);
+			Assert.False(sleeperAnimator.GetBool("Awake"));
 
 			Units.Sees(bug, prey);
+			Units.Sees(sleeper, prey);
 			float start = Vector3.Distance(bug.transform.position, prey.transform.position);
 			EngineLoop.Run(180);
 
 			Assert.Same(prey.gameObject, ((SimpleHomingBrain)bug.brain).target.gameObject);
 			Assert.True(Vector3.Distance(bug.transform.position, prey.transform.position) < start - 10f);
+			Assert.True(sleeperAnimator.GetBool("Awake"));
 			Assert.Empty(EngineLoop.exceptions);
 		}
 		[Fact]
@@ -654,6 +674,7 @@ namespace Zennolia.Tests
 				HomingFlockBrain brain = bug.moduleDefs[(int)Entity.ModuleType.Brain].prefab.GetComponent<HomingFlockBrain>();
 				brain.minProximityToOthers = 6f;
 				brain.maxSeperationInfluence = 1f;
+				brain.seperationInfluenceCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 				brain.maxTargetRange = 100f;
 				brain.maxTargetHeadingInfluence = 1f;
 				brain.maxDistanceFromCenter = 10f;

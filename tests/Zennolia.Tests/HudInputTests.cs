@@ -100,7 +100,7 @@ namespace Zennolia.Tests
 		}
 
 		[Fact]
-		public void HoldTriggersOnEveryFrameAfterHalfASecond()
+		public void HoldTriggersOnceAfterHalfASecond()
 		{
 			Gesture(TouchBehavior.Hold, TouchControlType.Button, 0.5f);
 			int id = Touches.BeginTouch(Device(150f, 50f));
@@ -109,7 +109,7 @@ namespace Zennolia.Tests
 			EngineLoop.Run(6);
 			Assert.True(Rotate.isTriggered);
 			EngineLoop.Step();
-			Assert.True(Rotate.isTriggered);
+			Assert.False(Rotate.isTriggered);
 			Assert.True(Rotate.isActive);
 			Assert.Equal(0.75f, Rotate.value, 3);
 			Touches.EndTouch(id);
@@ -416,6 +416,11 @@ namespace Zennolia.Tests
 			go.SetActive(true);
 			bubble.ShiftArrowPivot();
 			Assert.Equal(0.5f, Mathf.Abs(bubble.arrowPivot.localPosition.x), 3);
+
+			// A closed bubble that its owner updates opens.
+			bubble.spriteRoot.SetActive(false);
+			bubble.UpdateBubble();
+			Assert.True(bubble.spriteRoot.activeSelf);
 		}
 
 		[Fact]
@@ -456,6 +461,7 @@ namespace Zennolia.Tests
 			dialogue.BeginDialogueChain(0f);
 			Assert.True(dialogue.isPlayingDialogue);
 			dialogue.EndDialogueChain(0f, false);
+			Assert.True(dialogue.isPlayingDialogue);
 			Assert.Equal(AudioSourceManager.kDuckedVolume, AudioSourceManager.GetMixerGroupVolume(AudioSourceManager.MixerGroup.Music));
 			dialogue.EndDialogueChain(0f, false);
 			Assert.Equal(1f, AudioSourceManager.GetMixerGroupVolume(AudioSourceManager.MixerGroup.SFX));

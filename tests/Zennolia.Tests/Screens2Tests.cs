@@ -1087,7 +1087,7 @@ namespace Zennolia.Tests
 			Assert.False(left.closeButton.gameObject.activeSelf);
 			Assert.True(right.closeButton.gameObject.activeSelf);
 			Assert.True(EngineLoop.RunUntil(() => !view.isSwapping, 20));
-			Assert.True(timerDone > 1);
+			Assert.Equal(1, timerDone);
 
 			var details = Record(dispatcher, PopupType.DroidDetails);
 			Click(right.GetDroidButton().button);
@@ -1216,6 +1216,14 @@ namespace Zennolia.Tests
 				Assert.Equal(0, secondOk);
 				first.Close();
 				second.Close();
+				// Closed on purpose, neither device connects again.
+				for (int i = 0; i < 50; i++)
+				{
+					EngineLoop.Step();
+					System.Threading.Thread.Sleep(10);
+				}
+				Assert.Equal(1, ok);
+				Assert.Equal(1, secondBlocked);
 			}
 			finally
 			{

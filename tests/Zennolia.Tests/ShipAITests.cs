@@ -503,6 +503,24 @@ namespace Zennolia.Tests
 		}
 
 		[Fact]
+		public void ADodgeEndingOnAZeroIntervalStepWithoutRecoveryEndsAndComesAgain()
+		{
+			Setup();
+			// Its last step waits on no ability, and no recover time follows.
+			CYShipData.Setup(new TextAsset("maneuver hop\ntiming seconds\nstrafedir\ninterval 0.25\nstrafe 1\ninterval 0\nbrakes 1\n"), new TextAsset("ship dodger\ndodge hop\nchance Facing 100 100 100\nweight 0 1 1 1\n"));
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase a = Ship(squad, "A", Vector3.zero);
+			a.ShipData = "dodger";
+			GameObject player = Player(new Vector3(0f, 0f, 30f));
+			player.transform.rotation = Quaternion.LookRotation(-Vector3.forward);
+			EngineLoop.Run(10);
+			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
+			// Each dodge ends, ready at once for the next.
+			Assert.True(EngineLoop.RunUntil(() => CYTraceManager.Lines.FindAll(l => l.Contains("COMM Dodging ")).Count == 2, 300));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
 		public void TacticsFollowTheirConditions()
 		{
 			Setup();
@@ -518,6 +536,25 @@ namespace Zennolia.Tests
 			EngineLoop.Run(600);
 			Assert.InRange(Vector3.Distance(a.transform.position, player.transform.position), 28f, 36f);
 			Assert.True(Units.RunUntilTouching(() => player.GetComponent<Entity>().damage.currentEffectiveHealth < 1000f, 300));
+			Assert.Empty(EngineLoop.exceptions);
+		}
+
+		[Fact]
+		public void WhenNoTacticalConditionHoldsTheShipKeepsItsTactic()
+		{
+			Setup();
+			CYSoldierSquad squad = Squad("Alpha", Vector3.zero);
+			ShipAIBase a = Ship(squad, "A", Vector3.zero);
+			a.TacticalTypes = new[] { ShipAIBase.ShipTypeEnum.stingray, ShipAIBase.ShipTypeEnum.sniper };
+			a.TacticalConditions1 = new[] { ShipAIBase.TacticsEnum.DistanceLT, ShipAIBase.TacticsEnum.DistanceGT };
+			a.TacticalTriggerValues1 = new[] { 10f, 100f };
+			a.TacticalMinTimes = new[] { 1f, 1f };
+			GameObject player = Player(new Vector3(0f, 0f, 50f));
+			EngineLoop.Run(10);
+			ShipAIBase.ShipTypeEnum tactic = a.CurrentTacticalType;
+			squad.SetTarget(player, TargetInfo.TargetEnum.player, ShipAIBase.TargetStatusEnum.clear);
+			EngineLoop.Run(120);
+			Assert.Equal(tactic, a.CurrentTacticalType);
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
