@@ -54,12 +54,12 @@ public class CYLeash : MonoBehaviour
 		{
 			return false;
 		}
-		Vector3 vector3 = leash._myTransform.position - position;
-		Vector3 vector31 = target - position;
+		Vector3 toAnchor = leash._myTransform.position - position;
+		Vector3 toTarget = target - position;
 		// A ship is held back only when three things are all true. The target lies more than 90
 		// degrees away from the direction to the anchor, so moving to it pulls away. The ship is
 		// already beyond Range. The target is beyond Range plus Buffer.
-		if (Vector3Extensions.Angle(vector3, vector31) > 90f && TransformExtensions.Distance(leash._myTransform, position) > leash.Range && TransformExtensions.Distance(leash._myTransform, target) > leash.Range + leash.Buffer)
+		if (Vector3Extensions.Angle(toAnchor, toTarget) > 90f && TransformExtensions.Distance(leash._myTransform, position) > leash.Range && TransformExtensions.Distance(leash._myTransform, target) > leash.Range + leash.Buffer)
 		{
 			return true;
 		}
