@@ -41,40 +41,40 @@ public class ColliderBoundsVisualizer : MonoBehaviour
 			return null;
 		case ColliderType.Sphere:
 		{
-			SphereCollider component3 = GetComponent<SphereCollider>();
-			if (!component3)
+			SphereCollider sphere = GetComponent<SphereCollider>();
+			if (!sphere)
 			{
 				return base.gameObject.AddComponent<SphereCollider>();
 			}
-			return component3;
+			return sphere;
 		}
 		case ColliderType.Box:
 		{
-			BoxCollider component2 = GetComponent<BoxCollider>();
-			if (!component2)
+			BoxCollider box = GetComponent<BoxCollider>();
+			if (!box)
 			{
 				return base.gameObject.AddComponent<BoxCollider>();
 			}
-			return component2;
+			return box;
 		}
 		case ColliderType.Capsule:
 		{
-			CapsuleCollider component = GetComponent<CapsuleCollider>();
-			if (!component)
+			CapsuleCollider capsule = GetComponent<CapsuleCollider>();
+			if (!capsule)
 			{
 				return base.gameObject.AddComponent<CapsuleCollider>();
 			}
-			return component;
+			return capsule;
 		}
 		}
 	}
 
 	private void Update()
 	{
-		if ((bool)_collider)
+		if (_collider)
 		{
 			DrawBounds(_collider.bounds, Color.green);
-			if ((bool)testPoint)
+			if (testPoint)
 			{
 				// Draws a line from the bounds centre to the test point: green when inside, red
 				// otherwise.
@@ -92,16 +92,16 @@ public class ColliderBoundsVisualizer : MonoBehaviour
 
 	private static void DrawBounds(Bounds targetBounds, Color debugColor)
 	{
-		// The bottom face corners in order around the face, so neighbours share an edge. array2
+		// The bottom face corners in order around the face, so neighbours share an edge. topCorners
 		// holds the top face corners in the same order.
-		Vector3[] array = new Vector3[4]
+		Vector3[] bottomCorners = new Vector3[4]
 		{
 			targetBounds.center + new Vector3(0f - targetBounds.extents.x, 0f - targetBounds.extents.y, targetBounds.extents.z),
 			targetBounds.center + new Vector3(targetBounds.extents.x, 0f - targetBounds.extents.y, targetBounds.extents.z),
 			targetBounds.center + new Vector3(targetBounds.extents.x, 0f - targetBounds.extents.y, 0f - targetBounds.extents.z),
 			targetBounds.center + new Vector3(0f - targetBounds.extents.x, 0f - targetBounds.extents.y, 0f - targetBounds.extents.z)
 		};
-		Vector3[] array2 = new Vector3[4]
+		Vector3[] topCorners = new Vector3[4]
 		{
 			targetBounds.center + new Vector3(0f - targetBounds.extents.x, targetBounds.extents.y, targetBounds.extents.z),
 			targetBounds.center + new Vector3(targetBounds.extents.x, targetBounds.extents.y, targetBounds.extents.z),
@@ -110,28 +110,28 @@ public class ColliderBoundsVisualizer : MonoBehaviour
 		};
 		for (int i = 0; i < 4; i++)
 		{
-			int num = i + 1;
+			int next = i + 1;
 			// Index 3 wraps to 0 to close the loop.
 			if (i == 3)
 			{
-				num = 0;
+				next = 0;
 			}
-			Debug.DrawLine(array[i], array[num], debugColor, 0f, depthTest: true);
+			Debug.DrawLine(bottomCorners[i], bottomCorners[next], debugColor, 0f, depthTest: true);
 		}
 		for (int j = 0; j < 4; j++)
 		{
-			int num2 = j + 1;
+			int next = j + 1;
 			if (j == 3)
 			{
-				num2 = 0;
+				next = 0;
 			}
-			Debug.DrawLine(array2[j], array2[num2], debugColor, 0f, depthTest: true);
+			Debug.DrawLine(topCorners[j], topCorners[next], debugColor, 0f, depthTest: true);
 		}
 		// These vertical edges join matching corners, completing all 12 edges. A duration of 0
 		// lasts one frame, so this runs every Update.
 		for (int k = 0; k < 4; k++)
 		{
-			Debug.DrawLine(array[k], array2[k], debugColor, 0f, depthTest: true);
+			Debug.DrawLine(bottomCorners[k], topCorners[k], debugColor, 0f, depthTest: true);
 		}
 	}
 }
