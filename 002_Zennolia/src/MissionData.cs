@@ -35,8 +35,8 @@ public class MissionData
 
 	public bool CanPlayInSeason(int season)
 	{
-		int num = 1 << season - 1;
-		return (this.seasonMask & num) != 0;
+		int seasonBit = 1 << season - 1;
+		return (this.seasonMask & seasonBit) != 0;
 	}
 
 	public void SetSeasonAvailability(int season, bool available)
@@ -71,12 +71,12 @@ public class MissionData
 
 	public static MissionData[] Array(JSON[] array)
 	{
-		List<MissionData> list = new List<MissionData>();
+		List<MissionData> missions = new List<MissionData>();
 		for (int i = 0; i < array.Length; i++)
 		{
-			list.Add((MissionData)array[i]);
+			missions.Add((MissionData)array[i]);
 		}
-		return list.ToArray();
+		return missions.ToArray();
 	}
 
 	public static implicit operator JSON(MissionData value)
@@ -100,9 +100,9 @@ public class MissionData
 		json["limitedToPrimaryFaction"] = value.limitedToPrimaryFaction;
 		if (value.levelFilter.Count > 0)
 		{
-			string[] array = new string[value.levelFilter.Count];
-			value.levelFilter.CopyTo(array);
-			json["levelFilter"] = string.Join(",", array);
+			string[] levelKeys = new string[value.levelFilter.Count];
+			value.levelFilter.CopyTo(levelKeys);
+			json["levelFilter"] = string.Join(",", levelKeys);
 		}
 		return json;
 	}
@@ -123,10 +123,10 @@ public class MissionData
 		missionData.djTheme = (MusicManager.MusicThemes)System.Enum.Parse(typeof(MusicManager.MusicThemes), json.ToString("djTheme", MusicManager.MusicThemes.None.ToString()));
 		missionData.primaryFaction = (Faction.Id)System.Enum.Parse(typeof(Faction.Id), json.ToString("primaryFaction", Faction.Id.Imperial.ToString()));
 		missionData.limitedToPrimaryFaction = json.ToBoolean("limitedToPrimaryFaction", false);
-		string text = json.ToString("levelFilter", string.Empty);
-		if (!string.IsNullOrEmpty(text))
+		string levelKeys = json.ToString("levelFilter", string.Empty);
+		if (!string.IsNullOrEmpty(levelKeys))
 		{
-			missionData.levelFilter = new HashSet<string>(text.Split(','));
+			missionData.levelFilter = new HashSet<string>(levelKeys.Split(','));
 		}
 		return missionData;
 	}
