@@ -19,9 +19,8 @@ public class ObjectChainSegment : MonoBehaviour
     {
         this.visualShifter.position -= this.transform.forward * this.segmentRadius;
         this.preShiftedPosition = this.visualShifter.position;
-        if (!(bool)(Object)this.animator)
+        if (!this.animator)
             return;
-        float num = Time.time + (float)this.segmentID * this.segmentAnimationOffsetInterval;
-        this.animator.Play("Flying_Idle", 0, num);
+        this.animator.Play("Flying_Idle", 0, Time.time + (float)this.segmentID * this.segmentAnimationOffsetInterval);
     }
 }
