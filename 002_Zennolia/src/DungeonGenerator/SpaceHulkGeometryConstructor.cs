@@ -602,7 +602,7 @@ namespace DungeonGenerator {
                 return;
             }
             _rawData[index] = (bool)obj;
-            this.texture.SetPixel(x, y, (bool)_rawData[index] ? onColor : offColor);
+            this.texture.SetPixel(x, y, _rawData[index] ? onColor : offColor);
             this.texture.Apply();
             _hasModifications = true;
         }
@@ -668,7 +668,7 @@ namespace DungeonGenerator {
             for (int y = 0; y < height; ++y) {
                 int yOffset = y * width;
                 for (int x = 0; x < width; ++x) {
-                    target.SetPixel(x, y, (bool)_rawData[yOffset + x] ? onColor : offColor);
+                    target.SetPixel(x, y, _rawData[yOffset + x] ? onColor : offColor);
                 }
             }
             target.Apply();
