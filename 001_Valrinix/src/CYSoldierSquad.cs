@@ -1381,55 +1381,55 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
         // time.
         if (negateThreat)
         {
-            foreach (CYThreatInfo cyThreatInfo in candidates)
+            foreach (CYThreatInfo threat in candidates)
             {
                 bool ok = true;
                 for (int i = 0; i < _ships.Count; ++i)
-                    if (Vector3Extensions.Distance(cyThreatInfo.MyPosition, _predictedShipPositions[i]) < cyThreatInfo.EffectRadius)
+                    if (Vector3Extensions.Distance(threat.MyPosition, _predictedShipPositions[i]) < threat.EffectRadius)
                     {
                         ok = false;
                         break;
                     }
                 if (ok)
-                    foreach (ShipAIBase shipAIBase in _ships)
-                        if (shipAIBase.TriggeredThreat == null && !shipAIBase.PerformingManeuver && shipAIBase.LOS.HasLOSDetail(cyThreatInfo.MyTransform, shipAIBase.AttackRange))
+                    foreach (ShipAIBase ship in _ships)
+                        if (ship.TriggeredThreat == null && !ship.PerformingManeuver && ship.LOS.HasLOSDetail(threat.MyTransform, ship.AttackRange))
                         {
-                            shipAIBase.TriggeredThreat = cyThreatInfo;
-                            shipAIBase.LagTimer = CYDice.NextFloat(cyThreatInfo.ReactionTime * 0.5f, cyThreatInfo.ReactionTime);
-                            this.SendCommEvent("NegateThreat", shipAIBase.gameObject, cyThreatInfo.gameObject, null);
-                            shipAIBase.SendCommEvent("AcknowledgeNegateThreat", this.Leader.gameObject, cyThreatInfo.gameObject, null);
+                            ship.TriggeredThreat = threat;
+                            ship.LagTimer = CYDice.NextFloat(threat.ReactionTime * 0.5f, threat.ReactionTime);
+                            this.SendCommEvent("NegateThreat", ship.gameObject, threat.gameObject, null);
+                            ship.SendCommEvent("AcknowledgeNegateThreat", this.Leader.gameObject, threat.gameObject, null);
                             break;
                         }
             }
             // A negate pass never goes on to the damage branch below.
             return;
         }
-        foreach (CYThreatInfo cyThreatInfo2 in candidates)
+        foreach (CYThreatInfo threat in candidates)
         {
             bool ok = true;
             for (int j = 0; j < _ships.Count; ++j)
-                if (Vector3Extensions.Distance(cyThreatInfo2.MyPosition, _predictedShipPositions[j]) < cyThreatInfo2.EffectRadius)
+                if (Vector3Extensions.Distance(threat.MyPosition, _predictedShipPositions[j]) < threat.EffectRadius)
                 {
                     ok = false;
                     break;
                 }
             if (ok)
             {
-                foreach (ShipAIBase shipAIBase2 in _ships)
+                foreach (ShipAIBase ship in _ships)
                 {
                     // Only ships that follow the squad target, see it better than inrange, have no
                     // action under way and are not maneuvering may trigger a damaging threat.
-                    if (shipAIBase2.TriggeredThreat == null
-                        && !shipAIBase2.HaveTargetRecord && shipAIBase2.TargetStatus > ShipAIBase.TargetStatusEnum.inrange && shipAIBase2.CurrentAction == ShipAIBase.ActionEnum.none
-                        && !shipAIBase2.PerformingManeuver)
+                    if (ship.TriggeredThreat == null
+                        && !ship.HaveTargetRecord && ship.TargetStatus > ShipAIBase.TargetStatusEnum.inrange && ship.CurrentAction == ShipAIBase.ActionEnum.none
+                        && !ship.PerformingManeuver)
                     {
-                        if (shipAIBase2.LOS.HasLOSDetail(cyThreatInfo2.MyTransform, shipAIBase2.AttackRange))
+                        if (ship.LOS.HasLOSDetail(threat.MyTransform, ship.AttackRange))
                         {
                             if (!_triggerDice.TimerRunning && _triggerDice.GetChance(0f))
                             {
-                                shipAIBase2.TriggeredThreat = cyThreatInfo2;
-                                this.SendCommEvent("TriggerThreat", shipAIBase2.gameObject, this.Target.gameObject, cyThreatInfo2.gameObject);
-                                shipAIBase2.SendCommEvent("AcknowledgeTriggerThreat", this.Leader.gameObject, this.Target.gameObject, cyThreatInfo2.gameObject);
+                                ship.TriggeredThreat = threat;
+                                this.SendCommEvent("TriggerThreat", ship.gameObject, this.Target.gameObject, threat.gameObject);
+                                ship.SendCommEvent("AcknowledgeTriggerThreat", this.Leader.gameObject, this.Target.gameObject, threat.gameObject);
                             }
                             // After the first eligible ship with LOS, the search stops whether or
                             // not the dice allowed the trigger. A failed roll does not pass the
@@ -1649,8 +1649,8 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
                 s.TargetStatus = ShipAIBase.TargetStatusEnum.lost;
             }
         }
-        this.SendCommEvent("SearchHere", newsquad.Leader.gameObject, (UnityEngine.Object)this.Target == (UnityEngine.Object)null ? (GameObject)null : this.Target.gameObject);
-        newsquad.SendCommEvent("SearchingHere", this.Leader.gameObject, (UnityEngine.Object)this.Target == (UnityEngine.Object)null ? (GameObject)null : this.Target.gameObject);
+        this.SendCommEvent("SearchHere", newsquad.Leader.gameObject, this.Target == null ? null : this.Target.gameObject);
+        newsquad.SendCommEvent("SearchingHere", this.Leader.gameObject, this.Target == null ? null : this.Target.gameObject);
         return newsquad;
     }
     /// <summary>
@@ -2109,7 +2109,7 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
         Points += s.Points;
         // Inserts after the last ship of equal or lower rank, so same-rank ships keep their
         // arrival order. An empty list or an all-higher list gives FindLastIndex -1 and index 0.
-        int i = 1 + _ships.FindLastIndex((ShipAIBase s1) => s1.Rank <= s.Rank);
+        int i = 1 + _ships.FindLastIndex((ShipAIBase other) => other.Rank <= s.Rank);
         _ships.Insert(i, s);
         // Positions are clamped to the list length because the parallel lists may be shorter than
         // _ships.
@@ -2167,7 +2167,7 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
         Points -= s.Points;
         // leader killed
         if (dead && s == Leader)
-            SendCommEvent("LeaderKilled", s.gameObject, (UnityEngine.Object)this.Target == (UnityEngine.Object)null ? (GameObject)null : this.Target.gameObject);
+            SendCommEvent("LeaderKilled", s.gameObject, this.Target == null ? null : this.Target.gameObject);
         _ships.RemoveAt(i);
         if (_predictedShipPositions != null && i < _predictedShipPositions.Count)
             _predictedShipPositions.RemoveAt(i);
@@ -2212,14 +2212,14 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
             // off from that squad.
             if (SquadIsReporting && _reportingTo != null && _reportingFor != null)
             {
-                for (int i2 = 0; i2 < _reportingFor.Count; ++i2)
+                for (int squadIndex = 0; squadIndex < _reportingFor.Count; ++squadIndex)
                 {
-                    if (_reportingFor[i2] != null)
+                    if (_reportingFor[squadIndex] != null)
                     {
-                        for (int j = 0; j < _reportingFor[i2].TotalCount; ++j)
-                            if (_reportingFor[i2]._ships[j] != null && _reportingFor[i2]._ships[j].LOS.HasLOSSimple(position, _reportingFor[i2]._ships[j].ViewRange))
+                        for (int j = 0; j < _reportingFor[squadIndex].TotalCount; ++j)
+                            if (_reportingFor[squadIndex]._ships[j] != null && _reportingFor[squadIndex]._ships[j].LOS.HasLOSSimple(position, _reportingFor[squadIndex]._ships[j].ViewRange))
                             {
-                                _reportingFor[i2].ReplaceReportSquad(_reportingTo, _reportingFor);
+                                _reportingFor[squadIndex].ReplaceReportSquad(_reportingTo, _reportingFor);
                                 break;
                             }
                     }
@@ -2458,7 +2458,7 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
             }
         }
         else if (Target != t.Target)
-            SendCommEvent("AlreadyBusyWithOwnTarget", sender.Leader.gameObject, targetGO, Target == null ? (GameObject)null : Target.gameObject);
+            SendCommEvent("AlreadyBusyWithOwnTarget", sender.Leader.gameObject, targetGO, Target == null ? null : Target.gameObject);
         else if (t.LastTime < this.LastTargetTime)
             SendCommEvent("TargetReportIsObsolete", sender.Leader.gameObject, targetGO);
     }
@@ -2540,7 +2540,7 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
         List<Vector3> goodRadials = new List<Vector3>();
         List<float> goodRadialsAngles = new List<float>();
         int goodRadialsCount = -1;
-        float angle2 = float.MinValue;
+        float bestAngle = float.MinValue;
         for (int i = 0; i < 16; ++i)
             if (!CYLeash.OutOfRange(this.Leash, this.RadialPositions[i]) && this.RadialDistances[i] > this.RadialInspectRange * 0.8f)
             {
@@ -2548,7 +2548,7 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
                 // Insertion keeps the lists in descending angle order.
                 int index = 1 + goodRadialsAngles.FindLastIndex((float a) => a > angle);
                 goodRadialsAngles.Insert(index, angle);
-                goodRadials.Insert(index, (Vector3)this.RadialPositions[i]);
+                goodRadials.Insert(index, this.RadialPositions[i]);
             }
         for (int i = 0; i < goodRadials.Count; ++i)
         {
@@ -2573,7 +2573,7 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
                     float angle = Vector3.Angle(lastSearchDir, coverPoints[i] - this.RadialCenter);
                     int index = 1 + goodCoverAngles.FindLastIndex((float a) => a > angle);
                     goodCoverAngles.Insert(index, angle);
-                    goodCover.Insert(index, (Vector3)coverPoints[i]);
+                    goodCover.Insert(index, coverPoints[i]);
                 }
             for (int i = 0; i < goodCover.Count; ++i)
             {
@@ -2627,10 +2627,10 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
             if (this.RadialPositions[i] != Vector3.zero && !CYLeash.OutOfRange(this.Leash, this.RadialPositions[i]))
             {
                 float angle = Vector3.Angle(lastSearchDir, this.RadialPositions[i] - this.RadialCenter);
-                if (angle > angle2)
+                if (angle > bestAngle)
                 {
                     goodRadialsCount = i;
-                    angle2 = angle;
+                    bestAngle = angle;
                 }
             }
         if (goodRadialsCount >= 0)
@@ -2703,9 +2703,9 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
             this._inspectCount = 0;
             int firstSearcherIndex = search && this._ships.Count > this.LeaderInspectsLimit ? 1 : 0;
             int shipIndex = this._ships.Count - 1;
-            this.SendCommEvent("AssignHidingPoints", (GameObject)null, (GameObject)null);
+            this.SendCommEvent("AssignHidingPoints", null, null);
             if (firstSearcherIndex == 0)
-                this.SendCommEvent("LeaderTakesHidingPoint", (GameObject)null, (GameObject)null);
+                this.SendCommEvent("LeaderTakesHidingPoint", null, null);
             if (this.SimpleAI)
             {
                 // In simple AI, points go to ships in list order from the tail, skipping distance
@@ -2798,8 +2798,8 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
         if (hp != null && hp.Next != null && this.Leader.Rank < s.Rank)
         {
             s.AssignHidingPoint(hp.Next);
-            this.SendCommEvent("InspectFarther", s.gameObject, (GameObject)null);
-            s.SendCommEvent("InspectingFarther", this.Leader.gameObject, (GameObject)null);
+            this.SendCommEvent("InspectFarther", s.gameObject, null);
+            s.SendCommEvent("InspectingFarther", this.Leader.gameObject, null);
             Debug.DrawLine(Leader.transform.position, hp.Next.MyPosition, Color.white, 0.5f);
         }
         else if (this.HidingPoints.Count > 0)
@@ -3012,7 +3012,7 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
                     {
                         // A slot more than 120 degrees around the target gets a bridging point
                         // partway round, so the ship goes around instead of through.
-                        if (Vector3.Angle((_ships[i] as ShipAIBase).transform.position - Target.position, _ships[i].RadialPosition - Target.position) > 120f)
+                        if (Vector3.Angle(_ships[i].transform.position - Target.position, _ships[i].RadialPosition - Target.position) > 120f)
                         {
                             int bridgingPoint = GetBridgingRP(_ships[i], _shipRP[i]);
                             _ships[i].BridgingPosition = bridgingPoint == -1 ? Vector3.zero : RadialCenter + RADIAL.ScaleRadialPosition(bridgingPoint, _ships[i].CombatRange, RadialPositions[bridgingPoint] - RadialCenter);
@@ -3049,20 +3049,20 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
                     }
                     else
                     {
-                        int index2 = RadialAnalysis.RadialMod(_shipRP[i] + 1);
-                        if (_ships[i].RadialDistanceOkay(RadialDistances[index2]) && _ships[i].RadialPositionOkay(RadialPositions[index2]))
+                        int nextRadial = RadialAnalysis.RadialMod(_shipRP[i] + 1);
+                        if (_ships[i].RadialDistanceOkay(RadialDistances[nextRadial]) && _ships[i].RadialPositionOkay(RadialPositions[nextRadial]))
                         {
-                            _shipRP[i] = index2;
-                            _ships[i].RadialPosition = RadialCenter + RADIAL.ScaleRadialPosition(index2, _ships[i].CombatRange, RadialPositions[index2] - RadialCenter);
+                            _shipRP[i] = nextRadial;
+                            _ships[i].RadialPosition = RadialCenter + RADIAL.ScaleRadialPosition(nextRadial, _ships[i].CombatRange, RadialPositions[nextRadial] - RadialCenter);
                             ++count;
                         }
                         else
                         {
-                            int index3 = RadialAnalysis.RadialMod(_shipRP[i] - 1);
-                            if (_ships[i].RadialDistanceOkay(RadialDistances[index3]) && _ships[i].RadialPositionOkay(RadialPositions[index3]))
+                            int prevRadial = RadialAnalysis.RadialMod(_shipRP[i] - 1);
+                            if (_ships[i].RadialDistanceOkay(RadialDistances[prevRadial]) && _ships[i].RadialPositionOkay(RadialPositions[prevRadial]))
                             {
-                                _shipRP[i] = index3;
-                                _ships[i].RadialPosition = RadialCenter + RADIAL.ScaleRadialPosition(index3, _ships[i].CombatRange, RadialPositions[index3] - RadialCenter);
+                                _shipRP[i] = prevRadial;
+                                _ships[i].RadialPosition = RadialCenter + RADIAL.ScaleRadialPosition(prevRadial, _ships[i].CombatRange, RadialPositions[prevRadial] - RadialCenter);
                                 ++count;
                             }
                         }
@@ -3084,30 +3084,30 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
     /// </summary>
     private int GetBridgingRP(ShipAIBase ship, int radial)
     {
-        int index2 = RadialAnalysis.RadialMod(radial + 4);
-        if (ship.RadialDistanceOkay(RadialDistances[index2]))
-            return index2;
-        index2 = RadialAnalysis.RadialMod(radial + 5);
-        if (ship.RadialDistanceOkay(RadialDistances[index2]))
-            return index2;
-        index2 = RadialAnalysis.RadialMod(radial + 3);
-        if (index2 < 0)
-            index2 = 16 + index2;
-        if (ship.RadialDistanceOkay(RadialDistances[index2]))
-            return index2;
-        index2 = RadialAnalysis.RadialMod(radial - 4);
-        if (index2 < 0)
-            index2 = 16 + index2;
-        if (ship.RadialDistanceOkay(RadialDistances[index2]))
-            return index2;
-        index2 = RadialAnalysis.RadialMod(radial - 5);
-        if (index2 < 0)
-            index2 = 16 + index2;
-        if (ship.RadialDistanceOkay(RadialDistances[index2]))
-            return index2;
-        index2 = RadialAnalysis.RadialMod(radial - 3);
-        if (ship.RadialDistanceOkay(RadialDistances[index2]))
-            return index2;
+        int candidate = RadialAnalysis.RadialMod(radial + 4);
+        if (ship.RadialDistanceOkay(RadialDistances[candidate]))
+            return candidate;
+        candidate = RadialAnalysis.RadialMod(radial + 5);
+        if (ship.RadialDistanceOkay(RadialDistances[candidate]))
+            return candidate;
+        candidate = RadialAnalysis.RadialMod(radial + 3);
+        if (candidate < 0)
+            candidate = 16 + candidate;
+        if (ship.RadialDistanceOkay(RadialDistances[candidate]))
+            return candidate;
+        candidate = RadialAnalysis.RadialMod(radial - 4);
+        if (candidate < 0)
+            candidate = 16 + candidate;
+        if (ship.RadialDistanceOkay(RadialDistances[candidate]))
+            return candidate;
+        candidate = RadialAnalysis.RadialMod(radial - 5);
+        if (candidate < 0)
+            candidate = 16 + candidate;
+        if (ship.RadialDistanceOkay(RadialDistances[candidate]))
+            return candidate;
+        candidate = RadialAnalysis.RadialMod(radial - 3);
+        if (ship.RadialDistanceOkay(RadialDistances[candidate]))
+            return candidate;
         return -1;
     }
 
@@ -3140,14 +3140,14 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
         int r = RadialAnalysis.RadialMod(this.RADIAL.GetClosestRadialIndex(other.MyPosition) + 8);
         for (int i = 0; i < 7; ++i)
         {
-            int index1 = RadialAnalysis.RadialMod(r + i);
-            int index2 = RadialAnalysis.RadialMod(r - i);
-            if (s.RadialDistanceOkay(RadialDistances[index1]) || i != 0 && s.RadialDistanceOkay(RadialDistances[index2]))
+            int radialPlus = RadialAnalysis.RadialMod(r + i);
+            int radialMinus = RadialAnalysis.RadialMod(r - i);
+            if (s.RadialDistanceOkay(RadialDistances[radialPlus]) || i != 0 && s.RadialDistanceOkay(RadialDistances[radialMinus]))
             {
-                if (RadialDistances[index1] > RadialDistances[index2])
-                    s.RadialPosition = RadialCenter + this.RADIAL.ScaleRadialPosition(index1, s.CombatRange, RadialPositions[index1] - RadialCenter);
+                if (RadialDistances[radialPlus] > RadialDistances[radialMinus])
+                    s.RadialPosition = RadialCenter + this.RADIAL.ScaleRadialPosition(radialPlus, s.CombatRange, RadialPositions[radialPlus] - RadialCenter);
                 else
-                    s.RadialPosition = RadialCenter + this.RADIAL.ScaleRadialPosition(index2, s.CombatRange, RadialPositions[index2] - RadialCenter);
+                    s.RadialPosition = RadialCenter + this.RADIAL.ScaleRadialPosition(radialMinus, s.CombatRange, RadialPositions[radialMinus] - RadialCenter);
                 break;
             }
         }
@@ -3173,7 +3173,7 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
         {
             if (!_ships[i].Occupied)
             {
-                float dist = (_ships[i] as ShipAIBase).transform.Distance(this.Attacking ? this.Target.position : this.LastTargetPosition);
+                float dist = _ships[i].transform.Distance(this.Attacking ? this.Target.position : this.LastTargetPosition);
                 if (dist < nearestDist)
                 {
                     nearestShip = _ships[i];
@@ -3448,17 +3448,17 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
         {
             for (int i = 1; i < 7; ++i)
             {
-                int index1 = RadialAnalysis.RadialMod(this.RetreatRadial(leader.Rank) + i);
-                if (leader.RadialDistanceOkay(this.RadialDistances[index1]))
+                int radialPlus = RadialAnalysis.RadialMod(this.RetreatRadial(leader.Rank) + i);
+                if (leader.RadialDistanceOkay(this.RadialDistances[radialPlus]))
                 {
-                    this.SetRetreatRadial(leader.Rank, index1);
+                    this.SetRetreatRadial(leader.Rank, radialPlus);
                     this.SetRetreatPositionToRadial(leader);
                     return;
                 }
-                int index2 = RadialAnalysis.RadialMod(this.RetreatRadial(leader.Rank) - i);
-                if (leader.RadialDistanceOkay(this.RadialDistances[index2]))
+                int radialMinus = RadialAnalysis.RadialMod(this.RetreatRadial(leader.Rank) - i);
+                if (leader.RadialDistanceOkay(this.RadialDistances[radialMinus]))
                 {
-                    this.SetRetreatRadial(leader.Rank, index2);
+                    this.SetRetreatRadial(leader.Rank, radialMinus);
                     this.SetRetreatPositionToRadial(leader);
                     return;
                 }
@@ -3594,8 +3594,7 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
             {
                 this._pathCalcStatus = PathStatusEnum.Done;
                 Vector3 direction = (start - avoid).normalized;
-                Vector3 v3d = leader.AdjustForThreat(start + direction * leader.RetreatRange);
-                this.SetTurnPositionTemp(leader.Rank, leader.TrimPosition(v3d, start));
+                this.SetTurnPositionTemp(leader.Rank, leader.TrimPosition(leader.AdjustForThreat(start + direction * leader.RetreatRange), start));
             }
             else
             {
@@ -3708,12 +3707,12 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
             if (d > 0f && d < smallestDistance)
             {
                 smallestDistance = d;
-                predecessor = (ship as ShipAIBase);
+                predecessor = ship;
             }
         }
         if (predecessor == null) return;
-        float fwdspace = Mathf.Max((me as ShipAIBase).ForwardSpace, predecessor.ForwardSpace);
-        float latspace = Mathf.Max((me as ShipAIBase).MinLateralSpace, predecessor.MinLateralSpace);
+        float fwdspace = Mathf.Max(me.ForwardSpace, predecessor.ForwardSpace);
+        float latspace = Mathf.Max(me.MinLateralSpace, predecessor.MinLateralSpace);
         if (smallestDistance > fwdspace * 2f)
             speed = 0.075f * smallestDistance / fwdspace;
         else if (smallestDistance > fwdspace)
@@ -3759,13 +3758,13 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
                         if (d < smallestDistance)
                         {
                             smallestDistance = d;
-                            predecessor = (ship as ShipAIBase);
+                            predecessor = ship;
                         }
                     }
                     else if (d > smallestNegativeDistance)
                     {
                         smallestNegativeDistance = d;
-                        follower = (ship as ShipAIBase);
+                        follower = ship;
                     }
                 }
         }
@@ -3834,12 +3833,12 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
 
     internal void AlertCommEvent(string msg, CYSoldierSquad S)
     {
-        SendCommEvent(msg, S.Leader.gameObject, this.Target == null ? (GameObject)null : this.Target.gameObject);
+        SendCommEvent(msg, S.Leader.gameObject, this.Target == null ? null : this.Target.gameObject);
     }
 
     internal void AlertCommReply(string reply, CYSoldierSquad S)
     {
-        SendCommEvent(reply, S.Leader.gameObject, S.Target == null ? (GameObject)null : S.Target.gameObject, this.Target == null || this.Target == S.Target ? (GameObject)null : this.Target.gameObject);
+        SendCommEvent(reply, S.Leader.gameObject, S.Target == null ? null : S.Target.gameObject, this.Target == null || this.Target == S.Target ? null : this.Target.gameObject);
     }
 
     internal void ResetCheckIn()
