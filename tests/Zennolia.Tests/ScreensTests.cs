@@ -595,7 +595,7 @@ namespace Zennolia.Tests
 			Assert.Same(results.okButton.gameObject, FocusManager.selectedGameObject);
 		}
 
-		// Issue 20: the popups that the screens dispatch. Each shows what its content or the
+		// The popups that the screens dispatch. Each shows what its content or the
 		// player's data holds; its buttons do their part and close it.
 
 		static void ServerUpdate(string player)
