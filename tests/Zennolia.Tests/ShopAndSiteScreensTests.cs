@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Zennolia.Tests
 {
-	public class Screens2Tests
+	public class ShopAndSiteScreensTests
 	{
 		/// <summary>
 		/// Clears the start flag that a boot of an earlier test left set (its setter is protected).
