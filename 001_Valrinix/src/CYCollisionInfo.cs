@@ -298,20 +298,20 @@ public class CYCollisionInfo : MonoBehaviour
 	public bool PointIsInside(Vector3 p, out CYCollisionInfo.ContainEnum status)
 	{
 		status = CYCollisionInfo.ContainEnum.outside;
-		bool flag = false;
+		bool contained = false;
 		switch (this._areaType)
 		{
 			case CYCollisionInfo.AreaEnum.radius:
 			{
-				float single12 = Vector3Extensions.Distance(p, this.MyPosition);
-				if (single12 < this._radius)
+				float distance = Vector3Extensions.Distance(p, this.MyPosition);
+				if (distance < this._radius)
 				{
-					flag = true;
+					contained = true;
 					status = CYCollisionInfo.ContainEnum.inside;
 				}
-				if (single12 < this._radius + this.Buffer)
+				if (distance < this._radius + this.Buffer)
 				{
-					flag = true;
+					contained = true;
 					if (status == CYCollisionInfo.ContainEnum.outside)
 					{
 						status = CYCollisionInfo.ContainEnum.buffer;
@@ -326,14 +326,14 @@ public class CYCollisionInfo : MonoBehaviour
 				p = this._transform.InverseTransformPoint(p) - this._offset;
 				if (p.x > -this._extentX && p.x < this._extentX && p.z > -this._extentZ && p.z < this._extentZ)
 				{
-					flag = true;
+					contained = true;
 					status = CYCollisionInfo.ContainEnum.inside;
 				}
-				float buffer = this._extentX + this.Buffer;
-				float single13 = this._extentZ + this.Buffer;
-				if (p.x > -buffer && p.x < buffer && p.z > -single13 && p.z < single13)
+				float bufferedX = this._extentX + this.Buffer;
+				float bufferedZ = this._extentZ + this.Buffer;
+				if (p.x > -bufferedX && p.x < bufferedX && p.z > -bufferedZ && p.z < bufferedZ)
 				{
-					flag = true;
+					contained = true;
 					if (status == CYCollisionInfo.ContainEnum.outside)
 					{
 						status = CYCollisionInfo.ContainEnum.buffer;
@@ -342,7 +342,7 @@ public class CYCollisionInfo : MonoBehaviour
 				break;
 			}
 		}
-		return flag;
+		return contained;
 	}
 
 	internal virtual bool VectorIntersects(Vector3 origin, Vector3 direction)
@@ -356,12 +356,12 @@ public class CYCollisionInfo : MonoBehaviour
 	/// </summary>
 	internal Vector3 GetPointOnBounds(Vector3 v, bool useBuffer = false)
 	{
-		float single = (!useBuffer ? 0f : this.Buffer);
+		float buffer = (!useBuffer ? 0f : this.Buffer);
 		switch (this._areaType)
 		{
 			case CYCollisionInfo.AreaEnum.radius:
 			{
-				return this.MyPosition + (v.normalized * (this._radius + single));
+				return this.MyPosition + (v.normalized * (this._radius + buffer));
 			}
 			case CYCollisionInfo.AreaEnum.extents:
 			{
@@ -369,19 +369,19 @@ public class CYCollisionInfo : MonoBehaviour
 				// as any edge. It is then scaled back along itself onto the side it crosses.
 				v = v.normalized * (!useBuffer ? this._lengthToCorner : this._lengthToCornerBuffer);
 				v = this.MyTransform.InverseTransformDirection(v);
-				float single1 = Vector3Extensions.Angle(v, Vector3.forward);
+				float angle = Vector3Extensions.Angle(v, Vector3.forward);
 				// Rays within the corner angle of forward or back cross a front or rear side, so
 				// it is scaled by z. Any other ray crosses a left or right side, so it is scaled by x.
-				if (single1 <= this._angleToCorner || single1 >= 180f - this._angleToCorner)
+				if (angle <= this._angleToCorner || angle >= 180f - this._angleToCorner)
 				{
-					if (Mathf.Abs(v.z) > this._extentZ + single)
+					if (Mathf.Abs(v.z) > this._extentZ + buffer)
 					{
-						v = v * ((this._extentZ + single) / Mathf.Abs(v.z));
+						v = v * ((this._extentZ + buffer) / Mathf.Abs(v.z));
 					}
 				}
-				else if (Mathf.Abs(v.x) > this._extentX + single)
+				else if (Mathf.Abs(v.x) > this._extentX + buffer)
 				{
-					v = v * ((this._extentX + single) / Mathf.Abs(v.x));
+					v = v * ((this._extentX + buffer) / Mathf.Abs(v.x));
 				}
 				return this.MyPosition + this.MyTransform.TransformDirection(v);
 			}
@@ -413,15 +413,15 @@ public class CYCollisionInfo : MonoBehaviour
 			// by containment. Blue means outside, yellow buffer, red inside.
 			for (int i = 0; i < 25; i++)
 			{
-				Vector3 insideUnitCircle = UnityEngine.Random.insideUnitCircle;
+				Vector3 point = UnityEngine.Random.insideUnitCircle;
 				// insideUnitCircle lies in X/Y, so it is moved onto the horizontal X/Z plane.
-				insideUnitCircle.z = insideUnitCircle.y;
-				insideUnitCircle.y = 0f;
-				insideUnitCircle = insideUnitCircle * this.TestPointInside;
-				insideUnitCircle = insideUnitCircle + base.transform.position;
-				CYCollisionInfo.ContainEnum containEnum = CYCollisionInfo.ContainEnum.outside;
-				this.PointIsInside(insideUnitCircle, out containEnum);
-				switch (containEnum)
+				point.z = point.y;
+				point.y = 0f;
+				point = point * this.TestPointInside;
+				point = point + base.transform.position;
+				CYCollisionInfo.ContainEnum status = CYCollisionInfo.ContainEnum.outside;
+				this.PointIsInside(point, out status);
+				switch (status)
 				{
 					case CYCollisionInfo.ContainEnum.outside:
 					{
@@ -439,7 +439,7 @@ public class CYCollisionInfo : MonoBehaviour
 						break;
 					}
 				}
-				Gizmos.DrawSphere(insideUnitCircle, 0.25f);
+				Gizmos.DrawSphere(point, 0.25f);
 			}
 			Gizmos.color = Color.green;
 			Gizmos.DrawWireSphere(base.transform.TransformPoint(this.PII), 0.35f);
@@ -448,19 +448,19 @@ public class CYCollisionInfo : MonoBehaviour
 		{
 			for (int j = 0; j < 10; j++)
 			{
-				Vector3 insideUnitCircle1 = UnityEngine.Random.insideUnitCircle;
-				insideUnitCircle1.z = insideUnitCircle1.y;
-				insideUnitCircle1.y = 0f;
-				insideUnitCircle1 = insideUnitCircle1 * this.TestPointOnBounds;
+				Vector3 direction = UnityEngine.Random.insideUnitCircle;
+				direction.z = direction.y;
+				direction.y = 0f;
+				direction = direction * this.TestPointOnBounds;
 				Gizmos.color = Color.green;
-				Gizmos.DrawLine(this.MyPosition, this.MyPosition + insideUnitCircle1);
-				Gizmos.DrawSphere(this.MyPosition + insideUnitCircle1, 0.25f);
-				Vector3 pointOnBounds = this.GetPointOnBounds(insideUnitCircle1, false);
+				Gizmos.DrawLine(this.MyPosition, this.MyPosition + direction);
+				Gizmos.DrawSphere(this.MyPosition + direction, 0.25f);
+				Vector3 pointOnBounds = this.GetPointOnBounds(direction, false);
 				Gizmos.color = Color.red;
 				Gizmos.DrawSphere(pointOnBounds, 0.25f);
-				Vector3 vector3 = this.GetPointOnBounds(insideUnitCircle1, true);
+				Vector3 pointOnBuffer = this.GetPointOnBounds(direction, true);
 				Gizmos.color = Color.yellow;
-				Gizmos.DrawSphere(vector3, 0.25f);
+				Gizmos.DrawSphere(pointOnBuffer, 0.25f);
 			}
 		}
 	}
@@ -491,16 +491,16 @@ public class CYCollisionInfo : MonoBehaviour
 
 	protected virtual void DrawRectangle(Vector3 center, Vector3 length, Vector3 width)
 	{
-		Vector3 vector3 = center + length - width;
-		Vector3 vector31 = center + length + width;
-		Vector3 vector32 = center - length - width;
-		Vector3 vector33 = center - length + width;
-		Gizmos.DrawLine(vector3, vector31);
-		Gizmos.DrawLine(vector31, vector33);
-		Gizmos.DrawLine(vector33, vector32);
-		Gizmos.DrawLine(vector32, vector3);
+		Vector3 frontLeft = center + length - width;
+		Vector3 frontRight = center + length + width;
+		Vector3 backLeft = center - length - width;
+		Vector3 backRight = center - length + width;
+		Gizmos.DrawLine(frontLeft, frontRight);
+		Gizmos.DrawLine(frontRight, backRight);
+		Gizmos.DrawLine(backRight, backLeft);
+		Gizmos.DrawLine(backLeft, frontLeft);
 		// Line from the centre to a front corner shows which way the rectangle faces.
-		Gizmos.DrawLine(center, vector3);
+		Gizmos.DrawLine(center, frontLeft);
 	}
 
 	public enum AreaEnum : byte
