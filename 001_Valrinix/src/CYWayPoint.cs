@@ -206,18 +206,18 @@ public class CYWayPoint : PointBase
 			int slotExtra   = squad.TotalCount % wayPoints.Length;
 			int slotsIdeal  = (slotExtra == 0) ? slotSize : slotSize + 1;
 			
-			int i2 = 0;
-			for(int i1 = 0; i1 < wayPoints.Length; i1++)
+			int shipIndex = 0;
+			for(int branch = 0; branch < wayPoints.Length; branch++)
 			{
 				for(int j = 0; j < slotsIdeal; j++)
 				{
 					// Branch indexes follow the left-to-right x order, so SortLinks ordering
 					// decides which side of the squad takes which branch.
-					record.SetAssignment(i2, _sortedShips[i2], i1);
+					record.SetAssignment(shipIndex, _sortedShips[shipIndex], branch);
 					
 					// Returning here stops before the loop runs past the squad when fewer ships
 					// remain than slots.
-					if(++i2 >= squad.TotalCount) return;
+					if(++shipIndex >= squad.TotalCount) return;
 				}
 				
 				// Once the last extra ship is placed, later branches drop back to slotSize ships
