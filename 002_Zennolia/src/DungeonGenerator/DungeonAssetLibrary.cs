@@ -471,9 +471,9 @@ namespace DungeonGenerator
         /// A name with no matching AssetType member after upper-casing throws instead of returning
         /// a default. A null string throws as well.
         /// </summary>
-        public static AssetType TypeFromString(string str)
+        public static AssetType TypeFromString(string typeName)
         {
-            return (AssetType)System.Enum.Parse(typeof(AssetType), str.ToUpper(), true);
+            return (AssetType)System.Enum.Parse(typeof(AssetType), typeName.ToUpper(), true);
         }
     }
 
