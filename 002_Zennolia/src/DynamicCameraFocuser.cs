@@ -15,19 +15,18 @@ public class DynamicCameraFocuser : MonoBehaviour {
 
         if (_rotationEnabled)
         {
-            var transform1 = transform;
+            var cameraTransform = transform;
             // Turns the camera about its view axis by cameraRotationSpeed degrees per second. It
             // reads the heading of transform.up on the ground plane, which holds for a camera
             // looking straight down. Example: 1.5 makes a full turn in 240 s.
-            float angle = Mathf.Atan2(transform1.up.z, transform1.up.x) * Mathf.Rad2Deg;
+            float angle = Mathf.Atan2(cameraTransform.up.z, cameraTransform.up.x) * Mathf.Rad2Deg;
 
             angle += cameraRotationSpeed * Time.deltaTime;
 
             angle *= Mathf.Deg2Rad;
 
             Vector3 newUp = new Vector3(Mathf.Cos(angle), 0, Mathf.Sin(angle));
-            Quaternion rotation = Quaternion.LookRotation(transform1.forward, newUp);
-            transform1.rotation = rotation;
+            cameraTransform.rotation = Quaternion.LookRotation(cameraTransform.forward, newUp);
         }
        
     }
@@ -1175,8 +1174,7 @@ public class DynamicCameraFocuser : MonoBehaviour {
             }
             Vector2 intersection = r0 + (r * u);
             // The result has y 0, not the height of actualTarget.
-            Vector3 result = new Vector3(intersection.x, 0, intersection.y);
-            return result;
+            return new Vector3(intersection.x, 0, intersection.y);
         }
         else {
             return actualTarget;
