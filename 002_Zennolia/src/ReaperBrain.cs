@@ -711,7 +711,7 @@ public class ReaperBrain : AIBrain, IAnimationStringEventKeyReceiver
         if (_grappleState != GrappleStates.Inactive)
         {
             if (_grappleState == GrappleStates.Grappling &&
-                (bool) ((MobilityModule) entity.mobility).GetHeldEntity())
+                ((MobilityModule) entity.mobility).GetHeldEntity())
             {
                 aiGameInterface.SetEngineOverride(true);
                 StartCoroutine(ThrowTarget());
@@ -742,11 +742,11 @@ public class ReaperBrain : AIBrain, IAnimationStringEventKeyReceiver
             // Heading to the target in the XZ plane, converted from radians to degrees. For
             // example, an offset of (1, 0, 1) gives 45. DeltaAngle wraps the difference into
             // -180..180, so a target at 350 against a heading of 5 reads as -15.
-            float num1 = Mathf.Atan2(offset.z, offset.x) * 57.29578f;
-            float num2 = Mathf.DeltaAngle(entity.body.angleOfForward, num1);
+            float targetHeading = Mathf.Atan2(offset.z, offset.x) * 57.29578f;
+            float headingDelta = Mathf.DeltaAngle(entity.body.angleOfForward, targetHeading);
             // A grab is committed only when a spike or wall is in range to throw the target at, so
             // every grab has somewhere to be thrown.
-            if (!(Mathf.Abs(num2) < minAngleToGrab) || !FindThrowTarget())
+            if (!(Mathf.Abs(headingDelta) < minAngleToGrab) || !FindThrowTarget())
                 return;
             aiGameInterface.SetAbilityOverride(0, true);
             _grappleState = GrappleStates.Attempting;
@@ -781,11 +781,11 @@ public class ReaperBrain : AIBrain, IAnimationStringEventKeyReceiver
                 if (Physics.Raycast(ray, out raycastHit, direction.magnitude, throwTargetMask) &&
                     raycastHit.collider == collider)
                 {
-                    float magnitude = (raycastHit.point - entity.body.position).sqrMagnitude;
-                    if (magnitude < (double) wallCheck)
+                    float hitSqrDistance = (raycastHit.point - entity.body.position).sqrMagnitude;
+                    if (hitSqrDistance < wallCheck)
                     {
                         foundSpike = true;
-                        wallCheck = magnitude;
+                        wallCheck = hitSqrDistance;
                         spikeCheckDist = direction.sqrMagnitude;
                         _throwTargetPos = raycastHit.point;
                     }
@@ -804,11 +804,11 @@ public class ReaperBrain : AIBrain, IAnimationStringEventKeyReceiver
                 if (Physics.Raycast(ray, out raycastHit, direction.magnitude, throwTargetMask) &&
                     raycastHit.collider == collider)
                 {
-                    float magnitude = (raycastHit.point - entity.body.position).sqrMagnitude;
-                    if (magnitude < (double) sectionCheck)
+                    float hitSqrDistance = (raycastHit.point - entity.body.position).sqrMagnitude;
+                    if (hitSqrDistance < sectionCheck)
                     {
                         foundWall = true;
-                        sectionCheck = magnitude;
+                        sectionCheck = hitSqrDistance;
                         wallCheckDist = direction.sqrMagnitude;
                         _throwTargetPos = raycastHit.point;
                     }
