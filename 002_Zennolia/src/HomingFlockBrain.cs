@@ -77,7 +77,7 @@ public class HomingFlockBrain : SimpleHomingBrain, IPathRequester
         _pathHandler = GetComponent<ObjectPathHandler>();
         // Requires an ObjectPathHandler on the same GameObject; without one this call throws.
         _pathHandler.SetPathRequester(this);
-        ((Component)entity.body.GetSockets(Socket.InputType.BodyAnimationSequencer)[0]).GetComponent<BodyAnimationSequencer>().SetTextureSetState("BodyMaterial", "FlockBug");
+        entity.body.GetSockets(Socket.InputType.BodyAnimationSequencer)[0].GetComponent<BodyAnimationSequencer>().SetTextureSetState("BodyMaterial", "FlockBug");
     }
 
     public override void Detach()
@@ -97,10 +97,10 @@ public class HomingFlockBrain : SimpleHomingBrain, IPathRequester
     {
         if (_flockMates.Count == 0)
         {
-            foreach (Transform child in ((Component)entity).transform.parent)
+            foreach (Transform child in entity.transform.parent)
             {
-                if (child != (UnityEngine.Object)((Component)entity).transform)
-                    _flockMates.Add(((Component)child).GetComponent<Entity>().brain as HomingFlockBrain);
+                if (child != entity.transform)
+                    _flockMates.Add(child.GetComponent<Entity>().brain as HomingFlockBrain);
             }
         }
     }
@@ -123,7 +123,7 @@ public class HomingFlockBrain : SimpleHomingBrain, IPathRequester
         // A SightReference can outlive its GameObject. Unity's destroyed-object check clears the
         // stale target.
         if (this.target != null && !this.target.gameObject)
-            this.target = (SightReference)null;
+            this.target = null;
         if (this.entity.sensors.InRangeList.Count > 0)
             this.SelectTarget();
         // With no target, queued sound and damage events are drained. Each one sends homing to the
@@ -188,7 +188,7 @@ public class HomingFlockBrain : SimpleHomingBrain, IPathRequester
         this._animationSequencer.SetBool("Moving", true);
         // The member attacks only while the shared flock target still has a live GameObject. Its
         // own target is replaced by the flock's choice.
-        this._attacking = this._flockTarget != null && (bool)this._flockTarget.gameObject;
+        this._attacking = this._flockTarget != null && this._flockTarget.gameObject;
         this.target = this._flockTarget;
         if (!this._attacking)
             return;
@@ -201,18 +201,18 @@ public class HomingFlockBrain : SimpleHomingBrain, IPathRequester
     /// </summary>
     private void UpdateNearestSibling()
     {
-        float num1 = (this._flockCenter - this.entity.body.position).sqrMagnitude;
-        float num2 = 0.0f;
+        float centerDistanceSqr = (this._flockCenter - this.entity.body.position).sqrMagnitude;
+        float siblingDistanceSqr = 0.0f;
         for (int index = 0; index < this._flockMates.Count; ++index)
         {
             HomingFlockBrain flockMate = this._flockMates[index];
-            if ((bool)flockMate)
+            if (flockMate)
             {
-                float sqrMagnitude = (flockMate.entity.body.position - this.entity.body.position).sqrMagnitude;
-                if ((double)sqrMagnitude > (double)num2 && (double)sqrMagnitude < (double)num1)
+                float mateDistanceSqr = (flockMate.entity.body.position - this.entity.body.position).sqrMagnitude;
+                if ((double)mateDistanceSqr > (double)siblingDistanceSqr && (double)mateDistanceSqr < (double)centerDistanceSqr)
                 {
                     this._nearestSibling = flockMate;
-                    num2 = sqrMagnitude;
+                    siblingDistanceSqr = mateDistanceSqr;
                 }
             }
         }
@@ -224,18 +224,18 @@ public class HomingFlockBrain : SimpleHomingBrain, IPathRequester
     /// </summary>
     private void UpdateFlockTarget()
     {
-        float num1 = this.target != null && (bool)this.target.gameObject ? (this.target.gameObject.transform.position - this._flockCenter).sqrMagnitude : float.MaxValue;
+        float flockTargetDistanceSqr = this.target != null && this.target.gameObject ? (this.target.gameObject.transform.position - this._flockCenter).sqrMagnitude : float.MaxValue;
         this._flockTarget = this.target;
         for (int index = 0; index < this._flockMates.Count; ++index)
         {
             HomingFlockBrain flockMate = this._flockMates[index];
-            if (!((UnityEngine.Object)flockMate == (UnityEngine.Object)null) && flockMate.target != null && !((UnityEngine.Object)flockMate.target.gameObject == (UnityEngine.Object)null))
+            if (!(flockMate == null) && flockMate.target != null && !(flockMate.target.gameObject == null))
             {
-                float num2 = (flockMate.target.gameObject.transform.position - this._flockCenter).sqrMagnitude;
-                if ((double)num2 < (double)num1)
+                float mateTargetDistanceSqr = (flockMate.target.gameObject.transform.position - this._flockCenter).sqrMagnitude;
+                if ((double)mateTargetDistanceSqr < (double)flockTargetDistanceSqr)
                 {
                     this._flockTarget = flockMate.target;
-                    num1 = num2;
+                    flockTargetDistanceSqr = mateTargetDistanceSqr;
                 }
             }
         }
@@ -246,7 +246,7 @@ public class HomingFlockBrain : SimpleHomingBrain, IPathRequester
             this._targetPos = this._flockTarget.lastSeenLocation;
         }
         else
-            this._flockTarget = (SightReference)null;
+            this._flockTarget = null;
     }
 
     /// <summary>
@@ -257,13 +257,12 @@ public class HomingFlockBrain : SimpleHomingBrain, IPathRequester
     {
         get
         {
-            Vector3 position = this.entity.body.position;
-            Vector3 vector3 = position - this.entity.body.forward * 20f;
-            if (this._pathHandler.PositionIsOnGraph(vector3))
-                this._lastGoodPos = vector3;
+            Vector3 start = this.entity.body.position - this.entity.body.forward * 20f;
+            if (this._pathHandler.PositionIsOnGraph(start))
+                this._lastGoodPos = start;
             else
-                vector3 = this._lastGoodPos;
-            return vector3;
+                start = this._lastGoodPos;
+            return start;
         }
     }
 
@@ -272,7 +271,7 @@ public class HomingFlockBrain : SimpleHomingBrain, IPathRequester
         get
         {
             // Falls back to own position when no sibling is set or the sibling was destroyed.
-            return (bool)(UnityEngine.Object)this._nearestSibling ? this._nearestSibling.entity.body.position : this.entity.body.position;
+            return this._nearestSibling ? this._nearestSibling.entity.body.position : this.entity.body.position;
         }
     }
 
@@ -295,41 +294,41 @@ public class HomingFlockBrain : SimpleHomingBrain, IPathRequester
     /// </summary>
     protected Vector3 UpdateHeading()
     {
-        Vector3 zero = Vector3.zero;
+        Vector3 heading = Vector3.zero;
         if (this._targeting)
         {
             float totalHeadings = 0.0f;
-            zero = this.GetTargetHeading(ref totalHeadings) + this.GetCohesionHeading(ref totalHeadings) + this.GetSeperationHeading(ref totalHeadings) + this.GetAlignmentHeading(ref totalHeadings) + this.GetObstacleAvoidanceHeading(ref totalHeadings) + this.GetDamageAvoidanceHeading(ref totalHeadings);
-            zero = (double)totalHeadings <= 0.0 ? this.transform.forward : zero / totalHeadings;
-            Debug.DrawLine(this.transform.position, this.transform.position + zero, this.finalHeadingColor, 0.0f, true);
+            heading = this.GetTargetHeading(ref totalHeadings) + this.GetCohesionHeading(ref totalHeadings) + this.GetSeperationHeading(ref totalHeadings) + this.GetAlignmentHeading(ref totalHeadings) + this.GetObstacleAvoidanceHeading(ref totalHeadings) + this.GetDamageAvoidanceHeading(ref totalHeadings);
+            heading = (double)totalHeadings <= 0.0 ? this.transform.forward : heading / totalHeadings;
+            Debug.DrawLine(this.transform.position, this.transform.position + heading, this.finalHeadingColor, 0.0f, true);
             Debug.DrawLine(this.transform.position, this.transform.position + this.transform.forward, this.facingColor, 0.0f, true);
         }
-        return zero;
+        return heading;
     }
 
     protected Vector3 GetTargetHeading(ref float totalHeadings)
     {
-        Vector3 normalized = (this._targetPos - this.entity.body.position).normalized;
-        Vector3 b = this.GetHeadingToTarget(normalized);
+        Vector3 targetDirection = (this._targetPos - this.entity.body.position).normalized;
+        Vector3 heading = this.GetHeadingToTarget(targetDirection);
         // The curve is sampled at 1 minus the raw heading length over maxTargetHeadingInfluence.
         // Example: length 1 with a max of 4 samples it at 0.75, then scales by 4.
-        Vector3 vector3_1 = (b).normalized * targetInfluenceCurve.Evaluate(1f - Mathf.Clamp01(b.magnitude / this.maxTargetHeadingInfluence)) * this.maxTargetHeadingInfluence;
-        Debug.DrawLine(this.entity.body.position, (this.entity.body.position + (vector3_1)), this.targetHeadingColor, 0.0f, true);
+        Vector3 targetHeading = (heading).normalized * targetInfluenceCurve.Evaluate(1f - Mathf.Clamp01(heading.magnitude / this.maxTargetHeadingInfluence)) * this.maxTargetHeadingInfluence;
+        Debug.DrawLine(this.entity.body.position, (this.entity.body.position + (targetHeading)), this.targetHeadingColor, 0.0f, true);
         ++totalHeadings;
-        return vector3_1;
+        return targetHeading;
     }
 
     protected Vector3 GetCohesionHeading(ref float totalHeadings)
     {
         UpdateFlockCenter();
-        float f = (this.entity.body.position - this._flockCenter).magnitude;
+        float centerDistance = (this.entity.body.position - this._flockCenter).magnitude;
         // Pull grows with distance from the center. Example: 15 units away with a max of 30
         // samples the curve at 0.5. At the center the normalized zero vector gives no pull.
-        float t = this.cohesionInfluenceCurve.Evaluate(Mathf.Clamp01(f / (this.maxDistanceFromCenter)));
-        Vector3 vector3 = (this._flockCenter - this.entity.body.position).normalized * t * this.maxCohesionInfluence;
+        float t = this.cohesionInfluenceCurve.Evaluate(Mathf.Clamp01(centerDistance / (this.maxDistanceFromCenter)));
+        Vector3 cohesionHeading = (this._flockCenter - this.entity.body.position).normalized * t * this.maxCohesionInfluence;
         ++totalHeadings;
-        Debug.DrawLine(this.entity.body.position, this.entity.body.position + vector3, this.cohesionHeadingColor, 0.0f, true);
-        return vector3;
+        Debug.DrawLine(this.entity.body.position, this.entity.body.position + cohesionHeading, this.cohesionHeadingColor, 0.0f, true);
+        return cohesionHeading;
     }
 
     /// <summary>
@@ -342,140 +341,140 @@ public class HomingFlockBrain : SimpleHomingBrain, IPathRequester
         this._flockCenter = this.entity.body.position;
         if (this._flockMates.Count > 1)
         {
-            int num = 1;
+            int pointCount = 1;
             for (int index = 0; index < this._flockMates.Count; ++index)
             {
                 HomingFlockBrain flockMate = this._flockMates[index];
-                if ((bool)flockMate && flockMate != (UnityEngine.Object)this)
+                if (flockMate && flockMate != this)
                 {
-                    Vector3 position = flockMate.entity.body.position;
-                    Vector3 b = position - this.entity.body.position;
-                    float t = this.cohesionRangeCurve.Evaluate(Mathf.Clamp01(b.magnitude / (this.localFlockCoherenceRange)));
+                    Vector3 matePosition = flockMate.entity.body.position;
+                    Vector3 toMate = matePosition - this.entity.body.position;
+                    float t = this.cohesionRangeCurve.Evaluate(Mathf.Clamp01(toMate.magnitude / (this.localFlockCoherenceRange)));
                     if ((double)t > 0.0)
                     {
-                        this._flockCenter += Vector3.Lerp(this.entity.body.position, position, t);
-                        ++num;
+                        this._flockCenter += Vector3.Lerp(this.entity.body.position, matePosition, t);
+                        ++pointCount;
                     }
                 }
             }
-            if ((double)num <= 0.0)
+            if ((double)pointCount <= 0.0)
                 return;
-            this._flockCenter /= (float)num;
+            this._flockCenter /= (float)pointCount;
         }
     }
 
     protected Vector3 GetAlignmentHeading(ref float totalHeadings)
     {
-        Vector3 zero = Vector3.zero;
+        Vector3 alignmentHeading = Vector3.zero;
         if (this._flockMates.Count > 1)
         {
             for (int index = 0; index < this._flockMates.Count; ++index)
             {
                 HomingFlockBrain flockMate = this._flockMates[index];
-                if ((bool)flockMate && flockMate != (UnityEngine.Object)this)
+                if (flockMate && flockMate != this)
                 {
                     // Weight runs from 1 at zero distance down to 0 at maxAlignmentRange, before
                     // the curve is applied.
                     float t = 1f - Mathf.Clamp01((this.entity.body.position - flockMate.entity.body.position).magnitude / (this.maxAlignmentRange));
-                    zero += flockMate.entity.body.forward * this.maxAlignmentInfluence * alignmentRangeCurve.Evaluate(t);
+                    alignmentHeading += flockMate.entity.body.forward * this.maxAlignmentInfluence * alignmentRangeCurve.Evaluate(t);
                     ++totalHeadings;
                 }
             }
-            Debug.DrawLine(this.entity.body.position, this.entity.body.position + zero, this.alignmentHeadingColor, 0.0f, true);
+            Debug.DrawLine(this.entity.body.position, this.entity.body.position + alignmentHeading, this.alignmentHeadingColor, 0.0f, true);
         }
-        return zero;
+        return alignmentHeading;
     }
 
     protected Vector3 GetSeperationHeading(ref float totalHeadings)
     {
-        Vector3 vector3 = Vector3.zero;
+        Vector3 separationHeading = Vector3.zero;
         if (this._flockMates.Count > 1)
         {
             for (int index = 0; index < this._flockMates.Count; ++index)
             {
                 HomingFlockBrain flockMate = this._flockMates[index];
-                if ((bool)flockMate && flockMate != (UnityEngine.Object)this.transform)
+                if (flockMate && flockMate != this.transform)
                 {
-                    Vector3 vector = this.transform.position - flockMate.entity.body.position;
+                    Vector3 fromMate = this.transform.position - flockMate.entity.body.position;
                     // Curve input is 1 when touching a mate and 0 at minProximityToOthers or
                     // beyond.
-                    float t = this.seperationInfluenceCurve.Evaluate(1f - Mathf.Clamp01(vector.magnitude / (this.minProximityToOthers)));
-                    vector3 += (vector).normalized * t * this.maxSeperationInfluence;
+                    float t = this.seperationInfluenceCurve.Evaluate(1f - Mathf.Clamp01(fromMate.magnitude / (this.minProximityToOthers)));
+                    separationHeading += (fromMate).normalized * t * this.maxSeperationInfluence;
                     ++totalHeadings;
                 }
             }
-            Debug.DrawLine(this.entity.body.position, this.entity.body.position + vector3, this.seperationHeadingColor, 0.0f, true);
+            Debug.DrawLine(this.entity.body.position, this.entity.body.position + separationHeading, this.seperationHeadingColor, 0.0f, true);
         }
-        return vector3;
+        return separationHeading;
     }
 
     protected Vector3 GetDamageAvoidanceHeading(ref float totalHeadings)
     {
         // Caching health here sets the baseline TakingDamage measures the next drop from.
         this._lastHealthVal = this.entity.damage.currentEffectiveHealth;
-        Vector3 zero = Vector3.zero;
+        Vector3 avoidanceHeading = Vector3.zero;
         if (HomingFlockBrain._accruedDamage.Count > 0)
         {
             using (Queue<HomingFlockBrain.DamageRecord>.Enumerator enumerator = HomingFlockBrain._accruedDamage.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
-                    HomingFlockBrain.DamageRecord current = enumerator.Current;
-                    if (current.sourceOfThreat != (UnityEngine.Object)null)
+                    HomingFlockBrain.DamageRecord record = enumerator.Current;
+                    if (record.sourceOfThreat != null)
                     {
                         // Age weight is 1 for a fresh hit and 0 once trackedDamagePeriod has
                         // passed.
-                        float t = 1f - Mathf.Clamp01((Time.time - current.timestamp) / this.trackedDamagePeriod);
-                        float f = current.damageValue * this.trackedDamageCurve.Evaluate(t);
+                        float t = 1f - Mathf.Clamp01((Time.time - record.timestamp) / this.trackedDamagePeriod);
+                        float weightedDamage = record.damageValue * this.trackedDamageCurve.Evaluate(t);
                         // Scales the damage by its size relative to maximum health and to current
                         // health.
-                        f *= maxTotalHealthPercentageScalar * this.totalHealthScalarCurve.Evaluate(Mathf.Clamp01(f / this.entity.damage.maximumHealth)) * (maxCurrentHealthPercentageScalar * this.currentHealthScalarCurve.Evaluate(Mathf.Clamp01(f / this.entity.damage.currentEffectiveHealth)));
-                        float t1 = this.maxDamageInfluence * this.damageInfluenceCurve.Evaluate(Mathf.Clamp01(f / this.entity.damage.maximumHealth));
+                        weightedDamage *= maxTotalHealthPercentageScalar * this.totalHealthScalarCurve.Evaluate(Mathf.Clamp01(weightedDamage / this.entity.damage.maximumHealth)) * (maxCurrentHealthPercentageScalar * this.currentHealthScalarCurve.Evaluate(Mathf.Clamp01(weightedDamage / this.entity.damage.currentEffectiveHealth)));
+                        float influence = this.maxDamageInfluence * this.damageInfluenceCurve.Evaluate(Mathf.Clamp01(weightedDamage / this.entity.damage.maximumHealth));
                         float angleOfForward = this.entity.body.angleOfForward;
-                        Vector3 vector3 = current.sourceOfThreat.position - this.entity.body.position;
+                        Vector3 toThreat = record.sourceOfThreat.position - this.entity.body.position;
                         // Converts radians to degrees. The member sidesteps 90 degrees from the
                         // threat bearing, toward the side its forward already leans. Example:
                         // threat at 0 and forward at 30 gives a heading of 90.
-                        float num1 = Mathf.Atan2(vector3.z, vector3.x) * 57.29578f;
-                        float num2 = Mathf.DeltaAngle(num1, angleOfForward);
-                        float num3 = (float)(((double)num1 + (double)Mathf.Sign(num2) * 90.0) * (Math.PI / 180.0));
-                        Vector3 b = new Vector3(Mathf.Cos(num3), 0.0f, Mathf.Sin(num3));
+                        float threatAngle = Mathf.Atan2(toThreat.z, toThreat.x) * 57.29578f;
+                        float forwardOffset = Mathf.DeltaAngle(threatAngle, angleOfForward);
+                        float sidestepRadians = (float)(((double)threatAngle + (double)Mathf.Sign(forwardOffset) * 90.0) * (Math.PI / 180.0));
+                        Vector3 sidestep = new Vector3(Mathf.Cos(sidestepRadians), 0.0f, Mathf.Sin(sidestepRadians));
                         // Hits farther than maxDistanceFromDamage from this body have a proximity
                         // input of 0.
-                        float t2 = this.damageProximityCurve.Evaluate(1f - Mathf.Clamp01((this.entity.body.position - current.pointOfDamage).magnitude / maxDistanceFromDamage));
-                        zero += b * t1 * t2;
+                        float proximity = this.damageProximityCurve.Evaluate(1f - Mathf.Clamp01((this.entity.body.position - record.pointOfDamage).magnitude / maxDistanceFromDamage));
+                        avoidanceHeading += sidestep * influence * proximity;
                         ++totalHeadings;
                     }
                 }
             }
-            Debug.DrawLine(this.entity.body.position, this.entity.body.position + zero, this.damageAvoidanceColor, 0.0f, true);
+            Debug.DrawLine(this.entity.body.position, this.entity.body.position + avoidanceHeading, this.damageAvoidanceColor, 0.0f, true);
         }
-        return zero;
+        return avoidanceHeading;
     }
 
     protected Vector3 GetObstacleAvoidanceHeading(ref float totalHeadings)
     {
-        int num = 1 << LayerMask.NameToLayer("Obstacles") | 1 << LayerMask.NameToLayer("Asteroids") | 1 << LayerMask.NameToLayer("AvoidanceTriggerCollider");
+        int obstacleMask = 1 << LayerMask.NameToLayer("Obstacles") | 1 << LayerMask.NameToLayer("Asteroids") | 1 << LayerMask.NameToLayer("AvoidanceTriggerCollider");
         Ray ray = new Ray();
         ray.direction = this.entity.body.forward;
         ray.origin = this.entity.body.position;
-        Vector3 vector3 = this._flockCenter - this.entity.body.position;
+        Vector3 toCenter = this._flockCenter - this.entity.body.position;
         RaycastHit hitInfo;
         // On a hit, steers perpendicular to the surface, toward the side where the flock center
         // lies, so members turn the same way around the obstacle.
-        if (Physics.Raycast(ray, out hitInfo, this.maxObstacleAvoidanceDist, num))
+        if (Physics.Raycast(ray, out hitInfo, this.maxObstacleAvoidanceDist, obstacleMask))
         {
             ++totalHeadings;
             Vector3 normal = -hitInfo.normal;
-            float num2 = Mathf.Atan2(normal.z, normal.x) * 57.29578f;
-            float num3 = Mathf.Atan2(vector3.z, vector3.x) * 57.29578f;
-            float num4 = Mathf.DeltaAngle(num2, num3);
-            float num5 = num2 + 90f * Mathf.Sign(num4);
-            float num6 = num5 * ((float)Math.PI / 180f);
-            Vector3 vector3_1 = new Vector3(Mathf.Cos(num6), 0.0f, Mathf.Sin(num6));
-            return vector3_1 * maxObstacleInfluence;
+            float wallAngle = Mathf.Atan2(normal.z, normal.x) * 57.29578f;
+            float centerAngle = Mathf.Atan2(toCenter.z, toCenter.x) * 57.29578f;
+            float centerSide = Mathf.DeltaAngle(wallAngle, centerAngle);
+            float steerAngle = wallAngle + 90f * Mathf.Sign(centerSide);
+            float steerRadians = steerAngle * ((float)Math.PI / 180f);
+            Vector3 steer = new Vector3(Mathf.Cos(steerRadians), 0.0f, Mathf.Sin(steerRadians));
+            return steer * maxObstacleInfluence;
         } else if (!HasLOStoPoint(_targetPos, false))
-            return vector3.normalized * this.maxObstacleInfluence;
+            return toCenter.normalized * this.maxObstacleInfluence;
         return Vector3.zero;
     }
 
@@ -486,12 +485,12 @@ public class HomingFlockBrain : SimpleHomingBrain, IPathRequester
     public override void TakingDamage()
     {
         DamageModule damageModule = entity.damage as DamageModule;
-        if ((UnityEngine.Object)damageModule.lastEntityToDealDamage != (UnityEngine.Object)null)
+        if (damageModule.lastEntityToDealDamage != null)
         {
             HomingFlockBrain.DamageRecord damageRecord;
             damageRecord.timestamp = Time.time;
             damageRecord.damageValue = this._lastHealthVal - this.entity.damage.currentEffectiveHealth;
-            damageRecord.sourceOfThreat = ((Component)damageModule.lastEntityToDealDamage).transform;
+            damageRecord.sourceOfThreat = damageModule.lastEntityToDealDamage.transform;
             Vector3? lastPointOfDamage = damageModule.lastPointOfDamage;
             damageRecord.pointOfDamage = lastPointOfDamage.HasValue ? lastPointOfDamage.Value : this.entity.body.position;
             HomingFlockBrain._accruedDamage.Enqueue(damageRecord);
@@ -504,17 +503,17 @@ public class HomingFlockBrain : SimpleHomingBrain, IPathRequester
         if (HomingFlockBrain._lastHiveMindUpdateFrame >= Time.frameCount)
             return;
         // Cutoff example: at time 10 with a period of 0.5, records stamped before 9.5 expire.
-        float num1 = Time.time - HomingFlockBrain._hiveMindTrackedDamagePeriod;
-        int num2 = 0;
+        float cutoff = Time.time - HomingFlockBrain._hiveMindTrackedDamagePeriod;
+        int expiredCount = 0;
         // Counts expired records from the front and dequeues them after enumeration, because a
         // Queue cannot be modified while it is enumerated. This relies on the queue being in time
         // order.
         using (Queue<HomingFlockBrain.DamageRecord>.Enumerator enumerator = HomingFlockBrain._accruedDamage.GetEnumerator())
         {
-            while (enumerator.MoveNext() && enumerator.Current.timestamp < (double)num1)
-                ++num2;
+            while (enumerator.MoveNext() && enumerator.Current.timestamp < (double)cutoff)
+                ++expiredCount;
         }
-        for (int index = 0; index < num2; ++index)
+        for (int index = 0; index < expiredCount; ++index)
             HomingFlockBrain._accruedDamage.Dequeue();
     }
 
