@@ -260,8 +260,7 @@ public class SimpleHomingBrain : Brain, ICollisionEnterDetailed, IAnimationStrin
 		// threatTriggerRadius behind the pool's centre along its forward.
 		if (_insideLavaObject != null)
 		{
-			Vector3 vector = _insideLavaObject.transform.position - _insideLavaObject.threatTriggerRadius * _insideLavaObject.transform.forward;
-			_targetPos = vector;
+			_targetPos = _insideLavaObject.transform.position - _insideLavaObject.threatTriggerRadius * _insideLavaObject.transform.forward;
 			MoveTowardTarget(_targetPos);
 		}
 		else
@@ -284,40 +283,40 @@ public class SimpleHomingBrain : Brain, ICollisionEnterDetailed, IAnimationStrin
 			{
 				// All pending events are drained this tick. Sounds count from any sender, damage
 				// only from intelligentFaction senders, and other events are discarded.
-				Vector3? vector2 = null;
+				Vector3? eventPos = null;
 				while (_eventManager.Count > 0)
 				{
-					CYEvent cYEvent = _eventManager.Remove();
-					string name = cYEvent.Type.Name;
-					if (name == "MajorSound")
+					CYEvent cyEvent = _eventManager.Remove();
+					string eventName = cyEvent.Type.Name;
+					if (eventName == "MajorSound")
 					{
-						if (!_eventQueue.ContainsKey(cYEvent.Sender))
+						if (!_eventQueue.ContainsKey(cyEvent.Sender))
 						{
-							_eventQueue.Add(cYEvent.Sender, new Queue<CYEvent>());
+							_eventQueue.Add(cyEvent.Sender, new Queue<CYEvent>());
 						}
-						_eventQueue[cYEvent.Sender].Enqueue(cYEvent);
+						_eventQueue[cyEvent.Sender].Enqueue(cyEvent);
 						SetIdle(false);
-						vector2 = GetClosestEventPos();
-						if (vector2.HasValue)
+						eventPos = GetClosestEventPos();
+						if (eventPos.HasValue)
 						{
-							_targetPos = vector2.Value;
+							_targetPos = eventPos.Value;
 							// Targets are kept on the y = 0 plane.
 							_targetPos.y = 0f;
 							_homingState = HomingStates.Homing;
 						}
 					}
-					else if (name == "TakingDamage" && CYTagsManager.CheckTag(cYEvent.Sender, "intelligentFaction"))
+					else if (eventName == "TakingDamage" && CYTagsManager.CheckTag(cyEvent.Sender, "intelligentFaction"))
 					{
-						if (!_eventQueue.ContainsKey(cYEvent.Sender))
+						if (!_eventQueue.ContainsKey(cyEvent.Sender))
 						{
-							_eventQueue.Add(cYEvent.Sender, new Queue<CYEvent>());
+							_eventQueue.Add(cyEvent.Sender, new Queue<CYEvent>());
 						}
-						_eventQueue[cYEvent.Sender].Enqueue(cYEvent);
+						_eventQueue[cyEvent.Sender].Enqueue(cyEvent);
 						SetIdle(false);
-						vector2 = GetClosestEventPos();
-						if (vector2.HasValue)
+						eventPos = GetClosestEventPos();
+						if (eventPos.HasValue)
 						{
-							_targetPos = vector2.Value;
+							_targetPos = eventPos.Value;
 							_targetPos.y = 0f;
 							_homingState = HomingStates.Homing;
 						}
@@ -327,7 +326,7 @@ public class SimpleHomingBrain : Brain, ICollisionEnterDetailed, IAnimationStrin
 				if (!_idleTillAttacking || !_idle)
 				{
 					// Rotation is faster when an event position was found.
-					Wander(vector2.HasValue);
+					Wander(eventPos.HasValue);
 				}
 			}
 			else if (!_idleTillAttacking || !_idle)
@@ -339,45 +338,45 @@ public class SimpleHomingBrain : Brain, ICollisionEnterDetailed, IAnimationStrin
 
 	protected void SelectTarget()
 	{
-		SightReference sightReference = target;
-		foreach (KeyValuePair<int, SightReference> item in entity.sensors.InRangeList)
+		SightReference previousTarget = target;
+		foreach (KeyValuePair<int, SightReference> entry in entity.sensors.InRangeList)
 		{
-			SightReference value = item.Value;
+			SightReference candidate = entry.Value;
 			// Once target is set, including one kept from earlier, every remaining candidate is
 			// skipped. The first candidate with line of sight that passes the tag filters wins.
-			if (!value.gameObject || target != null || !HasLOStoTarget(value))
+			if (!candidate.gameObject || target != null || !HasLOStoTarget(candidate))
 			{
 				continue;
 			}
-			bool flag = false;
-			bool flag2 = false;
+			bool invalidTarget = false;
+			bool fleeTarget = false;
 			for (int i = 0; i < _invalidTargetTags.Count; i++)
 			{
-				if (CYTagsManager.CheckTag(value.gameObject, _invalidTargetTags[i]))
+				if (CYTagsManager.CheckTag(candidate.gameObject, _invalidTargetTags[i]))
 				{
-					flag = true;
+					invalidTarget = true;
 					break;
 				}
 			}
-			if (flag)
+			if (invalidTarget)
 			{
 				continue;
 			}
 			for (int j = 0; j < _fleeTargetTags.Count; j++)
 			{
-				if (CYTagsManager.CheckTag(value.gameObject, _fleeTargetTags[j]))
+				if (CYTagsManager.CheckTag(candidate.gameObject, _fleeTargetTags[j]))
 				{
-					flag2 = true;
+					fleeTarget = true;
 					break;
 				}
 			}
-			if (target != null && !((value.gameObject.transform.position - entity.body.position).sqrMagnitude < (entity.body.position - target.gameObject.transform.position).sqrMagnitude))
+			if (target != null && !((candidate.gameObject.transform.position - entity.body.position).sqrMagnitude < (entity.body.position - target.gameObject.transform.position).sqrMagnitude))
 			{
 				continue;
 			}
-			target = value;
+			target = candidate;
 			// A flee-tagged target is still tracked, but movement is reversed away from it.
-			if (flag2)
+			if (fleeTarget)
 			{
 				_runFromTarget = true;
 			}
@@ -387,9 +386,9 @@ public class SimpleHomingBrain : Brain, ICollisionEnterDetailed, IAnimationStrin
 			}
 		}
 		// This is sent only on change. Invalid objects are reported as null.
-		if (target != sightReference)
+		if (target != previousTarget)
 		{
-			GameplayEventManager.SendGameplayEvent(ReusableObjectBase<EnemyTargetChangeEvent>.NewObject().Init(EnemyTargetChangeEvent.TargetType.SelfTarget, entity, sightReference != null && CustomExtensions.EntityGameObjectExtensions.IsValid(sightReference.gameObject) ? sightReference.gameObject : null, target != null && CustomExtensions.EntityGameObjectExtensions.IsValid(target.gameObject) ? target.gameObject : null));
+			GameplayEventManager.SendGameplayEvent(ReusableObjectBase<EnemyTargetChangeEvent>.NewObject().Init(EnemyTargetChangeEvent.TargetType.SelfTarget, entity, previousTarget != null && CustomExtensions.EntityGameObjectExtensions.IsValid(previousTarget.gameObject) ? previousTarget.gameObject : null, target != null && CustomExtensions.EntityGameObjectExtensions.IsValid(target.gameObject) ? target.gameObject : null));
 		}
 	}
 
@@ -401,39 +400,39 @@ public class SimpleHomingBrain : Brain, ICollisionEnterDetailed, IAnimationStrin
 	protected Vector3? GetClosestEventPos()
 	{
 		Vector3? result = null;
-		ReusableContainer<List<GameObject>, GameObject> reusableContainer = ReusablePrioritizedObjectBase<ReusableContainer<List<GameObject>, GameObject>>.NewObject();
-		foreach (KeyValuePair<GameObject, Queue<CYEvent>> item in _eventQueue)
+		ReusableContainer<List<GameObject>, GameObject> destroyedSenders = ReusablePrioritizedObjectBase<ReusableContainer<List<GameObject>, GameObject>>.NewObject();
+		foreach (KeyValuePair<GameObject, Queue<CYEvent>> senderEvents in _eventQueue)
 		{
 			// Destroyed senders are collected and removed after the loop because the dictionary
 			// cannot change while it is being enumerated.
-			if (item.Key == null)
+			if (senderEvents.Key == null)
 			{
-				reusableContainer.Add(item.Key);
+				destroyedSenders.Add(senderEvents.Key);
 				continue;
 			}
-			Vector3? vector = null;
-			while (item.Value.Count > _maxEventSamples)
+			Vector3? senderEventPos = null;
+			while (senderEvents.Value.Count > _maxEventSamples)
 			{
-				item.Value.Dequeue();
+				senderEvents.Value.Dequeue();
 			}
-			foreach (CYEvent item2 in item.Value)
+			foreach (CYEvent queuedEvent in senderEvents.Value)
 			{
-				if (!(Time.time - item2.TimeStamp > 2f) && (!vector.HasValue || (item2.Location - item.Key.transform.position).sqrMagnitude < (vector.Value - item.Key.transform.position).sqrMagnitude))
+				if (!(Time.time - queuedEvent.TimeStamp > 2f) && (!senderEventPos.HasValue || (queuedEvent.Location - senderEvents.Key.transform.position).sqrMagnitude < (senderEventPos.Value - senderEvents.Key.transform.position).sqrMagnitude))
 				{
-					vector = item2.Location;
+					senderEventPos = queuedEvent.Location;
 				}
 			}
-			if (!vector.HasValue || (result.HasValue && !((vector.Value - base.transform.position).sqrMagnitude < (result.Value - base.transform.position).sqrMagnitude)))
+			if (!senderEventPos.HasValue || (result.HasValue && !((senderEventPos.Value - base.transform.position).sqrMagnitude < (result.Value - base.transform.position).sqrMagnitude)))
 			{
 				continue;
 			}
-			result = vector.Value;
+			result = senderEventPos.Value;
 		}
-		for (int i = 0; i < reusableContainer.container.Count; i++)
+		for (int i = 0; i < destroyedSenders.container.Count; i++)
 		{
-			_eventQueue.Remove(reusableContainer.container[i]);
+			_eventQueue.Remove(destroyedSenders.container[i]);
 		}
-		ReusablePrioritizedObjectBase<ReusableContainer<List<GameObject>, GameObject>>.Recycle(reusableContainer);
+		ReusablePrioritizedObjectBase<ReusableContainer<List<GameObject>, GameObject>>.Recycle(destroyedSenders);
 		return result;
 	}
 
@@ -457,14 +456,14 @@ public class SimpleHomingBrain : Brain, ICollisionEnterDetailed, IAnimationStrin
 	protected bool HasLOStoPoint(Vector3 point, bool limitRange)
 	{
 		Ray losRay = default(Ray);
-		Vector3 vector = point - entity.body.position;
-		losRay.direction = vector;
+		Vector3 toPoint = point - entity.body.position;
+		losRay.direction = toPoint;
 		losRay.origin = entity.body.position;
 		RaycastHit hitInfo = default(RaycastHit);
 		// Own colliders are hidden so the ray does not hit this body. Both return paths restore
 		// Normal mode.
 		entity.body.SetRaycastMode(LOSHelper.RaycastMode.Hide);
-		if ((limitRange && vector.magnitude > _maximumHomingRange) || Physics.Raycast(losRay, out hitInfo, vector.magnitude, _losBlockingLayers))
+		if ((limitRange && toPoint.magnitude > _maximumHomingRange) || Physics.Raycast(losRay, out hitInfo, toPoint.magnitude, _losBlockingLayers))
 		{
 			entity.body.SetRaycastMode(LOSHelper.RaycastMode.Normal);
 			return false;
@@ -477,16 +476,16 @@ public class SimpleHomingBrain : Brain, ICollisionEnterDetailed, IAnimationStrin
 	{
 		_attacking = true;
 		_rotationThrottle = 1f;
-		_homingThrottle = 1f;
-		_idlingThrottle = 0.5f;
+		_homingThrottle = _AttackHomingThrottle;
+		_idlingThrottle = _AttackIdleThrottle;
 		// _attacking was just set, so this is always the target's position.
 		Vector3 position = ((!_attacking) ? _targetPos : attackedTarget.gameObject.transform.position);
-		Vector3 position2 = entity.body.position;
-		position2.y = 0f;
-		Vector3 normalized = (position - entity.body.position).normalized;
-		float magnitude = (position - entity.body.position).magnitude;
+		Vector3 ownPosition = entity.body.position;
+		ownPosition.y = 0f;
+		Vector3 direction = (position - entity.body.position).normalized;
+		float distance = (position - entity.body.position).magnitude;
 		// _targetPos is clamped against walls along the line to the target.
-		ValidateTargetPosition(normalized, magnitude);
+		ValidateTargetPosition(direction, distance);
 		MoveTowardTarget(_targetPos);
 		AttackTargetIfWithinRange(attackedTarget);
 	}
@@ -498,17 +497,17 @@ public class SimpleHomingBrain : Brain, ICollisionEnterDetailed, IAnimationStrin
 		if (_homingState != HomingStates.Seeking)
 		{
 			_attacking = false;
-			_homingThrottle = 0.1f;
-			_idlingThrottle = 0.1f;
+			_homingThrottle = _WanderHomingThrottle;
+			_idlingThrottle = _WanderIdleThrottle;
 			_rotationThrottle = ((!useAttackSpeed) ? 0.5f : 1f);
-			Vector3 vector = _targetPos - entity.body.position;
+			Vector3 toTarget = _targetPos - entity.body.position;
 			if (_homingState == HomingStates.Idling)
 			{
 				SelectRandomTargetPosition();
 			}
 			else
 			{
-				ValidateTargetPosition(vector.normalized, vector.magnitude);
+				ValidateTargetPosition(toTarget.normalized, toTarget.magnitude);
 			}
 			MoveTowardTarget(_targetPos);
 		}
@@ -518,10 +517,10 @@ public class SimpleHomingBrain : Brain, ICollisionEnterDetailed, IAnimationStrin
 	{
 		// The new heading is 80–180° from forward in the XZ plane. For example, forward (1,0,0) is
 		// 0°, and adding 120° gives (-0.5, 0, 0.866).
-		float num = Mathf.Atan2(entity.body.forward.z, entity.body.forward.x) * 57.29578f;
-		float num2 = num + Random.Range(80f, 180f);
-		float f = num2 * Mathf.Deg2Rad;
-		Vector3 direction = new Vector3(Mathf.Cos(f), 0f, Mathf.Sin(f));
+		float forwardAngle = Mathf.Atan2(entity.body.forward.z, entity.body.forward.x) * 57.29578f;
+		float headingAngle = forwardAngle + Random.Range(80f, 180f);
+		float headingRadians = headingAngle * Mathf.Deg2Rad;
+		Vector3 direction = new Vector3(Mathf.Cos(headingRadians), 0f, Mathf.Sin(headingRadians));
 		float distance = Random.Range(minWanderDistance, maxWanderDistance);
 		ValidateTargetPosition(direction, distance);
 		_homingState = HomingStates.Seeking;
@@ -561,8 +560,7 @@ public class SimpleHomingBrain : Brain, ICollisionEnterDetailed, IAnimationStrin
 		if (Physics.Raycast(ray, out hitInfo, randomDistance, LayerMaskManager.GetMask(mask)))
 		{
 			// Stops short by the body's largest radius so the centre does not end on the wall.
-			float num = (hitInfo.point - entity.body.position).magnitude - entity.body.collisionInfo.RadiusMax;
-			randomDistance = num;
+			randomDistance = (hitInfo.point - entity.body.position).magnitude - entity.body.collisionInfo.RadiusMax;
 		}
 		entity.body.SetRaycastMode(LOSHelper.RaycastMode.Normal);
 		_targetPos = entity.body.position + ray.direction * randomDistance;
@@ -571,52 +569,52 @@ public class SimpleHomingBrain : Brain, ICollisionEnterDetailed, IAnimationStrin
 
 	protected void MoveTowardTarget(Vector3 position)
 	{
-		ShipEngineModule shipEngineModule = (ShipEngineModule)entity.mobility;
+		ShipEngineModule engine = (ShipEngineModule)entity.mobility;
 		Vector3 movementDirection = GetMovementDirection(position);
 		// Above speed 1, the heading is corrected for drift. Below it, the creature faces the
 		// movement direction directly.
 		if (entity.mobility.velocity.sqrMagnitude > 1f)
 		{
 			Vector3 headingToTarget = GetHeadingToTarget(movementDirection);
-			shipEngineModule.SetHeading(headingToTarget * _rotationThrottle);
+			engine.SetHeading(headingToTarget * _rotationThrottle);
 		}
 		else
 		{
-			shipEngineModule.SetHeading(movementDirection * _rotationThrottle);
+			engine.SetHeading(movementDirection * _rotationThrottle);
 		}
 		// During a dodge it keeps thrusting even when within the desired proximity.
 		if ((position - entity.body.position).sqrMagnitude > _desiredProximitySqr || _avoidDamageTimer > 0f)
 		{
 			_homingState = HomingStates.Homing;
 			_targetPos = position;
-			Vector3 vector = _targetPos - entity.body.position;
+			Vector3 toTarget = _targetPos - entity.body.position;
 			if (!_attacking)
 			{
 				// A target behind the creature triggers a quick turnaround with high thrust, high
 				// rotation and strong stabilization.
-				if (Vector3.Dot(vector, entity.body.forward) < 0f)
+				if (Vector3.Dot(toTarget, entity.body.forward) < 0f)
 				{
 					_homingThrottle = _WanderQuickTurnAroundThrottle;
 					_rotationThrottle = _WanderQuickTurnAroundThrottle;
-					shipEngineModule.SetStabilizationThrottle(0.95f);
+					engine.SetStabilizationThrottle(0.95f);
 				}
 				else
 				{
-					_homingThrottle = 0.1f;
+					_homingThrottle = _WanderHomingThrottle;
 					_rotationThrottle = 1f;
-					shipEngineModule.SetStabilizationThrottle(0f);
+					engine.SetStabilizationThrottle(0f);
 				}
 			}
 			else
 			{
-				shipEngineModule.SetStabilizationThrottle(0f);
+				engine.SetStabilizationThrottle(0f);
 			}
-			shipEngineModule.SetThrustThrottle(_homingThrottle);
+			engine.SetThrustThrottle(_homingThrottle);
 			((ShipEngineModule)entity.mobility).ToggleEngineActive(true);
 		}
 		else
 		{
-			CheckForIdle(shipEngineModule);
+			CheckForIdle(engine);
 		}
 	}
 
@@ -641,33 +639,33 @@ public class SimpleHomingBrain : Brain, ICollisionEnterDetailed, IAnimationStrin
 		}
 		if (_avoidDamageTimer > 0f)
 		{
-			Vector3 vector = target.gameObject.transform.position - entity.body.position;
-			float num = Mathf.Atan2(vector.z, vector.x) * 57.29578f;
+			Vector3 toTarget = target.gameObject.transform.position - entity.body.position;
+			float targetAngle = Mathf.Atan2(toTarget.z, toTarget.x) * 57.29578f;
 			// While facing within 125° of the bearing to the target, the creature moves 45° off
 			// that bearing toward its facing side. For example, bearing 0° and forward 30° gives a
 			// move at 45°.
-			float num2 = Mathf.DeltaAngle(num, entity.body.angleOfForward);
-			if (Mathf.Abs(num2) < 125f)
+			float forwardOffset = Mathf.DeltaAngle(targetAngle, entity.body.angleOfForward);
+			if (Mathf.Abs(forwardOffset) < 125f)
 			{
-				float f = (num + 45f * Mathf.Sign(num2)) * Mathf.Deg2Rad;
-				return new Vector3(Mathf.Cos(f), 0f, Mathf.Sin(f));
+				float dodgeRadians = (targetAngle + 45f * Mathf.Sign(forwardOffset)) * Mathf.Deg2Rad;
+				return new Vector3(Mathf.Cos(dodgeRadians), 0f, Mathf.Sin(dodgeRadians));
 			}
 			// A negative timer is a cooldown of avoidDamageInterval seconds that counts up to
 			// zero. No new dodge starts until it ends.
 			_avoidDamageTimer = 0f - avoidDamageInterval;
-			Vector3 normalized = (position - entity.body.position).normalized;
+			Vector3 dodgeEndDirection = (position - entity.body.position).normalized;
 			if (_runFromTarget)
 			{
-				normalized *= -1f;
+				dodgeEndDirection *= -1f;
 			}
-			return normalized;
+			return dodgeEndDirection;
 		}
-		Vector3 normalized2 = (position - entity.body.position).normalized;
+		Vector3 moveDirection = (position - entity.body.position).normalized;
 		if (_runFromTarget)
 		{
-			normalized2 *= -1f;
+			moveDirection *= -1f;
 		}
-		return normalized2;
+		return moveDirection;
 	}
 
 	protected virtual void AttackTargetIfWithinRange(SightReference attackedTarget)
@@ -678,8 +676,8 @@ public class SimpleHomingBrain : Brain, ICollisionEnterDetailed, IAnimationStrin
 		{
 			return;
 		}
-		float sqrMagnitude = (attackedTarget.gameObject.transform.position - base.transform.position).sqrMagnitude;
-		if (sqrMagnitude <= _minimumAttackRangeSqr)
+		float distanceSqr = (attackedTarget.gameObject.transform.position - base.transform.position).sqrMagnitude;
+		if (distanceSqr <= _minimumAttackRangeSqr)
 		{
 			entity.abilities[0].ActivateAbility();
 		}
@@ -687,15 +685,14 @@ public class SimpleHomingBrain : Brain, ICollisionEnterDetailed, IAnimationStrin
 
 	protected Vector3 GetHeadingToTarget(Vector3 targetDirection)
 	{
-		float num = Mathf.Atan2(targetDirection.z, targetDirection.x) * 57.29578f;
-		float num2 = Mathf.Atan2(entity.mobility.velocity.z, entity.mobility.velocity.x) * 57.29578f;
-		float num3 = Mathf.DeltaAngle(num2, num);
+		float targetAngle = Mathf.Atan2(targetDirection.z, targetDirection.x) * 57.29578f;
+		float velocityAngle = Mathf.Atan2(entity.mobility.velocity.z, entity.mobility.velocity.x) * 57.29578f;
+		float angleGap = Mathf.DeltaAngle(velocityAngle, targetAngle);
 		// When the target is within 90° of the velocity, the heading overshoots by half the gap to
 		// counter drift. For example, velocity 0° and target 40° gives heading 60°.
-		float num4 = ((!(Mathf.Abs(num3) < 90f)) ? 0f : (num3 * 0.5f));
-		float f = (num + num4) * Mathf.Deg2Rad;
-		Vector3 result = new Vector3(Mathf.Cos(f), 0f, Mathf.Sin(f));
-		return result;
+		float overshoot = ((!(Mathf.Abs(angleGap) < 90f)) ? 0f : (angleGap * 0.5f));
+		float headingRadians = (targetAngle + overshoot) * Mathf.Deg2Rad;
+		return new Vector3(Mathf.Cos(headingRadians), 0f, Mathf.Sin(headingRadians));
 	}
 
 	protected void SetIdle(bool state)
@@ -761,10 +758,10 @@ public class SimpleHomingBrain : Brain, ICollisionEnterDetailed, IAnimationStrin
 		// is measured separately.
 		if (_avoidDamageTimer <= 0f)
 		{
-			DamageRecord item = default(DamageRecord);
-			item.timestamp = Time.time;
-			item.damageValue = _lastHealthVal - entity.damage.currentEffectiveHealth;
-			_aversionDamage.Enqueue(item);
+			DamageRecord record = default(DamageRecord);
+			record.timestamp = Time.time;
+			record.damageValue = _lastHealthVal - entity.damage.currentEffectiveHealth;
+			_aversionDamage.Enqueue(record);
 		}
 		_lastHealthVal = entity.damage.currentEffectiveHealth;
 	}
@@ -796,29 +793,29 @@ public class SimpleHomingBrain : Brain, ICollisionEnterDetailed, IAnimationStrin
 		}
 		// Records are in time order, so removal stops at the first recent one. For example, a
 		// period of 3 at time 10 drops timestamps below 7.
-		float num = Time.time - trackedAversionDamagePeriod;
-		int num2 = 0;
-		foreach (DamageRecord item in _aversionDamage)
+		float cutoff = Time.time - trackedAversionDamagePeriod;
+		int expiredCount = 0;
+		foreach (DamageRecord record in _aversionDamage)
 		{
-			if (item.timestamp < num)
+			if (record.timestamp < cutoff)
 			{
-				num2++;
+				expiredCount++;
 				continue;
 			}
 			break;
 		}
-		for (int i = 0; i < num2; i++)
+		for (int i = 0; i < expiredCount; i++)
 		{
 			_aversionDamage.Dequeue();
 		}
-		float num3 = 0f;
-		foreach (DamageRecord item2 in _aversionDamage)
+		float recentDamage = 0f;
+		foreach (DamageRecord record in _aversionDamage)
 		{
-			num3 += item2.damageValue;
+			recentDamage += record.damageValue;
 		}
 		// A dodge needs a valid target, enough strikes or enough recent damage, no cooldown
 		// running and ability 0 not active.
-		if (target != null && CustomExtensions.EntityGameObjectExtensions.IsValid(target.gameObject) && (_strikeCount >= maxAttacksBeforeDodge || num3 >= maxAversionDamage) && _avoidDamageTimer >= 0f && !entity.abilities[0].abilityActive)
+		if (target != null && CustomExtensions.EntityGameObjectExtensions.IsValid(target.gameObject) && (_strikeCount >= maxAttacksBeforeDodge || recentDamage >= maxAversionDamage) && _avoidDamageTimer >= 0f && !entity.abilities[0].abilityActive)
 		{
 			StartFlankDodge();
 		}
