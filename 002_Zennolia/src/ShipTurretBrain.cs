@@ -24,25 +24,25 @@ public class ShipTurretBrain : TurretBrain
 	private IEnumerator WaitForNextFrame()
 	{
 		yield return null;
-		Transform transform = entity.transform;
+		Transform ancestor = entity.transform;
 		// Walks up the ancestors. Entities without an AIBrain are passed over, and the first
 		// ancestor whose brain is an AIBrain supplies the ship brain.
-		while ((bool)transform)
+		while (ancestor)
 		{
-			transform = transform.parent;
-			if (transform == null)
+			ancestor = ancestor.parent;
+			if (ancestor == null)
 			{
 				break;
 			}
-			Entity parentEntity = transform.GetComponent<Entity>();
+			Entity parentEntity = ancestor.GetComponent<Entity>();
 			if (!(parentEntity != null))
 			{
 				continue;
 			}
-			AIBrain aIBrain = parentEntity.brain as AIBrain;
-			if ((bool)aIBrain)
+			AIBrain aiBrain = parentEntity.brain as AIBrain;
+			if (aiBrain)
 			{
-				_parentBrain = aIBrain.shipAiBase;
+				_parentBrain = aiBrain.shipAiBase;
 				break;
 			}
 		}
@@ -51,9 +51,8 @@ public class ShipTurretBrain : TurretBrain
 	private void FixedUpdate()
 	{
 		Vector3 position = entity.body.position;
-		Vector3 vector = position - _trackedPos;
 		// Velocity is estimated from the change in position over one fixed step.
-		_trackedVelocity = vector / Time.fixedDeltaTime;
+		_trackedVelocity = (position - _trackedPos) / Time.fixedDeltaTime;
 		_trackedPos = position;
 	}
 
@@ -61,11 +60,11 @@ public class ShipTurretBrain : TurretBrain
 	{
 		// The parent ship's target overrides whatever this turret sensed, and is marked visible
 		// with full heat.
-		if ((bool)_parentBrain && (bool)_parentBrain.Target)
+		if (_parentBrain && _parentBrain.Target)
 		{
-			SightReference sightReference = new SightReference(ReferenceTypeEnum.Normal, _parentBrain.Target.gameObject);
-			sightReference.visibilityState = VisibilityStates.Visible;
-			base.SetTarget(sightReference);
+			SightReference parentTarget = new SightReference(ReferenceTypeEnum.Normal, _parentBrain.Target.gameObject);
+			parentTarget.visibilityState = VisibilityStates.Visible;
+			base.SetTarget(parentTarget);
 			_target._sightReference.lastSeenLocation = _parentBrain.Target.position;
 			_target._sightReference.curHeat = 1f;
 		}
@@ -86,19 +85,18 @@ public class ShipTurretBrain : TurretBrain
 			return;
 		}
 		Vector3 position = _target._sightReference.gameObject.transform.position;
-		Vector3 zero = Vector3.zero;
-		Vector3 zero2 = Vector3.zero;
-		zero = position - entity.body.position;
+		Vector3 delta = Vector3.zero;
+		Vector3 relativeVelocity = Vector3.zero;
+		delta = position - entity.body.position;
 		// This is the target's velocity relative to the moving turret, so the target needs a
 		// Rigidbody.
-		zero2 = _target._sightReference.gameObject.GetComponent<Rigidbody>().velocity - _trackedVelocity;
-		float num = CalculateTimeOfImpact(zero, zero2);
+		relativeVelocity = _target._sightReference.gameObject.GetComponent<Rigidbody>().velocity - _trackedVelocity;
+		float timeOfImpact = CalculateTimeOfImpact(delta, relativeVelocity);
 		// A non-positive result, including the -1 sentinel, means no lead, so the turret aims at
 		// the current position.
-		if (num > 0f)
+		if (timeOfImpact > 0f)
 		{
-			Vector3 targetPos = position + num * zero2;
-			_targetPos = targetPos;
+			_targetPos = position + timeOfImpact * relativeVelocity;
 		}
 		else
 		{
@@ -113,13 +111,13 @@ public class ShipTurretBrain : TurretBrain
 	/// </summary>
 	private float CalculateTimeOfImpact(Vector3 delta, Vector3 vr)
 	{
-		float num = entity.mobility.velocity.sqrMagnitude - vr.sqrMagnitude;
-		float num2 = 2f * Vector3.Dot(vr, delta);
-		float sqrMagnitude = delta.sqrMagnitude;
-		float num3 = num2 * num2 - 4f * num * sqrMagnitude;
-		if (num3 > 0f)
+		float a = entity.mobility.velocity.sqrMagnitude - vr.sqrMagnitude;
+		float b = 2f * Vector3.Dot(vr, delta);
+		float c = delta.sqrMagnitude;
+		float discriminant = b * b - 4f * a * c;
+		if (discriminant > 0f)
 		{
-			return 2f * sqrMagnitude / (Mathf.Sqrt(num3) - num2);
+			return 2f * c / (Mathf.Sqrt(discriminant) - b);
 		}
 		return -1f;
 	}
