@@ -38,40 +38,40 @@ public class PowerPlug : SparkTankInteractable
 	{
 		// Level 2 is reached when the first plug is pulled, so each remaining plug sweeps to its
 		// own turret once.
-		if (!_disabled && (bool)poweredObject && powerLevel == 2)
+		if (!_disabled && poweredObject && powerLevel == 2)
 		{
 			textureSet.SetTextureState("PoweredUp");
-			CameraTargetAction cameraTargetAction = new CameraTargetAction();
-			cameraTargetAction.moveToDuration = 1f;
-			cameraTargetAction.holdDuration = 0f;
-			cameraTargetAction.actualTarget = base.transform.position;
-			DynamicCameraFocuser.AddFocusSequenceTarget(cameraTargetAction);
+			CameraTargetAction plugAction = new CameraTargetAction();
+			plugAction.moveToDuration = 1f;
+			plugAction.holdDuration = 0f;
+			plugAction.actualTarget = base.transform.position;
+			DynamicCameraFocuser.AddFocusSequenceTarget(plugAction);
 			// Totals the sequence time after the first 1 s move: 0.2 per follow point, then 0.2
 			// plus a 0.5 hold. Example: three points give 0.6 + 0.7 = 1.3 s.
-			float num = 0f;
+			float sequenceTime = 0f;
 			for (int i = 0; i < cameraFollowPoints.Count; i++)
 			{
-				CameraTargetAction cameraTargetAction2 = new CameraTargetAction();
-				cameraTargetAction2.moveToDuration = 0.2f;
-				num += cameraTargetAction2.moveToDuration;
-				cameraTargetAction2.holdDuration = 0f;
-				cameraTargetAction2.actualTarget = cameraFollowPoints[i].position;
-				cameraTargetAction2.maxZoomOverride = 50f;
+				CameraTargetAction followAction = new CameraTargetAction();
+				followAction.moveToDuration = 0.2f;
+				sequenceTime += followAction.moveToDuration;
+				followAction.holdDuration = 0f;
+				followAction.actualTarget = cameraFollowPoints[i].position;
+				followAction.maxZoomOverride = 50f;
 				// Index 0 is the move to the plug, so the follow points are queued after it.
-				DynamicCameraFocuser.AddFocusSequenceTarget(cameraTargetAction2, i + 1);
+				DynamicCameraFocuser.AddFocusSequenceTarget(followAction, i + 1);
 			}
-			CameraTargetAction cameraTargetAction3 = new CameraTargetAction();
-			cameraTargetAction3.moveToDuration = 0.2f;
-			num += cameraTargetAction3.moveToDuration;
-			cameraTargetAction3.holdDuration = 0.5f;
-			num += 0.5f;
-			cameraTargetAction3.actualTarget = poweredObject.body.position;
-			cameraTargetAction3.maxZoomOverride = 50f;
-			DynamicCameraFocuser.AddFocusSequenceTarget(cameraTargetAction3, cameraFollowPoints.Count + 1);
+			CameraTargetAction turretAction = new CameraTargetAction();
+			turretAction.moveToDuration = 0.2f;
+			sequenceTime += turretAction.moveToDuration;
+			turretAction.holdDuration = 0.5f;
+			sequenceTime += 0.5f;
+			turretAction.actualTarget = poweredObject.body.position;
+			turretAction.maxZoomOverride = 50f;
+			DynamicCameraFocuser.AddFocusSequenceTarget(turretAction, cameraFollowPoints.Count + 1);
 			_adjustedPoweredUpSound = new AudioClipCollection(poweredUpSound);
 			// Scales the pitch so the clip matches the sequence. Example: a 2.6 s clip over 1.3 s
 			// gives a pitch of 2.
-			_adjustedPoweredUpSound._pitchShift = _adjustedPoweredUpSound.currClip.length / num;
+			_adjustedPoweredUpSound._pitchShift = _adjustedPoweredUpSound.currClip.length / sequenceTime;
 			PlayPoweredUpSound();
 		}
 	}
@@ -93,7 +93,7 @@ public class PowerPlug : SparkTankInteractable
 	public IEnumerator DelayedDisablePower()
 	{
 		// Waits while the plug resists the grab. Letting go first cancels the pull.
-		while ((bool)GetComponent<Rigidbody>() && _resistGrab)
+		while (GetComponent<Rigidbody>() && _resistGrab)
 		{
 			if (!isHeld)
 			{
@@ -102,7 +102,7 @@ public class PowerPlug : SparkTankInteractable
 			yield return null;
 		}
 		DisableConduit();
-		if (!_powerPulled && (bool)poweredObject && poweredObject.brain is IPoweredBrain)
+		if (!_powerPulled && poweredObject && poweredObject.brain is IPoweredBrain)
 		{
 			_powerPulled = true;
 			_poweredBrain.CutBrainPower();
