@@ -32,15 +32,15 @@ public class PowerCore : MonoBehaviour
 
 		public void OnPoweredObjectAdded(IPoweredObject newPoweredObj)
 		{
-			if ((bool)mountPoint)
+			if (mountPoint)
 			{
-				float sqrMagnitude = (newPoweredObj.ObjectPos - mountPoint.position).sqrMagnitude;
-				if (sqrMagnitude <= k_maxDistance)
+				float distanceSqr = (newPoweredObj.ObjectPos - mountPoint.position).sqrMagnitude;
+				if (distanceSqr <= k_maxDistance)
 				{
 					// Keeps only the nearest object in range. A farther object that arrives later
 					// is ignored. The old object is unsubscribed first so that only one object
 					// drives this conduit.
-					if (poweredObj == null || sqrMagnitude < (poweredObj.ObjectPos - mountPoint.position).sqrMagnitude)
+					if (poweredObj == null || distanceSqr < (poweredObj.ObjectPos - mountPoint.position).sqrMagnitude)
 					{
 						if (poweredObj != null)
 						{
@@ -57,7 +57,7 @@ public class PowerCore : MonoBehaviour
 		{
 			if (poweredObj == removedPoweredObj)
 			{
-				if ((bool)conduitRootSystem)
+				if (conduitRootSystem)
 				{
 					conduitRootSystem.Stop();
 				}
@@ -71,7 +71,7 @@ public class PowerCore : MonoBehaviour
 			// A level of 0 or below stops the root system and leaves sub-system rates unchanged.
 			if (newLevel > 0)
 			{
-				if ((bool)conduitRootSystem)
+				if (conduitRootSystem)
 				{
 					conduitRootSystem.Play();
 				}
@@ -83,7 +83,7 @@ public class PowerCore : MonoBehaviour
 					emission.rateOverTime = new ParticleSystem.MinMaxCurve(baseEmissionRate * newLevel * k_emissionRateScalar);
 				}
 			}
-			else if ((bool)conduitRootSystem)
+			else if (conduitRootSystem)
 			{
 				conduitRootSystem.Stop();
 			}
@@ -131,8 +131,7 @@ public class PowerCore : MonoBehaviour
 
 	public void OnPoweredObjectRemoved(IPoweredObject poweredObj)
 	{
-		ParticleSystem[] componentsInChildren = coreParticles.GetComponentsInChildren<ParticleSystem>();
-		foreach (ParticleSystem particleSystem in componentsInChildren)
+		foreach (ParticleSystem particleSystem in coreParticles.GetComponentsInChildren<ParticleSystem>())
 		{
 			ParticleSystem.MainModule main = particleSystem.main;
 			// This compounds with every removal. After n removals the speed is scalar^n times the

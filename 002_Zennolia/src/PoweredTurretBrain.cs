@@ -28,8 +28,8 @@ public class PoweredTurretBrain : TurretBrain, IPoweredObject, IPoweredBrain
 	{
 		get
 		{
-			// (bool)this is false for a destroyed component. Before Initialize this returns null.
-			if ((bool)this && _initialized)
+			// A destroyed component converts to false. Before Initialize this returns null.
+			if (this && _initialized)
 			{
 				return entity.gameObject;
 			}
@@ -41,7 +41,7 @@ public class PoweredTurretBrain : TurretBrain, IPoweredObject, IPoweredBrain
 	{
 		get
 		{
-			if ((bool)this && _initialized)
+			if (this && _initialized)
 			{
 				return entity.body.position;
 			}
@@ -143,12 +143,12 @@ public class PoweredTurretBrain : TurretBrain, IPoweredObject, IPoweredBrain
 		powerLevel--;
 		if (powerLevel < 3 && powerLevel >= 0 && base.entity.abilities[powerLevel] is AbilityModule newInstance)
 		{
-			AbilityModule abilityModule = base.entity.abilities[0] as AbilityModule;
+			AbilityModule previousModule = base.entity.abilities[0] as AbilityModule;
 			(base.entity.abilities[powerLevel] as AbilityModule).SetAbilityModuleIndex(0);
 			base.entity.abilityDefs[0].instance = base.entity.abilities[powerLevel] as AbilityModule;
-			abilityModule.SetAbilityModuleIndex(powerLevel);
-			base.entity.abilityDefs[powerLevel].instance = abilityModule;
-			abilityModule.DeactivateAbility();
+			previousModule.SetAbilityModuleIndex(powerLevel);
+			base.entity.abilityDefs[powerLevel].instance = previousModule;
+			previousModule.DeactivateAbility();
 		}
 	}
 
