@@ -123,7 +123,7 @@ public class FuelTankExplosive : InteractableObject, IDamageCollider, IGrabbable
 			_noImpactDamage = false;
 		}
 		// Knockback runs whether or not the damage was accepted, but only on a non-kinematic body.
-		if ((bool)GetComponent<Rigidbody>() && !GetComponent<Rigidbody>().isKinematic)
+		if (GetComponent<Rigidbody>() && !GetComponent<Rigidbody>().isKinematic)
 		{
 			foreach (IStatusEffectInstanceData statusEffect in damage._statusEffects)
 			{
@@ -159,8 +159,8 @@ public class FuelTankExplosive : InteractableObject, IDamageCollider, IGrabbable
 	{
 		// Directed damage spawns the effect at the hit point, facing outward from objectCenter.
 		Vector3 position = (initialDamage._directedDamage ? initialDamage._pointOfDamage : hitEffectPoint.position);
-		Vector3 vector = (initialDamage._directedDamage ? (position - objectCenter.transform.position).normalized : base.transform.forward);
-		_activeHitEffect = UnityEngine.Object.Instantiate(hitEffect, position, Quaternion.LookRotation(vector));
+		Vector3 facing = (initialDamage._directedDamage ? (position - objectCenter.transform.position).normalized : base.transform.forward);
+		_activeHitEffect = UnityEngine.Object.Instantiate(hitEffect, position, Quaternion.LookRotation(facing));
 		_activeHitEffect.transform.parent = hitEffectPoint;
 		animationRoot.Play(AnimationUtilities.GetCachedName(buildupAnimClip));
 		StartCoroutine(ExplosionCountdown());
@@ -227,24 +227,24 @@ public class FuelTankExplosive : InteractableObject, IDamageCollider, IGrabbable
 
 	public void OnCollisionEnter(Collision collisionInfo)
 	{
-		float magnitude = collisionInfo.relativeVelocity.magnitude;
-		if (magnitude > 2f)
+		float impactSpeed = collisionInfo.relativeVelocity.magnitude;
+		if (impactSpeed > _minCollisionMagnitudeForSound)
 		{
 			AudioSourceManager.PlayClipAtPoint(collisionSound, base.transform.position);
 		}
 		// A held tank takes no impact damage and never explodes on impact.
 		if (!isHeld)
 		{
-			if (magnitude >= minInstantDeathVelocity)
+			if (impactSpeed >= minInstantDeathVelocity)
 			{
 				ForceExplode();
 			}
-			else if (_currentHealth < maxHealth && maxImpactDamage > 0f && magnitude >= minImpactVelocity)
+			else if (_currentHealth < maxHealth && maxImpactDamage > 0f && impactSpeed >= minImpactVelocity)
 			{
 				// Example: min 10, max 30, maxImpactVelocity 20, speed 10 and a linear curve give
 				// t = 0.5 and 20 damage. Speeds above maxImpactVelocity clamp to t = 1.
-				float b = Mathf.Lerp(minImpactDamage, maxImpactDamage, impactDamageCurve.Evaluate(Mathf.Clamp01(magnitude / maxImpactVelocity)));
-				_currentHealth -= b;
+				float impactDamage = Mathf.Lerp(minImpactDamage, maxImpactDamage, impactDamageCurve.Evaluate(Mathf.Clamp01(impactSpeed / maxImpactVelocity)));
+				_currentHealth -= impactDamage;
 				if (_currentHealth <= 0f)
 				{
 					// Impact damage explodes at once, without the countdown.
@@ -270,7 +270,7 @@ public class FuelTankExplosive : InteractableObject, IDamageCollider, IGrabbable
 		}
 		set
 		{
-			if ((bool)this)
+			if (this)
 			{
 				base.transform.position = value;
 			}
