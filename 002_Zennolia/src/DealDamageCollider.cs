@@ -119,9 +119,9 @@ public class DealDamageCollider : InteractableObject, IEntityTriggerCollisionLis
 	public void OnEntityTriggerExit(Entity triggerEntity)
 	{
 		int instanceID = triggerEntity.GetInstanceID();
-		if (_affectedEntities.TryGetValue(instanceID, out var value))
+		if (_affectedEntities.TryGetValue(instanceID, out var tracked))
 		{
-			value.Recycle();
+			tracked.Recycle();
 			_affectedEntities.Remove(instanceID);
 		}
 	}
@@ -157,10 +157,10 @@ public class DealDamageCollider : InteractableObject, IEntityTriggerCollisionLis
 			Rigidbody simpleCollisionObjectRigidbody = GetSimpleCollisionObjectRigidbody(simpleObject);
 			if (simpleCollisionObjectRigidbody != null)
 			{
-				int instanceID2 = simpleCollisionObjectRigidbody.transform.GetRootParent().GetInstanceID();
-				if (!_affectedRigidbodies.ContainsKey(instanceID2))
+				int instanceID = simpleCollisionObjectRigidbody.transform.GetRootParent().GetInstanceID();
+				if (!_affectedRigidbodies.ContainsKey(instanceID))
 				{
-					_affectedRigidbodies.Add(instanceID2, ReusableObjectBase<TrackedRigidbody>.NewObject().SetTrackedRigidbody(simpleCollisionObjectRigidbody));
+					_affectedRigidbodies.Add(instanceID, ReusableObjectBase<TrackedRigidbody>.NewObject().SetTrackedRigidbody(simpleCollisionObjectRigidbody));
 				}
 			}
 		}
@@ -172,9 +172,9 @@ public class DealDamageCollider : InteractableObject, IEntityTriggerCollisionLis
 		if (damageCollider != null)
 		{
 			int instanceID = simpleObject.transform.GetRootParent().GetInstanceID();
-			if (_affectedDamageColliders.TryGetValue(instanceID, out var value))
+			if (_affectedDamageColliders.TryGetValue(instanceID, out var tracked))
 			{
-				value.Recycle();
+				tracked.Recycle();
 				_affectedDamageColliders.Remove(instanceID);
 			}
 		}
@@ -187,11 +187,11 @@ public class DealDamageCollider : InteractableObject, IEntityTriggerCollisionLis
 			Rigidbody simpleCollisionObjectRigidbody = GetSimpleCollisionObjectRigidbody(simpleObject);
 			if (simpleCollisionObjectRigidbody != null)
 			{
-				int instanceID2 = simpleCollisionObjectRigidbody.transform.GetRootParent().GetInstanceID();
-				if (_affectedRigidbodies.TryGetValue(instanceID2, out var value2))
+				int instanceID = simpleCollisionObjectRigidbody.transform.GetRootParent().GetInstanceID();
+				if (_affectedRigidbodies.TryGetValue(instanceID, out var tracked))
 				{
-					value2.Recycle();
-					_affectedRigidbodies.Remove(instanceID2);
+					tracked.Recycle();
+					_affectedRigidbodies.Remove(instanceID);
 				}
 			}
 		}
@@ -210,7 +210,7 @@ public class DealDamageCollider : InteractableObject, IEntityTriggerCollisionLis
 			// Invoked by name, so renaming Kill silently stops the zone from expiring.
 			Invoke("Kill", lifetime);
 		}
-		if ((bool)effectObj)
+		if (effectObj)
 		{
 			base.gameObject.InstantiatePooled(effectObj, base.transform.position, base.transform.rotation);
 		}
@@ -225,20 +225,20 @@ public class DealDamageCollider : InteractableObject, IEntityTriggerCollisionLis
 	{
 		// While an attached TrackableObject is inactive, nothing is hit, but the tracked sets are
 		// kept.
-		if ((bool)_trackableObj && !_trackableObj.isActive)
+		if (_trackableObj && !_trackableObj.isActive)
 		{
 			return;
 		}
 		// Keys are collected and removed after each loop because removing from a Dictionary inside
 		// foreach throws.
-		ReusableContainer<List<int>, int> reusableContainer = ReusablePrioritizedObjectBase<ReusableContainer<List<int>, int>>.NewObject();
+		ReusableContainer<List<int>, int> staleKeys = ReusablePrioritizedObjectBase<ReusableContainer<List<int>, int>>.NewObject();
 		foreach (KeyValuePair<int, TrackedEntity> affectedEntity in _affectedEntities)
 		{
 			// Targets destroyed or invalidated while inside are dropped here, since they may never
 			// send an exit.
 			if (affectedEntity.Value.entity == null || !affectedEntity.Value.entity.gameObject.IsValid())
 			{
-				reusableContainer.Add(affectedEntity.Key);
+				staleKeys.Add(affectedEntity.Key);
 				continue;
 			}
 			// Strict >, so with a 0.5 interval and a hit at t=1.0, the next hit lands on the first
@@ -246,29 +246,29 @@ public class DealDamageCollider : InteractableObject, IEntityTriggerCollisionLis
 			if (Time.time - affectedEntity.Value.lastDamageTime > damageIntervalPerObject)
 			{
 				affectedEntity.Value.lastDamageTime = Time.time;
-				DamageInfo content = GenerateDamage(affectedEntity.Value.entity.transform.position);
-				affectedEntity.Value.entity.damage.DealDamage(content);
+				DamageInfo damageInfo = GenerateDamage(affectedEntity.Value.entity.transform.position);
+				affectedEntity.Value.entity.damage.DealDamage(damageInfo);
 				// runOnce applies only to entities. The entity is dropped after one hit and is not
 				// hit again unless a new enter adds it back.
 				if (runOnce)
 				{
-					reusableContainer.Add(affectedEntity.Key);
+					staleKeys.Add(affectedEntity.Key);
 				}
 			}
 		}
-		for (int i = 0; i < reusableContainer.container.Count; i++)
+		for (int i = 0; i < staleKeys.container.Count; i++)
 		{
-			int key = reusableContainer.container[i];
+			int key = staleKeys.container[i];
 			_affectedEntities[key].Recycle();
 			_affectedEntities.Remove(key);
 		}
 		// The same container serves the next map, so it must be emptied between passes.
-		reusableContainer.Clear();
+		staleKeys.Clear();
 		foreach (KeyValuePair<int, TrackedDamageCollider> affectedDamageCollider in _affectedDamageColliders)
 		{
 			if (affectedDamageCollider.Value.damageCollider == null || !affectedDamageCollider.Value.damageCollider.rootParent.IsValid())
 			{
-				reusableContainer.Add(affectedDamageCollider.Key);
+				staleKeys.Add(affectedDamageCollider.Key);
 				continue;
 			}
 			if (Time.time - affectedDamageCollider.Value.lastDamageTime > damageIntervalPerObject)
@@ -277,19 +277,19 @@ public class DealDamageCollider : InteractableObject, IEntityTriggerCollisionLis
 				affectedDamageCollider.Value.damageCollider.DealDamage(GenerateDamage(affectedDamageCollider.Value.damageCollider.rootParent.transform.position), true);
 			}
 		}
-		for (int j = 0; j < reusableContainer.container.Count; j++)
+		for (int j = 0; j < staleKeys.container.Count; j++)
 		{
-			int key2 = reusableContainer.container[j];
-			_affectedDamageColliders[key2].Recycle();
-			_affectedDamageColliders.Remove(key2);
+			int key = staleKeys.container[j];
+			_affectedDamageColliders[key].Recycle();
+			_affectedDamageColliders.Remove(key);
 		}
-		reusableContainer.Clear();
+		staleKeys.Clear();
 		foreach (KeyValuePair<int, TrackedRigidbody> affectedRigidbody in _affectedRigidbodies)
 		{
 			// Rigidbodies are checked only for destruction, not for validity.
 			if (affectedRigidbody.Value.rigidbody == null)
 			{
-				reusableContainer.Add(affectedRigidbody.Key);
+				staleKeys.Add(affectedRigidbody.Key);
 			}
 			else if (Time.time - affectedRigidbody.Value.lastDamageTime > damageIntervalPerObject)
 			{
@@ -297,14 +297,14 @@ public class DealDamageCollider : InteractableObject, IEntityTriggerCollisionLis
 				DealKnockbackAgainstRigidbody(affectedRigidbody.Value.rigidbody);
 			}
 		}
-		for (int k = 0; k < reusableContainer.container.Count; k++)
+		for (int k = 0; k < staleKeys.container.Count; k++)
 		{
-			int key3 = reusableContainer.container[k];
-			_affectedRigidbodies[key3].Recycle();
-			_affectedRigidbodies.Remove(key3);
+			int key = staleKeys.container[k];
+			_affectedRigidbodies[key].Recycle();
+			_affectedRigidbodies.Remove(key);
 		}
 		// The container goes back to its pool only after the last pass.
-		reusableContainer.Recycle();
+		staleKeys.Recycle();
 	}
 
 	private DamageInfo GenerateDamage(Vector3 damagedPosition)
