@@ -40,17 +40,17 @@ public class GenericEffectTriggerInteractable : InteractableObject, IDamageColli
 		// Each trigger resets the accrued damage and restarts the cooldown.
 		_timeOfLastTrigger = Time.time;
 		_accruedDamage = 0f;
-		GameObject gameObject = base.gameObject.InstantiatePooled(effectObj, spawnPoint, Quaternion.LookRotation(spawnDir));
-		InteractableObject componentInChildren = gameObject.GetComponentInChildren<InteractableObject>();
-		if (componentInChildren != null)
+		GameObject effect = base.gameObject.InstantiatePooled(effectObj, spawnPoint, Quaternion.LookRotation(spawnDir));
+		InteractableObject effectInteractable = effect.GetComponentInChildren<InteractableObject>();
+		if (effectInteractable != null)
 		{
 			// The spawned effect inherits this object's tier.
-			componentInChildren.AssignTier(_tier);
+			effectInteractable.AssignTier(_tier);
 		}
-		DamageStream component = gameObject.GetComponent<DamageStream>();
-		if ((bool)component)
+		DamageStream damageStream = effect.GetComponent<DamageStream>();
+		if (damageStream)
 		{
-			component.DamageOriginator = damageOriginatorObj;
+			damageStream.DamageOriginator = damageOriginatorObj;
 		}
 	}
 
@@ -97,8 +97,8 @@ public class GenericEffectTriggerInteractable : InteractableObject, IDamageColli
 			return;
 		}
 		// Only the first contact's root object is tested.
-		GameObject gameObject = info.contacts[0].otherCollider.transform.GetRootParent().gameObject;
-		if (info.relativeVelocity.sqrMagnitude > _minImpactVelocitySqr && ValidImpactObject(gameObject))
+		GameObject impactObject = info.contacts[0].otherCollider.transform.GetRootParent().gameObject;
+		if (info.relativeVelocity.sqrMagnitude > _minImpactVelocitySqr && ValidImpactObject(impactObject))
 		{
 			Vector3 spawnPoint = (useDamagePoint ? info.contacts[0].point : effectPoint.position);
 			Vector3 spawnDir = (useDamagePoint ? (info.contacts[0].point - objCenter.position) : effectPoint.forward);
@@ -110,10 +110,10 @@ public class GenericEffectTriggerInteractable : InteractableObject, IDamageColli
 	private bool ValidImpactObject(GameObject other)
 	{
 		IStunnedProperties stunnedProperties = null;
-		Entity component = other.GetComponent<Entity>();
+		Entity otherEntity = other.GetComponent<Entity>();
 		// Uses the Entity's damage component if present; otherwise it looks for IStunnedProperties
 		// on the root object.
-		stunnedProperties = ((!component) ? (other.GetComponent(typeof(IStunnedProperties)) as IStunnedProperties) : (component.damage as IStunnedProperties));
+		stunnedProperties = ((!otherEntity) ? (other.GetComponent(typeof(IStunnedProperties)) as IStunnedProperties) : (otherEntity.damage as IStunnedProperties));
 		if (stunnedProperties != null)
 		{
 			return stunnedProperties.IsWeakened();
