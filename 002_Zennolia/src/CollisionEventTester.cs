@@ -67,23 +67,22 @@ public class CollisionEventTester : MonoBehaviour
 		if (eventsToTest != _activeEvents)
 		{
 			// GetValues yields each single flag once.
-			CollisionEvents[] array = (CollisionEvents[])Enum.GetValues(typeof(CollisionEvents));
-			foreach (CollisionEvents collisionEvents in array)
+			foreach (CollisionEvents collisionEvent in (CollisionEvents[])Enum.GetValues(typeof(CollisionEvents)))
 			{
 				// Registers newly ticked events and unregisters unticked ones. Unchanged events
 				// are left alone, so no handler is added twice.
-				if ((collisionEvents & eventsToTest) != 0 && (collisionEvents & _activeEvents) == 0)
+				if ((collisionEvent & eventsToTest) != 0 && (collisionEvent & _activeEvents) == 0)
 				{
-					SetEventActive(collisionEvents, active: true);
+					SetEventActive(collisionEvent, active: true);
 				}
-				else if ((collisionEvents & eventsToTest) == 0 && (collisionEvents & _activeEvents) != 0)
+				else if ((collisionEvent & eventsToTest) == 0 && (collisionEvent & _activeEvents) != 0)
 				{
-					SetEventActive(collisionEvents, active: false);
+					SetEventActive(collisionEvent, active: false);
 				}
 			}
 			_activeEvents = eventsToTest;
 		}
-		if ((bool)_collider)
+		if (_collider)
 		{
 			DebugDrawHelpers.DebugDrawBounds(_collider.GetAccurateBounds(), Color.white);
 		}
