@@ -109,20 +109,19 @@ public class CYCoverPoint : PointBase
 
 	private void DoDrawGizmos()
 	{
-		Transform[] componentsInChildren;
+		Transform[] children;
 		Gizmos.color = Color.red;
 		Gizmos.DrawWireSphere(base.transform.position, 1f);
-		if (base.transform.childCount > 0 && (componentsInChildren = base.GetComponentsInChildren<Transform>()) != null)
+		if (base.transform.childCount > 0 && (children = base.GetComponentsInChildren<Transform>()) != null)
 		{
 			Gizmos.color = Color.blue;
-			Transform[] transformArray = componentsInChildren;
-			for (int i = 0; i < (int)transformArray.Length; i++)
+			for (int i = 0; i < children.Length; i++)
 			{
-				Transform transform = transformArray[i];
+				Transform child = children[i];
 				// GetComponentsInChildren includes this object's own transform, so it is skipped.
-				if (transform != base.transform)
+				if (child != base.transform)
 				{
-					Gizmos.DrawLine(base.transform.position, transform.position);
+					Gizmos.DrawLine(base.transform.position, child.position);
 				}
 			}
 		}
