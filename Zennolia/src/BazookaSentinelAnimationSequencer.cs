@@ -83,11 +83,11 @@ public class BazookaSentinelAnimationSequencer : BodyAnimationSequencer, MonoBeh
 	{
 		// Every child of _attackObject counts as a hit collider, starts inactive and must carry a
 		// PunchPlaneProperties component.
-		foreach (Transform transform in colliderSet._attackObject.transform)
+		foreach (Transform child in colliderSet._attackObject.transform)
 		{
-			colliderSet._attackColliders.Add(transform.gameObject);
-			transform.gameObject.SetActive(false);
-			transform.GetComponent<PunchPlaneProperties>().Initialize(this._bodyModule.entity);
+			colliderSet._attackColliders.Add(child.gameObject);
+			child.gameObject.SetActive(false);
+			child.GetComponent<PunchPlaneProperties>().Initialize(this._bodyModule.entity);
 		}
 	}
 
@@ -471,9 +471,9 @@ public class BazookaSentinelAnimationSequencer : BodyAnimationSequencer, MonoBeh
 				if (this._activeColliderSet != null)
 				{
 					// Clearing the punched lists lets the next attack hit the same targets again.
-					foreach (GameObject gameObject in this._activeColliderSet._attackColliders)
+					foreach (GameObject attackCollider in this._activeColliderSet._attackColliders)
 					{
-						gameObject.GetComponent<PunchPlaneProperties>().ResetPunchedList();
+						attackCollider.GetComponent<PunchPlaneProperties>().ResetPunchedList();
 					}
 					this._activeColliderSet = null;
 				}

@@ -34,16 +34,16 @@ public class FuelTankExplosiveEmit : FuelTankExplosive
 		for (int i = 0; i < _emitCount; i++)
 		{
 			Vector3 position = base.transform.position;
-			Quaternion quaternion = Quaternion.AngleAxis(Random.Range(0f, 360f), Vector3.up);
+			Quaternion rotation = Quaternion.AngleAxis(Random.Range(0f, 360f), Vector3.up);
 			// Horizontal direction, with speed 0.5 to 2 times _emitSpeed: an _emitSpeed of 4 gives
 			// 2 to 8.
-			Vector3 velocity = quaternion * Vector3.forward * _emitSpeed * Random.Range(0.5f, 2f);
-			GameObject gameObject = this.gameObject.InstantiatePooled(_emissionPrefab, position, quaternion);
-			gameObject.transform.localScale = Vector3.one * _emissionObjectScale;
-			LaunchedObjectScript component = gameObject.GetComponent<LaunchedObjectScript>();
-			if (component != null)
+			Vector3 velocity = rotation * Vector3.forward * _emitSpeed * Random.Range(0.5f, 2f);
+			GameObject emitted = this.gameObject.InstantiatePooled(_emissionPrefab, position, rotation);
+			emitted.transform.localScale = Vector3.one * _emissionObjectScale;
+			LaunchedObjectScript launched = emitted.GetComponent<LaunchedObjectScript>();
+			if (launched != null)
 			{
-				component.Launch(velocity, 1f, null, base.gameObject);
+				launched.Launch(velocity, 1f, null, base.gameObject);
 			}
 		}
 	}
