@@ -275,7 +275,7 @@ public class CYCollisionInfo : MonoBehaviour
 		this._offset.z = offsetz;
 		// Angle in degrees between local forward and the line to a corner. With extents 3 and 4 it
 		// is atan(0.75), about 36.87 degrees. An extentz of zero gives a division by zero here.
-		this._angleToCorner = Mathf.Atan(extentx / extentz) * 57.29578f;
+		this._angleToCorner = Mathf.Atan(extentx / extentz) * Mathf.Rad2Deg;
 		this._lengthToCorner = Mathf.Sqrt((this._extentX * this._extentX) + (this._extentZ * this._extentZ));
 		// Buffer is read once, when this runs. A Buffer changed later leaves this corner length
 		// stale until SetExtent is called again.

@@ -496,7 +496,7 @@ public class BodyModule : Module, MonoBehaviourUpdateManager.IUpdateReceiver
 
             // Angle in the XZ plane in degrees, measured from +X toward +Z, in (-180, 180].
             // Example: forward (0,0,1) gives 90.
-            _angleOfForward = (Mathf.Atan2(this.entity.transform.forward.z, this.entity.transform.forward.x) * 57.29578f);
+            _angleOfForward = (Mathf.Atan2(this.entity.transform.forward.z, this.entity.transform.forward.x) * Mathf.Rad2Deg);
             _angleOfForwardDirty = false;
 
             return _angleOfForward;

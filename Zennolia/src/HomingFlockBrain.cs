@@ -435,7 +435,7 @@ public class HomingFlockBrain : SimpleHomingBrain, IPathRequester
                         // Converts radians to degrees. The member sidesteps 90 degrees from the
                         // threat bearing, toward the side its forward already leans. Example:
                         // threat at 0 and forward at 30 gives a heading of 90.
-                        float threatAngle = Mathf.Atan2(toThreat.z, toThreat.x) * 57.29578f;
+                        float threatAngle = Mathf.Atan2(toThreat.z, toThreat.x) * Mathf.Rad2Deg;
                         float forwardOffset = Mathf.DeltaAngle(threatAngle, angleOfForward);
                         float sidestepRadians = (float)(((double)threatAngle + (double)Mathf.Sign(forwardOffset) * 90.0) * (Math.PI / 180.0));
                         Vector3 sidestep = new Vector3(Mathf.Cos(sidestepRadians), 0.0f, Mathf.Sin(sidestepRadians));
@@ -466,8 +466,8 @@ public class HomingFlockBrain : SimpleHomingBrain, IPathRequester
         {
             ++totalHeadings;
             Vector3 normal = -hitInfo.normal;
-            float wallAngle = Mathf.Atan2(normal.z, normal.x) * 57.29578f;
-            float centerAngle = Mathf.Atan2(toCenter.z, toCenter.x) * 57.29578f;
+            float wallAngle = Mathf.Atan2(normal.z, normal.x) * Mathf.Rad2Deg;
+            float centerAngle = Mathf.Atan2(toCenter.z, toCenter.x) * Mathf.Rad2Deg;
             float centerSide = Mathf.DeltaAngle(wallAngle, centerAngle);
             float steerAngle = wallAngle + 90f * Mathf.Sign(centerSide);
             float steerRadians = steerAngle * ((float)Math.PI / 180f);

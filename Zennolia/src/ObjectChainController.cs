@@ -175,8 +175,8 @@ public class ObjectChainController : ObjectChainSegment
                 this.segmentList[index].transform.rotation = Quaternion.LookRotation(this._segmentHeadings[index], this.transform.up);
                 // Bank accumulates yaw along the chain: each segment adds its turn relative to the
                 // segment in front to that segment's bank.
-                float frontYaw = Mathf.Atan2(this._segmentHeadings[index - 1].z, this._segmentHeadings[index - 1].x) * 57.29578f;
-                float yaw = Mathf.Atan2(this._segmentHeadings[index].z, this._segmentHeadings[index].x) * 57.29578f;
+                float frontYaw = Mathf.Atan2(this._segmentHeadings[index - 1].z, this._segmentHeadings[index - 1].x) * Mathf.Rad2Deg;
+                float yaw = Mathf.Atan2(this._segmentHeadings[index].z, this._segmentHeadings[index].x) * Mathf.Rad2Deg;
                 this.segmentList[index].segmentBankDegree = Mathf.DeltaAngle(frontYaw, yaw) + this.segmentList[index - 1].segmentBankDegree;
             }
             this.segmentList[index].visualShifter.position = this._shifterPositions[index];

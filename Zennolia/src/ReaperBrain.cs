@@ -742,7 +742,7 @@ public class ReaperBrain : AIBrain, IAnimationStringEventKeyReceiver
             // Heading to the target in the XZ plane, converted from radians to degrees. For
             // example, an offset of (1, 0, 1) gives 45. DeltaAngle wraps the difference into
             // -180..180, so a target at 350 against a heading of 5 reads as -15.
-            float targetHeading = Mathf.Atan2(offset.z, offset.x) * 57.29578f;
+            float targetHeading = Mathf.Atan2(offset.z, offset.x) * Mathf.Rad2Deg;
             float headingDelta = Mathf.DeltaAngle(entity.body.angleOfForward, targetHeading);
             // A grab is committed only when a spike or wall is in range to throw the target at, so
             // every grab has somewhere to be thrown.

@@ -517,7 +517,7 @@ public class SimpleHomingBrain : Brain, ICollisionEnterDetailed, IAnimationStrin
 	{
 		// The new heading is 80–180° from forward in the XZ plane. For example, forward (1,0,0) is
 		// 0°, and adding 120° gives (-0.5, 0, 0.866).
-		float forwardAngle = Mathf.Atan2(entity.body.forward.z, entity.body.forward.x) * 57.29578f;
+		float forwardAngle = Mathf.Atan2(entity.body.forward.z, entity.body.forward.x) * Mathf.Rad2Deg;
 		float headingAngle = forwardAngle + Random.Range(80f, 180f);
 		float headingRadians = headingAngle * Mathf.Deg2Rad;
 		Vector3 direction = new Vector3(Mathf.Cos(headingRadians), 0f, Mathf.Sin(headingRadians));
@@ -640,7 +640,7 @@ public class SimpleHomingBrain : Brain, ICollisionEnterDetailed, IAnimationStrin
 		if (_avoidDamageTimer > 0f)
 		{
 			Vector3 toTarget = target.gameObject.transform.position - entity.body.position;
-			float targetAngle = Mathf.Atan2(toTarget.z, toTarget.x) * 57.29578f;
+			float targetAngle = Mathf.Atan2(toTarget.z, toTarget.x) * Mathf.Rad2Deg;
 			// While facing within 125° of the bearing to the target, the creature moves 45° off
 			// that bearing toward its facing side. For example, bearing 0° and forward 30° gives a
 			// move at 45°.
@@ -685,8 +685,8 @@ public class SimpleHomingBrain : Brain, ICollisionEnterDetailed, IAnimationStrin
 
 	protected Vector3 GetHeadingToTarget(Vector3 targetDirection)
 	{
-		float targetAngle = Mathf.Atan2(targetDirection.z, targetDirection.x) * 57.29578f;
-		float velocityAngle = Mathf.Atan2(entity.mobility.velocity.z, entity.mobility.velocity.x) * 57.29578f;
+		float targetAngle = Mathf.Atan2(targetDirection.z, targetDirection.x) * Mathf.Rad2Deg;
+		float velocityAngle = Mathf.Atan2(entity.mobility.velocity.z, entity.mobility.velocity.x) * Mathf.Rad2Deg;
 		float angleGap = Mathf.DeltaAngle(velocityAngle, targetAngle);
 		// When the target is within 90° of the velocity, the heading overshoots by half the gap to
 		// counter drift. For example, velocity 0° and target 40° gives heading 60°.
