@@ -168,30 +168,7 @@ namespace Zennolia
             msgRoot.SetActive(!string.IsNullOrEmpty(panelContent.msgStr));
             msgText.text = panelContent.msgStr;
 
-            // Any costAmount below zero means no cost, and zero still shows a "0" cost. "N0" adds
-            // group separators with no decimals, so 12345 shows as "12,345" in an English culture.
-            if (panelContent.costAmount > -1)
-            {
-                button3CostRoot.SetActive(true);
-                button3CostLabel.text = panelContent.costAmount.ToString("N0");
-
-                // A cost type not listed here keeps whatever sprite the image already had.
-                switch (panelContent.costType)
-                {
-                    case PlayerDataConstants.ResourceTemplateId.FreeCrashCoin:
-                    case PlayerDataConstants.ResourceTemplateId.PaidCrashCoin:
-                        button3CostImage.sprite = crashCoinIcon;
-                        break;
-                    case PlayerDataConstants.ResourceTemplateId.FreeSalvage:
-                    case PlayerDataConstants.ResourceTemplateId.PaidSalvage:
-                        button3CostImage.sprite = salvageIcon;
-                        break;
-                }
-            }
-            else
-            {
-                button3CostRoot.gameObject.SetActive(false);
-            }
+            ShowButton3Cost(panelContent);
 
             // Only the droid status panel has a countdown timer.
             ShowTimer(panelContent.useTimer);
@@ -264,27 +241,7 @@ namespace Zennolia
             msgRoot.SetActive(!string.IsNullOrEmpty(panelContent.msgStr));
             msgText.text = panelContent.msgStr;
 
-            if (panelContent.costAmount > -1)
-            {
-                button3CostRoot.SetActive(true);
-                button3CostLabel.text = panelContent.costAmount.ToString("N0");
-
-                switch (panelContent.costType)
-                {
-                    case PlayerDataConstants.ResourceTemplateId.FreeCrashCoin:
-                    case PlayerDataConstants.ResourceTemplateId.PaidCrashCoin:
-                        button3CostImage.sprite = crashCoinIcon;
-                        break;
-                    case PlayerDataConstants.ResourceTemplateId.FreeSalvage:
-                    case PlayerDataConstants.ResourceTemplateId.PaidSalvage:
-                        button3CostImage.sprite = salvageIcon;
-                        break;
-                }
-            }
-            else
-            {
-                button3CostRoot.gameObject.SetActive(false);
-            }
+            ShowButton3Cost(panelContent);
 
             if (upgradeData != null)
             {
@@ -313,6 +270,37 @@ namespace Zennolia
             RefreshPocketingContext();
 
             ResetScrollRect();
+        }
+
+        /// <summary>
+        /// Shows button 3's cost for the droid and the upgrade panels alike.
+        /// </summary>
+        void ShowButton3Cost(LoadoutItemsCompareContent.PanelContent panelContent)
+        {
+            // Any costAmount below zero means no cost, and zero still shows a "0" cost. "N0" adds
+            // group separators with no decimals, so 12345 shows as "12,345" in an English culture.
+            if (panelContent.costAmount > -1)
+            {
+                button3CostRoot.SetActive(true);
+                button3CostLabel.text = panelContent.costAmount.ToString("N0");
+
+                // A cost type not listed here keeps whatever sprite the image already had.
+                switch (panelContent.costType)
+                {
+                    case PlayerDataConstants.ResourceTemplateId.FreeCrashCoin:
+                    case PlayerDataConstants.ResourceTemplateId.PaidCrashCoin:
+                        button3CostImage.sprite = crashCoinIcon;
+                        break;
+                    case PlayerDataConstants.ResourceTemplateId.FreeSalvage:
+                    case PlayerDataConstants.ResourceTemplateId.PaidSalvage:
+                        button3CostImage.sprite = salvageIcon;
+                        break;
+                }
+            }
+            else
+            {
+                button3CostRoot.gameObject.SetActive(false);
+            }
         }
 
         public void ResetScrollRect()
