@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using Shell;
 using strange.extensions.dispatcher.eventdispatcher.api;
 using TMPro;
@@ -246,10 +248,10 @@ namespace Zennolia.Tests
 		/// <summary>
 		/// Runs frames until done, waiting on the machine's clock for a reply from another thread.
 		/// </summary>
-		static bool RunUntilReply(Func<bool> done)
+		static bool RunUntilReply(Func<bool> done, int seconds = 10)
 		{
 			var clock = System.Diagnostics.Stopwatch.StartNew();
-			while (!done() && clock.Elapsed < TimeSpan.FromSeconds(10))
+			while (!done() && clock.Elapsed < TimeSpan.FromSeconds(seconds))
 			{
 				EngineLoop.Step();
 				System.Threading.Thread.Sleep(10);
@@ -1195,9 +1197,22 @@ namespace Zennolia.Tests
 			var settings = Network.Instance.Settings();
 			settings.crossDevicePort = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
-			var server = new WebSocketSharp.Server.WebSocketServer(System.Net.IPAddress.Parse(settings.crossDeviceHost), settings.crossDevicePort, false);
+			// The server speaks TLS with a certificate for its address, which the machine trusts
+			// only once the untrusted case below is done.
+			var address = System.Net.IPAddress.Parse(settings.crossDeviceHost);
+			var names = new SubjectAlternativeNameBuilder();
+			names.AddIpAddress(address);
+			var request = new CertificateRequest("CN=" + address, RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+			request.CertificateExtensions.Add(names.Build());
+			var certificate = X509CertificateLoader.LoadPkcs12(request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1)).Export(X509ContentType.Pfx), null);
+			var server = new WebSocketSharp.Server.WebSocketServer(address, settings.crossDevicePort, true);
+			server.SslConfiguration.ServerCertificate = certificate;
+			server.SslConfiguration.EnabledSslProtocols = System.Security.Authentication.SslProtocols.Tls12;
 			server.AddWebSocketService<CrossDeviceServer>("/cross-device");
 			server.Start();
+			var roots = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+			roots.Open(OpenFlags.ReadWrite);
+			var trusted = X509CertificateLoader.LoadCertificate(certificate.RawData);
 			try
 			{
 				var first = CrossDeviceManager.Instance;
@@ -1209,6 +1224,13 @@ namespace Zennolia.Tests
 				second.OnBlocked += () => secondBlocked++;
 				first.Init();
 				first.Open(settings.crossDeviceHost, settings.crossDevicePort, Network.Instance.clientToken, "device-1");
+				// Not trusted yet: the token never reaches the server.
+				Assert.False(RunUntilReply(() => ok == 1, 1));
+				lock (CrossDeviceServer.devices)
+				{
+					Assert.Empty(CrossDeviceServer.devices);
+				}
+				roots.Add(trusted);
 				Assert.True(RunUntilReply(() => ok == 1));
 				second.Open(settings.crossDeviceHost, settings.crossDevicePort, Network.Instance.clientToken, "device-2");
 				Assert.True(RunUntilReply(() => secondBlocked == 1));
@@ -1228,6 +1250,8 @@ namespace Zennolia.Tests
 			finally
 			{
 				server.Stop();
+				roots.Remove(trusted);
+				roots.Close();
 			}
 		}
 

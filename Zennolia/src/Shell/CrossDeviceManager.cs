@@ -260,7 +260,10 @@ namespace Shell
 			{
 				// create a websocket, if it was null, or set at null (it was closed, or errored)
 				Debug.Log("WS is null, create new websocket with host " + host + " and port " + port);
-				this.ws = new WebSocket("ws://" + this.host + ":" + this.port + "/cross-device");
+				this.ws = new WebSocket("wss://" + this.host + ":" + this.port + "/cross-device");
+				// the session token travels over TLS, to a server whose certificate checks out
+				this.ws.SslConfiguration.EnabledSslProtocols = System.Security.Authentication.SslProtocols.Tls12;
+				this.ws.SslConfiguration.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == System.Net.Security.SslPolicyErrors.None;
 
 				// assign callbacks that push to our internal queue for processing on the main thread
                 this.ws.OnOpen += (sender, e) =>
