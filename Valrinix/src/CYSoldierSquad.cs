@@ -220,8 +220,7 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
     }
     /// <summary>
     /// Walks ranks from highest to lowest and returns the first whose start is at or before index.
-    /// An empty rank has start -1, which every index is at or after, so an empty higher rank also
-    /// matches.
+    /// Empty ranks (start -1) are skipped.
     /// </summary>
     private int FindShipRank(int index)
     {
