@@ -225,7 +225,7 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
     private int FindShipRank(int index)
     {
         for (int i = ShipAIBase.NumShipTypes - 1; i >= 0; --i)
-            if (index >= GetShipStart(i))
+            if (GetShipStart(i) >= 0 && index >= GetShipStart(i))
                 return i;
         return -1;
     }
@@ -2026,6 +2026,8 @@ public class CYSoldierSquad : MonoBehaviour, CYPoolableType
         foreach (ThreatRecord t in squad._threats)
             if (!_threats.Contains(t))
                 _threats.Add(t);
+        // The records now belong to this squad, so the absorbed squad's Clear must not recycle them.
+        squad._threats.Clear();
         for (int i = 0; i < squad._ships.Count; ++i)
             if (!squad._ships[i].IsGrabbed)
             {

@@ -586,8 +586,15 @@ namespace Zennolia.Tests
 			CYSoldierSquad alpha = Squad("Alpha", Vector3.zero), beta = Squad("Beta", new Vector3(10f, 0f, 0f));
 			Ship(alpha, "A", Vector3.zero);
 			Ship(beta, "B", new Vector3(10f, 0f, 0f));
+			// A threat near both squads stays on the merged squad's records.
+			GameObject mine = new GameObject("Mine");
+			mine.transform.position = new Vector3(5f, 0f, 10f);
+			mine.layer = LayerMask.NameToLayer("Threats");
+			mine.AddComponent<SphereCollider>();
+			CYThreatInfo threat = mine.AddComponent<CYThreatInfo>();
 			Assert.True(EngineLoop.RunUntil(() => alpha.TotalCount == 2 || beta.TotalCount == 2, 300));
 			Assert.Equal(0, alpha.TotalCount + beta.TotalCount - 2);
+			Assert.All((alpha.TotalCount == 2 ? alpha : beta).Threats, record => Assert.Same(threat, record.Threat));
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
