@@ -281,8 +281,8 @@ namespace Zennolia.Tests
 			Assert.All(modifiers, m => Assert.Equal(StatModifierType.Add, m.modifierType));
 			var platform = (PlatformData)new JSON(((JSON)new PlatformData("d", "1.0")).serialized);
 			Assert.Equal("Android", platform.DeviceType);
-			Assert.True(string.IsNullOrEmpty(platform.ClientVersion));
-			var user = (UserData)new JSON("{\"platform\":{\"deviceId\":\"d\",\"softwareVersion\":\"2\"}}");
+			Assert.Equal("1.0", platform.ClientVersion);
+			var user = (UserData)new JSON("{\"platform\":{\"deviceId\":\"d\",\"clientVersion\":\"2\"}}");
 			Assert.Equal("2", user.Platform.ClientVersion);
 			var social = (SocialData)new JSON("{\"socialId\":\"s\",\"socialNetwork\":\"" + System.Enum.GetNames(typeof(SocialType))[0].ToLower() + "\"}");
 			Assert.Equal("s", social.SocialId);

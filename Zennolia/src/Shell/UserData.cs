@@ -87,9 +87,7 @@ namespace Shell
             {
                 return null;
             }
-            // The version is read from "softwareVersion", while the writer above emits
-            // "clientVersion".
-            var platformData = new PlatformData(value.ToString("deviceId"), value.ToString("deviceType"), value.ToString("softwareVersion"));
+            var platformData = new PlatformData(value.ToString("deviceId"), value.ToString("deviceType"), value.ToString("clientVersion"));
 
             return platformData;
         }
