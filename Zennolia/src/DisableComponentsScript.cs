@@ -37,7 +37,7 @@ public class DisableComponentsScript : MonoBehaviour
 
     private void CallRecursively(bool state)
     {
-        DisableComponentsScript[] childDisableScripts = this.GetComponentsInChildren<DisableComponentsScript>();
+        DisableComponentsScript[] childDisableScripts = this.GetComponentsInChildren<DisableComponentsScript>(true);
 
         foreach (DisableComponentsScript curDisableScript in childDisableScripts)
         {

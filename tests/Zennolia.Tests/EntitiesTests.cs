@@ -769,6 +769,20 @@ namespace Zennolia.Tests
 			Assert.Empty(live());
 			EngineLoop.Run(60);
 			Assert.Single(live());
+
+			// A tracking spawner keeps one spawn: the next comes only after it is gone.
+			GameObject guard = Units.Prefab<Rigidbody>("Guard");
+			GameObject post = new GameObject("Post");
+			post.SetActive(false);
+			PrefabSpawnAndTrack tracker = Units.Defaults(post.AddComponent<PrefabSpawnAndTrack>());
+			tracker._prefabToSpawn = guard;
+			tracker._timeBetweenSpawns = 2f;
+			post.SetActive(true);
+			System.Func<Rigidbody[]> guards = () => System.Array.FindAll(Object.FindObjectsOfType<Rigidbody>(), body => body.name.StartsWith("Guard") && body.gameObject.activeInHierarchy);
+			EngineLoop.Run(300);
+			Object.Destroy(Assert.Single(guards()).gameObject);
+			EngineLoop.Run(200);
+			Assert.Single(guards());
 			Assert.Empty(EngineLoop.exceptions);
 		}
 
