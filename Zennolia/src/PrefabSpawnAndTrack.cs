@@ -10,6 +10,12 @@ public class PrefabSpawnAndTrack : PrefabSpawnOverTime
 
     private float _timeBetweenSpawnAliveCheck = 1f;
 
+    // One spawn at a time: the next is scheduled only once the current one is gone
+    protected override void Setup()
+    {
+        Invoke("Spawn", _firstSpawnDelay);
+    }
+
     // Override the spawn function to track when the spawned prefab has died
     protected override GameObject Spawn()
     {

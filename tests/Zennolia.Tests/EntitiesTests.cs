@@ -850,14 +850,19 @@ namespace Zennolia.Tests
 			DisableComponentsScript disabler = crate.AddComponent<DisableComponentsScript>();
 			disabler._componentsToDisable = new List<Component> { body, lamp };
 			disabler._childObjectsToDisable = new List<GameObject> { sparks };
+			// The child object it hides has a disabler of its own, which is enabled again too.
+			Light glow = sparks.AddComponent<Light>();
+			DisableComponentsScript sparksDisabler = sparks.AddComponent<DisableComponentsScript>();
+			sparksDisabler._componentsToDisable = new List<Component> { glow };
+			sparksDisabler._childObjectsToDisable = new List<GameObject>();
 
 			disabler.SetEnabledState(false);
 			EngineLoop.Step();
 			Assert.Null(crate.GetComponent<Rigidbody>());
-			Assert.False(lamp.enabled || sparks.activeSelf);
+			Assert.False(lamp.enabled || sparks.activeSelf || glow.enabled);
 			disabler.SetEnabledState(true);
 			Assert.Equal(3f, crate.GetComponent<Rigidbody>().mass);
-			Assert.True(lamp.enabled && sparks.activeSelf);
+			Assert.True(lamp.enabled && sparks.activeSelf && glow.enabled);
 
 			GameObject field = new GameObject("Field");
 			field.SetActive(false);
